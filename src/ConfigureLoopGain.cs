@@ -1,0 +1,11 @@
+namespace HADS
+{
+    /// <summary>
+    /// Auto is 0, the default value, and Manual is 1.
+    /// </summary>
+    public enum ConfigureLoopGain
+    {
+        Auto,
+        Manual,
+    }
+}

@@ -1,0 +1,20 @@
+namespace HADS.SigAcq
+{
+    using Agilent.Physics;
+
+    public class T2AdcSystemRev3 : T2AdcSystem
+    {
+        public override void Init()
+        {
+            base.Init();
+            // On this revision SNS interrupts are armed only from control code version 0x53 or
+            // later.
+            if (this.ControlCodeVersion >= 0x53)
+            {
+                ushort num = 0;
+                this.InterruptsStatusLatch.Get(ref num);
+                this.ArmInterrupts(num);
+            }
+        }
+    }
+}
