@@ -33,7 +33,7 @@ namespace HADS
         }
 
 
-        public Agilent.Physics.LogicalMeasHW[] ConstructHardwareObjects(XmlNode verifiedHw, System.Type[] hwTypes)
+        public LogicalMeasHW[] ConstructHardwareObjects(XmlNode verifiedHw, System.Type[] hwTypes)
         {
             // Type lookup in CreateObject reads this array, so it must be set before any object is
             // created.

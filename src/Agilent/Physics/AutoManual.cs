@@ -1,0 +1,12 @@
+namespace Agilent.Physics
+{
+    /// <summary>
+    /// Hardware setting shared by the HADS objects; the values are the ones the code names.
+    /// </summary>
+    public enum AutoManual
+    {
+        Automatic,
+        Manual,
+        eqnManual
+    }
+}

@@ -1,0 +1,13 @@
+namespace Agilent.Physics
+{
+    /// <summary>
+    /// Hardware setting shared by the HADS objects; the values are the ones the code names.
+    /// </summary>
+    public enum ExtTrigOutGate
+    {
+        None,
+        UNKNOWN,
+        GATE_ARM,
+        GATE_TRIG
+    }
+}

@@ -1,0 +1,29 @@
+namespace Agilent.Physics
+{
+    /// <summary>
+    /// Hardware setting shared by the HADS objects; the values are the ones the code names.
+    /// </summary>
+    public enum GateMethod
+    {
+        None,
+        Internal,
+        Analog,
+        AutoGate,
+        Backup,
+        Continuous,
+        GateMethodFree,
+        GateMethodOn,
+        GateMethodQualified,
+        Gated,
+        HardwareGate,
+        LO,
+        LoGating,
+        ManualGate,
+        Pulsed,
+        Software,
+        Source,
+        Sweep,
+        Ungated,
+        gateMethodEdge
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the framework's trace log (outside framework, not part of HADS): writes to the
+// System.Diagnostics trace listeners.
+using System.Diagnostics;
+
+namespace Agilent.Physics.Logging
+{
+    public static class PhysicsTrace
+    {
+        private static readonly TraceSource m_Source = new TraceSource("HADS", SourceLevels.All);
+
+        public static void Trace(TraceEventType eventType, string message)
+        {
+            m_Source.TraceEvent(eventType, 0, message);
+        }
+    }
+}

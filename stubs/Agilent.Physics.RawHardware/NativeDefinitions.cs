@@ -1,0 +1,35 @@
+// Stand-in for the native driver's constants (outside framework, not part of HADS). The Win32
+// values are the operating system's; the control codes only have to be distinct, since the
+// simulated device in stubs/HADS is the only driver that reads them.
+namespace Agilent.Physics.RawHardware
+{
+    public class NativeDefinitions
+    {
+        public static class Win32ApiConstants
+        {
+            public const int Error_Success = 0;
+            public const int WaitObject_0 = 0;
+            public const int WaitTimeout = 258;
+            public const int Error_Operation_Aborted = 995;
+            public const int Error_Io_Incomplete = 996;
+            public const int Error_Io_Pending = 997;
+            public const int Infinite = -1;
+        }
+
+        public static class GlobalControlCodes
+        {
+            public const int AbortIoCtrl = 0x100;
+            public const int IlbBufferQuery = 0x101;
+            public const int IlbBufferEnable = 0x102;
+            public const int IlbBufferDisable = 0x103;
+            public const int GetShadowVal = 0x104;
+        }
+
+        public static class DeviceDriverControlCodes
+        {
+            public const int SpieID = 0x200;
+            public const int SpieLSRQSet = 0x201;
+            public const int SpieLSRQWait = 0x202;
+        }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for the native hardware manager (outside HADS). Build reads the device file and makes one
+// simulated latch per <Latch>, one simulated EEPROM per <Eeprom> and one device extension per
+// <Device>:
+//   <SimulatedDevices>
+//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" />
+//     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
+//     <Device name="Name" suffix="0" />
+//   </SimulatedDevices>
+// Handles are indexes into the table, starting at 1, so IntPtr.Zero stays "not found".
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml.Linq;
+using Agilent.Physics;
+
+namespace HADS
+{
+    public static class HardwareManagerWrapper
+    {
+        private static readonly object m_Sync = new object();
+        private static List<object> m_Handles = new List<object>();
+        private static Dictionary<string, IntPtr> m_Latches = new Dictionary<string, IntPtr>();
+        private static Dictionary<string, IntPtr> m_Eeproms = new Dictionary<string, IntPtr>();
+        private static Dictionary<string, IntPtr> m_Devices = new Dictionary<string, IntPtr>();
+
+        public static void Build(string deviceFile, string[] options, bool simulated, HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
+        {
+            XElement root = XDocument.Load(deviceFile).Root;
+            List<object> handles = new List<object>();
+            Dictionary<string, IntPtr> latches = new Dictionary<string, IntPtr>();
+            Dictionary<string, IntPtr> eeproms = new Dictionary<string, IntPtr>();
+            Dictionary<string, IntPtr> devices = new Dictionary<string, IntPtr>();
+            foreach (XElement e in root.Elements())
+            {
+                string name = (string)e.Attribute("name");
+                switch (e.Name.LocalName)
+                {
+                    case "Latch":
+                        SimulatedLatch latch = new SimulatedLatch(name, Int("bytes", e, 4), Int("elements", e, 1),
+                            (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null);
+                        if (e.Attribute("value") != null)
+                            latch.Write(0, Number((string)e.Attribute("value")));
+                        handles.Add(latch);
+                        latches.Add(name, new IntPtr(handles.Count));
+                        break;
+                    case "Eeprom":
+                        handles.Add(new SimulatedLatch(name, 1, Int("bytes", e, 256), false, null,
+                            new ManagedEepromHeader((string)e.Attribute("header") ?? "", (string)e.Attribute("hardwareId") ?? "", (string)e.Attribute("assembly") ?? "")));
+                        eeproms.Add(name, new IntPtr(handles.Count));
+                        break;
+                    case "Device":
+                        handles.Add(new SimulatedDevice(name, (string)e.Attribute("suffix") ?? ""));
+                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), new IntPtr(handles.Count));
+                        break;
+                    default:
+                        throw new Exception("HardwareManagerWrapper.Build() - Unknown element in " + deviceFile + ": " + e.Name.LocalName);
+                }
+            }
+            lock (m_Sync)
+            {
+                m_Handles = handles;
+                m_Latches = latches;
+                m_Eeproms = eeproms;
+                m_Devices = devices;
+            }
+        }
+
+        public static Dictionary<string, IntPtr> GetLatches()
+        {
+            lock (m_Sync)
+                return new Dictionary<string, IntPtr>(m_Latches);
+        }
+
+        public static IntPtr GetLatch(string name)
+        {
+            IntPtr handle;
+            lock (m_Sync)
+                return name != null && m_Latches.TryGetValue(name, out handle) ? handle : IntPtr.Zero;
+        }
+
+        public static IntPtr GetEepromLatch(string name)
+        {
+            IntPtr handle;
+            lock (m_Sync)
+                return name != null && m_Eeproms.TryGetValue(name, out handle) ? handle : IntPtr.Zero;
+        }
+
+        public static IntPtr GetDeviceExtensionPointer(string deviceName, string suffix)
+        {
+            IntPtr handle;
+            lock (m_Sync)
+                return m_Devices.TryGetValue(DeviceKey(deviceName, suffix), out handle) ? handle : IntPtr.Zero;
+        }
+
+        /// <summary>Aborts every pending driver wait.</summary>
+        public static void AbortIo()
+        {
+            lock (m_Sync)
+            {
+                foreach (object o in m_Handles)
+                {
+                    SimulatedLatch latch = o as SimulatedLatch;
+                    if (latch != null)
+                        latch.Abort.Set();
+                }
+            }
+        }
+
+        internal static T Find<T>(IntPtr handle) where T : class
+        {
+            long index = handle.ToInt64() - 1;
+            lock (m_Sync)
+                return index >= 0 && index < m_Handles.Count ? m_Handles[(int)index] as T : null;
+        }
+
+        private static string DeviceKey(string name, string suffix)
+        {
+            return string.IsNullOrEmpty(suffix) ? name : name + "_" + suffix;
+        }
+
+        private static int Int(string attribute, XElement e, int defaultValue)
+        {
+            XAttribute a = e.Attribute(attribute);
+            return a == null ? defaultValue : (int)Number(a.Value);
+        }
+
+        private static ulong Number(string text)
+        {
+            text = text.Trim();
+            if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return ulong.Parse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return ulong.Parse(text, CultureInfo.InvariantCulture);
+        }
+    }
+}

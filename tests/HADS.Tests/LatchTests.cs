@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using HADS;
+using Xunit;
+
+namespace HADS.Tests
+{
+    /// <summary>J02: latch values set through bound managed latches.</summary>
+    public class LatchTests
+    {
+        [Fact]
+        public void ValueSetThroughBoundLatchIsReadBackAndDumped()
+        {
+            HardwareManager hwMgr = Rig.Start("j02");
+            Dac8Bit dac = (Dac8Bit)hwMgr.GetHardware("BiasDac");
+
+            dac.CurrentDacValue = 300;                      // limited to the 8-bit maximum
+            hwMgr.GetLatch("Words_0").Set(4, new UInt32[] { 1, 2, 3, 4 }, 0);
+            hwMgr.GetLatch("Stream_0").Set(new UInt64[] { 7, 9 });
+
+            Assert.Equal(255, dac.CurrentDacValue);
+            UInt32[] words = new UInt32[2];
+            Assert.True(hwMgr.GetLatch("Words_0").Get(2, words, 2));
+            Assert.Equal(new UInt32[] { 3, 4 }, words);
+
+            string file = Path.Combine(Path.GetTempPath(), "hads-j02-latches.csv");
+            hwMgr.PrintLatches(file);
+            string[] lines = File.ReadAllLines(file);
+            Assert.Contains("BiasDac_0,255", lines);
+            Assert.Contains("Words_0,1,2,3,4", lines);
+            Assert.Contains("Stream_0,7,9", lines);
+        }
+
+        [Fact]
+        public void BindOfUnknownLatchThrowsAndKeepsTheLatchUnbound()
+        {
+            HardwareManager hwMgr = Rig.Start("j02");
+            ManagedLatch latch = new ManagedLatch("Missing_0");
+
+            Exception e = Assert.Throws<Exception>(() => latch.Bind(hwMgr));
+
+            Assert.Equal("ManagedLatch.Bind() - Failed to bind to latch: Missing_0", e.Message);
+            Assert.False(latch.Bound);
+            Assert.Equal(0, latch.NumberOfBytes);
+            Assert.Throws<Exception>(() => hwMgr.GetLatch("Missing_0"));
+        }
+
+        [Fact]
+        public void SclLatchSkipsUnchangedWritesAndRejectsNegatives()
+        {
+            HardwareManager hwMgr = Rig.Start("j02");
+            ManagedSclLatch scl = new ManagedSclLatch();
+            scl.Bind("BiasDac_0", hwMgr);
+            ManagedLatch plain = hwMgr.GetLatch("BiasDac_0");
+
+            Assert.True(scl.Set((byte)5));
+            Assert.Equal(5ul, plain.Value);
+            plain.Set((byte)9);
+            scl.Set((byte)5);                                // same as the shadow: not written
+            Assert.Equal(9ul, plain.Value);
+            scl.Set((Int32)5);                               // the Int32 form always writes
+            Assert.Equal(5ul, plain.Value);
+            Assert.Throws<Exception>(() => scl.Set(-1));
+        }
+    }
+}

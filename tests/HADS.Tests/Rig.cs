@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using HADS;
+using Xunit;
+
+// The objects of HADS are process-wide singletons and the simulated device is one table, so the
+// tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HADS.Tests
+{
+    /// <summary>
+    /// Builds the hardware of a test model the way the start does: Config/simulatedDevices.<model>.xml
+    /// and Config/hardware.<model>.xml, with the options given.
+    /// </summary>
+    public static class Rig
+    {
+        public static readonly string ConfigPath = Path.Combine(AppContext.BaseDirectory, "Config") + Path.DirectorySeparatorChar;
+
+        /// <summary>Builds and adds the objects; bind and init are left to the caller.</summary>
+        public static HardwareManager Build(string model, params string[] options)
+        {
+            PathModelOptions.Instance.Build(ConfigPath, model, model, options, "");
+            HardwareManager hwMgr = new HardwareManager();
+            hwMgr.BuildHardware(ConfigPath, model, options, null, 0);
+            XmlDocument hardware = new XmlDocument();
+            hardware.Load(ConfigPath + "hardware." + model + ".xml");
+            LogicalMeasHW[] items = new LhwoBuilder().ConstructHardwareObjects(hardware.DocumentElement, LogicalMeasHW.GetAssembly().GetTypes());
+            StringBuilder errors = new StringBuilder();
+            hwMgr.AddHardware(items, errors);
+            Assert.Equal("", errors.ToString());
+            return hwMgr;
+        }
+
+        /// <summary>Builds, binds and initialises, as the start does.</summary>
+        public static HardwareManager Start(string model, params string[] options)
+        {
+            HardwareManager hwMgr = Build(model, options);
+            PathModelOptions.Instance.Bind(hwMgr);
+            PathModelOptions.Instance.Init();
+            hwMgr.BindHardware();
+            hwMgr.PreInitHardware();
+            hwMgr.InitHardware();
+            return hwMgr;
+        }
+    }
+}
