@@ -1,0 +1,67 @@
+namespace HADS
+{
+    /// <summary>
+    /// Base of the logical hardware that follows a sweep: it is set up for a sweep span or tuned to
+    /// one frequency, may be locked to one band, and knows the span and amplitudes the user asked
+    /// for.
+    /// </summary>
+    public abstract class SweptLogicalMeasHW : LogicalMeasHW
+    {
+        protected int m_BandLock;
+        protected int m_LOBandLock;
+
+        public SweptLogicalMeasHW()
+            : base()
+        {
+            m_BandLock = BandLockState.NotBandLocked;
+            m_LOBandLock = BandLockState.NotBandLocked;
+        }
+
+        /// <summary>
+        /// Band the sweep is held in; BandLockState.NotBandLocked (-1) lets the band follow the
+        /// frequency.
+        /// </summary>
+        public virtual int BandLock
+        {
+            get { return m_BandLock; }
+            set { m_BandLock = value; }
+        }
+
+        /// <summary>
+        /// LO band the sweep is held in; BandLockState.NotBandLocked (-1) when not locked.
+        /// </summary>
+        public virtual int LOBandLock
+        {
+            get { return m_LOBandLock; }
+            set { m_LOBandLock = value; }
+        }
+
+        /// <summary>Center frequency (Hz) the user asked for at the start of the sweep.</summary>
+        public double UserStartCenterFreq { get; set; }
+
+        /// <summary>Center frequency (Hz) the user asked for at the stop of the sweep.</summary>
+        public double UserStopCenterFreq { get; set; }
+
+        /// <summary>Amplitude the user asked for at the start of the sweep.</summary>
+        public double UserStartCenterAmpl { get; set; }
+
+        /// <summary>Amplitude the user asked for at the stop of the sweep.</summary>
+        public double UserStopCenterAmpl { get; set; }
+
+        /// <summary>
+        /// Sets the hardware up for a sweep from startFrequency to stopFrequency (Hz) taking
+        /// sweepTime seconds over nBuckets buckets. Hardware that does not follow a sweep span
+        /// has nothing to set up.
+        /// </summary>
+        public virtual void SetupSweep(double startFrequency, double stopFrequency, double sweepTime, int nBuckets)
+        {
+        }
+
+        /// <summary>
+        /// Tunes the hardware to one frequency (Hz). Hardware that does not tune has nothing to do.
+        /// </summary>
+        public virtual void Tune(double centerFrequency)
+        {
+        }
+    }
+}
