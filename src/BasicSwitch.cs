@@ -96,6 +96,28 @@ namespace HADS
                 m_HadsHardwareSettling.QueueSettlingTimeuSec((uint)(m_SettlingInMilliSecs * 1000));
         }
 
+        /// <summary>
+        /// As SetSwitchPosition(position), but with settleNow the settling time is waited out here
+        /// instead of being queued.
+        /// </summary>
+        public virtual void SetSwitchPosition(PositionEnum position, bool settleNow)
+        {
+            if (!settleNow)
+            {
+                SetSwitchPosition(position);
+                return;
+            }
+            int latchValue = (position == PositionEnum.Closed) ? m_latchValueForClosed : m_latchValueForOpened;
+            if (!SwitchLatch.Set((UInt32)latchValue))
+                throw new Exception("BasicSwitch.SetSwitchPosition() - Failed to write latch: " + SwitchLatch.Name);
+            m_SwitchPosition = position;
+            if (m_SettlingInMilliSecs > 0.0)
+            {
+                FlushIoBuffers();
+                Agilent.Physics.Timing.SystemTimer.Tarry(m_SettlingInMilliSecs / 1000.0);
+            }
+        }
+
         public override void Bind(HardwareManager hardwareManager)
         {
             SwitchLatch.Bind(hardwareManager);

@@ -50,6 +50,8 @@ namespace HADS
 			// changed latch values take effect. The base Bind runs after the map is built.
 			InitValueMap(0.0, (int) m_DisablePALatchValue);
 			InitValueMap(20.0, (int) m_EnablePALatchValue);
+			m_MinLatchSetting = (int) m_DisablePALatchValue;
+			m_MaxLatchSetting = (int) m_EnablePALatchValue;
 			
 			base.Bind(hdwMgr);
 			

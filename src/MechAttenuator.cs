@@ -104,7 +104,7 @@ namespace HADS
 
     private HardwareStatistics m_HardwareStatistics;
 
-    public override void Bind(Agilent.Physics.HardwareManager.HardwareManager hardwareManager)
+    public override void Bind(HardwareManager hardwareManager)
     {
       this.BindBaseLatches(hardwareManager);
 

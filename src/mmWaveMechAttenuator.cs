@@ -181,7 +181,7 @@ namespace HADS
 			attenB2dB = 0x120, 
 			atten10dB = 0x101, 
 			atten30dB = 0x102, 
-			atten20dB = 0x140
+			atten20dB = 0x104
 		}
 	}
 }
