@@ -142,7 +142,7 @@ namespace HADS
             // The error code is read only once the state machine is idle, so it belongs to the
             // finished command.
             PSoCStandardErrorCodes errorStatus = this.ErrorStatus;
-            if (errorStatus != PSoCStandardErrorCodes.NoError)
+            if (errorStatus != PSoCStandardErrorCodes.Error_Okay)
             {
                 insertError(HADS.Manzanita.ManzanitaErrorEnums.ErrorType, "ManzanitaImageApi.LoadImageFromEeprom() - Load operation did not complete successfully. The following error was reported: " + errorStatus.ToString());
                 return false;
@@ -203,7 +203,7 @@ namespace HADS
             }
 
             PSoCStandardErrorCodes errorStatus = this.ErrorStatus;
-            if (errorStatus != PSoCStandardErrorCodes.NoError)
+            if (errorStatus != PSoCStandardErrorCodes.Error_Okay)
             {
                 insertError(HADS.Manzanita.ManzanitaErrorEnums.ErrorType, "ManzanitaImageApi.SaveImageToEeprom() - Save operation did not complete successfully. The following error was reported: " + errorStatus.ToString());
                 return false;

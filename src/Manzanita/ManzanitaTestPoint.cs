@@ -31,7 +31,7 @@ namespace HADS.Manzanita
         /// The voltmeter is looked up by name, and the "as" cast gives null if the registered item
         /// is another type. All latches must be bound before Read, Query or SafeState touch them.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             m_DualVoltmeter = hwMgr.GetHardware("Aif255DualVoltmeter") as Aif255DualVoltmeter;
 
@@ -75,9 +75,9 @@ namespace HADS.Manzanita
         /// </summary>
         public void Read(ManzanitaVoltageTestSelectX1 testPoint, byte averages, byte slice, out double positiveVoltmeter, out double negativeVoltmeter)
         {
-            // X1 selects are one-hot: enum value n sets bit n-1, so 3 gives 0x4. NONE writes 0,
+            // X1 selects are one-hot: enum value n sets bit n-1, so 3 gives 0x4. None writes 0,
             // which deselects every X1 point.
-            ulong testPointLatchValue = testPoint != ManzanitaVoltageTestSelectX1.NONE ? (ulong)(1 << ((int)testPoint - 1)) : 0;
+            ulong testPointLatchValue = testPoint != ManzanitaVoltageTestSelectX1.None ? (ulong)(1 << ((int)testPoint - 1)) : 0;
             Query(ml_TestControlX1, testPointLatchValue, slice, Aif255DualVoltmeterMux.vTestX1, averages, out positiveVoltmeter, out negativeVoltmeter);
         }
 
@@ -96,9 +96,9 @@ namespace HADS.Manzanita
         public void Read(ManzanitaVoltageTestSelectX3 testPoint, byte averages, byte slice, out double positiveVoltmeter, out double negativeVoltmeter)
         {
             // Same one-hot mapping as X1, with the shift done on a ulong. For example, value 5
-            // gives 0x10, and NONE gives 0.
+            // gives 0x10, and None gives 0.
             ulong testPointLatchValue = 1;
-            if (testPoint != ManzanitaVoltageTestSelectX3.NONE)
+            if (testPoint != ManzanitaVoltageTestSelectX3.None)
             {
                 testPointLatchValue <<= ((int)testPoint - 1);
             }

@@ -9,7 +9,7 @@ namespace HADS.Manzanita
         private OnOffLatchHelper m_dataRateMuxSel0;
         private OnOffLatchHelper m_dataRateMuxSel1;
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);

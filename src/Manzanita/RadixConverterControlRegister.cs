@@ -19,7 +19,7 @@ namespace HADS.Manzanita
         /// base.Bind. The FloatLatchHelper is rebuilt on every Bind from the two helpers it wraps,
         /// so a reference taken before a re-bind still points at the old instance.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);

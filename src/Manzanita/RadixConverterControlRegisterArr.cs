@@ -15,7 +15,7 @@ namespace HADS.Manzanita
         /// Binds every element in index order. Items must be set and contain no null entries,
         /// otherwise Bind throws.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             for (int i = 0; i < m_items.Length; i++)
             {

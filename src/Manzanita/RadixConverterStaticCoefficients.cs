@@ -15,7 +15,7 @@ namespace HADS.Manzanita
         /// Base binding runs first, then the coefficient array and the offset bind through a
         /// manager scoped to this register.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr =

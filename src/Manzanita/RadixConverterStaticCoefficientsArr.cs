@@ -11,7 +11,7 @@ namespace HADS.Manzanita
     {
         private RadixConverterStaticCoefficients[] m_items;
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             for (int i = 0; i < m_items.Length; i++)
             {

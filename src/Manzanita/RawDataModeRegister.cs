@@ -7,7 +7,7 @@ namespace HADS.Manzanita
     {
         private OnOffLatchHelper m_rawDataEn;
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);

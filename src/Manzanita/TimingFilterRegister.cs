@@ -14,7 +14,7 @@ namespace HADS.Manzanita
         /// Base binding runs before the coefficient array is bound through the register-scoped
         /// manager.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr =
