@@ -334,8 +334,7 @@ namespace HADS
 				}
 				else
 				{
-					// bytesTransferred still holds the previous pass's count when the call
-					// completed at once.
+					bytesTransferred = result.NumBytesTransferred;
 					bytesRemaining -= (int)bytesTransferred;
 					offset += (int)bytesTransferred;
 				}
@@ -421,6 +420,7 @@ namespace HADS
 				}
 				else
 				{
+					bytesTransferred = result.NumBytesTransferred;
 					bytesRemaining -= (int)bytesTransferred;
 					offset += (int)bytesTransferred;
 				}

@@ -6,6 +6,7 @@
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
 //   </SimulatedDevices>
+// A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
 // Handles are indexes into the table, starting at 1, so IntPtr.Zero stays "not found".
 using System;
 using System.Collections;
@@ -91,6 +92,36 @@ namespace HADS
             IntPtr handle;
             lock (m_Sync)
                 return m_Devices.TryGetValue(DeviceKey(deviceName, suffix), out handle) ? handle : IntPtr.Zero;
+        }
+
+        /// <summary>The driver path of a device extension, or null when the device file has none.</summary>
+        public static string GetDevicePathName(string deviceName, string suffix)
+        {
+            SimulatedDevice d = Find<SimulatedDevice>(GetDeviceExtensionPointer(deviceName, suffix));
+            return d == null ? null : d.PathName;
+        }
+
+        /// <summary>The device extension opened by its driver path, or null.</summary>
+        internal static SimulatedDevice FindDevice(string pathName)
+        {
+            lock (m_Sync)
+                foreach (object o in m_Handles)
+                {
+                    SimulatedDevice d = o as SimulatedDevice;
+                    if (d != null && d.PathName == pathName)
+                        return d;
+                }
+            return null;
+        }
+
+        /// <summary>Hands out a handle for an object made at run time (an opened channel).</summary>
+        internal static IntPtr Register(object o)
+        {
+            lock (m_Sync)
+            {
+                m_Handles.Add(o);
+                return new IntPtr(m_Handles.Count);
+            }
         }
 
         /// <summary>Aborts every pending driver wait.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the native latch access (outside HADS): the shadow values of a simulated latch.
 // Scalars go to element 0; arrays go element by element, or byte for byte on a stream latch. Every
-// call on a zero or unknown handle, or past the end of the latch, returns false.
+// call on a zero or unknown handle, or past the end of the latch, returns false. A non-zero value
+// written to a latch with service requests enabled raises a request.
 using System;
 using Native = Agilent.Physics.RawHardware.NativeDefinitions;
 
@@ -163,7 +164,14 @@ namespace HADS
             if (l == null)
                 return false;
             lock (l)
-                return l.Write(0, value);
+            {
+                bool ok = l.Write(0, value);
+                // A board raises a service request by driving its request line: a non-zero value
+                // on a request latch whose requests are enabled wakes the service-request wait.
+                if (ok && value != 0 && l.SrqEnabled != 0)
+                    l.Srq.Set();
+                return ok;
+            }
         }
 
         private static bool ReadScalar(IntPtr latch, out ulong value)

@@ -1,5 +1,7 @@
 // Part of the simulated device that stands in for the native hardware layer (outside HADS): a
-// device extension of the device file whose registers keep what is written, by address.
+// device extension of the device file whose registers keep what is written, by address. It also
+// holds the board EEPROM behind a bridge, its named channels and the control buffers last sent.
+using System;
 using System.Collections.Generic;
 
 namespace HADS
@@ -10,11 +12,18 @@ namespace HADS
         public readonly string Suffix;
         public readonly Dictionary<uint, ulong> Registers = new Dictionary<uint, ulong>();
         public System.IntPtr LockHandle;
+        public readonly string PathName;
+        public byte[] Eeprom = new byte[0];
+        public readonly Dictionary<uint, uint[]> Controls = new Dictionary<uint, uint[]>();
+        public IntPtr DefaultChannel;
+        public int AbortDelay;
+        private readonly Dictionary<string, SimulatedChannel> m_Channels = new Dictionary<string, SimulatedChannel>();
 
         public SimulatedDevice(string name, string suffix)
         {
             Name = name;
             Suffix = suffix;
+            PathName = @"\\.\" + (string.IsNullOrEmpty(suffix) ? name : name + "_" + suffix);
         }
 
         public ulong Read(uint address)
@@ -28,6 +37,21 @@ namespace HADS
         {
             lock (Registers)
                 Registers[address] = value;
+        }
+
+        /// <summary>The channel of that name; it is made on first use and shared by all who open it.</summary>
+        public SimulatedChannel GetChannel(string name)
+        {
+            lock (m_Channels)
+            {
+                SimulatedChannel channel;
+                if (!m_Channels.TryGetValue(name, out channel))
+                {
+                    channel = new SimulatedChannel(this, name);
+                    m_Channels.Add(name, channel);
+                }
+                return channel;
+            }
         }
     }
 }

@@ -1,0 +1,22 @@
+// Stand-in for the native I/O wrapper's overlapped-I/O result (outside HADS): a transfer of the
+// simulated driver that either completed at once or is still pending in its IOSession.
+namespace NativeWrapper
+{
+    public class IOResult
+    {
+        internal bool Completed;
+        internal SafePinnedObject PendingBuffer;
+        internal uint PendingCount;
+
+        /// <summary>True while the transfer waits for the device; EndIO finishes it.</summary>
+        public bool IOPending
+        {
+            get { return !Completed; }
+        }
+
+        /// <summary>0 on success, else the Win32 error of the transfer.</summary>
+        public int ErrorCode { get; internal set; }
+
+        public uint NumBytesTransferred { get; internal set; }
+    }
+}
