@@ -31,7 +31,7 @@ namespace HADS
                 byte targetRunState = 0;
                 // Each latch access gets up to 10 tries, 0.25 s apart, and every failed try logs a
                 // must-restart error. If all tries fail, the getter returns the initial value: 0,
-                // or No_Error for the error status.
+                // or Error_Okay for the error status.
                 for (int retry = 0; retry < 10; retry++)
                 {
                     if (true == ml_PSoCATargetRunState.Get(ref targetRunState))
@@ -92,7 +92,7 @@ namespace HADS
         {
             get
             {
-                byte errorStatus = (byte)PSoCRunStateErrorCodes.No_Error;
+                byte errorStatus = (byte)PSoCRunStateErrorCodes.Error_Okay;
                 for (int retry = 0; retry < 10; retry++)
                 {
                     if (true == ml_PSoCARunStateErrorStatus.Get(ref errorStatus))
@@ -264,7 +264,7 @@ namespace HADS
                         // timeout. The message reports the last state seen before the error.
                         PSoCRunStateErrorCodes runStateError = PSoCRunStateErrorStatus;
 
-                        if (PSoCRunStateErrorCodes.No_Error != runStateError)
+                        if (PSoCRunStateErrorCodes.Error_Okay != runStateError)
                         {
                             insertError(ReportEnumType.MustRestartAnalyzer,
                                 String.Format("Aif255PSocControl.SetPSoCARunState() - {0} - {1}" +

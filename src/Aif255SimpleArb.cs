@@ -13,7 +13,7 @@ namespace HADS
         }
     }
     // **************Class Aif255SimpleArb****************
-    public class Aif255SimpleArb : Agilent.Physics.LogicalMeasHW
+    public class Aif255SimpleArb : LogicalMeasHW
     {
         public ManagedLatch ml_SimpleArbRomControl;
         public ManagedLatch ml_SimpleArbMuxControl;
@@ -24,7 +24,7 @@ namespace HADS
         /// <summary>
         /// All five latches must be bound before Init can set ValidHardware.
         /// </summary>
-        public override void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
             ml_SimpleArbMuxControl.Bind(hardwareManager);
             ml_SimpleArbRomControl.Bind(hardwareManager);
