@@ -38,7 +38,8 @@ namespace HADS
 			NarrowLoopBW,
 			WideLoopBW,
 			ManualTuning,
-			XWideLoopBW
+			XWideLoopBW,
+			MiddleLoopBW
 		}
 
 		/// <summary>
@@ -139,7 +140,7 @@ namespace HADS
 				ushort fpgaRev = 0;
 				// Returns 0 when the revision latch is not bound.
 				if (RefFpgaCodeRev.Bound == true)
-					this.RefFpgaCodeRev.Get(out fpgaRev);
+					this.RefFpgaCodeRev.Get(ref fpgaRev);
 				return fpgaRev;
 			}
 		}
@@ -177,7 +178,7 @@ namespace HADS
 			get
 			{
 				uint countValue = 0;
-				this.RefGeneralPurposeCounter.Get(out countValue);
+				this.RefGeneralPurposeCounter.Get(ref countValue);
 				return (double) countValue;
 			}
 		}
@@ -891,7 +892,7 @@ namespace HADS
 			get
 			{
 				uint reg = 0;
-				this.InterruptsStatusLatch.Get(out reg);
+				this.InterruptsStatusLatch.Get(ref reg);
 				return reg;
 			}
 			set
@@ -1069,7 +1070,7 @@ namespace HADS
 			UInt32 timebaseDacShadow = 0;
 			if (	Ref10MHZTuneDacShadowLatch != null 
 				&&	Ref10MHZTuneDacShadowLatch.Bound == true
-				&&	Ref10MHZTuneDacShadowLatch.Get(out timebaseDacShadow) == true
+				&&	Ref10MHZTuneDacShadowLatch.Get(ref timebaseDacShadow) == true
 				)
 			{
 				bh.SetTimebaseDacValue(timebaseDacShadow);
@@ -1678,7 +1679,7 @@ namespace HADS
 
 			DiagMuxLatch.Set( diagMuxSelection);
 
-			DiagADCChan0Latch.Get( out diagADCRdngChan);
+			DiagADCChan0Latch.Get( ref diagADCRdngChan);
 
 			// Counts times 0.00122073 V, then times the channel's divider scaling. Example: 2048
 			// counts gives 2.5 V before scaling. The mux must be set before the ADC is read.
@@ -1701,7 +1702,7 @@ namespace HADS
 
 			DiagMuxLatch.Set(diagMuxSelection);
 
-			DiagADCChan0Latch.Get( out diagADCReading);
+			DiagADCChan0Latch.Get( ref diagADCReading);
 
 			return diagADCReading;
 		}
