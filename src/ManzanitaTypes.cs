@@ -235,6 +235,10 @@ namespace HADS
         /// </summary>
         RFBand0         = 0,          
         /// <summary>
+        /// The low band (RF band 0) under its short name.
+        /// </summary>
+        Band0           = 0,
+        /// <summary>
         /// UW 10   &lt;= F &lt; 7.5 GHz.
         /// </summary>
         UWBand1         = 1,
@@ -302,6 +306,15 @@ namespace HADS
         /// Alt. 2 external mixer based on Port X2.
         /// </summary>
         ExMxBandX2B     = 25,
+        /// <summary>
+        /// Highest band number of the band tables; external-mixing doubled bands reach it.
+        /// </summary>
+        RFBand23        = 23,
+        /// <summary>
+        /// Preselector bypass path; its delay is row 6 of the RFPathDelays cal file, after the five
+        /// front-end path rows.
+        /// </summary>
+        PreselectorBypass = 6,
         /// <summary>
         /// Invalid band, used to control flow.
         /// </summary>

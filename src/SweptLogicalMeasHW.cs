@@ -7,6 +7,9 @@ namespace HADS
     /// </summary>
     public abstract class SweptLogicalMeasHW : LogicalMeasHW
     {
+        /// <summary>Hz in a GHz.</summary>
+        protected const double giga = 1.0e9;
+
         protected int m_BandLock;
         protected int m_LOBandLock;
 
@@ -55,6 +58,15 @@ namespace HADS
         /// </summary>
         public virtual void SetupSweep(double startFrequency, double stopFrequency, double sweepTime, int nBuckets)
         {
+        }
+
+        /// <summary>
+        /// Mixer band route that a harmonic band number stands for: the band numbers are the route
+        /// values (0 the low band, n the microwave band n).
+        /// </summary>
+        public virtual MixFreqBandRouteSelectEnum GetMixFreqBandRoute(int harmonicBand)
+        {
+            return (MixFreqBandRouteSelectEnum)harmonicBand;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Agilent.Physics;
 using Agilent.Physics.Datastream;
 using Agilent.Physics.Logging;
 using Agilent.Physics.Timing;
+using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.SweepSystemPhysics;
@@ -1707,11 +1708,11 @@ namespace HADS
                 {
                 LODataAcqSegment CurrentDataAcqSeg = (LODataAcqSegment) segment.LOSegments[i];
                 int p;
-                // This scans forward from i and keeps the last Physical LO segment. When none is
-                // found, the segment at index i stays in use.
+                // This scans forward from i and keeps the last physical (data-acquisition) LO
+                // segment. When none is found, the segment at index i stays in use.
                 for (p = i; p < segment.LOSegments.Count; p++)
                     {
-                    if (((LODataAcqSegment)segment.LOSegments[p]).SegmentType == LODataAcqSegment.DataAcqSegmentType.Physical)
+                    if (((LODataAcqSegment)segment.LOSegments[p]).SegmentType == SegmentType.DataAcq)
                         {
                         CurrentDataAcqSeg = (LODataAcqSegment)(segment.LOSegments[p]);
                         }

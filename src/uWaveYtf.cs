@@ -95,7 +95,7 @@ namespace HADS
             }
         }
 
-        public override Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum PreselectorRoute
+        public override PreselectorRouteSelectEnum PreselectorRoute
         {
             get
             {
@@ -110,10 +110,10 @@ namespace HADS
 						default:
 							break;
 						case BasicSwitch.PositionEnum.Closed:
-							m_PreselectorRoute = Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.Presel;
+							m_PreselectorRoute = PreselectorRouteSelectEnum.Presel;
 							break;
 						case BasicSwitch.PositionEnum.Opened:
-							m_PreselectorRoute = Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.PreselBypass;
+							m_PreselectorRoute = PreselectorRouteSelectEnum.PreselBypass;
 							break;
 					}
 				}
@@ -124,10 +124,10 @@ namespace HADS
 						default:
 							break;
 						case BasicSwitch.PositionEnum.Closed:
-							m_PreselectorRoute = Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.Presel;
+							m_PreselectorRoute = PreselectorRouteSelectEnum.Presel;
 							break;
 						case BasicSwitch.PositionEnum.Opened:
-							m_PreselectorRoute = Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.PreselBypass;
+							m_PreselectorRoute = PreselectorRouteSelectEnum.PreselBypass;
 							break;
 					}
 				}
@@ -144,14 +144,14 @@ namespace HADS
 					{
 						switch (value)
 						{
-							case Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.PreselBypass:
+							case PreselectorRouteSelectEnum.PreselBypass:
                                 m_YtfBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                                 m_hardwareStatistics.IncrementPreselectorBypassSwith();
 								break;
 							// An unknown route value is treated as Presel, which closes the
 							// switch.
 							default:
-							case Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.Presel:
+							case PreselectorRouteSelectEnum.Presel:
                                 m_YtfBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                                 m_hardwareStatistics.IncrementPreselectorBypassSwith();
 								break;
@@ -164,12 +164,12 @@ namespace HADS
 						switch (value)
 						{
 
-							case Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.PreselBypass:
+							case PreselectorRouteSelectEnum.PreselBypass:
                                 m_WBYtfBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                                 m_hardwareStatistics.IncrementPreselectorBypassSwith();
 								break;
 							default:
-							case Agilent.SAPhysics.Preselector.PreselectorRouteSelectEnum.Presel:
+							case PreselectorRouteSelectEnum.Presel:
                                 m_WBYtfBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                                 m_hardwareStatistics.IncrementPreselectorBypassSwith();
 								break;
@@ -220,7 +220,7 @@ namespace HADS
         #endregion
         #region bind functions
 
-        public override void Bind(Agilent.SAPhysics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
 
