@@ -331,6 +331,44 @@ namespace HADS
         }
         #endregion
 
+        /// <summary>
+        /// The first synthesizer bound connects the cal files that all synthesizers share: the
+        /// names of the external-mixer tables and the LO doubler crossover bands. Only that one
+        /// disconnects them again in Shutdown.
+        /// </summary>
+        public override void Bind(HardwareManager hwMgr)
+        {
+            if (null == sm_DataTableEventsConnecter)
+            {
+                sm_DataTableEventsConnecter = this;
+                sm_MixerTableNames = new Hashtable();
+
+                StringValueCalFile names = Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("MixerTableNames") as StringValueCalFile;
+                if (null != names)
+                    names.ItemChanged += sm_MixerTableNameHandler = new StringValueCalFile.ItemChangedEventHandler(MixerTableNameChanged);
+                BasicCalFile bandWidth = Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("ExtMix2XBandWidth") as BasicCalFile;
+                if (null != bandWidth)
+                    bandWidth.ItemChanged += sm_ExtMix2XBandWidthHandler = new BasicCalFile.ItemChangedEventHandler(ExtMix2XBandWidthRowChanged);
+            }
+        }
+
+        public override void Shutdown()
+        {
+            if (this == sm_DataTableEventsConnecter)
+            {
+                StringValueCalFile names = Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("MixerTableNames") as StringValueCalFile;
+                if (null != names && null != sm_MixerTableNameHandler)
+                    names.ItemChanged -= sm_MixerTableNameHandler;
+                BasicCalFile bandWidth = Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("ExtMix2XBandWidth") as BasicCalFile;
+                if (null != bandWidth && null != sm_ExtMix2XBandWidthHandler)
+                    bandWidth.ItemChanged -= sm_ExtMix2XBandWidthHandler;
+                sm_MixerTableNameHandler = null;
+                sm_ExtMix2XBandWidthHandler = null;
+                sm_DataTableEventsConnecter = null;
+            }
+            base.Shutdown();
+        }
+
 		public bool LONullingSupported
 		{ get  { return m_LONullingSupported; } }
 
