@@ -1839,11 +1839,11 @@ namespace HADS
 
                     if (firstDataAcq)
                         {
-                        // The first segment waits for its presweep (ms truncated to whole ms).
+                        // The first segment waits for its presweep, truncated to whole ms.
                         // Later segments wait for the previous sweep length. Sweep lengths are
                         // doubled as margin.
                         sweepTimeInSecs = 2.0 * PresSegment.DataAcqSweepTime;
-                        preSweepTimeInSecs = (int)(PresSegment.PreSweepTime * 1000.0);
+                        preSweepTimeInSecs = (int)(PresSegment.PreSweepTime * 1000.0) / 1000.0;
                         firstDataAcq = false;
                         }
                     else
