@@ -4,6 +4,7 @@ using Agilent.Physics;
 using Agilent.Physics.Datastream;
 using Agilent.Physics.Logging;
 using Agilent.Physics.Timing;
+using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.SweepSystemPhysics;
@@ -1707,11 +1708,11 @@ namespace HADS
                 {
                 LODataAcqSegment CurrentDataAcqSeg = (LODataAcqSegment) segment.LOSegments[i];
                 int p;
-                // This scans forward from i and keeps the last Physical LO segment. When none is
-                // found, the segment at index i stays in use.
+                // This scans forward from i and keeps the last physical (data-acquisition) LO
+                // segment. When none is found, the segment at index i stays in use.
                 for (p = i; p < segment.LOSegments.Count; p++)
                     {
-                    if (((LODataAcqSegment)segment.LOSegments[p]).SegmentType == LODataAcqSegment.DataAcqSegmentType.Physical)
+                    if (((LODataAcqSegment)segment.LOSegments[p]).SegmentType == SegmentType.DataAcq)
                         {
                         CurrentDataAcqSeg = (LODataAcqSegment)(segment.LOSegments[p]);
                         }
@@ -1838,11 +1839,11 @@ namespace HADS
 
                     if (firstDataAcq)
                         {
-                        // The first segment waits for its presweep (ms truncated to whole ms).
+                        // The first segment waits for its presweep, truncated to whole ms.
                         // Later segments wait for the previous sweep length. Sweep lengths are
                         // doubled as margin.
                         sweepTimeInSecs = 2.0 * PresSegment.DataAcqSweepTime;
-                        preSweepTimeInSecs = (int)(PresSegment.PreSweepTime * 1000.0);
+                        preSweepTimeInSecs = (int)(PresSegment.PreSweepTime * 1000.0) / 1000.0;
                         firstDataAcq = false;
                         }
                     else
