@@ -14,19 +14,19 @@ namespace HADS
         /// all-channels latch, so all eight ports start at the same level.
         /// </summary>
         public const uint DEFAULT_OVER_POWER_ADJ = 0x3FAA;       // 1.0842 Vp/p
-        public LogicalHardware.ManagedLatch m_Rfio8LtchOvrPow = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8LATCHOVERPOWER");
-        public LogicalHardware.ManagedLatch m_Rfio8LoadOvrPowScan = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.LOADOVERPOWERSCAN");
-        public LogicalHardware.ManagedLatch m_Rfio8ReadOvrldReg = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8READOVERLOADREGISTER");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjInitRef = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJINITREF");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac0 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC0");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac1 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC1");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac2 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC2");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac3 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC3");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac4 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC4");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac5 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC5");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac6 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC6");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDac7 = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC7");
-        public LogicalHardware.ManagedLatch m_Rfio8OverPowerAdjDacAll = new LogicalHardware.ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDACALL");
+        public ManagedLatch m_Rfio8LtchOvrPow = new ManagedLatch("RFIO8OVERPOWER.RFIO8LATCHOVERPOWER");
+        public ManagedLatch m_Rfio8LoadOvrPowScan = new ManagedLatch("RFIO8OVERPOWER.LOADOVERPOWERSCAN");
+        public ManagedLatch m_Rfio8ReadOvrldReg = new ManagedLatch("RFIO8OVERPOWER.RFIO8READOVERLOADREGISTER");
+        public ManagedLatch m_Rfio8OverPowerAdjInitRef = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJINITREF");
+        public ManagedLatch m_Rfio8OverPowerAdjDac0 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC0");
+        public ManagedLatch m_Rfio8OverPowerAdjDac1 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC1");
+        public ManagedLatch m_Rfio8OverPowerAdjDac2 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC2");
+        public ManagedLatch m_Rfio8OverPowerAdjDac3 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC3");
+        public ManagedLatch m_Rfio8OverPowerAdjDac4 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC4");
+        public ManagedLatch m_Rfio8OverPowerAdjDac5 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC5");
+        public ManagedLatch m_Rfio8OverPowerAdjDac6 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC6");
+        public ManagedLatch m_Rfio8OverPowerAdjDac7 = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDAC7");
+        public ManagedLatch m_Rfio8OverPowerAdjDacAll = new ManagedLatch("RFIO8OVERPOWER.RFIO8OVERPOWERADJDACALL");
 
         public override void Bind(HardwareManager hwMgr)
         {
@@ -70,26 +70,26 @@ namespace HADS
         public const uint DEFAULT_DAC_REF = 0x3FAA;		//1.0842Vp/p
         //===
 
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort0 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT0");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort1 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT1");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort2 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT2");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort3 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT3");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort4 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT4");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort5 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT5");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort6 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT6");
-        public LogicalHardware.ManagedLatch m_Rfio8DetPwrPort7 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT7");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort0 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT0");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort1 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT1");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort2 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT2");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort3 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT3");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort4 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT4");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort5 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT5");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort6 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT6");
-        public LogicalHardware.ManagedLatch m_Rfio8DetTempPort7 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT7");
-        public LogicalHardware.ManagedLatch m_Rfio8Det0123DacReference = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DET0123DACREFERENCE");
-        public LogicalHardware.ManagedLatch m_Rfio8Det4567DacReference = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DET4567DACREFERENCE");
-        public LogicalHardware.ManagedLatch m_Rfio8DetAdjPorts0123 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERADJPORTS0123");
-        public LogicalHardware.ManagedLatch m_Rfio8DetAdjPorts4567 = new LogicalHardware.ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERADJPORTS4567");
+        public ManagedLatch m_Rfio8DetPwrPort0 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT0");
+        public ManagedLatch m_Rfio8DetPwrPort1 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT1");
+        public ManagedLatch m_Rfio8DetPwrPort2 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT2");
+        public ManagedLatch m_Rfio8DetPwrPort3 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT3");
+        public ManagedLatch m_Rfio8DetPwrPort4 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT4");
+        public ManagedLatch m_Rfio8DetPwrPort5 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT5");
+        public ManagedLatch m_Rfio8DetPwrPort6 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT6");
+        public ManagedLatch m_Rfio8DetPwrPort7 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERPORT7");
+        public ManagedLatch m_Rfio8DetTempPort0 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT0");
+        public ManagedLatch m_Rfio8DetTempPort1 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT1");
+        public ManagedLatch m_Rfio8DetTempPort2 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT2");
+        public ManagedLatch m_Rfio8DetTempPort3 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT3");
+        public ManagedLatch m_Rfio8DetTempPort4 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT4");
+        public ManagedLatch m_Rfio8DetTempPort5 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT5");
+        public ManagedLatch m_Rfio8DetTempPort6 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT6");
+        public ManagedLatch m_Rfio8DetTempPort7 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDTEMPPORT7");
+        public ManagedLatch m_Rfio8Det0123DacReference = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DET0123DACREFERENCE");
+        public ManagedLatch m_Rfio8Det4567DacReference = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DET4567DACREFERENCE");
+        public ManagedLatch m_Rfio8DetAdjPorts0123 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERADJPORTS0123");
+        public ManagedLatch m_Rfio8DetAdjPorts4567 = new ManagedLatch("RFIO8PWRDETECTOR.RFIO8DETECTEDPOWERADJPORTS4567");
 
         /// <summary>
         /// Reads only the port 0 temperature sensor; the other seven temperature latches are bound
@@ -205,8 +205,8 @@ namespace HADS
         private const uint MAXTXATTEN_ALL = 0x7F7F7F7F;
         //=====================
 
-        public LogicalHardware.ManagedLatch m_Rfio8TxAtt0123Latch = new LogicalHardware.ManagedLatch("RFIO8TXATTEN.RFIO8TXATTEN0123");
-        public LogicalHardware.ManagedLatch m_Rfio8TxAtt4567Latch = new LogicalHardware.ManagedLatch("RFIO8TXATTEN.RFIO8TXATTEN4567");
+        public ManagedLatch m_Rfio8TxAtt0123Latch = new ManagedLatch("RFIO8TXATTEN.RFIO8TXATTEN0123");
+        public ManagedLatch m_Rfio8TxAtt4567Latch = new ManagedLatch("RFIO8TXATTEN.RFIO8TXATTEN4567");
 
         public override void Bind(HardwareManager hwMgr)
         {
@@ -244,7 +244,7 @@ namespace HADS
         //================================
 
         //========================================
-        public void LazySet(LogicalHardware.ManagedLatch latch, uint value)
+        public void LazySet(ManagedLatch latch, uint value)
         {
             //=====================
             latch.Set((value));
@@ -380,18 +380,18 @@ namespace HADS
         }
 
         // Latches for the RFIO
-        public LogicalHardware.ManagedLatch m_RfioCSwitchCtrlLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOSWITCHCONTROL");
-        public LogicalHardware.ManagedLatch m_RfioCSdaOutLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOSDAOUT");
-        public LogicalHardware.ManagedLatch m_RfioCSclOutLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOSCLOUT");
-        public LogicalHardware.ManagedLatch m_RfioCSdaInLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOSDAIN");
-        public LogicalHardware.ManagedLatch m_RfioCSclInLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOSCLIN");
-        public LogicalHardware.ManagedLatch m_RfioCCdcRdyLatch =
-            new LogicalHardware.ManagedLatch("RFIOC.RFIOCDCRDY");
+        public ManagedLatch m_RfioCSwitchCtrlLatch =
+            new ManagedLatch("RFIOC.RFIOSWITCHCONTROL");
+        public ManagedLatch m_RfioCSdaOutLatch =
+            new ManagedLatch("RFIOC.RFIOSDAOUT");
+        public ManagedLatch m_RfioCSclOutLatch =
+            new ManagedLatch("RFIOC.RFIOSCLOUT");
+        public ManagedLatch m_RfioCSdaInLatch =
+            new ManagedLatch("RFIOC.RFIOSDAIN");
+        public ManagedLatch m_RfioCSclInLatch =
+            new ManagedLatch("RFIOC.RFIOSCLIN");
+        public ManagedLatch m_RfioCCdcRdyLatch =
+            new ManagedLatch("RFIOC.RFIOCDCRDY");
 
         //Add this addition for split RF
         public double DefaultRfioGain;
@@ -545,7 +545,7 @@ namespace HADS
             m_RfioCSclInLatch.Bind(hwMgr);
             m_RfioCCdcRdyLatch.Bind(hwMgr);
 
-            LogicalHardware hardware;
+            LogicalMeasHW hardware;
             hardware = hwMgr.GetHardware("RFIORF");
             // The "as" cast leaves m_RFIORF null if the manager has no RFIORF or returns another
             // type. Reset, the sequencing methods and SetRfioPath all dereference it, so they then
@@ -1146,34 +1146,34 @@ namespace HADS
         #region Data
 
         //=== CRFIORFHAL =========
-        public LogicalHardware.ManagedLatch m_RfioRfSwitchCtrlLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOSWITCHCONTROL");
-        public LogicalHardware.ManagedLatch m_RfioRfSdaOutLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOSDAOUT");
-        public LogicalHardware.ManagedLatch m_RfioRfSclOutLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOSCLOUT");
-        public LogicalHardware.ManagedLatch m_RfioRfSdaInLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOSDAIN");
-        public LogicalHardware.ManagedLatch m_RfioRfSclInLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOSCLIN");
-        public LogicalHardware.ManagedLatch m_RfioRfCdcRdyLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOCDCRDY");
-        public LogicalHardware.ManagedLatch m_RfioHopRamEnableMaskLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMENABLEMASK");
-        public LogicalHardware.ManagedLatch m_RfioHopRamSlopeLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMSLOPE");
-        public LogicalHardware.ManagedLatch m_RfioHopRamTriggerSignalLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMTRIGGERSIGNAL");
-        public LogicalHardware.ManagedLatch m_RfioHopRamStartAddressLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMSTARTADDRESS");
-        public LogicalHardware.ManagedLatch m_RfioHopRamStopAddressLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMSTOPADDRESS");
-        public LogicalHardware.ManagedLatch m_RfioHopRamResetStrobeLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMRESETSTROBE");
-        public LogicalHardware.ManagedLatch m_RfioHopRamAddressLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMADDRESS");
-        public LogicalHardware.ManagedLatch m_RfioHopRamWriteSwitchControlAllLatch =
-            new LogicalHardware.ManagedLatch("RFIORF.RFIOHOPRAMWRITESWITCHCONTROLALL");
+        public ManagedLatch m_RfioRfSwitchCtrlLatch =
+            new ManagedLatch("RFIORF.RFIOSWITCHCONTROL");
+        public ManagedLatch m_RfioRfSdaOutLatch =
+            new ManagedLatch("RFIORF.RFIOSDAOUT");
+        public ManagedLatch m_RfioRfSclOutLatch =
+            new ManagedLatch("RFIORF.RFIOSCLOUT");
+        public ManagedLatch m_RfioRfSdaInLatch =
+            new ManagedLatch("RFIORF.RFIOSDAIN");
+        public ManagedLatch m_RfioRfSclInLatch =
+            new ManagedLatch("RFIORF.RFIOSCLIN");
+        public ManagedLatch m_RfioRfCdcRdyLatch =
+            new ManagedLatch("RFIORF.RFIOCDCRDY");
+        public ManagedLatch m_RfioHopRamEnableMaskLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMENABLEMASK");
+        public ManagedLatch m_RfioHopRamSlopeLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMSLOPE");
+        public ManagedLatch m_RfioHopRamTriggerSignalLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMTRIGGERSIGNAL");
+        public ManagedLatch m_RfioHopRamStartAddressLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMSTARTADDRESS");
+        public ManagedLatch m_RfioHopRamStopAddressLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMSTOPADDRESS");
+        public ManagedLatch m_RfioHopRamResetStrobeLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMRESETSTROBE");
+        public ManagedLatch m_RfioHopRamAddressLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMADDRESS");
+        public ManagedLatch m_RfioHopRamWriteSwitchControlAllLatch =
+            new ManagedLatch("RFIORF.RFIOHOPRAMWRITESWITCHCONTROLALL");
         #endregion
     }
 

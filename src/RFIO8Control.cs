@@ -250,7 +250,7 @@ namespace HADS
 				m_RFIO8AnalogIOControl.SaveTxHopRamData(hopRamTableData,bufferLength,(int)m_NumElementsPerStep);
 			}
 
-			m_Rfio8TxHopRamData.Set(bufferLength, hopRamTableData);       
+			m_Rfio8TxHopRamData.Set(bufferLength, hopRamTableData, 0);       
 		}
     
     public void SetTxSequenceEnd(UInt32 endStepCount)

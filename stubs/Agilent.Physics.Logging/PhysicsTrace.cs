@@ -12,5 +12,11 @@ namespace Agilent.Physics.Logging
         {
             m_Source.TraceEvent(eventType, 0, message);
         }
+
+        /// <summary>Traces an exception caught at the named place.</summary>
+        public static void TraceException(string where, System.Exception exception)
+        {
+            m_Source.TraceEvent(TraceEventType.Error, 0, where + ": " + exception);
+        }
     }
 }

@@ -46,6 +46,13 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             return value;
         }
 
+        /// <summary>Reads an index without throwing when the table lacks it.</summary>
+        internal bool TryLookup(int index, out TValue value)
+        {
+            lock (this)
+                return m_Table.TryGetValue(index, out value);
+        }
+
         /// <summary>Stores a value; ItemChanged is raised when notify is set.</summary>
         protected void Store(int index, TValue value, bool notify)
         {

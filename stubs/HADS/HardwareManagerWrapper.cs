@@ -86,6 +86,25 @@ namespace HADS
                 return name != null && m_Eeproms.TryGetValue(name, out handle) ? handle : IntPtr.Zero;
         }
 
+        /// <summary>
+        /// The identity headers of the EEPROMs that have one (header or hardwareId in the device
+        /// file), in device-file order.
+        /// </summary>
+        public static ArrayList GetEepromHeaders()
+        {
+            ArrayList headers = new ArrayList();
+            lock (m_Sync)
+            {
+                foreach (object o in m_Handles)
+                {
+                    SimulatedLatch eeprom = o as SimulatedLatch;
+                    if (eeprom != null && eeprom.Header != null && (eeprom.Header.HeaderString != "" || eeprom.Header.HardwareIdString != ""))
+                        headers.Add(eeprom.Header);
+                }
+            }
+            return headers;
+        }
+
         public static IntPtr GetDeviceExtensionPointer(string deviceName, string suffix)
         {
             IntPtr handle;

@@ -1,0 +1,8 @@
+namespace HADS.SigGen
+{
+    /// <summary>Commands to the source play engine.</summary>
+    public enum SourceCommand
+    {
+        Stop
+    }
+}
