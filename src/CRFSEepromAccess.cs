@@ -28,7 +28,7 @@ namespace HADS
         /// </summary>
         /// <param name="hwMgr">The instance of the HardwareManager that
         /// the instance of CRFSEepromAccess will work with</param>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             m_SourceApi = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");
             m_CRFSInterruptMonitor = (CRFSInterruptMonitor)hwMgr.GetHardware("CRFSInterruptMonitor");

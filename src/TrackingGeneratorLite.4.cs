@@ -1,11 +1,11 @@
 using System.Collections;
 using System;
 using Agilent.PhysicsServices;
-using static HADS.TrackingGeneratorEnums;
+using HADS.TrackingGeneratorEnums;
 
 namespace HADS
 {
-    public class TrackingGeneratorLite : SweptLogicalMeasHW
+    public partial class TrackingGeneratorLite : SweptLogicalMeasHW
     {
         /// <summary>
         /// Builds the tracking generator sweep from the sweep segments in three passes: apply the

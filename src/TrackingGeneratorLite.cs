@@ -7,7 +7,6 @@ using Agilent.SA.BackusDsp ;
 using DSPSignalLite = Agilent.SAPhysics.DSPSignal.DSPSignalLite;
 using BlockMemoryManager;
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.Channel;

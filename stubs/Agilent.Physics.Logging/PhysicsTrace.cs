@@ -8,6 +8,9 @@ namespace Agilent.Physics.Logging
     {
         private static readonly TraceSource m_Source = new TraceSource("HADS", SourceLevels.All);
 
+        /// <summary>How much detail the host wants traced, 0 for the least.</summary>
+        public static int TraceLevel { get; set; }
+
         public static void Trace(TraceEventType eventType, string message)
         {
             m_Source.TraceEvent(eventType, 0, message);

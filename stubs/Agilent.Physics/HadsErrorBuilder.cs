@@ -21,6 +21,15 @@ namespace Agilent.Physics
                 m_ConstructionReports.Add(new KeyValuePair<ReportEnumType, string>(reportType, reportString));
         }
 
+        /// <summary>A construction warning with its number, category, text and detail.</summary>
+        public void insertConstructionWarning(int number, string category, string message, string detail)
+        {
+            string text = string.Format("{0} {1}: {2}", category, number, message);
+            if (!string.IsNullOrEmpty(detail))
+                text += " (" + detail + ")";
+            insertConstructionReport(ReportEnumType.WARNING, text);
+        }
+
         public void insertReport(ReportEnumType reportType, string reportString)
         {
             lock (m_Reports)

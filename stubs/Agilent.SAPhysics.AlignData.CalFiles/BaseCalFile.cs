@@ -25,6 +25,33 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
         {
         }
 
+        /// <summary>Reads the table again from its file, dropping changes not written back.</summary>
+        public void Refresh()
+        {
+            XElement root = XDocument.Load(m_Path).Root;
+            lock (this)
+            {
+                Reset();
+                Load(root);
+            }
+        }
+
+        /// <summary>Raises the change notice for every entry of the table.</summary>
+        public virtual void DoNotify()
+        {
+        }
+
+        /// <summary>Empties the table before it is read again.</summary>
+        protected virtual void Reset()
+        {
+        }
+
+        /// <summary>The table as a DataTable named after the file, Index and Value columns; null for a kind without one.</summary>
+        internal virtual System.Data.DataTable ToDataTable()
+        {
+            return null;
+        }
+
         /// <summary>Writes the table back to its file.</summary>
         public void Update()
         {

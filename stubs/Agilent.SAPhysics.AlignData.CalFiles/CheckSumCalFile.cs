@@ -42,6 +42,11 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
                 m_Rows[index] = stored;
         }
 
+        protected override void Reset()
+        {
+            m_Rows.Clear();
+        }
+
         protected override void Load(XElement root)
         {
             foreach (XElement e in root.Elements("Row"))

@@ -83,6 +83,11 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
                 handler(this, new HwCapabilitiesChangedEventArgs(stored.Copy()));
         }
 
+        protected override void Reset()
+        {
+            m_Row = new HwCapabilitiesRow();
+        }
+
         protected override void Load(XElement root)
         {
             XElement row = root.Element("Row");

@@ -64,6 +64,27 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
 
         protected abstract void OnItemChanged(int index, TValue value);
 
+        public override void DoNotify()
+        {
+            foreach (KeyValuePair<int, TValue> entry in GetTable())
+                OnItemChanged(entry.Key, entry.Value);
+        }
+
+        protected override void Reset()
+        {
+            m_Table.Clear();
+        }
+
+        internal override System.Data.DataTable ToDataTable()
+        {
+            System.Data.DataTable table = new System.Data.DataTable(FileName);
+            table.Columns.Add("Index", typeof(int));
+            table.Columns.Add("Value", typeof(TValue));
+            foreach (KeyValuePair<int, TValue> entry in GetTable())
+                table.Rows.Add(entry.Key, entry.Value);
+            return table;
+        }
+
         protected override void Load(XElement root)
         {
             foreach (XElement e in root.Elements("Value"))

@@ -4,7 +4,9 @@
 // Each file is loaded once and shared, so every reader and every ItemChanged subscriber sees the
 // same table. A name with no file gives null.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Xml.Linq;
 using Agilent.Physics;
@@ -17,6 +19,8 @@ namespace Agilent.SAPhysics.AlignData
         private static readonly AlignDataFactory m_Instance = new AlignDataFactory();
         private readonly Dictionary<string, BaseCalFile> m_CalFiles = new Dictionary<string, BaseCalFile>();
         private string m_LoadedFrom;
+        private readonly AlignDataSet m_SrcAlignDataSet = new AlignDataSet();
+        private const string CalFileMapName = "CalFileMap";
 
         public static AlignDataFactory Instance
         {
@@ -57,16 +61,88 @@ namespace Agilent.SAPhysics.AlignData
             }
         }
 
-        public string[] GetCalFileNames()
+        public List<string> GetCalFileNames()
         {
             string dir = getInstallAlignDataPath();
-            if (!Directory.Exists(dir))
-                return new string[0];
             List<string> names = new List<string>();
+            if (!Directory.Exists(dir))
+                return names;
             foreach (string path in Directory.GetFiles(dir, "*.xml"))
-                names.Add(Path.GetFileNameWithoutExtension(path));
+                if (Path.GetFileNameWithoutExtension(path) != CalFileMapName)
+                    names.Add(Path.GetFileNameWithoutExtension(path));
             names.Sort(StringComparer.Ordinal);
-            return names.ToArray();
+            return names;
+        }
+
+        /// <summary>Writes every cal file read so far back to its file.</summary>
+        public void writeAllTablesToDisk()
+        {
+            List<BaseCalFile> files;
+            lock (m_CalFiles)
+                files = new List<BaseCalFile>(m_CalFiles.Values);
+            foreach (BaseCalFile file in files)
+                file.Update();
+        }
+
+        /// <summary>
+        /// Cal file numbers (as the hardware objects' ReadCalFile/WriteCalFile take them) mapped to
+        /// cal file names, read from AlignData/CalFileMap.xml:
+        ///   &lt;CalFileMap&gt; &lt;File number="5010" name="MPA_RFIO8_TX_FreqIndex" /&gt; &lt;/CalFileMap&gt;
+        /// Empty when there is no such file.
+        /// </summary>
+        public Hashtable CalFileMap
+        {
+            get
+            {
+                Hashtable map = new Hashtable();
+                string path = Path.Combine(getInstallAlignDataPath(), CalFileMapName + ".xml");
+                if (File.Exists(path))
+                    foreach (XElement e in XDocument.Load(path).Root.Elements("File"))
+                        map[(int)e.Attribute("number")] = (string)e.Attribute("name");
+                return map;
+            }
+        }
+
+        /// <summary>
+        /// Version the alignment database was created with: entry 0 of the DatabaseVersion table,
+        /// 0 when there is none.
+        /// </summary>
+        public int InitialVersionNumber
+        {
+            get
+            {
+                IntegerCalFile version = GetCalFile("DatabaseVersion") as IntegerCalFile;
+                if (version == null || version.Indices.Count == 0)
+                    return 0;
+                return version[version.Indices[0]];
+            }
+        }
+
+        /// <summary>The data set the source's cal tables are gathered in to be stored in its flash.</summary>
+        public AlignDataSet SrcAlignDataSet
+        {
+            get { return m_SrcAlignDataSet; }
+        }
+
+        /// <summary>
+        /// Adds one table per cal file to the data set, named after the file, with an Index and a
+        /// Value column: the source's tables (names starting with "Src") when sourceTables is set,
+        /// every other table when otherTables is set, and the DatabaseVersion and
+        /// VersionInformation tables only when versionTables is set.
+        /// </summary>
+        public void FillDataSet(AlignDataSet dataSet, bool sourceTables, bool otherTables, bool versionTables)
+        {
+            foreach (string name in GetCalFileNames())
+            {
+                bool version = name == "DatabaseVersion" || name == "VersionInformation";
+                bool source = name.StartsWith("Src", StringComparison.Ordinal);
+                if (version ? !versionTables : (source ? !sourceTables : !otherTables))
+                    continue;
+                BaseCalFile file = GetCalFile(name);
+                DataTable table = file == null ? null : file.ToDataTable();
+                if (table != null)
+                    dataSet.Tables.Add(table);
+            }
         }
     }
 }
