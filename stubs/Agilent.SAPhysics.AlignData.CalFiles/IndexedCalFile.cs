@@ -46,6 +46,13 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             return value;
         }
 
+        /// <summary>Reads an index without throwing when the table lacks it.</summary>
+        internal bool TryLookup(int index, out TValue value)
+        {
+            lock (this)
+                return m_Table.TryGetValue(index, out value);
+        }
+
         /// <summary>Stores a value; ItemChanged is raised when notify is set.</summary>
         protected void Store(int index, TValue value, bool notify)
         {
@@ -56,6 +63,27 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
         }
 
         protected abstract void OnItemChanged(int index, TValue value);
+
+        public override void DoNotify()
+        {
+            foreach (KeyValuePair<int, TValue> entry in GetTable())
+                OnItemChanged(entry.Key, entry.Value);
+        }
+
+        protected override void Reset()
+        {
+            m_Table.Clear();
+        }
+
+        internal override System.Data.DataTable ToDataTable()
+        {
+            System.Data.DataTable table = new System.Data.DataTable(FileName);
+            table.Columns.Add("Index", typeof(int));
+            table.Columns.Add("Value", typeof(TValue));
+            foreach (KeyValuePair<int, TValue> entry in GetTable())
+                table.Rows.Add(entry.Key, entry.Value);
+            return table;
+        }
 
         protected override void Load(XElement root)
         {
