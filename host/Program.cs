@@ -2,7 +2,7 @@
 //   dotnet run --project host -- <config folder> <model> [options...]
 // It builds the hardware of the model from <config>/simulatedDevices.<model>.xml (or devices.<model>.xml
 // when the registry setting SimulatedHardware is off) and <config>/hardware.<model>.xml, runs it through
-// bind, pre-init and init, prints every object and construction report, dumps the latches, and shuts
+// bind, the publishing of the calibration data, pre-init and init, prints every object and construction report, dumps the latches, and shuts
 // the hardware down. The exit code is 0 only when no step threw.
 using System;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 
 public static class Program
@@ -46,6 +47,10 @@ public static class Program
             PathModelOptions.Instance.Bind(hwMgr);
             PathModelOptions.Instance.Init();
             hwMgr.BindHardware();
+            // The alignment data is published once the objects have subscribed to it, so each
+            // object holds its calibration values before it is initialised.
+            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
+                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
             hwMgr.PreInitHardware();
             hwMgr.InitHardware();
 

@@ -83,6 +83,15 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
                 handler(this, new HwCapabilitiesChangedEventArgs(stored.Copy()));
         }
 
+        /// <summary>Raises the change notice with the stored row, when the file holds one.</summary>
+        public override void DoNotify()
+        {
+            HwCapabilitiesRow row = GetRow();
+            ItemChangedEventHandler handler = ItemChanged;
+            if (row.RowFound && handler != null)
+                handler(this, new HwCapabilitiesChangedEventArgs(row));
+        }
+
         protected override void Reset()
         {
             m_Row = new HwCapabilitiesRow();

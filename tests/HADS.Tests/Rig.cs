@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Xml;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
 
@@ -34,13 +35,15 @@ namespace HADS.Tests
             return hwMgr;
         }
 
-        /// <summary>Builds, binds and initialises, as the start does.</summary>
+        /// <summary>Builds, binds, publishes the calibration data and initialises, as the start does.</summary>
         public static HardwareManager Start(string model, params string[] options)
         {
             HardwareManager hwMgr = Build(model, options);
             PathModelOptions.Instance.Bind(hwMgr);
             PathModelOptions.Instance.Init();
             hwMgr.BindHardware();
+            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
+                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
             hwMgr.PreInitHardware();
             hwMgr.InitHardware();
             return hwMgr;
