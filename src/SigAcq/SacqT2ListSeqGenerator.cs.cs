@@ -79,8 +79,8 @@ namespace HADS.SigAcq
         protected Double[] m_RxGainCompensationInDB;
         protected Double[] m_TriggerAdjustment;
 
-        protected Sacq.DataAvailableDelegate m_DataAvailableDelegate;
-        protected Sacq.AcquisitionCompleteDelegate m_AcquisitionCompleteDelegate;
+        protected DataAvailableDelegate m_DataAvailableDelegate;
+        protected AcquisitionCompleteDelegate m_AcquisitionCompleteDelegate;
         protected EventHandler m_SequencePreparedDelegate;
 
         public SacqT2ListSeqGenerator()
@@ -282,9 +282,9 @@ namespace HADS.SigAcq
                         m_Result.Acquisitions[i].PwrAccResults[j] = new SacqListSeqPwrAccResult();
                     }
                 }
-                m_DataAvailableDelegate = (Sacq.DataAvailableDelegate)m_Config.DataAvailableMethod;
+                m_DataAvailableDelegate = (DataAvailableDelegate)m_Config.DataAvailableMethod;
                 m_SequencePreparedDelegate = m_Config.SequencePreparedMethod;
-                m_AcquisitionCompleteDelegate = (Sacq.AcquisitionCompleteDelegate)m_Config.AcquisitionCompleteMethod;
+                m_AcquisitionCompleteDelegate = (AcquisitionCompleteDelegate)m_Config.AcquisitionCompleteMethod;
             }
             catch (InvalidCastException)
             {
@@ -852,7 +852,7 @@ namespace HADS.SigAcq
                 // For regular lists acq, force auto video decimation to 2. This will instruct the signal processing setup
                 // code to configure the video so it will generate fewer data points. We need fewer data points
                 // to keep up with the generator if generate short to medium dwell times.
-                if (config.IfBwType == Sacq.IfBwTypeSELECT.ifbwFLATTOP && config.IfBw <= sm_videoDecBWLimit)
+                if (config.IfBwType == IfBwTypeSELECT.ifbwFLATTOP && config.IfBw <= sm_videoDecBWLimit)
                 {
                     videoDecimation = 2;
                 }

@@ -1,0 +1,20 @@
+namespace HADS
+{
+	/// <summary>
+	/// The signal that opens the acquisition gate: the external trigger inputs, the RF or
+	/// wideband burst trigger, the IF or ADC video, the frame timer, the gate input, or free run.
+	/// </summary>
+	public enum GateSource
+	{
+		ExternalTrigger,
+		GateSourceExt1,
+		GateSourceExt2,
+		GateSourceRfBurst,
+		GateSourceWbRfBurst,
+		GateSourceIf,
+		GateSourceAdVideo,
+		GateSourceFrame,
+		GateSourceGate,
+		GateSourceFree
+	}
+}
