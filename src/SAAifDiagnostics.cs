@@ -7,7 +7,7 @@ using Agilent.SAPhysics.AlignData.CalFiles;
 
 namespace HADS
 {
-    public class SAAifDiagnostics : Agilent.Physics.LogicalMeasHW
+    public class SAAifDiagnostics : LogicalMeasHW
     {
         /// <summary>
         /// The 18-byte record holds the date at offset 2 and four 16-bit fields at offsets 10, 12,
@@ -186,7 +186,7 @@ namespace HADS
             }
         }
         
-        public override void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
             DiagAdcPort1ReadRFDetectorLatch.Bind(hardwareManager);
             DiagAdcPort2ReadIFDetectorLatch.Bind(hardwareManager);

@@ -263,7 +263,7 @@ namespace HADS
             double fileValue;
             LogicalMeasHW.DoubleToInt64 longValue;
             longValue.Int64Field = 0;
-            LogicalMeasHW.Int64ToUInt64 tempValue;
+            LogicalMeasHW.Int64ToUInt64 tempValue = new LogicalMeasHW.Int64ToUInt64();
             tempValue.Int64Field = 0;
             foreach (int fileIndex in file.Indices)
             {
@@ -318,7 +318,7 @@ namespace HADS
                 throw new Exception(errorMsg);
             }
 
-            LogicalMeasHW.DoubleToInt64 longValue;
+            LogicalMeasHW.DoubleToInt64 longValue = new LogicalMeasHW.DoubleToInt64();
             longValue.Int64Field = 0;
             LogicalMeasHW.Int64ToUInt64 tempValue;
             tempValue.Int64Field = 0;

@@ -365,7 +365,7 @@ namespace HADS.SigAcq
 
             // The stored checksum in byte 63 is compared against one computed over bytes 0 to 62.
             // A mismatch throws before any latch is written, so the controller is left as it was.
-            if (spdData[SpdChecksumByte] != ComputeSpdChecksum(spdData, SpdCheckLength))
+            if (spdData[SpdChecksumByte] != ComputeSpdChecksum(spdData, (int)SpdCheckLength))
             {
                 throw new Exception("SPD EPROM Checksum error");
             }
