@@ -151,7 +151,7 @@ namespace HADS
                     if ((ml_CaptureEnable != null) && ml_CaptureEnable.Bound)
                     {
                         int iCaptureEnable = 0;
-                        ml_CaptureEnable.Get(out iCaptureEnable);
+                        ml_CaptureEnable.Get(ref iCaptureEnable);
                         bCaptureEnable = (iCaptureEnable == 1) ? true : false;
                     }
 
@@ -195,9 +195,9 @@ namespace HADS
                     uint acqSource = 0;
 
                     // Read registers
-                    ml_Cb0Base.Get(out cb0Base);
-                    ml_Cb0Trigger.Get(out cb0Trigger);
-                    ml_CbSource.Get(out acqSource);
+                    ml_Cb0Base.Get(ref cb0Base);
+                    ml_Cb0Trigger.Get(ref cb0Trigger);
+                    ml_CbSource.Get(ref acqSource);
 
                     // Calculate trigger offset in buckets
                     uint triggerOffset = (cb0Trigger - cb0Base) / SizeOfPoint((AcqSource)acqSource);
@@ -206,7 +206,7 @@ namespace HADS
                 }
             }
 
-            public override void Bind(ManagedHAL.HardwareManager hardwareManager)
+            public override void Bind(HardwareManager hardwareManager)
             {
                 // DMA control
                 ml_Dma0TrkUseBufAdr.Bind(hardwareManager);
@@ -855,7 +855,7 @@ namespace HADS
                 uint deltaIncrementalBuckets;
 
                 // Get current position in capture buffer
-                ml_Dma0Remain.Get(out remainingBytes);
+                ml_Dma0Remain.Get(ref remainingBytes);
 
                 // Calculate incremental DMA buckets available to user
                 // Configured data burst count in buckets

@@ -33,7 +33,7 @@ namespace HADS.SigAcq
             ml_Dma0ScatterGather.Set(0x1);
         }
 
-        protected override bool GetCaptureBufferEnd(ref uint captureEnd, uint bufferBase, uint requiredSize, uint maxSize, CaptureConfig config)
+        protected override bool GetCaptureBufferEnd(out uint captureEnd, uint bufferBase, uint requiredSize, uint maxSize, CaptureConfig config)
         {
             const int BlockSize = 32;        // DMA writes in 32-byte blocks
 

@@ -27,6 +27,7 @@ namespace Agilent.Physics.RawHardware
 
         public static class DeviceDriverControlCodes
         {
+            public const int Agilent_Pci_Ioctrl_Interrupt_Signal = 0x204;
             public const int SpieID = 0x200;
             public const int SpieLSRQSet = 0x201;
             public const int SpieLSRQWait = 0x202;

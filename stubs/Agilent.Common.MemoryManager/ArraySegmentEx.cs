@@ -1,0 +1,33 @@
+// Stand-in for the memory manager's array segment (outside HADS): a run of elements of a larger
+// array, as System.ArraySegment, with the inner array and its start handed out for I/O.
+namespace Agilent.Common.MemoryManager
+{
+    public class ArraySegmentEx<T>
+    {
+        private readonly T[] m_Array;
+        private readonly int m_Offset;
+        private readonly int m_Count;
+
+        public ArraySegmentEx(T[] array, int offset, int count)
+        {
+            m_Array = array;
+            m_Offset = offset;
+            m_Count = count;
+        }
+
+        public T[] InnerArray()
+        {
+            return m_Array;
+        }
+
+        public int InnerLowerBound
+        {
+            get { return m_Offset; }
+        }
+
+        public int Length
+        {
+            get { return m_Count; }
+        }
+    }
+}
