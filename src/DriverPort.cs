@@ -6,7 +6,7 @@ using System.Threading;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
 using Agilent.Physics.Timing;
-using Agilent.Physics.NativeWrapper;
+using NativeWrapper;
 
 namespace HADS
 {
@@ -25,7 +25,7 @@ namespace HADS
 
         protected const UInt32 c_eventClearAddr = 24;
         protected AbortHandler m_currentAbortHandler;  
-        protected Agilent.Physics.NativeWrapper.IOSession m_Session; //This is a common device session for the receiver DA driver.
+        protected NativeWrapper.IOSession m_Session; //This is a common device session for the receiver DA driver.
         protected List<WaitHandle> m_optWaitEvents;                  //an optional vector of of events to wait on, or null if no optional wait.
         protected ReceiverLatchList m_LatchList;
         protected UInt32 m_receiverMask;
@@ -422,7 +422,7 @@ namespace HADS
         /// 
         /// <param name="sessionIn">The device session of the acquisition common device to be set.</param>
         /// 
-        public virtual void SetDeviceHandle(Agilent.Physics.NativeWrapper.IOSession sessionIn)
+        public virtual void SetDeviceHandle(NativeWrapper.IOSession sessionIn)
         {
              m_Session = sessionIn;
             

@@ -74,6 +74,12 @@ namespace HADS
         {
             // Let's not mess with this in the gauss box.
         }
+
+        public override UInt32 CheckFifo(uint target, int msTimeout, WaitHandle abortEvent)
+        {
+            // As with FlushFifo, the direct port keeps no FIFO count, so it reports none waiting.
+            return 0;
+        }
         #endregion
 
         #region IDriverPortRawAccess Members

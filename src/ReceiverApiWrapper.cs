@@ -751,7 +751,7 @@ namespace HADS
         /// </summary>
         public void EventSubscribe(ReceiverEvents inEvent, Agilent.Physics.AbortHandler abortHandler, bool resetEvent)
         {
-            int eventID = (int)inEvent;
+            int eventID = Array.IndexOf(Enum.GetValues(typeof(ReceiverEvents)), inEvent);
 
             if (m_EventDelegate == null)
             { // first time called
@@ -770,12 +770,12 @@ namespace HADS
         }
 
         /// <summary>
-        /// The event flag value is used directly as the index into m_EventHandles. That array was
-        /// sized in the constructor from the number of ReceiverEvents values.
+        /// The event's position among the ReceiverEvents values is the index into m_EventHandles,
+        /// as in EventSubscribe; that array was sized in the constructor from the number of values.
         /// </summary>
         public void EventCallback(Object sender, ReceiverEventArgs eventArgs)
         {
-            int eventID = (int)eventArgs.EventFlags;
+            int eventID = Array.IndexOf(Enum.GetValues(typeof(ReceiverEvents)), eventArgs.EventFlags);
 
             // The handle is a manual reset event, so it stays signalled until EventSubscribe
             // resets it.

@@ -1,7 +1,7 @@
 namespace HADS
 {
     using System;
-    using Agilent.CommonBaseband.HWControl.Filter;
+    using static Agilent.CommonBaseband.HWControl.Filter;
 
     public class ReceiverInputFilter
     {

@@ -23,6 +23,7 @@ namespace Agilent.Physics.RawHardware
             public const int IlbBufferEnable = 0x102;
             public const int IlbBufferDisable = 0x103;
             public const int GetShadowVal = 0x104;
+            public const int IoRegisterCtrl = 0x105;
         }
 
         public static class DeviceDriverControlCodes
@@ -31,6 +32,8 @@ namespace Agilent.Physics.RawHardware
             public const int SpieLSRQSet = 0x201;
             public const int SpieLSRQWait = 0x202;
             public const int Agilent_Pci_Ioctrl_WBDIF_Bind = 0x203;
+            public const int Agilent_Pci_Ioctrl_Dma_Channel = 0x204;
+            public const int Agilent_Pci_Ioctrl_Interrupt_Signal = 0x205;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the framework's abort handler (outside framework, not part of HADS): an abort
 // request is an event that waits can include; the host sets it.
+using System;
 using System.Threading;
 
 namespace Agilent.Physics
@@ -20,6 +21,17 @@ namespace Agilent.Physics
         }
 
         public void releaseAbortEvent()
+        {
+        }
+
+        /// <summary>The native handle of the abort event, for driver calls that wait on it.</summary>
+        public IntPtr getAbortEventHandle(ref bool aborted)
+        {
+            aborted = abortRequested();
+            return m_AbortEvent.SafeWaitHandle.DangerousGetHandle();
+        }
+
+        public void releaseAbortEventHandle()
         {
         }
     }

@@ -2,7 +2,7 @@
 // simulated latch per <Latch>, one simulated EEPROM per <Eeprom> and one device extension per
 // <Device>:
 //   <SimulatedDevices>
-//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" />
+//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" address="0x100" />
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
 //   </SimulatedDevices>
@@ -42,6 +42,8 @@ namespace HADS
                             (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null);
                         if (e.Attribute("value") != null)
                             latch.Write(0, Number((string)e.Attribute("value")));
+                        if (e.Attribute("address") != null)
+                            latch.RegisterAddress = (int)Number((string)e.Attribute("address"));
                         handles.Add(latch);
                         latches.Add(name, new IntPtr(handles.Count));
                         break;

@@ -74,7 +74,7 @@ namespace HADS
 
         /// <summary>
         /// Bus buffer queue: enable, disable and query (1 while enabled); an I/O abort wakes a
-        /// pending service-request wait.
+        /// pending service-request wait; the register control gives the latch's register address.
         /// </summary>
         public static Int32 Ctrl(IntPtr latch, Int32 function)
         {
@@ -91,6 +91,8 @@ namespace HADS
                     break;
                 case Native.GlobalControlCodes.IlbBufferQuery:
                     return l.BufferQueueEnabled ? 1 : 0;
+                case Native.GlobalControlCodes.IoRegisterCtrl:
+                    return l.RegisterAddress;
                 case Native.GlobalControlCodes.AbortIoCtrl:
                     l.Abort.Set();
                     break;

@@ -18,6 +18,8 @@ namespace HADS
         public bool Locked;
         public bool BufferQueueEnabled;
         public int SrqEnabled;
+        /// <summary>Byte offset of the latch in its board's register space (device file attribute address).</summary>
+        public int RegisterAddress;
         public readonly AutoResetEvent Srq = new AutoResetEvent(false);
         public readonly AutoResetEvent Abort = new AutoResetEvent(false);
 

@@ -1,5 +1,7 @@
 // Stand-in for the native I/O wrapper's overlapped-I/O result (outside HADS): a transfer of the
 // simulated driver that either completed at once or is still pending in its IOSession.
+using System;
+
 namespace NativeWrapper
 {
     public class IOResult
@@ -7,6 +9,8 @@ namespace NativeWrapper
         internal bool Completed;
         internal SafePinnedObject PendingBuffer;
         internal uint PendingCount;
+        internal IntPtr PendingPointer;
+        internal HADS.SimulatedChannel Channel;
 
         /// <summary>True while the transfer waits for the device; EndIO finishes it.</summary>
         public bool IOPending
@@ -18,5 +22,8 @@ namespace NativeWrapper
         public int ErrorCode { get; internal set; }
 
         public uint NumBytesTransferred { get; internal set; }
+
+        /// <summary>True when the transfer finished without error inside the Begin call.</summary>
+        public bool CompletedSynchronously { get; internal set; }
     }
 }

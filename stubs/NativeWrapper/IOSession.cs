@@ -1,11 +1,14 @@
 // Stand-in for the native I/O wrapper's driver session (outside HADS). It opens a device extension
-// of the simulated device by its driver path (HardwareManagerWrapper.GetDevicePathName); the bind
-// control names the channel that reads and writes then go to. A write completes at once; a read
-// completes at once when bytes are waiting, else it stays pending until EndIO sees data, one of
-// the extra wait handles, or the timeout.
+// of the simulated device by its driver path (HardwareManagerWrapper.GetDevicePathName), or by its
+// device name and suffix; the bind control names the channel that reads and writes then go to, the
+// DMA-channel control picks channel "dma<n>", and the interrupt control reads one event word from
+// channel "interrupt". A write completes at once; a read completes at once when bytes are waiting,
+// else it stays pending until EndIO sees data, one of the extra wait handles, or the timeout. A
+// transfer begun with an OverlapInfoBase is kept there, so EndIO can finish it by that overlap.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using HADS;
@@ -18,12 +21,25 @@ namespace NativeWrapper
         private readonly SimulatedDevice m_Device;
         private SimulatedChannel m_Channel;
         private IOResult m_Pending;
+        private int m_LastError;
 
         public IOSession(string pathName, FileAccess access, FileShare share, bool overlapped)
         {
             m_Device = HADS.HardwareManagerWrapper.FindDevice(pathName);
             if (m_Device == null)
                 throw new IOException("IOSession: cannot open " + pathName);
+        }
+
+        /// <summary>Opens the device extension of that name and suffix.</summary>
+        public IOSession(string deviceName, string suffix)
+            : this(HADS.HardwareManagerWrapper.GetDevicePathName(deviceName, suffix), FileAccess.ReadWrite, FileShare.ReadWrite, true)
+        {
+        }
+
+        /// <summary>The error of the last transfer that GetResult found failed.</summary>
+        public int GetLastError()
+        {
+            return m_LastError;
         }
 
         /// <summary>The bind control takes the channel name from the in-buffer (ASCII, zero-ended).</summary>
@@ -36,11 +52,20 @@ namespace NativeWrapper
                 int end = Array.IndexOf(name, (byte)0);
                 m_Channel = m_Device.GetChannel(Encoding.ASCII.GetString(name, 0, end < 0 ? name.Length : end));
             }
+            else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Dma_Channel && inBuffer != null && inBuffer.Value is uint)
+            {
+                m_Channel = m_Device.GetChannel("dma" + (uint)inBuffer.Value);
+            }
+            else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Interrupt_Signal && outBuffer != null && outBuffer.Target != null)
+            {
+                return Begin(m_Device.GetChannel("interrupt"), new IOResult { PendingBuffer = outBuffer, PendingCount = 4 }, overlap);
+            }
             else
             {
                 result.ErrorCode = 1; // ERROR_INVALID_FUNCTION
             }
-            return result;
+            result.CompletedSynchronously = result.ErrorCode == 0;
+            return Keep(result, overlap);
         }
 
         public IOResult BeginWrite(SafePinnedObject buffer, uint count, object overlap)
@@ -51,28 +76,29 @@ namespace NativeWrapper
                 result.ErrorCode = 6; // ERROR_INVALID_HANDLE
                 return result;
             }
-            m_Channel.Write((byte[])buffer.Target, buffer.ByteOffset, (int)count);
+            byte[] bytes = new byte[count];
+            Buffer.BlockCopy(buffer.Target, buffer.ByteOffset, bytes, 0, (int)count);
+            m_Channel.Write(bytes, 0, (int)count);
             result.NumBytesTransferred = count;
-            return result;
+            result.CompletedSynchronously = true;
+            return Keep(result, overlap);
         }
 
         public IOResult BeginRead(SafePinnedObject buffer, uint count, object overlap)
         {
-            IOResult result = new IOResult { PendingBuffer = buffer, PendingCount = count };
-            if (m_Channel == null)
-            {
-                result.Completed = true;
-                result.ErrorCode = 6; // ERROR_INVALID_HANDLE
-            }
-            else if (m_Channel.Available > 0)
-            {
-                Complete(result);
-            }
-            else
-            {
-                m_Pending = result;
-            }
-            return result;
+            return Begin(m_Channel, new IOResult { PendingBuffer = buffer, PendingCount = count }, overlap);
+        }
+
+        /// <summary>A read into unmanaged memory the caller owns.</summary>
+        public IOResult BeginRead(IntPtr buffer, uint count, object overlap)
+        {
+            return Begin(m_Channel, new IOResult { PendingPointer = buffer, PendingCount = count }, overlap);
+        }
+
+        /// <summary>Waits for the transfer last begun with this overlap, as EndIO does for its result.</summary>
+        public int EndIO(OverlapInfoBase overlap, List<WaitHandle> waitHandles, int timeoutMs)
+        {
+            return overlap.Result == null ? Native.Win32ApiConstants.WaitObject_0 : EndIO(overlap.Result, waitHandles, timeoutMs);
         }
 
         /// <summary>
@@ -84,7 +110,7 @@ namespace NativeWrapper
             if (result.Completed)
                 return Native.Win32ApiConstants.WaitObject_0;
             List<WaitHandle> handles = new List<WaitHandle>();
-            handles.Add(m_Channel.HasData);
+            handles.Add(result.Channel.HasData);
             if (waitHandles != null)
                 handles.AddRange(waitHandles);
             int which = WaitHandle.WaitAny(handles.ToArray(), timeoutMs);
@@ -111,7 +137,10 @@ namespace NativeWrapper
         public bool GetResult(IOResult result, out uint numTransferred)
         {
             numTransferred = result.NumBytesTransferred;
-            return result.Completed && result.ErrorCode == 0;
+            bool ok = result.Completed && result.ErrorCode == 0;
+            if (!ok)
+                m_LastError = result.Completed ? result.ErrorCode : Native.Win32ApiConstants.Error_Io_Incomplete;
+            return ok;
         }
 
         public void Dispose()
@@ -119,10 +148,52 @@ namespace NativeWrapper
             CancelIO();
         }
 
+        /// <summary>Starts a read from the channel: at once when bytes wait, else pending.</summary>
+        private IOResult Begin(SimulatedChannel channel, IOResult result, object overlap)
+        {
+            result.Channel = channel;
+            if (channel == null)
+            {
+                result.Completed = true;
+                result.ErrorCode = 6; // ERROR_INVALID_HANDLE
+            }
+            else if (channel.Available > 0)
+            {
+                Complete(result);
+                result.CompletedSynchronously = true;
+            }
+            else
+            {
+                m_Pending = result;
+            }
+            return Keep(result, overlap);
+        }
+
+        private static IOResult Keep(IOResult result, object overlap)
+        {
+            OverlapInfoBase info = overlap as OverlapInfoBase;
+            if (info != null)
+                info.Result = result;
+            return result;
+        }
+
         private void Complete(IOResult result)
         {
             SafePinnedObject buffer = result.PendingBuffer;
-            result.NumBytesTransferred = (uint)m_Channel.Take((byte[])buffer.Target, buffer.ByteOffset, (int)result.PendingCount);
+            if (buffer != null)
+            {
+                byte[] bytes = new byte[Math.Min(result.PendingCount, Buffer.ByteLength(buffer.Target) - buffer.ByteOffset)];
+                int taken = result.Channel.Take(bytes, 0, bytes.Length);
+                Buffer.BlockCopy(bytes, 0, buffer.Target, buffer.ByteOffset, taken);
+                result.NumBytesTransferred = (uint)taken;
+            }
+            else
+            {
+                byte[] bytes = new byte[result.PendingCount];
+                int taken = result.Channel.Take(bytes, 0, bytes.Length);
+                Marshal.Copy(bytes, 0, result.PendingPointer, taken);
+                result.NumBytesTransferred = (uint)taken;
+            }
             result.Completed = true;
             if (m_Pending == result)
                 m_Pending = null;
