@@ -2,12 +2,13 @@
 // simulated latch per <Latch>, one simulated EEPROM per <Eeprom> and one device extension per
 // <Device>:
 //   <SimulatedDevices>
-//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" />
+//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" address="0x100" />
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
 //   </SimulatedDevices>
 // A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
-// Handles are indexes into the table, starting at 1, so IntPtr.Zero stays "not found".
+// Handles are numbered on from 1 across every Build, so IntPtr.Zero stays "not found" and a handle
+// kept from an earlier build finds nothing instead of another latch.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +21,8 @@ namespace HADS
     public static class HardwareManagerWrapper
     {
         private static readonly object m_Sync = new object();
-        private static List<object> m_Handles = new List<object>();
+        private static Dictionary<long, object> m_Handles = new Dictionary<long, object>();
+        private static long m_LastHandle;
         private static Dictionary<string, IntPtr> m_Latches = new Dictionary<string, IntPtr>();
         private static Dictionary<string, IntPtr> m_Eeproms = new Dictionary<string, IntPtr>();
         private static Dictionary<string, IntPtr> m_Devices = new Dictionary<string, IntPtr>();
@@ -28,7 +30,7 @@ namespace HADS
         public static void Build(string deviceFile, string[] options, bool simulated, HardwareDiscoveryRequirementsFactory requirementsFactory, int debugLevel)
         {
             XElement root = XDocument.Load(deviceFile).Root;
-            List<object> handles = new List<object>();
+            Dictionary<long, object> handles = new Dictionary<long, object>();
             Dictionary<string, IntPtr> latches = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> eeproms = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> devices = new Dictionary<string, IntPtr>();
@@ -42,17 +44,16 @@ namespace HADS
                             (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null);
                         if (e.Attribute("value") != null)
                             latch.Write(0, Number((string)e.Attribute("value")));
-                        handles.Add(latch);
-                        latches.Add(name, new IntPtr(handles.Count));
+                        if (e.Attribute("address") != null)
+                            latch.RegisterAddress = (int)Number((string)e.Attribute("address"));
+                        latches.Add(name, Add(handles, latch));
                         break;
                     case "Eeprom":
-                        handles.Add(new SimulatedLatch(name, 1, Int("bytes", e, 256), false, null,
-                            new ManagedEepromHeader((string)e.Attribute("header") ?? "", (string)e.Attribute("hardwareId") ?? "", (string)e.Attribute("assembly") ?? "")));
-                        eeproms.Add(name, new IntPtr(handles.Count));
+                        eeproms.Add(name, Add(handles, new SimulatedLatch(name, 1, Int("bytes", e, 256), false, null,
+                            new ManagedEepromHeader((string)e.Attribute("header") ?? "", (string)e.Attribute("hardwareId") ?? "", (string)e.Attribute("assembly") ?? ""))));
                         break;
                     case "Device":
-                        handles.Add(new SimulatedDevice(name, (string)e.Attribute("suffix") ?? ""));
-                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), new IntPtr(handles.Count));
+                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "")));
                         break;
                     default:
                         throw new Exception("HardwareManagerWrapper.Build() - Unknown element in " + deviceFile + ": " + e.Name.LocalName);
@@ -96,7 +97,7 @@ namespace HADS
             ArrayList headers = new ArrayList();
             lock (m_Sync)
             {
-                foreach (object o in m_Handles)
+                foreach (object o in m_Handles.Values)
                 {
                     SimulatedLatch eeprom = o as SimulatedLatch;
                     if (eeprom != null && eeprom.Header != null && (eeprom.Header.HeaderString != "" || eeprom.Header.HardwareIdString != ""))
@@ -124,7 +125,7 @@ namespace HADS
         internal static SimulatedDevice FindDevice(string pathName)
         {
             lock (m_Sync)
-                foreach (object o in m_Handles)
+                foreach (object o in m_Handles.Values)
                 {
                     SimulatedDevice d = o as SimulatedDevice;
                     if (d != null && d.PathName == pathName)
@@ -137,10 +138,7 @@ namespace HADS
         internal static IntPtr Register(object o)
         {
             lock (m_Sync)
-            {
-                m_Handles.Add(o);
-                return new IntPtr(m_Handles.Count);
-            }
+                return Add(m_Handles, o);
         }
 
         /// <summary>Aborts every pending driver wait.</summary>
@@ -148,7 +146,7 @@ namespace HADS
         {
             lock (m_Sync)
             {
-                foreach (object o in m_Handles)
+                foreach (object o in m_Handles.Values)
                 {
                     SimulatedLatch latch = o as SimulatedLatch;
                     if (latch != null)
@@ -159,9 +157,16 @@ namespace HADS
 
         internal static T Find<T>(IntPtr handle) where T : class
         {
-            long index = handle.ToInt64() - 1;
+            object o;
             lock (m_Sync)
-                return index >= 0 && index < m_Handles.Count ? m_Handles[(int)index] as T : null;
+                return m_Handles.TryGetValue(handle.ToInt64(), out o) ? o as T : null;
+        }
+
+        private static IntPtr Add(Dictionary<long, object> table, object o)
+        {
+            long handle = System.Threading.Interlocked.Increment(ref m_LastHandle);
+            table.Add(handle, o);
+            return new IntPtr(handle);
         }
 
         private static string DeviceKey(string name, string suffix)
