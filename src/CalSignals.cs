@@ -81,6 +81,14 @@ namespace HADS
 		public abstract double Cal50MHzAmplitudeTarget { get; set; }
 
 		/// <summary>
+		/// Drift of the 50 MHz calibrator, and the temperatures at which the 50 MHz and 4.8 GHz
+		/// calibrators were last adjusted; kept as set, 0 until then.
+		/// </summary>
+		public virtual double Cal50MHzDriftDBperDegC { get; set; }
+		public virtual double Cal50MHzTemperature { get; set; }
+		public virtual double Cal4800Temperature { get; set; }
+
+		/// <summary>
 		/// Switches the given signal on at the hardware.
 		/// </summary>
 		protected abstract void enableCalSignal(CalSignalTypes whichCalSignal);

@@ -2393,7 +2393,7 @@ namespace HADS
             XmlDocument doc = new XmlDocument();
             // External entities and DTDs are not resolved when the file is loaded.
             doc.XmlResolver = null;
-            doc.Load(AlignDataFactory.Instance.getInstallAlignDataPath() + "..\\GenovaFlatnessPieces.xml");
+            doc.Load(AlignDataFactory.Instance.getInstallAlignDataPath() + "../GenovaFlatnessPieces.xml");
             XmlNode root = doc.DocumentElement;
 
             XmlNodeList nodeListMajorPath = root.SelectNodes("FlatnessMajorPath");

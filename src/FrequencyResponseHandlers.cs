@@ -1560,11 +1560,11 @@ namespace HADS
                 {
                     // For hop RAM the position is turned into a bit using the switch's logic
                     // sense. With positive logic closed is 1; with negative logic closed is 0.
-                    state = (m_Switch.SwitchLogic == HardwareLogicEnum.PositiveLogic) ? 1 : 0;
+                    state = (m_Switch.SwitchLogic == BasicSwitch.SenseEnum.Positive) ? 1 : 0;
                 }
                 else
                 {
-                    state = (m_Switch.SwitchLogic == HardwareLogicEnum.PositiveLogic) ? 0 : 1;
+                    state = (m_Switch.SwitchLogic == BasicSwitch.SenseEnum.Positive) ? 0 : 1;
                 }
                 // Without a bound latch the state is computed and then dropped, so nothing is
                 // written.

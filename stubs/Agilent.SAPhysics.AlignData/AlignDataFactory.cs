@@ -27,7 +27,7 @@ namespace Agilent.SAPhysics.AlignData
             get { return m_Instance; }
         }
 
-        public static string getInstallAlignDataPath()
+        public string getInstallAlignDataPath()
         {
             return Path.Combine(PhysicsPath.Instance.Path ?? "", "AlignData") + Path.DirectorySeparatorChar;
         }
