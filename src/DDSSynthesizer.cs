@@ -592,6 +592,59 @@ namespace HADS
 		}
 
 		/// <summary>
+		/// Plans the LO for each sweep segment: the internal table row of the segment's band break
+		/// gives the LO harmonic and band, and the segment becomes one DDS acquisition segment over
+		/// its span and sweep time, under the current gating, applied so that the R and N (or the
+		/// X-only spur check) are chosen.
+		/// </summary>
+		/// <param name="segments">SweepSegmentInfo entries; each gets its LO segment added.</param>
+		/// <exception cref="Exception">A segment's band break index has no internal table row.</exception>
+		public override void PreviewFullSweep(ArrayList segments)
+		{
+			if (m_newInternalTable)
+				UpdateInternalFactors(ref m_InternalArr);
+
+			for (int i = 0; i < segments.Count; i++)
+			{
+				SweepSegmentInfo segment = (SweepSegmentInfo)segments[i];
+				InternalTable it = (null == m_InternalHt) ? null : (InternalTable)m_InternalHt[segment.BandBreakIndex.ToString()];
+				if (null == it)
+					throw new Exception(String.Format("DDSSynthesizer::PreviewFullSweep(): no LO band for band break {0}", segment.BandBreakIndex));
+
+				// Specified LO frequencies need no mixer equation; the low band mixes up through
+				// the second LO.
+				double ifFreq = 0.0;
+				if (!SpecifyLOFreqs)
+				{
+					ifFreq = m_CurrentIFreq;
+					if (0 == it.LOHarmonic)
+						ifFreq += SecondLOFreq;
+				}
+
+				DDSSynthLODataAcqSegment loSegment = new DDSSynthLODataAcqSegment(segment.NBuckets, ifFreq, it.LOHarmonic, it.LOBand, segment.LOMode);
+				loSegment.SegmentType = SegmentType.Acquisition;
+				loSegment.RFBand = it.RFBand;
+				loSegment.BandLock = (-1 != BandLock);
+				loSegment.GateMethod = GateMethod;
+				loSegment.GateType = GateType;
+				loSegment.TGState = TGState;
+				loSegment.RFPreselStepMode = RFPreselStepMode;
+				loSegment.GateLengthUISecs = segment.GateLengthSecs;
+				loSegment.ResBw = segment.ResBw;
+				double maxSweepRate = MaximumDDSSweepRate(GateMethod, segment.LOMode);
+				if (0 < maxSweepRate)
+					loSegment.MaximumSweepRate = maxSweepRate;
+
+				loSegment.DataAcqStart.Freq = segment.StartFreq;
+				loSegment.DataAcqStop.Freq = segment.StopFreq;
+				loSegment.DataAcqSweepTime = segment.SweepTime;
+
+				loSegment.Apply();
+				segment.LOSegments.Add(loSegment);
+			}
+		}
+
+		/// <summary>
 		/// This synthesizer does not support a sweep method without explicitly mapping LOs
 		/// </summary>
 		/// <param name="startFreq"></param>

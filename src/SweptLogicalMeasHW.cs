@@ -13,6 +13,29 @@ namespace HADS
         protected int m_BandLock;
         protected int m_LOBandLock;
 
+        /// <summary>
+        /// Entries of a synthesizer's capability strings: the driver (control code and phase
+        /// noise), the bandwidth optimizations ("FixedTuned,Swept") and the LO paths ("SLW,SLN").
+        /// </summary>
+        protected static class Capability
+        {
+            public const int Drivers = 0;
+            public const int BandwidthOptimizations = 1;
+            public const int LOPaths = 2;
+        }
+
+        /// <summary>
+        /// RF band routes an LO band can use beyond the mixing bands: the external mixer's grid
+        /// outputs, on the mixer band routes ExMxBandX1, X2, X2A and X2B.
+        /// </summary>
+        protected enum rfBand
+        {
+            GridOut2_4_HighUnused = MixFreqBandRouteSelectEnum.ExMxBandX1,
+            GridX2YIG2_4_2_0 = MixFreqBandRouteSelectEnum.ExMxBandX2,
+            GridX2YIG2_4_0_0 = MixFreqBandRouteSelectEnum.ExMxBandX2A,
+            GridX2YIG2_4_0_2 = MixFreqBandRouteSelectEnum.ExMxBandX2B
+        }
+
         public SweptLogicalMeasHW()
             : base()
         {
