@@ -846,6 +846,8 @@ namespace HADS
             DDSStandardSpurDataCalRow spurHarm =
                 new DDSStandardSpurDataCalRow();
             spurHarm.SpurClkHarm = 1;
+            spurHarm.SpurLoLimitDdsFreq = ddsStart;
+            spurHarm.SpurHiLimitDdsFreq = ddsStop;
 
             while (true)
             {

@@ -84,7 +84,7 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void XOnlyTuneOnAClockHarmonicFallsBackToTheLowNoisePll()
+        public void XOnlyTuneOnAClockHarmonicOrAListedSpurFallsBackToTheLowNoisePll()
         {
             HardwareManager hwMgr = Rig.Start("j17");
             try
@@ -107,6 +107,10 @@ namespace HADS.Tests
                 Assert.Equal(LOMode.FastScalarLowPhaseNoise, spur.LOMode);
                 Assert.True(spur.ESOT == 4 * spur.Divider + 1 || spur.ESOT == 4 * spur.Divider - 1);
                 Assert.InRange(Dds(spur.Start) / spur.Divider, 50e6, 150e6);
+
+                // 5.0783 GHz puts the DDS at 1.3502 GHz, inside a listed X-only spur.
+                DDSSynthLODataAcqSegment listed = Plan(synth, 5.0783e9, 5.0783e9, 1e-3, LOMode.FastScalarBandwidth);
+                Assert.Equal(LOMode.FastScalarLowPhaseNoise, listed.LOMode);
             }
             finally
             {
