@@ -184,12 +184,6 @@ namespace HADS
         /// <summary>VCO (of several) the segment runs on.</summary>
         public int VCOBand { get; set; }
 
-        /// <summary>Index of the LO band in the tables the preselector reads by band.</summary>
-        public int LOBandIndex
-        {
-            get { return m_LOBand; }
-        }
-
         /// <summary>Whether the reference and the LO band are chosen by the synthesizer or set by hand.</summary>
         public ConfigureRefSelect ConfigureRefSelect { get; set; }
 
