@@ -7,7 +7,7 @@ namespace HADS.SigAcq
     {
         public SacqHardwareFFTConfig()
         {
-            m_SacqReqType = Agilent.Physics.SacqReqTypes.HardwareFFTAcq;
+            m_SacqReqType = SacqReqTypes.HardwareFFTAcq;
         }
         /// <summary>
         /// Only the base settings exist to copy.

@@ -7,7 +7,7 @@ namespace HADS.SigAcq
     {
         public SacqIQStreamConfig()
         {
-            m_SacqReqType = Agilent.Physics.SacqReqTypes.IQStreamAcq;
+            m_SacqReqType = SacqReqTypes.IQStreamAcq;
         }
         /// <summary>
         /// The stream fields are copied only from another stream config. Other IQ configs supply

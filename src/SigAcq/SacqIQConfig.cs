@@ -1,0 +1,14 @@
+namespace HADS.SigAcq
+{
+    /// <summary>
+    /// I/Q acquisition request: the base settings with the request type of an I/Q capture. Derived
+    /// configs (streaming, hardware FFT, ...) set their own request type.
+    /// </summary>
+    public class SacqIQConfig : SacqBaseConfig
+    {
+        public SacqIQConfig()
+        {
+            m_SacqReqType = SacqReqTypes.IQAcq;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the capture/playback library's choice of where read data comes from (outside HADS).
+namespace Agilent.SAPhysics.CapturePlayback
+{
+    public enum CapturePlaybackDataSourceEnum
+    {
+        LinearMemory
+    }
+}
