@@ -72,6 +72,15 @@ namespace HADS
         }
 
         /// <summary>
+        /// Constructor naming the register field the latch holds and the latch it binds to; Bind
+        /// looks the latch up by latchName.
+        /// </summary>
+        public ManagedLatch(string fieldName, string latchName)
+            : this(latchName)
+        {
+        }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public ManagedLatch(string name, IntPtr unmanagedLatch)

@@ -250,7 +250,7 @@ namespace HADS.SigAcq
                 // choose the fallback reset.
                 if(ml_fwRevisionID.Bound)
                 {
-                    ml_fwRevisionID.Get(out versionCode);
+                    ml_fwRevisionID.Get(ref versionCode);
                 }
                 // The latch is read as 32 bits and truncated to the low 16.
                 return (UInt16)versionCode;
@@ -399,8 +399,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                int value;
-                this.ml_rbwScl_scaleRbw.Get(out value);
+                int value = 0;
+                this.ml_rbwScl_scaleRbw.Get(ref value);
                 return value;
             }
         }
@@ -417,8 +417,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 value;
-                this.ml_interp_decSquared.Get(out value);
+                UInt32 value = 0;
+                this.ml_interp_decSquared.Get(ref value);
                 return value; 
             }
         }
@@ -431,8 +431,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 value;
-                this.ml_interp_decSquared_2.Get(out value);
+                UInt32 value = 0;
+                this.ml_interp_decSquared_2.Get(ref value);
                 return value; 
             }
         }
@@ -459,8 +459,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_rbwScl_decCoarse.Get(out value);
+                UInt32 value = 0;
+                this.ml_rbwScl_decCoarse.Get(ref value);
                 return value; 
             }
             set
@@ -474,8 +474,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_rbwScl_decFine.Get(out value);
+                UInt32 value = 0;
+                this.ml_rbwScl_decFine.Get(ref value);
                 return value; 
             }
             set
@@ -489,8 +489,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_rbwScl_decVideo.Get(out value);
+                UInt32 value = 0;
+                this.ml_rbwScl_decVideo.Get(ref value);
                 return value;
             }
             set
@@ -504,8 +504,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_dacSel_dacMode.Get(out value);
+                UInt32 value = 0;
+                this.ml_dacSel_dacMode.Get(ref value);
                 return value; 
             }
             set
@@ -518,8 +518,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_dacSel_dacSource.Get(out value);
+                UInt32 value = 0;
+                this.ml_dacSel_dacSource.Get(ref value);
                 return value;
             }
             set
@@ -532,8 +532,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_dac_off_sel.Get(out value);
+                UInt32 value = 0;
+                this.ml_dac_off_sel.Get(ref value);
                 return value;
             }
             set
@@ -546,8 +546,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_dac_offs1.Get(out value);
+                UInt32 value = 0;
+                this.ml_dac_offs1.Get(ref value);
                 return value;
             }
             set
@@ -561,8 +561,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_dac_off_swp.Get(out value);
+                UInt32 value = 0;
+                this.ml_dac_off_swp.Get(ref value);
                 return value;
             }
             set
@@ -574,8 +574,8 @@ namespace HADS.SigAcq
         public UInt32 DacOutputHold
         {
             get {
-                UInt32 value;
-                this.ml_dac_output_hold.Get(out value);
+                UInt32 value = 0;
+                this.ml_dac_output_hold.Get(ref value);
                 return value;
             }
             set {
@@ -587,8 +587,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_fltEn_detSource.Get(out value);
+                UInt32 value = 0;
+                this.ml_fltEn_detSource.Get(ref value);
                 return value;
             }
             set
@@ -602,8 +602,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_DitherOn.Get(out value);
+                UInt32 value = 0;
+                this.ml_DitherOn.Get(ref value);
                 if(0 != value)
                     return true;
 
@@ -633,8 +633,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 FreqDetBW;
-                this.ml_freqOff_freqDetBw.Get(out FreqDetBW);
+                UInt32 FreqDetBW = 0;
+                this.ml_freqOff_freqDetBw.Get(ref FreqDetBW);
                 return FreqDetBW;
             }
         }
@@ -647,8 +647,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 FreqLockBW;
-                this.ml_freqOff_freqLockBw.Get(out FreqLockBW);
+                UInt32 FreqLockBW = 0;
+                this.ml_freqOff_freqLockBw.Get(ref FreqLockBW);
                 return FreqLockBW; 
             }
         }
@@ -684,8 +684,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 PreVbwGain1;
-                this.ml_selPreVbw_preVbwGain1.Get(out PreVbwGain1);
+                UInt32 PreVbwGain1 = 0;
+                this.ml_selPreVbw_preVbwGain1.Get(ref PreVbwGain1);
                 return PreVbwGain1;
             }
             set
@@ -698,8 +698,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 offset;
-                this.ml_selPreVbw_preVbwOffset1.Get(out offset);
+                UInt32 offset = 0;
+                this.ml_selPreVbw_preVbwOffset1.Get(ref offset);
                 return offset;
             }
             set
@@ -713,8 +713,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_hold_suppress.Get( out value );
+                UInt32 value = 0;
+                this.ml_hold_suppress.Get( ref value );
                 return value;
             }
             set
@@ -738,8 +738,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 interpScale;
-                this.ml_interp_interpScale.Get(out interpScale);
+                UInt32 interpScale = 0;
+                this.ml_interp_interpScale.Get(ref interpScale);
                 return interpScale;
             }
         }
@@ -753,8 +753,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 interpScale;
-                this.ml_interp_interpScale_2.Get(out interpScale);
+                UInt32 interpScale = 0;
+                this.ml_interp_interpScale_2.Get(ref interpScale);
                 return interpScale;
             }
         }
@@ -764,8 +764,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_mixerMod_mixMod.Get(out value);
+                UInt32 value = 0;
+                this.ml_mixerMod_mixMod.Get(ref value);
                 return value; 
             }
             set
@@ -777,8 +777,8 @@ namespace HADS.SigAcq
         public UInt32 InvQ
         {
             get { 
-                UInt32 value;
-                this.ml_mixerMod_invQ.Get(out value);
+                UInt32 value = 0;
+                this.ml_mixerMod_invQ.Get(ref value);
                 return value; 
             }
             set
@@ -823,8 +823,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 PreDist1;
-                this.ml_bvwCtl_selDist1.Get(out PreDist1);
+                UInt32 PreDist1 = 0;
+                this.ml_bvwCtl_selDist1.Get(ref PreDist1);
                 return PreDist1;
             }
         }
@@ -838,8 +838,8 @@ namespace HADS.SigAcq
             } 
             get
             {
-                UInt32 PostDist1;
-                this.ml_bvwCtl_postDist1.Get(out PostDist1);
+                UInt32 PostDist1 = 0;
+                this.ml_bvwCtl_postDist1.Get(ref PostDist1);
                 return PostDist1;
             }
         }
@@ -864,7 +864,7 @@ namespace HADS.SigAcq
                 UInt32 vidDec = 0;
                 if(null != ml_rbwScl_decVideo)
                 {
-                    ml_rbwScl_decVideo.Get(out vidDec);
+                    ml_rbwScl_decVideo.Get(ref vidDec);
                 }
                 return vidDec + 1;
             }
@@ -875,8 +875,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 attn;
-                this.ml_dacSel_dacAttn.Get(out attn);
+                UInt32 attn = 0;
+                this.ml_dacSel_dacAttn.Get(ref attn);
                 return attn;
             }
             set
@@ -903,8 +903,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 FiltAcum0;
-                this.ml_bvwCtl_filtAcum0.Get(out FiltAcum0);
+                UInt32 FiltAcum0 = 0;
+                this.ml_bvwCtl_filtAcum0.Get(ref FiltAcum0);
                 return FiltAcum0;
             }
         }
@@ -917,8 +917,8 @@ namespace HADS.SigAcq
             }
             get
             {
-                UInt32 FiltAcum1;
-                this.ml_bvwCtl_filtAcum1.Get(out FiltAcum1);
+                UInt32 FiltAcum1 = 0;
+                this.ml_bvwCtl_filtAcum1.Get(ref FiltAcum1);
                 return FiltAcum1;
             }
         }
@@ -928,8 +928,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 DacShift1;
-                this.ml_dacSel_dacShift1.Get(out DacShift1);
+                UInt32 DacShift1 = 0;
+                this.ml_dacSel_dacShift1.Get(ref DacShift1);
                 return DacShift1;
             }
             set
@@ -1165,7 +1165,7 @@ namespace HADS.SigAcq
                     this.ml_sys_dcm_reset.Set(0);
                     SystemTimer.Tarry(sys_dcm_reset_delay);
 
-                    this.ml_dcm_sys_locked.Get(out dcmLocked);
+                    this.ml_dcm_sys_locked.Get(ref dcmLocked);
                     if (dcmLocked != 0) break; //if it locked, get out
                 } while ( retryRegReset++ <= cnt_reg_power_internal );
 
@@ -1187,7 +1187,7 @@ namespace HADS.SigAcq
                         this.ml_mem_dcm_reset.Set(0);
                         SystemTimer.Tarry(sys_dcm_reset_delay);
                         //
-                        this.ml_dcm_mem_locked.Get(out dcmLocked);
+                        this.ml_dcm_mem_locked.Get(ref dcmLocked);
                         if (dcmLocked != 0) break; //if it locked, get out
                     } while ( retryRegReset++ <= cnt_reg_power_internal );
 
@@ -2594,7 +2594,7 @@ namespace HADS.SigAcq
                 break;
             }
 
-	        uint originalState = this.ml_SweepCpuStop.Value; // remember the present state
+	        uint originalState = (uint)this.ml_SweepCpuStop.Value; // remember the present state
 
 	        // turn off the state machines so we do not get a trigger after reset or
 	        // while loading the registers
@@ -2672,7 +2672,7 @@ namespace HADS.SigAcq
                 this.ml_vbwBw_vbw1.Set((UInt16)(exponent << 4) | (UInt32)(multCode & 15));
             }
 
-	        uint originalState = this.ml_SweepCpuStop.Value; // remember the present state
+	        uint originalState = (uint)this.ml_SweepCpuStop.Value; // remember the present state
 
 	        // turn off the state machines so we do not get a trigger after reset or
 	        // while loading the registers
@@ -3742,21 +3742,21 @@ namespace HADS.SigAcq
         public int get_ZeroCrossCount()
         {
             int returnValue = 0;
-            this.ml_freqCount_zeroCrossCount.Get(out returnValue );
+            this.ml_freqCount_zeroCrossCount.Get(ref returnValue );
             return returnValue;
         }
     
         public int get_DeltaPhase()
         {
             int returnValue = 0;
-            this.ml_freqCount_deltaPhase.Get(out returnValue);
+            this.ml_freqCount_deltaPhase.Get(ref returnValue);
             return returnValue;
         }
     
         public UInt32 get_CountPeriod()
         {
             UInt32 returnValue = 0;
-            this.ml_freqCount_countPeriod.Get(out returnValue);
+            this.ml_freqCount_countPeriod.Get(ref returnValue);
             return returnValue;
         }
     
@@ -3785,7 +3785,7 @@ namespace HADS.SigAcq
         public bool get_CountDone()
         {
             UInt32 done = 0;
-            this.ml_freqCount_countDone.Get(out done);
+            this.ml_freqCount_countDone.Get(ref done);
             if (done == 1)
             {
                 return true;
@@ -3849,7 +3849,7 @@ namespace HADS.SigAcq
                     {
                         // The abort event is the only wait handle. If it is already set, false is
                         // returned before the driver request is issued.
-                        handles.Add((System.Threading.WaitHandle)abortHandler.getAbortEvent(out tmp));
+                        handles.Add((System.Threading.WaitHandle)abortHandler.getAbortEvent(ref tmp));
                         if (tmp)
                         {
                             return false;
@@ -4164,8 +4164,8 @@ namespace HADS.SigAcq
         {
             get
             {
-                UInt32 value;
-                this.ml_fltEn_filtMode.Get(out value);
+                UInt32 value = 0;
+                this.ml_fltEn_filtMode.Get(ref value);
                 return value;
             }
             set
@@ -4178,8 +4178,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_fltEn_flatWide.Get(out value);
+                UInt32 value = 0;
+                this.ml_fltEn_flatWide.Get(ref value);
                 return value; 
             }
             set
@@ -4193,8 +4193,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                UInt32 value;
-                this.ml_mixerMod_hilbPeakg.Get(out value);
+                UInt32 value = 0;
+                this.ml_mixerMod_hilbPeakg.Get(ref value);
                 return value;
             }
             set
@@ -4208,8 +4208,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                int value;
-                this.ml_rbwDly_prefiltComp.Get(out value);
+                int value = 0;
+                this.ml_rbwDly_prefiltComp.Get(ref value);
                 return value;
             }
             set
@@ -4222,8 +4222,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                int returnValue;	
-                this.ml_ZeroLocation.Get(out returnValue);
+                int returnValue = 0;	
+                this.ml_ZeroLocation.Get(ref returnValue);
                 return returnValue; 
             }
             set
@@ -4235,8 +4235,8 @@ namespace HADS.SigAcq
         {
             get 
             {
-                int returnValue;
-                this.ml_rbwDly_rbwDelays.Get(out returnValue);
+                int returnValue = 0;
+                this.ml_rbwDly_rbwDelays.Get(ref returnValue);
                 return returnValue;
             }
             // The incoming value is an align code of five 4-bit counts, not the packed register

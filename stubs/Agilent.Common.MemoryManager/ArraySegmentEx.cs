@@ -1,22 +1,18 @@
-// Stand-in for the memory manager's resizable array segment (outside HADS): a window of Count
-// elements starting at InnerLowerBound in a backing array of MaxLength usable elements.
-using System;
-
+// Stand-in for the memory manager's array segment (outside HADS): a run of elements of a larger
+// array, as System.ArraySegment, with the inner array and its start handed out for I/O.
 namespace Agilent.Common.MemoryManager
 {
     public class ArraySegmentEx<T>
     {
-        private T[] m_Array;
-        private int m_LowerBound;
-        private int m_MaxLength;
-        private int m_Count;
+        private readonly T[] m_Array;
+        private readonly int m_Offset;
+        private readonly int m_Count;
 
-        public ArraySegmentEx(T[] array, int lowerBound, int maxLength)
+        public ArraySegmentEx(T[] array, int offset, int count)
         {
             m_Array = array;
-            m_LowerBound = lowerBound;
-            m_MaxLength = maxLength;
-            m_Count = maxLength;
+            m_Offset = offset;
+            m_Count = count;
         }
 
         public T[] InnerArray()
@@ -26,56 +22,12 @@ namespace Agilent.Common.MemoryManager
 
         public int InnerLowerBound
         {
-            get { return m_LowerBound; }
-        }
-
-        /// <summary>Elements in use.</summary>
-        public int Count
-        {
-            get { return m_Count; }
+            get { return m_Offset; }
         }
 
         public int Length
         {
             get { return m_Count; }
-        }
-
-        /// <summary>Elements the segment can hold without a new backing array.</summary>
-        public int MaxLength
-        {
-            get { return m_MaxLength; }
-        }
-
-        /// <summary>Sets the elements in use; beyond MaxLength a larger backing array takes the data.</summary>
-        public void Resize(int length)
-        {
-            if (length < 0)
-                throw new ArgumentOutOfRangeException("length");
-            if (length > m_MaxLength)
-            {
-                T[] larger = new T[length];
-                Array.Copy(m_Array, m_LowerBound, larger, 0, m_Count);
-                m_Array = larger;
-                m_LowerBound = 0;
-                m_MaxLength = length;
-            }
-            m_Count = length;
-        }
-
-        public T this[int index]
-        {
-            get
-            {
-                if (index < 0 || index >= m_Count)
-                    throw new IndexOutOfRangeException();
-                return m_Array[m_LowerBound + index];
-            }
-            set
-            {
-                if (index < 0 || index >= m_Count)
-                    throw new IndexOutOfRangeException();
-                m_Array[m_LowerBound + index] = value;
-            }
         }
     }
 }
