@@ -11,7 +11,6 @@ using Agilent.Common.DriverInfo;
 using Agilent.Physics.ExternalMixerUSBMonitor;
 using Agilent.Physics;
 using Agilent.Physics.Logging;
-using Agilent.Physics.AbortHandler;
 using System.Threading;
 
 using NativeDefinitions;

@@ -4,8 +4,8 @@ namespace HADS.SigAcq
 {
     /// <summary>
     /// Settings common to every signal acquisition request: the request type, the IF path and its
-    /// bandwidth, the sample time and the video decimation. Derived configs add their own settings
-    /// and extend copyFrom.
+    /// bandwidth, the sample time, the video decimation, the points to acquire, the front-end gain
+    /// and the trigger. Derived configs add their own settings and extend copyFrom.
     /// </summary>
     public class SacqBaseConfig
     {
@@ -17,6 +17,9 @@ namespace HADS.SigAcq
         private double m_SampleTime;
         private int m_VideoDecimation = 1;
         private bool m_IsDualAcquisition;
+        private int m_AcquisitionPoints;
+        private double m_FeGain;
+        private SacqTriggerConfig m_TriggerConfig = new SacqTriggerConfig();
 
         public SacqReqTypes SacqReqType
         {
@@ -67,9 +70,33 @@ namespace HADS.SigAcq
             set { m_IsDualAcquisition = value; }
         }
 
+        /// <summary>Points (samples, I/Q pairs or buckets) to acquire.</summary>
+        public int AcquisitionPoints
+        {
+            get { return m_AcquisitionPoints; }
+            set { m_AcquisitionPoints = value; }
+        }
+
+        /// <summary>Gain of the front end ahead of the IF, in dB, that the data is scaled by.</summary>
+        public double FeGain
+        {
+            get { return m_FeGain; }
+            set { m_FeGain = value; }
+        }
+
         /// <summary>
-        /// Copies the common settings of source. The request type stays this config's own, since it
-        /// names the class of the config.
+        /// The trigger the acquisition waits for. A derived config may put a derived trigger config
+        /// here; copying keeps that object and copies the source's trigger settings into it.
+        /// </summary>
+        public SacqTriggerConfig TriggerConfig
+        {
+            get { return m_TriggerConfig; }
+            set { m_TriggerConfig = value; }
+        }
+
+        /// <summary>
+        /// Copies the common settings of source. The request type stays this config's own, since
+        /// it names the class of the config.
         /// </summary>
         public virtual void copyFrom(SacqBaseConfig source)
         {
@@ -80,6 +107,10 @@ namespace HADS.SigAcq
             m_SampleTime = source.m_SampleTime;
             m_VideoDecimation = source.m_VideoDecimation;
             m_IsDualAcquisition = source.m_IsDualAcquisition;
+            m_AcquisitionPoints = source.m_AcquisitionPoints;
+            m_FeGain = source.m_FeGain;
+            if (source.m_TriggerConfig != null && m_TriggerConfig != null)
+                m_TriggerConfig.copyFrom(source.m_TriggerConfig);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace HADS.SigAcq
         private int m_DecimationRatio = 1;
         private bool m_BitPacking32Bits;
         private int m_MinNumberOfFFTs;
+        private int m_IfBwDelay;
 
         /// <summary>IF bandwidth set up, in Hz.</summary>
         public double ActualIFBW
@@ -62,6 +63,13 @@ namespace HADS.SigAcq
             set { m_MinNumberOfFFTs = value; }
         }
 
+        /// <summary>Delay of the IF bandwidth filter, in samples of the digital IF clock.</summary>
+        public int IfBwDelay
+        {
+            get { return m_IfBwDelay; }
+            set { m_IfBwDelay = value; }
+        }
+
         /// <summary>
         /// Copies the base fields of source. The base holds no data, so the copy depth only matters
         /// to derived results that carry a signal.
@@ -75,6 +83,7 @@ namespace HADS.SigAcq
             m_DecimationRatio = source.m_DecimationRatio;
             m_BitPacking32Bits = source.m_BitPacking32Bits;
             m_MinNumberOfFFTs = source.m_MinNumberOfFFTs;
+            m_IfBwDelay = source.m_IfBwDelay;
         }
     }
 }

@@ -1,8 +1,8 @@
 namespace HADS.SigAcq
 {
     /// <summary>
-    /// I/Q acquisition request: the base settings with the request type of an I/Q capture. Derived
-    /// configs (streaming, hardware FFT, ...) set their own request type.
+    /// An I/Q acquisition request: the base settings (trigger included) with the request type of
+    /// an I/Q capture. Derived configs (streaming, hardware FFT, ...) set their own request type.
     /// </summary>
     public class SacqIQConfig : SacqBaseConfig
     {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.Timing;
 using Agilent.Common.MemoryManager;
 using Agilent.SAPhysics.BBIQ;

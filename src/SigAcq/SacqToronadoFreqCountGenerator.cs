@@ -11,6 +11,7 @@
  */
 
 using System;
+using Agilent.Physics;
 using Agilent.PhysicsServices;
 
 namespace HADS.SigAcq
@@ -178,10 +179,10 @@ namespace HADS.SigAcq
         public override SacqReturnCODE SetupTrigger(AbortHandler abortHandler)
         {
             // get the ball rolling ...
-            m_ToronadoDigitalIf.FreqCountEnable = false;
-            m_ToronadoDigitalIf.FreqCountClear = true;
-            m_ToronadoDigitalIf.FreqCountClear = false;
-            m_ToronadoDigitalIf.FreqCountEnable = true;
+            m_ToronadoDigitalIf.set_FreqCountEnable(false);
+            m_ToronadoDigitalIf.set_FreqCountClear(true);
+            m_ToronadoDigitalIf.set_FreqCountClear(false);
+            m_ToronadoDigitalIf.set_FreqCountEnable(true);
 
             // arm the over-range detector
             m_OverloadDetector.Arm();
@@ -242,9 +243,9 @@ namespace HADS.SigAcq
 
             if ((m_Config != null) && (m_Result != null))
             {
-                int zeroCrossCount = m_ToronadoDigitalIf.ZeroCrossCount;
-                int deltaPhase = m_ToronadoDigitalIf.DeltaPhase;
-                uint countPeriod = m_ToronadoDigitalIf.CountPeriod;
+                int zeroCrossCount = m_ToronadoDigitalIf.get_ZeroCrossCount();
+                int deltaPhase = m_ToronadoDigitalIf.get_DeltaPhase();
+                uint countPeriod = m_ToronadoDigitalIf.get_CountPeriod();
                 double clock = ToronadoDigitalIf.SampleClockRate;
 
                 // Frequency Count -- a crazy blend of 32- and 35-bit counters.
@@ -300,11 +301,11 @@ namespace HADS.SigAcq
             // DISABLE & CLEAR the FreqCount hardware ...
             if (m_ToronadoDigitalIf != null)
             {
-                m_ToronadoDigitalIf.FreqCountEnable = false;
+                m_ToronadoDigitalIf.set_FreqCountEnable(false);
                 // Clearing with the counter disabled leaves no stale count for the next
                 // acquisition.
-                m_ToronadoDigitalIf.FreqCountClear = true;
-                m_ToronadoDigitalIf.FreqCountClear = false;
+                m_ToronadoDigitalIf.set_FreqCountClear(true);
+                m_ToronadoDigitalIf.set_FreqCountClear(false);
             }
 
             return ret;
