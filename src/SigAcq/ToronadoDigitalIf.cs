@@ -1218,7 +1218,7 @@ namespace HADS.SigAcq
             if (m_ToronadoMemoryController != null)
             {
                 SystemTimer.Tarry(sys_dcm_reset_delay);
-                m_ToronadoMemoryController.SetupMemoryController(sys_dcm_reset_delay);
+                m_ToronadoMemoryController.SetupMemoryController();
             }
 
         }
@@ -3876,7 +3876,7 @@ namespace HADS.SigAcq
                                 bool cancelResult = m_ToronadoIOSession.CancelIO();
                                 if (false == cancelResult)
                                 {
-                                    uint lastErr = m_ToronadoIOSession.GetLastError();
+                                    uint lastErr = (uint)m_ToronadoIOSession.GetLastError();
                                 }
                                 return false; //aborted.  return function.
                             default:
