@@ -14,7 +14,7 @@ namespace HADS
             set;
         }
         public abstract double IFGainAdjust { get; }
-        public abstract override void Bind(Agilent.Physics.HardwareManager hardwareManager);
+        public abstract override void Bind(HardwareManager hardwareManager);
         public abstract void SetupIFSignalPath(IFPathSelection ifPath, AIFSignalRouteConfig aifConfig);
     }
 

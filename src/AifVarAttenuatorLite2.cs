@@ -10,7 +10,7 @@ namespace HADS
     /// </summary>
     public class AifVarAttenuatorLite2 : AifVarAttenuator
     {
-        public override void Bind(Agilent.Physics.HardwareManager hardwareManager)
+        public override void Bind(HardwareManager hardwareManager)
         {
             BindBaseLatches(hardwareManager);
 

@@ -450,7 +450,7 @@ namespace HADS
             {
                 if (m_PreviousInterruptErrorRegister[1])
                 {
-                    bh.SetRFPreselBypassSwitchError();
+                    bh.ClearRFPreselBypassSwitchError();
                     m_PreviousInterruptErrorRegister[1] = false;
                 }
             }
@@ -468,7 +468,7 @@ namespace HADS
             {
                 if (m_PreviousInterruptErrorRegister[2])
                 {
-                    bh.SetRFPreselRF2SwitchError();
+                    bh.ClearRFPreselRF2SwitchError();
                     m_PreviousInterruptErrorRegister[2]= false;
                 }
             }

@@ -1,0 +1,10 @@
+namespace HADS
+{
+    /// <summary>
+    /// Window applied to FFT acquisitions.
+    /// </summary>
+    public enum FFTWindowType
+    {
+        BlackmanHarris
+    }
+}

@@ -1,0 +1,11 @@
+namespace HADS
+{
+    /// <summary>
+    /// Source of the gate trigger.
+    /// </summary>
+    public enum GateSource
+    {
+        Free,
+        External
+    }
+}

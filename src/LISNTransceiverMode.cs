@@ -1,0 +1,11 @@
+namespace HADS
+{
+    /// <summary>
+    /// Use of a user port transceiver: power for the LISN or data lines.
+    /// </summary>
+    public enum LISNTransceiverMode
+    {
+        Power,
+        Data
+    }
+}

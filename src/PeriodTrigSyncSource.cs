@@ -1,0 +1,10 @@
+namespace HADS
+{
+    /// <summary>
+    /// Source the periodic trigger synchronises to.
+    /// </summary>
+    public enum PeriodTrigSyncSource
+    {
+        External
+    }
+}

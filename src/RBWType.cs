@@ -1,0 +1,10 @@
+namespace HADS
+{
+    /// <summary>
+    /// Shape of the resolution (IF) bandwidth filter.
+    /// </summary>
+    public enum RBWType
+    {
+        Gaussian
+    }
+}

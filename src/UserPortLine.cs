@@ -1,0 +1,14 @@
+namespace HADS
+{
+    /// <summary>
+    /// LISN line (phase) selected through the user port.
+    /// </summary>
+    public enum UserPortLine
+    {
+        None,
+        Neg,
+        Pos,
+        PosAndNeg,
+        PosAndNeg2
+    }
+}

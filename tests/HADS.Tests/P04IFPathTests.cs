@@ -1,0 +1,73 @@
+using HADS;
+using Xunit;
+
+namespace HADS.Tests
+{
+    /// <summary>J12: IF attenuation set through the Gain API reaches the attenuator latches.</summary>
+    public class P04IFPathTests
+    {
+        [Fact]
+        public void Dif40AttenuationIsSplitAcrossItsTwoStages()
+        {
+            HardwareManager hwMgr = Rig.Start("j12");
+            Gain atten = (Gain)hwMgr.GetHardware("WideBandAifVarAttenuator");
+            ManagedLatch a1 = hwMgr.GetLatch("Dif40StepAtten1_0");
+            ManagedLatch a2 = hwMgr.GetLatch("Dif40StepAtten2_0");
+
+            // Up to 10 dB the second stage stays at 2 dB (codes are half dB).
+            atten.CurrentValueInDB = 8;
+            Assert.Equal(12ul, a1.Value);
+            Assert.Equal(4ul, a2.Value);
+
+            atten.CurrentValueInDB = 20;
+            Assert.Equal(26ul, a1.Value);
+            Assert.Equal(14ul, a2.Value);
+
+            // 10.5 dB: the first stage (8.25 dB) snaps to 8.5 dB.
+            atten.CurrentValueInDB = 10.5;
+            Assert.Equal(17ul, a1.Value);
+            Assert.Equal(4ul, a2.Value);
+            Assert.Equal(10.5, atten.CurrentValueInDB);
+            Assert.Equal(4.0, atten.GetAttenuatorSettingFromIndex(1));
+            Assert.Equal(-1.0, atten.GetAttenuatorSettingFromIndex(0));
+        }
+
+        [Fact]
+        public void SoftwareLimitHoldsExceptWhenSetWithoutIt()
+        {
+            HardwareManager hwMgr = Rig.Start("j12");
+            Dif40VarAttenuator atten = (Dif40VarAttenuator)hwMgr.GetHardware("WideBandAifVarAttenuator");
+
+            atten.CurrentValueInDB = 50;
+            Assert.Equal(40.0, atten.CurrentValueInDB);
+
+            atten.SetLatchNoSWLimit(50);
+            Assert.Equal(56ul, hwMgr.GetLatch("Dif40StepAtten1_0").Value);
+            Assert.Equal(44ul, hwMgr.GetLatch("Dif40StepAtten2_0").Value);
+            atten.SetLatchNoSWLimit(70);
+            Assert.Equal(126, atten.GetLatchValue());
+            atten.SetLatchNoSWLimit(1);
+            Assert.Equal(8, atten.GetLatchValue());
+        }
+
+        [Fact]
+        public void Lite2CodesRunOppositeToTheAttenuation()
+        {
+            HardwareManager hwMgr = Rig.Start("j12");
+            Gain atten = (Gain)hwMgr.GetHardware("AifVarAttenuator");
+            ManagedLatch latch = hwMgr.GetLatch("AifVarAtten_0");
+
+            // Init sets the 6 dB reference: 15 - 6 = 9 (1001), reversed 1001.
+            Assert.Equal(9ul, latch.Value);
+            atten.CurrentValueInDB = 14;
+            Assert.Equal(8ul, latch.Value);
+            Assert.Equal(14.0, atten.CurrentValueInDB);
+            atten.CurrentValueInDB = 0;
+            Assert.Equal(15ul, latch.Value);
+            Assert.Equal(0.0, atten.CurrentValueInDB);
+            atten.CurrentValueInDB = 15;
+            Assert.Equal(0ul, latch.Value);
+            Assert.Equal(15.0, atten.CurrentValueInDB);
+        }
+    }
+}
