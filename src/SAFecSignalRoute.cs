@@ -729,7 +729,7 @@ namespace HADS
                     // statistics count real switch operations.
                     if (BasicSwitch.PositionEnum.Opened != m_InputBypassSwitch.SwitchPosition)
                     {
-                        m_InputBypassSwitch.SwitchPosition = FESignalRoute.BasicSwitch.PositionEnum.Opened;
+                        m_InputBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                         m_hardwareStatistics.IncrementInputSwitchBypassSwitch();
                     }
                 }
@@ -738,7 +738,7 @@ namespace HADS
                     // This call needs to happen every sweep since other call paths can cause stale data.
                     if (BasicSwitch.PositionEnum.Closed != m_InputBypassSwitch.SwitchPosition)
                     {
-                        m_InputBypassSwitch.SwitchPosition = FESignalRoute.BasicSwitch.PositionEnum.Closed;
+                        m_InputBypassSwitch.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                         m_hardwareStatistics.IncrementInputSwitchBypassSwitch();
                     }
                 }
@@ -787,11 +787,11 @@ namespace HADS
                 // filter.
                 if( feConfig.Route500MHzFilter )
                 {
-                    m_WBFrontEndFilterBypass.SwitchPosition = FESignalRoute.BasicSwitch.PositionEnum.Closed;
+                    m_WBFrontEndFilterBypass.SwitchPosition = BasicSwitch.PositionEnum.Closed;
                 }
                 else
                 {
-                    m_WBFrontEndFilterBypass.SwitchPosition = FESignalRoute.BasicSwitch.PositionEnum.Opened;
+                    m_WBFrontEndFilterBypass.SwitchPosition = BasicSwitch.PositionEnum.Opened;
                 }
             }
 
@@ -813,7 +813,7 @@ namespace HADS
             System.Diagnostics.Trace.Assert(false, "Not implememented");
 		}
 
-		public virtual double GetSystemDelay(FESignalRoute.MixFreqBandRouteSelectEnum band, FESignalRoute.ElecAttenRouteSelectEnum eAtten, FESignalRoute.PreampRouteSelectEnum preamp)
+		public virtual double GetSystemDelay(MixFreqBandRouteSelectEnum band, FESignalRoute.ElecAttenRouteSelectEnum eAtten, FESignalRoute.PreampRouteSelectEnum preamp)
 		{
 			if (this.m_FrontEnd == null)
 			{

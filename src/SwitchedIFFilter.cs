@@ -2,6 +2,7 @@ using System;
 using Agilent.Physics;
 using Agilent.Physics.Logging;
 using Agilent.SAPhysics.AlignData;
+using CalFiles = Agilent.SAPhysics.AlignData.CalFiles;
 using System.Diagnostics;
 
 #pragma warning disable 612
@@ -396,7 +397,7 @@ namespace HADS
         {
             // If neither ON nor OFF are in ram, ie m_WhatsInRam == NONE, or new values
             // are read at switch points load values from preset.
-            if ((segmentInfo.PreAmpModeSetting == PreAmpModeSetting.Off && whatsLoaded != 
+            if ((segmentInfo.PreAmpModeSetting == PreAmpMode.Off && whatsLoaded != 
                 SwitchedIFFilter.m_WhatsInRamEnum.PAOFF) || (imNeedsUpdate && whatsLoaded == 
                 SwitchedIFFilter.m_WhatsInRamEnum.PAOFF))
             {
@@ -407,7 +408,7 @@ namespace HADS
                 whatsLoaded = SwitchedIFFilter.m_WhatsInRamEnum.PAOFF;
                 imNeedsUpdate = false;
             }
-            else if ((segmentInfo.PreAmpModeSetting != PreAmpModeSetting.Off) 
+            else if ((segmentInfo.PreAmpModeSetting != PreAmpMode.Off) 
                 && (whatsLoaded != SwitchedIFFilter.m_WhatsInRamEnum.PAON) 
                 || (imNeedsUpdate && whatsLoaded == SwitchedIFFilter.m_WhatsInRamEnum.PAON))
             {
