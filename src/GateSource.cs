@@ -1,11 +1,23 @@
 namespace HADS
 {
-    /// <summary>
-    /// Source of the gate trigger.
-    /// </summary>
-    public enum GateSource
-    {
-        Free,
-        External
-    }
+	/// <summary>
+	/// The signal that opens the acquisition gate: the external trigger inputs, the RF or
+	/// wideband burst trigger, the IF or ADC video, the frame timer, the gate input, or free run.
+	/// </summary>
+	public enum GateSource
+	{
+		ExternalTrigger,
+		GateSourceExt1,
+		GateSourceExt2,
+		GateSourceRfBurst,
+		GateSourceWbRfBurst,
+		GateSourceIf,
+		GateSourceAdVideo,
+		GateSourceFrame,
+		GateSourceGate,
+		GateSourceFree,
+		// Names the IF path configuration uses for the free-run and external trigger gates.
+		Free = GateSourceFree,
+		External = ExternalTrigger
+	}
 }

@@ -1,10 +1,34 @@
 namespace HADS
 {
-    /// <summary>
-    /// Source the periodic trigger synchronises to.
-    /// </summary>
-    public enum PeriodTrigSyncSource
-    {
-        External
-    }
+	/// <summary>
+	/// What a periodic (frame) trigger synchronises to: an external input, the RF burst or
+	/// wideband burst trigger, a card-cage line, the analog IF trigger, the magnitude trigger, or
+	/// nothing (Immediate). The several spellings are the ones the trigger and gate code names.
+	/// </summary>
+	public enum PeriodTrigSyncSource
+	{
+		Immediate,
+		IMMEDIATE,
+		Length,
+		EXT0,
+		EXT1,
+		ExternalTrig1,
+		ExternalTrig2,
+		RFBurstTrig,
+		RfBurst,
+		WBBurstTrig,
+		FullAnalogIfTrig,
+		MagTrig,
+		CardCageTrig,
+		SweepTrig,
+		GateArm,
+		GateTrig,
+		FRAME_SYNC_NONE,
+		FRAME_SYNC_EXT1,
+		FRAME_SYNC_EXT2,
+		FRAME_SYNC_IF,
+		FRAME_SYNC_RFBURST,
+		FRAME_SYNC_WBRFBURST,
+		External
+	}
 }

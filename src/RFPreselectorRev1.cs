@@ -374,7 +374,7 @@ namespace HADS
                     // A preselector segment is made active from the sweep only for a sweeping LO
                     // segment with no band lock, and only when the MFlo band is locked or, with no
                     // lock, the mix route is MFlo.
-                    if ((curLODataAeqsegment.SegmentType == LODataAcqSegment.SegmentTypeEnum.SweepingLO) &&
+                    if ((curLODataAeqsegment.SegmentType == SegmentType.DataAcq) &&
                         (RFPreselBandLock == RFPresel_BandLockEnum.None) &&
                         ((BandLock == RFBand.MFlo) && (curLODataAeqsegment.RFBand == RFBand.MFlo) ||
                          (BandLock == RFBand.None) && (curSegment.MixFreqBandRoute == RouteMix.MFlo)))
