@@ -15,6 +15,9 @@ namespace HADS
 		GateSourceAdVideo,
 		GateSourceFrame,
 		GateSourceGate,
-		GateSourceFree
+		GateSourceFree,
+		// Names the IF path configuration uses for the free-run and external trigger gates.
+		Free = GateSourceFree,
+		External = ExternalTrigger
 	}
 }

@@ -124,6 +124,9 @@ namespace Agilent.SAPhysics.ExternalMixing
             set { m_LOBandSigID = value; }
         }
 
+        /// <summary>Bias of the external mixer in volts (the IF mux bias DAC spans -10 V to +10 V).</summary>
+        public double MixerBias { get; set; }
+
         /// <summary>True when a harmonic or LO doubler differs from what the tables were built from.</summary>
         public bool SetupArraysChanged()
         {
