@@ -31,7 +31,10 @@ namespace HADS
         Retrace,
         Test,
         SetupDual,
-        DataOutput
+        DataOutput,
+        // Other names the LO segments use for the data-taking segment.
+        Acquisition = DataAcq,
+        DataAcquisition = DataAcq
     }
 
     /// <summary>

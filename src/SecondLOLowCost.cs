@@ -73,8 +73,8 @@ namespace HADS
 					System.Buffer.BlockCopy(BitConverter.GetBytes(DateTime), 0, m_EepromData, 2, sizeof(ulong));
 					// GetBytes has no byte overload, so the byte widens to a 2-byte short. Only
 					// the first byte is copied, which on a little-endian host is the pot value.
-					System.Buffer.BlockCopy(BitConverter.GetBytes(Ref1200MHzAlcPot), 0, m_EepromData, REF1200MHZALCINDEX, sizeof(byte));
-                    System.Buffer.BlockCopy(BitConverter.GetBytes(Lo4800MHzAlcPot), 0, m_EepromData, LO4800MHZALCINDEX, sizeof(byte));
+					System.Buffer.BlockCopy(BitConverter.GetBytes((short)Ref1200MHzAlcPot), 0, m_EepromData, REF1200MHZALCINDEX, sizeof(byte));
+                    System.Buffer.BlockCopy(BitConverter.GetBytes((short)Lo4800MHzAlcPot), 0, m_EepromData, LO4800MHZALCINDEX, sizeof(byte));
 				}
 			}
 		}

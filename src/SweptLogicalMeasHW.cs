@@ -7,6 +7,23 @@ namespace HADS
     /// </summary>
     public abstract class SweptLogicalMeasHW : LogicalMeasHW
     {
+        /// <summary>
+        /// Column of the per-loop tables of the LO alignment data: the dual-loop value first, then
+        /// the single-loop value.
+        /// </summary>
+        public enum LO_INDEX
+        {
+            LO_DUAL = 0,
+            LO_SINGLE = 1
+        }
+
+        /// <summary>Whether an external frequency reference is detected.</summary>
+        public enum ReferenceDetect
+        {
+            RefDetect_ExtOff = 0,
+            RefDetect_ExtOn = 1
+        }
+
         /// <summary>Hz in a GHz.</summary>
         protected const double giga = 1.0e9;
 

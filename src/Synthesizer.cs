@@ -1164,7 +1164,9 @@ namespace HADS
 			if (Agilent.Physics.LOMode.YtoPreselector == mode ||
 				Agilent.Physics.LOMode.YigPreselector == mode ||
 				Agilent.Physics.LOMode.MixerPreselector == mode ||
-				Agilent.Physics.LOMode.EyotoPreselector == mode) refreq = true;
+				Agilent.Physics.LOMode.EyotoPreselector == mode ||
+				Agilent.Physics.LOMode.DualLoopNarrow == mode ||
+				Agilent.Physics.LOMode.DualLoopWide == mode) refreq = true;
 			return refreq;
 		}
 

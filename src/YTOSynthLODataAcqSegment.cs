@@ -376,7 +376,7 @@ namespace HADS
 				NFflt64 localStep = new NFflt64(NFStep);
 				// The step is converted to its 48-bit fixed-point value so the time reflects the
 				// step that the hardware will actually use.
-				double localBits = localStep.getBits() / NFInfo.TwoRaisedTo48;
+				double localBits = localStep.getBits() / NFflt64.TwoRaisedTo48;
 				m_ActualSweepTime = Math.Abs(
 											 (SweepTime * deltaFracNF)
 											 / (localBits * StepCount * RefFreq)
@@ -626,7 +626,7 @@ namespace HADS
 			{
 				m_StepRateCount += 1;
 				m_NFStep = (m_StepRateCount * stepScale) / (m_SweepTime * RefFreq * RefFreq);
-				bits = Math.Abs(m_NFStep) * NFInfo.TwoRaisedTo48;
+				bits = Math.Abs(m_NFStep) * NFflt64.TwoRaisedTo48;
 				// Give up once the count exceeds 2^24 - 1 (16777215), even if the step is still
 				// too fine or too many steps remain.
 				if (m_StepRateCount > (int)ConstValues.MaxStepRateCount)

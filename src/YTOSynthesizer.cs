@@ -562,6 +562,53 @@ namespace HADS {
                 return base.GetBandBreakIndex(segment, breakCount);
             }
         }
+        /// <summary>
+        /// Plans the LO of each sweep segment: one data-acquisition LO segment over the segment's
+        /// span and sweep time, on the LO harmonic of its band break and limited to the YTO's
+        /// sweep rate in the segment's LO mode; Apply works out its sweep and fractional-N
+        /// settings. The transitions between the segments are added by PostPreviewFullSweep.
+        /// </summary>
+        public override void PreviewFullSweep(ArrayList segments) {
+            foreach (SweepSegmentInfo segment in segments) {
+                InternalTable factors = (InternalTable)m_InternalHt[segment.BandBreakIndex.ToString()];
+                if (null == factors) {
+                    throw new Exception(string.Format("YTOSynthesizer::PreviewFullSweep(): no LO band {0}", segment.BandBreakIndex));
+                }
+                YTOSynthLODataAcqSegment loSegment = new YTOSynthLODataAcqSegment(segment.NBuckets, CurrentIFreq, factors.LOHarmonic, segment.LOMode);
+                loSegment.SegmentType = SegmentType.DataAcquisition;
+                loSegment.LOBandIndex = segment.BandBreakIndex;
+                loSegment.RFBand = MapLOBandToHarmonicBand(segment.BandBreakIndex);
+                loSegment.DataAcqStart.Freq = segment.StartFreq;
+                loSegment.DataAcqStop.Freq = segment.StopFreq;
+                loSegment.DataAcqSweepTime = segment.SweepTime;
+                // The rate limits are the YTO's own (fundamental); on harmonic n the RF sweeps n times as fast.
+                loSegment.MaximumSweepRate = MaxFundamentalSweepRate(segment.LOMode) * Math.Abs(factors.LOHarmonic);
+                loSegment.GateMethod = GateMethod;
+                loSegment.GateType = GateType;
+                loSegment.GateLengthUISecs = segment.GateLengthSecs;
+                loSegment.TGState = TGState;
+                loSegment.RFPreselStepMode = RFPreselStepMode;
+                loSegment.Apply();
+                segment.LOSegments.Add(loSegment);
+            }
+        }
+        /// <summary>
+        /// Fastest YTO sweep (Hz/s) in a loop mode, from YTOLOMaxFundamentalSweepRates; a pulse
+        /// gated single-loop sweep uses the gated rate.
+        /// </summary>
+        double MaxFundamentalSweepRate(Agilent.Physics.LOMode loMode) {
+            bool gated = Agilent.Physics.GateMethod.Pulsed == GateMethod;
+            switch (loMode) {
+                case Agilent.Physics.LOMode.SingleLoopNarrow:
+                    return gated ? sm_MaxFundamentalGatedLOSweepRateSLN : sm_MaxFundamentalSweepRateSLN;
+                case Agilent.Physics.LOMode.DualLoopNarrow:
+                    return sm_MaxFundamentalSweepRateDLN;
+                case Agilent.Physics.LOMode.DualLoopWide:
+                    return sm_MaxFundamentalSweepRateDLW;
+                default:
+                    return gated ? sm_MaxFundamentalGatedLOSweepRateSLW : sm_MaxFundamentalSweepRateSLW;
+            }
+        }
         public override void SetupSweep(double startFrequency, double stopFrequency, double sweepTime, int nBuckets) {
             throw new Exception("YTOSynthesizer::SetupSweep() Cannot execute on this object");
         }

@@ -11,6 +11,12 @@ namespace Agilent.Physics.Logging
         /// <summary>How much detail the host wants traced, 0 for the least.</summary>
         public static int TraceLevel { get; set; }
 
+        /// <summary>The trace level as a number, higher for more detail.</summary>
+        public static int ConvertTraceLevelToInt(int traceLevel)
+        {
+            return traceLevel;
+        }
+
         public static void Trace(TraceEventType eventType, string message)
         {
             m_Source.TraceEvent(eventType, 0, message);

@@ -6,8 +6,6 @@ namespace Agilent.Physics
     public enum LOMode
     {
         Normal,
-        DualLockedNarrow,
-        DualLockedWideband,
         DualLoopNarrow,
         DualLoopWide,
         Dwell,
@@ -45,8 +43,6 @@ namespace Agilent.Physics
         SASweep,
         SASweepHiSpeed,
         STANDARD,
-        SingleLockedNarrow,
-        SingleLockedWideband,
         SingleLoopNarrow,
         SingleLoopWide,
         Spurious,
@@ -68,6 +64,11 @@ namespace Agilent.Physics
         XOnlyAutoCorr,
         YigPreselector,
         YtoPreselector,
-        ZeroSpan
+        ZeroSpan,
+        // The YTO first LO names its loop modes "locked" as well as "loop".
+        SingleLockedNarrow = SingleLoopNarrow,
+        SingleLockedWideband = SingleLoopWide,
+        DualLockedNarrow = DualLoopNarrow,
+        DualLockedWideband = DualLoopWide
     }
 }
