@@ -18,7 +18,15 @@ namespace HADS
     public enum Sync
     {
         Auto,
-        IntSweep
+        IntSweep,
+        /// <summary>
+        /// The segment runs without waiting for a sync.
+        /// </summary>
+        None,
+        /// <summary>
+        /// The segment syncs on the reset of the FracN dither.
+        /// </summary>
+        Dither
     }
 
     /// <summary>
@@ -32,9 +40,14 @@ namespace HADS
         Test,
         SetupDual,
         DataOutput,
-        // Other names the LO segments use for the data-taking segment.
+        /// <summary>
+        /// Names the LO families give the data-taking segment; all are DataAcq.
+        /// </summary>
         Acquisition = DataAcq,
-        DataAcquisition = DataAcq
+        DataAcquisition = DataAcq,
+        Normal = DataAcq,
+        Data = DataAcq,
+        Timer = DataAcq
     }
 
     /// <summary>

@@ -8,12 +8,14 @@ namespace HADS
     /// data is taken over, and the times around it. Each kind of synthesizer derives its own
     /// segment that works out its hardware settings; the other swept hardware reads these values
     /// to follow the LO.
-    /// The segment runs from Start to Stop in SweepTime; data is taken from DataAcqStart to
-    /// DataAcqStop in DataAcqSweepTime. Apply (in the derived kinds) works out the sweep mode,
-    /// the full span and the fractional-N increments from the data-taking span.
+    /// The FracN figures are in units of the reference: an increment is the change of N per
+    /// reference clock, quantized to the 48 fractional bits the FracN holds.
     /// </summary>
     public class LODataAcqSegment : ICloneable
     {
+        /// <summary>Ticks of the 10 MHz sweep-delay counters, in seconds.</summary>
+        protected const double DelayCounterTick = 100e-9;
+
         protected LOSweepMode m_SweepMode;
         protected LOFreqInfo m_DataAcqStart;
         protected LOFreqInfo m_DataAcqStop;
@@ -24,30 +26,26 @@ namespace HADS
 
         protected LOFreqInfo m_Start;
         protected LOFreqInfo m_Stop;
-        protected int m_NBuckets;
-        protected double m_IFFreq;
-        protected int m_LOHarmonic;
-        protected int m_VCOHarmonic;
         protected double m_SweepTime;
         protected double m_SweepRate;
         protected double m_ActualSweepTime;
         protected decimal m_NFIncrement;
+        protected long m_IncrementError;
         protected double m_NFStep;
         protected double m_GateBackupNFStep;
-        protected int m_StepRateCount;
-        protected int m_RefSelect;
         protected ResolutionStatus m_ResolutionStatus;
-        /// <summary>Nonzero when the last increment did not fit the hardware (its sign tells the direction).</summary>
-        protected long m_IncrementError;
+        protected int m_StepRateCount;
+        protected int m_StepStrobeCount;
+        protected double m_TGStart;
+        protected double m_TGStop;
+        protected double m_TGSweepTime;
+        protected int m_LOBand;
+        protected int m_RefSelect;
 
-        /// <summary>The post-sweep delay counter counts 100 ns ticks.</summary>
-        protected const double PostSweepDelayTick = 100e-9;
-
-        /// <summary>
-        /// The increment register holds |increment| * 2^80 over 2^9 in 63 bits, so an increment of
-        /// 2^-8 N per reference clock squared or more does not fit.
-        /// </summary>
-        private static readonly decimal MaxNFIncrement = 1M / 256M;
+        private readonly int m_NBuckets;
+        private readonly double m_IFFreq;
+        private int m_LOHarmonic;
+        private int m_VCOHarmonic;
 
         public LODataAcqSegment(int nBuckets, double ifFreq, int loHarmonic, int vcoHarmonic, LOMode loMode)
         {
@@ -62,9 +60,11 @@ namespace HADS
             m_Stop = new LOFreqInfo(this);
             m_MaximumSweepRate = double.MaxValue;
             m_StepRateCount = 1;
-            StepStrobeCount = 1;
-            Sync = Sync.IntSweep;
+
+            // A data segment reports when the LO is ready and when it fails to lock; transition
+            // segments switch both off.
             LOReadyEnable = true;
+            LOSegmentErrorMode = LOSegmentErrorMode.LockError;
             ApplyDelayCompensation = true;
         }
 
@@ -97,6 +97,18 @@ namespace HADS
             get { return m_DataAcqStop; }
         }
 
+        /// <summary>Where the LO starts, pre-sweep included.</summary>
+        public LOFreqInfo Start
+        {
+            get { return m_Start; }
+        }
+
+        /// <summary>Where the LO stops, post-sweep included.</summary>
+        public LOFreqInfo Stop
+        {
+            get { return m_Stop; }
+        }
+
         /// <summary>Time (s) data taking lasts.</summary>
         public double DataAcqSweepTime
         {
@@ -110,6 +122,12 @@ namespace HADS
             get { return m_PreSweepTime; }
             set { m_PreSweepTime = value; }
         }
+
+        /// <summary>Time (s) the LO sweeps on after data taking stops.</summary>
+        public double PostSweepTime { get; set; }
+
+        /// <summary>Time (s) added to the sweep past the post-sweep, to take the last data.</summary>
+        public double ExtendSweepTime { get; set; }
 
         /// <summary>Fastest rate (Hz/s) the LO can sweep this segment at; unlimited until set.</summary>
         public double MaximumSweepRate
@@ -130,137 +148,182 @@ namespace HADS
         /// <summary>Whether the RF preselector steps through this segment rather than sweeping.</summary>
         public bool RFPreselStepMode { get; set; }
 
-        /// <summary>Where the LO starts (data-taking start less the pre-sweep).</summary>
-        public LOFreqInfo Start
-        {
-            get { return m_Start; }
-        }
-
-        /// <summary>Where the LO stops (data-taking stop plus the post-sweep).</summary>
-        public LOFreqInfo Stop
-        {
-            get { return m_Stop; }
-        }
-
-        /// <summary>Buckets data is taken in.</summary>
+        /// <summary>Buckets of data taken over the segment.</summary>
         public int NBuckets
         {
             get { return m_NBuckets; }
         }
 
-        /// <summary>IF (Hz) the segment is converted to.</summary>
+        /// <summary>IF (Hz) the mixer equation of the segment works with.</summary>
         public double IFFreq
         {
             get { return m_IFFreq; }
         }
 
-        /// <summary>Harmonic of the LO the RF mixes with; negative for reversed mixing.</summary>
+        /// <summary>Harmonic of the LO the segment mixes on.</summary>
         public int LOHarmonic
         {
             get { return m_LOHarmonic; }
+            set { m_LOHarmonic = value; }
         }
 
-        /// <summary>Harmonic of the locked oscillator that makes the LO.</summary>
+        /// <summary>Multiplication from the VCO up to the LO.</summary>
         public int VCOHarmonic
         {
             get { return m_VCOHarmonic; }
+            set { m_VCOHarmonic = value; }
         }
 
-        /// <summary>Time (s) from Start to Stop.</summary>
+        /// <summary>LO band (band-break index) of the segment.</summary>
+        public virtual int LOBand
+        {
+            get { return m_LOBand; }
+            set { m_LOBand = value; }
+        }
+
+        /// <summary>Index of the LO band in the tables the preselector reads by band.</summary>
+        public int LOBandIndex
+        {
+            get { return m_LOBand; }
+        }
+
+        /// <summary>VCO (of several) the segment runs on.</summary>
+        public int VCOBand { get; set; }
+
+        /// <summary>Whether the reference and the LO band are chosen by the synthesizer or set by hand.</summary>
+        public ConfigureRefSelect ConfigureRefSelect { get; set; }
+
+        public ConfigureLOBand ConfigureLOBand { get; set; }
+
+        /// <summary>Reference (Hz) the FracN of the segment runs from.</summary>
+        public virtual double RefFreq
+        {
+            get { return 50e6; }
+        }
+
+        /// <summary>Reference the segment selects.</summary>
+        public virtual int RefSelect
+        {
+            get { return m_RefSelect; }
+            set { m_RefSelect = value; }
+        }
+
+        /// <summary>Time (s) the LO takes for the whole segment.</summary>
         public double SweepTime
         {
             get { return m_SweepTime; }
         }
 
-        /// <summary>Time (s) from Start to Stop that the hardware will really take, after the increments are quantized.</summary>
+        /// <summary>Time (s) the segment really lasts once the increment is quantized.</summary>
         public double ActualSweepTime
         {
             get { return m_ActualSweepTime; }
         }
 
-        /// <summary>Rate (Hz/s) the segment sweeps at.</summary>
+        /// <summary>Rate (Hz/s) the LO sweeps at.</summary>
         public double SweepRate
         {
             get { return m_SweepRate; }
             set { m_SweepRate = value; }
         }
 
-        /// <summary>Time (s) the LO keeps sweeping after data taking stops.</summary>
-        public double PostSweepTime { get; set; }
-
-        /// <summary>Extra time (s) the sweep is extended by past the post-sweep.</summary>
-        public double ExtendSweepTime { get; set; }
-
-        /// <summary>Fractional-N increment per reference clock squared.</summary>
+        /// <summary>Change of N per reference clock, quantized.</summary>
         public virtual decimal NFIncrement
         {
             get { return m_NFIncrement; }
         }
 
-        /// <summary>N step of a stepped segment.</summary>
+        /// <summary>Step of N each step of a stepped sweep.</summary>
         public double NFStep
         {
             get { return m_NFStep; }
         }
 
-        /// <summary>N the LO backs up by while a pulse gate is closed.</summary>
+        /// <summary>Step of N the LO backs up by at a gate.</summary>
         public double GateBackupNFStep
         {
             get { return m_GateBackupNFStep; }
         }
 
-        /// <summary>Reference clocks between two steps.</summary>
-        public int StepRateCount
+        /// <summary>Reference clocks between the steps of a stepped sweep.</summary>
+        public uint StepRateCount
         {
-            get { return m_StepRateCount; }
+            get { return (uint)m_StepRateCount; }
         }
 
-        /// <summary>Steps the segment takes: its reference clocks over the clocks per step.</summary>
-        public int StepCount
+        /// <summary>Steps the segment takes: its sweep time in step periods, rounded up.</summary>
+        public ulong StepCount
         {
-            get { return (int)Math.Round(m_SweepTime * RefFreq / m_StepRateCount); }
+            get
+            {
+                if (0 >= m_StepRateCount)
+                    return 0;
+                return (ulong)Math.Ceiling(m_SweepTime * RefFreq / m_StepRateCount);
+            }
         }
 
-        /// <summary>Steps between two strobes of the step counter.</summary>
-        public int StepStrobeCount { get; set; }
+        /// <summary>Steps of the backup per gate strobe.</summary>
+        public int StepStrobeCount
+        {
+            get { return m_StepStrobeCount; }
+            set { m_StepStrobeCount = value; }
+        }
 
-        /// <summary>Internal sweep triggers skipped before the segment runs.</summary>
-        public int SkipIntSwpCount { get; set; }
+        /// <summary>Whether the FracN increment resolves the sweep.</summary>
+        public ResolutionStatus ResolutionStatus
+        {
+            get { return m_ResolutionStatus; }
+        }
 
-        /// <summary>Delay after the sweep, in 100 ns ticks.</summary>
-        public uint PostSweepDelay { get; set; }
+        /// <summary>Span (Hz) and time (s) the tracking generator follows.</summary>
+        public double TGStart
+        {
+            get { return m_TGStart; }
+        }
 
-        /// <summary>Delay before the sweep, in ticks of the sweep machine.</summary>
-        public uint SweepDelay { get; set; }
+        public double TGStop
+        {
+            get { return m_TGStop; }
+        }
 
-        /// <summary>Time (s) the loop is given to settle before the segment runs.</summary>
-        public double LoadTimer { get; set; }
+        public double TGSweepTime
+        {
+            get { return m_TGSweepTime; }
+        }
 
-        /// <summary>What starts the segment: the internal sweep trigger, or the LO itself for transitions.</summary>
         public Sync Sync { get; set; }
+
+        /// <summary>Whether the pretune delay compensation applies to the segment.</summary>
+        public bool ApplyDelayCompensation { get; set; }
+
+        public bool LOReadyEnable { get; set; }
+
+        public bool ExtendLOReady { get; set; }
+
+        public LOSegmentErrorMode LOSegmentErrorMode { get; set; }
 
         public bool FastLockEnable { get; set; }
 
         public bool DitherResetEnable { get; set; }
 
-        /// <summary>Whether the segment reports LO ready to the data taking.</summary>
-        public bool LOReadyEnable { get; set; }
+        /// <summary>Delays before and after the sweep, in 100 ns ticks.</summary>
+        public uint SweepDelay { get; set; }
 
-        public bool ExtendLOReady { get; set; }
+        public uint PostSweepDelay { get; set; }
 
-        /// <summary>Whether the pretune delay compensation is applied to the segment.</summary>
-        public bool ApplyDelayCompensation { get; set; }
+        /// <summary>Internal sweep triggers to skip before the segment runs.</summary>
+        public int SkipIntSwpCount { get; set; }
 
-        public LOSegmentErrorMode LOSegmentErrorMode { get; set; }
+        /// <summary>Time (s) the segment's registers take to load before it runs.</summary>
+        public double LoadTimer { get; set; }
 
-        public ConfigureRefSelect ConfigureRefSelect { get; set; }
-
-        /// <summary>Loop bandwidth band of the segment.</summary>
+        /// <summary>Loop filter setting the segment runs with.</summary>
         public int LoopControlBandWidth { get; set; }
 
-        /// <summary>Band-break index the segment was planned in.</summary>
-        public int LOBandIndex { get; set; }
+        /// <summary>Phase detector the loop locks with.</summary>
+        public PLLMode PLLMode { get; set; }
 
+        /// <summary>Gating the sweep runs under.</summary>
         public GateMethod GateMethod { get; set; }
 
         public GateType GateType { get; set; }
@@ -268,74 +331,80 @@ namespace HADS
         /// <summary>Gate length (s) the user asked for.</summary>
         public double GateLengthUISecs { get; set; }
 
-        /// <summary>Time (s) the LO backs up while a pulse gate is closed.</summary>
+        /// <summary>Time (s) the LO backs up by at a gate.</summary>
         public double GatedBackupTime { get; set; }
 
-        /// <summary>Divider of the reference that clocks the fractional-N synthesizer.</summary>
-        public virtual int RefSelect
+        /// <summary>Resolution bandwidth (Hz) data is taken with.</summary>
+        public double ResBw { get; set; }
+
+        /// <summary>Gate length (s) in whole ticks of the delay counters.</summary>
+        public double GateLengthQuantizedSecs
         {
-            get { return m_RefSelect; }
-            set { m_RefSelect = value; }
+            get { return Math.Ceiling(GateLengthUISecs / DelayCounterTick) * DelayCounterTick; }
         }
 
-        /// <summary>Reference (Hz) that clocks the fractional-N synthesizer; each kind of LO knows its own.</summary>
-        public virtual double RefFreq
-        {
-            get { throw new Exception("LODataAcqSegment::get_RefFreq()"); }
-        }
-
-        /// <summary>Gate length (s) below which a pulse gate is handled as a short gate.</summary>
+        /// <summary>Gates shorter than this (s) hold the LO instead of sweeping through them.</summary>
         public virtual double ShortGateLengthSwitchPoint
         {
-            get { return 0; }
+            get { return 0.0; }
         }
 
-        /// <summary>Works out the segment's sweep from its data-taking span; each kind of LO does its own.</summary>
+        /// <summary>Smallest increment, in FracN LSBs, that still resolves a sweep.</summary>
+        protected virtual double IncrementResolutionLimit
+        {
+            get { return 1.0; }
+        }
+
+        /// <summary>Works out the hardware settings of the segment from its frequencies and times.</summary>
         public virtual void Apply()
         {
             throw new Exception("LODataAcqSegment::Apply()");
         }
 
-        /// <summary>A copy of the segment whose frequency points are its own copies, bound to it.</summary>
+        /// <summary>A copy with its own frequencies, bound to the copy.</summary>
         public virtual object Clone()
         {
             LODataAcqSegment copy = (LODataAcqSegment)MemberwiseClone();
-            copy.m_Start = m_Start.CloneFor(copy);
-            copy.m_Stop = m_Stop.CloneFor(copy);
             copy.m_DataAcqStart = m_DataAcqStart.CloneFor(copy);
             copy.m_DataAcqStop = m_DataAcqStop.CloneFor(copy);
+            copy.m_Start = m_Start.CloneFor(copy);
+            copy.m_Stop = m_Stop.CloneFor(copy);
             return copy;
         }
 
-        /// <summary>
-        /// Smallest step, in 2^-48 N, that still gives the step its resolution: below it the
-        /// step's rounding error is too large a share of the step.
-        /// </summary>
-        protected virtual double IncrementResolutionLimit
+        /// <summary>Backup step and strobe count of gated sweeps; none without a gate.</summary>
+        protected virtual void CalculateGateParameters()
         {
-            get { return 256; }
+            m_GateBackupNFStep = 0.0;
         }
 
         /// <summary>
-        /// Increment (N per reference clock squared) that sweeps the fractional-N frequency from
-        /// start to stop in sweepTime.
+        /// Increment for a sweep from one FracN frequency to another in sweepTime: the change of N
+        /// per reference clock, quantized; a change too fine for the FracN quantizes to 0.
         /// </summary>
         protected virtual void CalcNFIncrement(double startFracNFreq, double stopFracNFreq, double sweepTime)
         {
-            decimal increment = ((decimal)stopFracNFreq - (decimal)startFracNFreq) / ((decimal)sweepTime * (decimal)RefFreq * (decimal)RefFreq);
+            decimal increment = 0.0M;
+            if (startFracNFreq != stopFracNFreq)
+            {
+                increment = (decimal)stopFracNFreq - (decimal)startFracNFreq;
+                increment /= (decimal)sweepTime * (decimal)RefFreq;
+                increment /= (decimal)RefFreq;
+            }
             m_NFIncrement = Math.Sign(increment) * QuantizeNFIncrement(increment);
         }
 
-        /// <summary>Time the sweep really takes; without quantized increments that is the sweep time.</summary>
-        protected virtual void CalcActualSweepTime()
+        /// <summary>
+        /// Size of an increment in whole FracN LSBs (2^-48); an increment that falls below
+        /// IncrementResolutionLimit sets the increment error.
+        /// </summary>
+        protected decimal QuantizeNFIncrement(decimal increment)
         {
-            m_ActualSweepTime = m_SweepTime;
-        }
-
-        protected virtual void ClearNFIncrements()
-        {
-            m_NFIncrement = 0;
+            decimal lsbs = Math.Round(Math.Abs(increment) * (decimal)NFflt64.TwoRaisedTo48);
             m_IncrementError = 0;
+            if (0 != increment && lsbs < (decimal)IncrementResolutionLimit)
+                m_IncrementError = 1;
+            return lsbs / (decimal)NFflt64.TwoRaisedTo48;
         }
 
         /// <summary>A short gate holds the LO (no step) and keeps the step for the gate backup.</summary>
@@ -345,59 +414,46 @@ namespace HADS
             m_GateBackupNFStep = nfStep;
         }
 
-        /// <summary>
-        /// Pulse gating: while the gate is closed the LO backs up by the span it swept during the
-        /// gate backup time, as an N step. Short, tracking-generator or stepped-preselector gates
-        /// are set up as short gates.
-        /// </summary>
-        protected virtual void CalculateGateParameters()
+        protected virtual void ClearNFIncrements()
         {
-            m_GateBackupNFStep = 0;
-            if (GateMethod.Pulsed != GateMethod || HwAccListSweep || 0 == m_SweepTime)
+            m_NFIncrement = 0.0M;
+            m_IncrementError = 0;
+        }
+
+        /// <summary>A segment that has to retune waits its load time after the sweep.</summary>
+        protected void AdjustPostSweepDelay()
+        {
+            if ((m_SweepMode & LOSweepMode.Tune) != 0)
             {
-                return;
+                uint loadTicks = (uint)Math.Ceiling(LoadTimer / DelayCounterTick);
+                if (loadTicks > PostSweepDelay)
+                    PostSweepDelay = loadTicks;
             }
-            double nfStep = (m_Start.FracNFreq - m_Stop.FracNFreq) / m_SweepTime * GatedBackupTime / RefFreq;
-            if (GateType.Length == GateType && (TGState || RFPreselStepMode || GateLengthUISecs < ShortGateLengthSwitchPoint))
+        }
+
+        /// <summary>Time the LO really takes: a sweep runs at the quantized increment.</summary>
+        protected virtual void CalcActualSweepTime()
+        {
+            if (m_SweepMode == LOSweepMode.Swept)
             {
-                SetupShortGate(nfStep);
+                decimal absIncrement = Math.Abs(m_NFIncrement);
+                if (absIncrement > 0)
+                {
+                    double deltaFracNF = m_Stop.FracNFreq - m_Start.FracNFreq;
+                    m_ActualSweepTime = (double)((decimal)Math.Abs(deltaFracNF) / (absIncrement * (decimal)RefFreq * (decimal)RefFreq));
+                }
+                else
+                {
+                    m_ActualSweepTime = 0;
+                }
+            }
+            else if ((m_SweepMode & LOSweepMode.ZeroSpan) != 0 && (m_SweepMode & LOSweepMode.Tune) == 0)
+            {
+                m_ActualSweepTime = m_DataAcqSweepTime;
             }
             else
             {
-                m_GateBackupNFStep = nfStep;
-            }
-        }
-
-        /// <summary>
-        /// The magnitude of an increment rounded to the 2^-80 resolution of the increment
-        /// register. An increment too large for the register sets m_IncrementError (with the
-        /// increment's sign) and gives the largest one that fits; the caller then sweeps slower.
-        /// </summary>
-        protected decimal QuantizeNFIncrement(decimal increment)
-        {
-            m_IncrementError = 0;
-            decimal magnitude = Math.Abs(increment);
-            if (magnitude >= MaxNFIncrement)
-            {
-                m_IncrementError = Math.Sign(increment);
-                magnitude = MaxNFIncrement - 1M / NFInfo.TwoRaisedTo80D;
-            }
-            return Math.Round(magnitude * NFInfo.TwoRaisedTo80D) / NFInfo.TwoRaisedTo80D;
-        }
-
-        /// <summary>
-        /// A segment that holds the LO (zero span or tune) takes no post-sweep in its span, so its
-        /// post-sweep time is waited after the sweep: the post-sweep delay is raised to cover it.
-        /// </summary>
-        protected void AdjustPostSweepDelay()
-        {
-            if (0 != (m_SweepMode & (LOSweepMode.ZeroSpan | LOSweepMode.Tune)))
-            {
-                uint ticks = (uint)Math.Ceiling(PostSweepTime / PostSweepDelayTick);
-                if (ticks > PostSweepDelay)
-                {
-                    PostSweepDelay = ticks;
-                }
+                m_ActualSweepTime = m_SweepTime;
             }
         }
     }

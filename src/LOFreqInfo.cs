@@ -1,14 +1,15 @@
 using System;
+using Agilent.Physics;
 
 namespace HADS
 {
     /// <summary>
     /// One frequency of an LO segment (its start or stop, overall or of data taking), bound to the
     /// segment it belongs to so derived kinds can read the segment's settings.
-    /// The frequency is kept as the tuned (RF) frequency; the LO and fractional-N frequencies
-    /// follow from the segment's IF and harmonics: on LO harmonic n the RF is n * LO - IF, and on
-    /// a negative (reversed) harmonic |n| * LO + IF. The fractional-N synthesizer runs at the LO
-    /// frequency divided by the VCO harmonic.
+    /// Freq is the frequency the analyzer is tuned to; the mixer equation of the segment turns it
+    /// into the LO frequency (LO = (Freq + IF) / N for harmonic N, LO = (Freq - IF) / |N| for a
+    /// negative, reverse-mixing harmonic; harmonic 0 mixes like 1), the LO frequency into the VCO
+    /// frequency (LO / VCO harmonic) and the VCO frequency is what the FracN synthesizes.
     /// </summary>
     public class LOFreqInfo : ICloneable
     {
@@ -27,36 +28,43 @@ namespace HADS
             set { m_Freq = value; }
         }
 
-        /// <summary>LO frequency (Hz) at this point: (RF + IF) / n, or (RF - IF) / |n| on a reversed harmonic.</summary>
+        /// <summary>LO frequency (Hz) for Freq, by the mixer equation of the segment.</summary>
         public virtual double LOFreq
         {
             get
             {
-                int n = m_loSegment.LOHarmonic;
-                return (Freq + Math.Sign(n) * m_loSegment.IFFreq) / Math.Abs(n);
+                int harmonic = LOHarmonic;
+                return (Freq + Math.Sign(harmonic) * m_loSegment.IFFreq) / Math.Abs(harmonic);
             }
             set
             {
-                int n = m_loSegment.LOHarmonic;
-                Freq = value * Math.Abs(n) - Math.Sign(n) * m_loSegment.IFFreq;
+                int harmonic = LOHarmonic;
+                Freq = value * Math.Abs(harmonic) - Math.Sign(harmonic) * m_loSegment.IFFreq;
             }
         }
 
-        /// <summary>Frequency (Hz) of the fractional-N synthesizer: the LO frequency over the VCO harmonic.</summary>
-        public virtual double FracNFreq
+        /// <summary>Frequency (Hz) of the VCO that the LO multiplies up.</summary>
+        public virtual double VCOFreq
         {
-            get { return LOFreq / m_loSegment.VCOHarmonic; }
-            set { LOFreq = value * m_loSegment.VCOHarmonic; }
+            get { return LOFreq / VCOHarmonic; }
+            set { LOFreq = value * VCOHarmonic; }
         }
 
-        /// <summary>Moves the point down to the nearest whole N (fractional-N frequency a multiple of the segment's reference).</summary>
+        /// <summary>Frequency (Hz) the FracN synthesizes: the VCO frequency.</summary>
+        public virtual double FracNFreq
+        {
+            get { return VCOFreq; }
+            set { VCOFreq = value; }
+        }
+
+        /// <summary>Moves the frequency down onto the integer-N grid of the segment's reference.</summary>
         public void NFFloor()
         {
             double refFreq = m_loSegment.RefFreq;
             FracNFreq = Math.Floor(FracNFreq / refFreq) * refFreq;
         }
 
-        /// <summary>Moves the point up to the nearest whole N.</summary>
+        /// <summary>Moves the frequency up onto the integer-N grid of the segment's reference.</summary>
         public void NFCeiling()
         {
             double refFreq = m_loSegment.RefFreq;
@@ -69,12 +77,30 @@ namespace HADS
             return MemberwiseClone();
         }
 
-        /// <summary>A copy bound to another segment (the copy of a cloned segment).</summary>
+        /// <summary>A copy bound to another segment (the segment's own clone).</summary>
         internal LOFreqInfo CloneFor(LODataAcqSegment loSegment)
         {
             LOFreqInfo copy = (LOFreqInfo)Clone();
             copy.m_loSegment = loSegment;
             return copy;
+        }
+
+        /// <summary>LO mode of the segment.</summary>
+        protected LOMode LOMode
+        {
+            get { return m_loSegment.LOMode; }
+        }
+
+        /// <summary>Harmonic the segment mixes on; 0 (the low band, mixed on the fundamental) counts as 1.</summary>
+        private int LOHarmonic
+        {
+            get { return (0 == m_loSegment.LOHarmonic) ? 1 : m_loSegment.LOHarmonic; }
+        }
+
+        /// <summary>VCO multiplication of the segment; 0 counts as 1.</summary>
+        private int VCOHarmonic
+        {
+            get { return (0 == m_loSegment.VCOHarmonic) ? 1 : Math.Abs(m_loSegment.VCOHarmonic); }
         }
     }
 }

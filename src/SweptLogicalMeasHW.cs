@@ -7,6 +7,35 @@ namespace HADS
     /// </summary>
     public abstract class SweptLogicalMeasHW : LogicalMeasHW
     {
+        /// <summary>Hz in a GHz.</summary>
+        protected const double giga = 1.0e9;
+
+        protected int m_BandLock;
+        protected int m_LOBandLock;
+
+        /// <summary>
+        /// Entries of a synthesizer's capability strings: the driver (control code and phase
+        /// noise), the bandwidth optimizations ("FixedTuned,Swept") and the LO paths ("SLW,SLN").
+        /// </summary>
+        protected static class Capability
+        {
+            public const int Drivers = 0;
+            public const int BandwidthOptimizations = 1;
+            public const int LOPaths = 2;
+        }
+
+        /// <summary>
+        /// RF band routes an LO band can use beyond the mixing bands: the external mixer's grid
+        /// outputs, on the mixer band routes ExMxBandX1, X2, X2A and X2B.
+        /// </summary>
+        protected enum rfBand
+        {
+            GridOut2_4_HighUnused = MixFreqBandRouteSelectEnum.ExMxBandX1,
+            GridX2YIG2_4_2_0 = MixFreqBandRouteSelectEnum.ExMxBandX2,
+            GridX2YIG2_4_0_0 = MixFreqBandRouteSelectEnum.ExMxBandX2A,
+            GridX2YIG2_4_0_2 = MixFreqBandRouteSelectEnum.ExMxBandX2B
+        }
+
         /// <summary>
         /// Column of the per-loop tables of the LO alignment data: the dual-loop value first, then
         /// the single-loop value.
@@ -23,12 +52,6 @@ namespace HADS
             RefDetect_ExtOff = 0,
             RefDetect_ExtOn = 1
         }
-
-        /// <summary>Hz in a GHz.</summary>
-        protected const double giga = 1.0e9;
-
-        protected int m_BandLock;
-        protected int m_LOBandLock;
 
         public SweptLogicalMeasHW()
             : base()

@@ -576,7 +576,9 @@ namespace HADS {
                 }
                 YTOSynthLODataAcqSegment loSegment = new YTOSynthLODataAcqSegment(segment.NBuckets, CurrentIFreq, factors.LOHarmonic, segment.LOMode);
                 loSegment.SegmentType = SegmentType.DataAcquisition;
-                loSegment.LOBandIndex = segment.BandBreakIndex;
+                loSegment.LOBand = segment.BandBreakIndex;
+                // A data segment starts on the internal sweep trigger.
+                loSegment.Sync = HADS.Sync.IntSweep;
                 loSegment.RFBand = MapLOBandToHarmonicBand(segment.BandBreakIndex);
                 loSegment.DataAcqStart.Freq = segment.StartFreq;
                 loSegment.DataAcqStop.Freq = segment.StopFreq;

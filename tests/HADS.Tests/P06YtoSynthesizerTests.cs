@@ -51,7 +51,7 @@ namespace HADS.Tests
                 // Single loop: reference 100 MHz / 2, increment 1e12 / (5e7)^2 N per clock squared.
                 Assert.Equal(2, lo.RefSelect);
                 Assert.Equal(50e6, lo.RefFreq);
-                Assert.Equal(4e-4, (double)lo.NFIncrement, 15);
+                Assert.Equal(4e-4, (double)lo.NFIncrement, 12);
                 Assert.Equal(lo.SweepTime, lo.ActualSweepTime, 12);
                 Assert.Equal(2e12, lo.MaximumSweepRate);
             }

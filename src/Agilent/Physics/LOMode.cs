@@ -5,9 +5,13 @@ namespace Agilent.Physics
     /// </summary>
     public enum LOMode
     {
-        Normal,
+        // The YTO first LO indexes its tables by its loop modes, so they come first, in table
+        // order: single loop narrow and wide, dual loop narrow and wide.
+        SingleLoopNarrow,
+        SingleLoopWide,
         DualLoopNarrow,
         DualLoopWide,
+        Normal,
         Dwell,
         ExtRef,
         EyotoPreselector,
@@ -20,10 +24,6 @@ namespace Agilent.Physics
         Harmonic,
         High,
         HighImage,
-        LOMode_DirectLoopSweepReset,
-        LOMode_DirectLoopSweepWaterfall,
-        LOMode_NormalSweepReset,
-        LOMode_NormalSweepWaterfall,
         Low,
         LowImage,
         LowPhaseNoise,
@@ -43,8 +43,6 @@ namespace Agilent.Physics
         SASweep,
         SASweepHiSpeed,
         STANDARD,
-        SingleLoopNarrow,
-        SingleLoopWide,
         Spurious,
         Swept,
         TenMHzHighCap,
@@ -65,10 +63,15 @@ namespace Agilent.Physics
         YigPreselector,
         YtoPreselector,
         ZeroSpan,
-        // The YTO first LO names its loop modes "locked" as well as "loop".
+        // Other names of the YTO loop modes: "locked", and by how the sweep runs (reset or
+        // waterfall, through the normal or the direct loop).
         SingleLockedNarrow = SingleLoopNarrow,
         SingleLockedWideband = SingleLoopWide,
         DualLockedNarrow = DualLoopNarrow,
-        DualLockedWideband = DualLoopWide
+        DualLockedWideband = DualLoopWide,
+        LOMode_NormalSweepReset = SingleLoopNarrow,
+        LOMode_NormalSweepWaterfall = SingleLoopWide,
+        LOMode_DirectLoopSweepReset = DualLoopNarrow,
+        LOMode_DirectLoopSweepWaterfall = DualLoopWide
     }
 }
