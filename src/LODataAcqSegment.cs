@@ -181,6 +181,12 @@ namespace HADS
             set { m_LOBand = value; }
         }
 
+        /// <summary>Index of the LO band in the tables the preselector reads by band.</summary>
+        public int LOBandIndex
+        {
+            get { return m_LOBand; }
+        }
+
         /// <summary>VCO (of several) the segment runs on.</summary>
         public int VCOBand { get; set; }
 
@@ -399,6 +405,13 @@ namespace HADS
             if (0 != increment && lsbs < (decimal)IncrementResolutionLimit)
                 m_IncrementError = 1;
             return lsbs / (decimal)NFflt64.TwoRaisedTo48;
+        }
+
+        /// <summary>A short gate holds the LO (no step) and keeps the step for the gate backup.</summary>
+        protected virtual void SetupShortGate(double nfStep)
+        {
+            m_NFStep = 0;
+            m_GateBackupNFStep = nfStep;
         }
 
         protected virtual void ClearNFIncrements()

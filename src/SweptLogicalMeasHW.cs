@@ -36,6 +36,23 @@ namespace HADS
             GridX2YIG2_4_0_2 = MixFreqBandRouteSelectEnum.ExMxBandX2B
         }
 
+        /// <summary>
+        /// Column of the per-loop tables of the LO alignment data: the dual-loop value first, then
+        /// the single-loop value.
+        /// </summary>
+        public enum LO_INDEX
+        {
+            LO_DUAL = 0,
+            LO_SINGLE = 1
+        }
+
+        /// <summary>Whether an external frequency reference is detected.</summary>
+        public enum ReferenceDetect
+        {
+            RefDetect_ExtOff = 0,
+            RefDetect_ExtOn = 1
+        }
+
         public SweptLogicalMeasHW()
             : base()
         {
