@@ -1,8 +1,5 @@
 using HADS;
 using Agilent.SAPhysics.Interfaces13;
-using Agilent.CommonBaseband.HWControl.Receiver;
-using Agilent.CommonBaseband.HWControl.Receiver._2551x;
-using Agilent.CommonBaseband.HWControl.Receiver._25513;
 using Agilent.SAPhysics;
 using System.Security.Cryptography;
 using Agilent.Physics;

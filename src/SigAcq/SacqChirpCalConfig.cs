@@ -7,7 +7,7 @@ namespace HADS.SigAcq
     {
         public SacqChirpCalConfig()
         {
-            m_SacqReqType = Agilent.Physics.SacqReqTypes.ChirpCalAlignmentAcq;
+            m_SacqReqType = SacqReqTypes.ChirpCalAlignmentAcq;
         }
         public override void copyFrom(SacqBaseConfig source)
         {

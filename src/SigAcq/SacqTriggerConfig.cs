@@ -118,5 +118,21 @@ namespace HADS.SigAcq
 			get { return m_IntSweepSource; }
 			set { m_IntSweepSource = value; }
 		}
+
+		/// <summary>
+		/// Copies every trigger setting of source into this config; derived configs add their own.
+		/// </summary>
+		public virtual void copyFrom(SacqTriggerConfig source)
+		{
+			m_TriggerType = source.m_TriggerType;
+			m_TriggerControlRoute = source.m_TriggerControlRoute;
+			m_TriggerLevel = source.m_TriggerLevel;
+			m_TriggerSlopeInvert = source.m_TriggerSlopeInvert;
+			m_UseSettled = source.m_UseSettled;
+			m_FrameSyncMode = source.m_FrameSyncMode;
+			m_CurrentCardCageTrigger = source.m_CurrentCardCageTrigger;
+			m_CurrentSyncRoute = source.m_CurrentSyncRoute;
+			m_IntSweepSource = source.m_IntSweepSource;
+		}
 	}
 }

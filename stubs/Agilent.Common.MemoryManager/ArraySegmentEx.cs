@@ -29,5 +29,21 @@ namespace Agilent.Common.MemoryManager
         {
             get { return m_Count; }
         }
+
+        public T this[int index]
+        {
+            get
+            {
+                if (index < 0 || index >= m_Count)
+                    throw new System.IndexOutOfRangeException();
+                return m_Array[m_Offset + index];
+            }
+            set
+            {
+                if (index < 0 || index >= m_Count)
+                    throw new System.IndexOutOfRangeException();
+                m_Array[m_Offset + index] = value;
+            }
+        }
     }
 }

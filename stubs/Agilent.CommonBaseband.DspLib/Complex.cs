@@ -44,5 +44,21 @@ namespace Agilent.CommonBaseband.DspLib
         {
             return new Complex(a.re / k, a.im / k);
         }
+
+        public static Complex operator *(Complex a, Complex b)
+        {
+            return new Complex(a.re * b.re - a.im * b.im, a.re * b.im + a.im * b.re);
+        }
+
+        public static Complex operator /(Complex a, Complex b)
+        {
+            double d = b.re * b.re + b.im * b.im;
+            return new Complex((a.re * b.re + a.im * b.im) / d, (a.im * b.re - a.re * b.im) / d);
+        }
+
+        public Complex Conj()
+        {
+            return new Complex(re, -im);
+        }
     }
 }

@@ -1,0 +1,35 @@
+using Agilent.Common.MemoryManager;
+using Agilent.Physics;
+
+namespace HADS.SigAcq
+{
+    /// <summary>
+    /// Base of the swept (bucket) acquisition generators. Besides the generator steps it offers the
+    /// analog-demodulation variant of LateConfigure, the incremental update of a running sweep and
+    /// clearing the alignments the generator keeps; the defaults do nothing.
+    /// </summary>
+    public abstract class SacqBucketGenerator : SacqGenerator
+    {
+        /// <summary>The bus controller, bound by the derived generator, for syncing register writes.</summary>
+        protected ILBControl m_BusCtrl;
+
+        public SacqBucketGenerator()
+        {
+        }
+
+        public virtual bool LateConfigureForAnalogDemod(AbortHandler abortHandler)
+        {
+            return true;
+        }
+
+        /// <summary>Called when new buckets of a running acquisition are in memory.</summary>
+        public virtual void IncrementalUpdate(object sender, IncrementalUpdateEventArgs args)
+        {
+        }
+
+        /// <summary>Drops the alignment results the generator keeps, so they are measured again.</summary>
+        public virtual void ClearAlignments()
+        {
+        }
+    }
+}
