@@ -31,6 +31,8 @@ namespace Agilent.Physics.RawHardware
             public const int SpieID = 0x200;
             public const int SpieLSRQSet = 0x201;
             public const int SpieLSRQWait = 0x202;
+            /// <summary>USB device latches: read the latched (event) value.</summary>
+            public const int UsbReadLatchedValue = 0x000;
             public const int Agilent_Pci_Ioctrl_WBDIF_Bind = 0x203;
         }
     }

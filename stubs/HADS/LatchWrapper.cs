@@ -139,6 +139,11 @@ namespace HADS
                         return Native.Win32ApiConstants.Error_Operation_Aborted;
                     data = l.PciId;
                     break;
+                case Native.DeviceDriverControlCodes.UsbReadLatchedValue:
+                    ulong latched;
+                    l.Read(0, out latched);
+                    data = (Int64)latched;
+                    break;
                 case Native.GlobalControlCodes.GetShadowVal:
                     ulong shadow;
                     l.Read(0, out shadow);

@@ -1,0 +1,10 @@
+namespace HADS
+{
+    /// <summary>
+    /// Correction filter worked out by the chirp calibration for one IF state; the chirp-cal
+    /// compensator hands it on to the receiver as it gets it.
+    /// </summary>
+    public class ChirpSignal
+    {
+    }
+}
