@@ -1,8 +1,6 @@
 namespace HADS
 {
-    /// <summary>
-    /// What the analog video output carries during a swept acquisition.
-    /// </summary>
+    /// <summary>What the rear-panel analog (video) output carries during a swept measurement.</summary>
     public enum AnalogOutType
     {
         None,

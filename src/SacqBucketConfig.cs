@@ -14,7 +14,6 @@ namespace HADS
         /// <summary>Detectors a bucket acquisition can run at once.</summary>
         public const int MaxNumDetectors = 3;
 
-        private int m_AcquisitionPoints;
         private uint m_BucketLengthCount = 1;
         private uint m_VariableFirstBucketLengthCount;
         private int m_DiscardBuckets;
@@ -31,7 +30,6 @@ namespace HADS
         private double m_TriggerDelaySec;
         private double m_UserTriggerDelay;
         private bool m_CompensateZeroSpanTriggerDelay;
-        private double m_FeGain;
         private ADCDitherMode m_AdcDitherMode = ADCDitherMode.currentAdc;
         private double m_SweepRate;
         private double m_SweepTime;
@@ -59,13 +57,6 @@ namespace HADS
         public SacqBucketConfig()
         {
             m_SacqReqType = SacqReqTypes.SAAcq;
-        }
-
-        /// <summary>Buckets to acquire.</summary>
-        public int AcquisitionPoints
-        {
-            get { return m_AcquisitionPoints; }
-            set { m_AcquisitionPoints = value; }
         }
 
         /// <summary>Sample clocks per bucket.</summary>
@@ -184,13 +175,6 @@ namespace HADS
         {
             get { return m_CompensateZeroSpanTriggerDelay; }
             set { m_CompensateZeroSpanTriggerDelay = value; }
-        }
-
-        /// <summary>Front-end gain ahead of the ADC, in dB.</summary>
-        public double FeGain
-        {
-            get { return m_FeGain; }
-            set { m_FeGain = value; }
         }
 
         public ADCDitherMode AdcDitherMode
@@ -353,7 +337,6 @@ namespace HADS
             SacqBucketConfig s = source as SacqBucketConfig;
             if (s == null)
                 return;
-            m_AcquisitionPoints = s.m_AcquisitionPoints;
             m_BucketLengthCount = s.m_BucketLengthCount;
             m_VariableFirstBucketLengthCount = s.m_VariableFirstBucketLengthCount;
             m_DiscardBuckets = s.m_DiscardBuckets;
@@ -370,7 +353,6 @@ namespace HADS
             m_TriggerDelaySec = s.m_TriggerDelaySec;
             m_UserTriggerDelay = s.m_UserTriggerDelay;
             m_CompensateZeroSpanTriggerDelay = s.m_CompensateZeroSpanTriggerDelay;
-            m_FeGain = s.m_FeGain;
             m_AdcDitherMode = s.m_AdcDitherMode;
             m_SweepRate = s.m_SweepRate;
             m_SweepTime = s.m_SweepTime;

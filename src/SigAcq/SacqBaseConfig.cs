@@ -4,7 +4,8 @@ namespace HADS.SigAcq
 {
     /// <summary>
     /// Settings common to every signal acquisition request: the request type, the IF path and its
-    /// bandwidth, the sample time, the video decimation and the trigger. Derived configs add their
+    /// bandwidth, the sample time, the video decimation, the points to acquire, the front-end gain
+    /// and the trigger. Derived configs add their
     /// own settings and extend copyFrom.
     /// </summary>
     public class SacqBaseConfig
@@ -17,6 +18,8 @@ namespace HADS.SigAcq
         private int m_VideoDecimation = 1;
         private AutoManual m_VideoDecimationMode = AutoManual.Automatic;
         private bool m_IsDualAcquisition;
+        private int m_AcquisitionPoints;
+        private double m_FeGain;
         private SacqTriggerConfig m_TriggerConfig = new SacqTriggerConfig();
 
         public SacqReqTypes SacqReqType
@@ -69,6 +72,20 @@ namespace HADS.SigAcq
             set { m_IsDualAcquisition = value; }
         }
 
+        /// <summary>Points (buckets or I/Q pairs) to acquire.</summary>
+        public int AcquisitionPoints
+        {
+            get { return m_AcquisitionPoints; }
+            set { m_AcquisitionPoints = value; }
+        }
+
+        /// <summary>Front-end gain ahead of the ADC, in dB.</summary>
+        public double FeGain
+        {
+            get { return m_FeGain; }
+            set { m_FeGain = value; }
+        }
+
         /// <summary>
         /// A derived config may put a derived trigger config here; copying keeps that object and
         /// copies the source's trigger settings into it.
@@ -92,6 +109,8 @@ namespace HADS.SigAcq
             m_VideoDecimation = source.m_VideoDecimation;
             m_VideoDecimationMode = source.m_VideoDecimationMode;
             m_IsDualAcquisition = source.m_IsDualAcquisition;
+            m_AcquisitionPoints = source.m_AcquisitionPoints;
+            m_FeGain = source.m_FeGain;
             if (source.m_TriggerConfig != null && m_TriggerConfig != null)
                 m_TriggerConfig.copyFrom(source.m_TriggerConfig);
         }

@@ -10,9 +10,7 @@ namespace HADS.SigAcq
     /// </summary>
     public class SacqIQConfig : SacqBaseConfig
     {
-        private int m_AcquisitionPoints;
         private double m_TriggerDelaySec;
-        private double m_FeGain;
         private bool m_ExtendIfFlatness;
         private bool m_DeepCapture;
         private bool m_CalFilterAutoScaling;
@@ -38,25 +36,11 @@ namespace HADS.SigAcq
             m_SacqReqType = SacqReqTypes.IQAcq;
         }
 
-        /// <summary>I/Q pairs to acquire.</summary>
-        public int AcquisitionPoints
-        {
-            get { return m_AcquisitionPoints; }
-            set { m_AcquisitionPoints = value; }
-        }
-
         /// <summary>Delay from the trigger to the first point, in seconds; negative is pre-trigger.</summary>
         public double TriggerDelaySec
         {
             get { return m_TriggerDelaySec; }
             set { m_TriggerDelaySec = value; }
-        }
-
-        /// <summary>Front-end gain ahead of the ADC, in dB.</summary>
-        public double FeGain
-        {
-            get { return m_FeGain; }
-            set { m_FeGain = value; }
         }
 
         public bool ExtendIfFlatness
@@ -186,9 +170,7 @@ namespace HADS.SigAcq
             SacqIQConfig s = source as SacqIQConfig;
             if (s != null)
             {
-                m_AcquisitionPoints = s.m_AcquisitionPoints;
                 m_TriggerDelaySec = s.m_TriggerDelaySec;
-                m_FeGain = s.m_FeGain;
                 m_ExtendIfFlatness = s.m_ExtendIfFlatness;
                 m_DeepCapture = s.m_DeepCapture;
                 m_CalFilterAutoScaling = s.m_CalFilterAutoScaling;

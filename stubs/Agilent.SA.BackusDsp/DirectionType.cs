@@ -1,11 +1,11 @@
-// Stand-in for the DSP vector library's transform direction (outside HADS).
+// Stand-in for the DSP library's transform direction (outside framework, not part of HADS).
 namespace Agilent.SA.BackusDsp
 {
     public enum DirectionType
     {
-        eForward,
-        eInverse,
-        Forward = eForward,
-        Inverse = eInverse
+        Forward,
+        Inverse,
+        eForward = Forward,
+        eInverse = Inverse,
     }
 }
