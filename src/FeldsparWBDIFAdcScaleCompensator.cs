@@ -1,12 +1,9 @@
 using HADS;
 using Agilent.SAPhysics.Interfaces13;
-using Agilent.CommonBaseband.HWControl.Receiver;
-using Agilent.CommonBaseband.HWControl.Receiver._2551x;
-using Agilent.CommonBaseband.HWControl.Receiver._25513;
 using Agilent.SAPhysics;
 using System.Security.Cryptography;
 using Agilent.Physics;
-using Agilent.CommonBaseband.HWControl.Filter;
+using static Agilent.CommonBaseband.HWControl.Filter;
 using Agilent.CommonBaseband.DspLib;
 using Agilent.SAPhysics.Interfaces10;
 using System.Diagnostics.Contracts;

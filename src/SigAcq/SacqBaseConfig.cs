@@ -16,6 +16,7 @@ namespace HADS.SigAcq
         private bool m_IfWideMax;
         private double m_SampleTime;
         private int m_VideoDecimation = 1;
+        private AutoManual m_VideoDecimationMode = AutoManual.Automatic;
         private bool m_IsDualAcquisition;
         private int m_AcquisitionPoints;
         private double m_FeGain;
@@ -64,6 +65,13 @@ namespace HADS.SigAcq
             set { m_VideoDecimation = value; }
         }
 
+        /// <summary>Automatic lets the generator choose the video decimation; otherwise VideoDecimation is used.</summary>
+        public AutoManual VideoDecimationMode
+        {
+            get { return m_VideoDecimationMode; }
+            set { m_VideoDecimationMode = value; }
+        }
+
         public bool IsDualAcquisition
         {
             get { return m_IsDualAcquisition; }
@@ -106,6 +114,7 @@ namespace HADS.SigAcq
             m_IfWideMax = source.m_IfWideMax;
             m_SampleTime = source.m_SampleTime;
             m_VideoDecimation = source.m_VideoDecimation;
+            m_VideoDecimationMode = source.m_VideoDecimationMode;
             m_IsDualAcquisition = source.m_IsDualAcquisition;
             m_AcquisitionPoints = source.m_AcquisitionPoints;
             m_FeGain = source.m_FeGain;
