@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
 using HADS.Manzanita;
 using Xunit;
@@ -129,6 +131,95 @@ namespace HADS.Tests
             Assert.False(image.LoadImageFromEeprom());
             Assert.Equal((ulong)ManzanitaImageApi.ManzanitaImageApiCommands.Abort, hwMgr.GetLatch("ManzImageCmd_0").Value);
             Assert.EndsWith("failed to reach idle state. Cannot execute load operation", HadsErrorBuilder.Instance.Reports.Last().Value);
+        }
+
+        [Fact]
+        public void TestPointSelectsBusSliceAndMuxAndReadsTheVoltmeterLessItsZero()
+        {
+            HardwareManager hwMgr = Rig.Start("j22");
+            ManzanitaTestPoint testPoint = (ManzanitaTestPoint)hwMgr.GetHardware("ManzanitaTestPoint");
+            hwMgr.GetLatch("Aif255VmPositive_0").Set((UInt16)1200);
+            hwMgr.GetLatch("Aif255VmNegative_0").Set((UInt16)0xFE0C);          // -500 counts
+
+            double positive, negative;
+            testPoint.Read(ManzanitaVoltageTestSelectA1.DDAC_BJT_Bias, 16, out positive, out negative);
+            Assert.Equal((ulong)Aif255DualVoltmeterMux.vTestA1, hwMgr.GetLatch("Aif255VmMux_0").Value);
+            Assert.Equal(16ul, hwMgr.GetLatch("Aif255VmAverages_0").Value);
+            Assert.Equal(0x80ul, hwMgr.GetLatch("ManzTestSlice_0").Value);    // the A buses use slice 8
+            Assert.Equal(4ul, hwMgr.GetLatch("ManzTestA1_0").Value);
+            Assert.Equal(1.2, positive, 12);
+            Assert.Equal(-0.5, negative, 12);
+
+            // Another mux input first clears every bus; X selects are one-hot and slice 3 is bit 2.
+            testPoint.Read(ManzanitaVoltageTestSelectX1.VDD12_Stage01to02Bias, 4, 3, out positive, out negative);
+            Assert.Equal(0ul, hwMgr.GetLatch("ManzTestA1_0").Value);
+            Assert.Equal(0x4ul, hwMgr.GetLatch("ManzTestX1_0").Value);
+            Assert.Equal(0x4ul, hwMgr.GetLatch("ManzTestSlice_0").Value);
+            Assert.Equal((ulong)Aif255DualVoltmeterMux.vTestX1, hwMgr.GetLatch("Aif255VmMux_0").Value);
+
+            // Aligned with every bus open, the voltmeter takes that reading as its zero.
+            hwMgr.GetLatch("Aif255VmPositive_0").Set((UInt16)10);
+            hwMgr.GetLatch("Aif255VmNegative_0").Set((UInt16)0xFFFE);
+            testPoint.AlignDualVoltMeter(8);
+            Assert.Equal(0ul, hwMgr.GetLatch("ManzTestX1_0").Value);
+            Assert.Equal(0ul, hwMgr.GetLatch("ManzTestSlice_0").Value);
+            hwMgr.GetLatch("Aif255VmPositive_0").Set((UInt16)510);
+            testPoint.Read(ManzanitaVoltageTestSelectX1.VDD12_Stage01to02Bias, 4, 3, out positive, out negative);
+            Assert.Equal(0.5, positive, 12);
+            Assert.Equal(0.0, negative, 12);
+        }
+
+        [Fact]
+        public void CoefficientsCompensatorWritesTheCalibratedOrTheDefaultSlotOfEachGroup()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j22c");
+            try
+            {
+                ManzanitaCoefficientsCompensator compensator = (ManzanitaCoefficientsCompensator)hwMgr.GetHardware("ManzanitaCoefficientsCompensator");
+                LCAndSHFControlRegisterArr lcShfArr = (LCAndSHFControlRegisterArr)hwMgr.GetHardware("ManzanitaLCAndSHFControlRegisterArr");
+                LCAndSHFControlRegister lcShf = lcShfArr.Items[0];
+                CmosPipelineCoefficients pipeline = ((CmosPipelineCoefficientsArr)hwMgr.GetHardware("ManzanitaCmosPipelineCoefficientsArr")).Items[0];
+                FlashAdcStageCoefficients flash = ((FlashAdcStageCoefficientsArr)hwMgr.GetHardware("ManzanitaFlashAdcStageCoefficientsArr")).Items[0];
+                RadixConverterStaticCoefficients radix = ((RadixConverterStaticCoefficientsArr)hwMgr.GetHardware("ManzanitaRadixConverterStaticCoefficientsArr")).Items[0];
+                BasicCalFile coefficients = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcCoefficients");
+                byte[] before = LatchBytes(hwMgr, "ManzLcShf0_0", 9);
+
+                compensator.Synchronize();
+                Assert.NotEqual(before, LatchBytes(hwMgr, "ManzLcShf0_0", 9));
+                Assert.Equal(2.5, lcShf.LcHd2Float.Items[0].FloatValue);
+                Assert.Equal(-1.25, lcShf.LcHd3Float.Items[0].FloatValue);
+                Assert.Equal(0.75, pipeline.Offset.FloatValue);
+                Assert.Equal(new[] { 1.5, 1.5 }, flash.Coeffs.Items.Select(c => c.FloatValue));
+                Assert.Equal(-0.5, radix.StOffset.FloatValue);
+                Assert.Equal(3.0, lcShf.ShfDitherFloat.FloatValue);
+                Assert.Equal(1.25, lcShf.ShfGainFloat.FloatValue);
+                Assert.Equal(-2.25, lcShf.ShfOffsetCorr.FloatValue);
+
+                // Off takes the group's default slot and leaves the other groups; on brings the
+                // calibrated value back.
+                compensator.ShfGainCompensationState = false;
+                compensator.RCCompensationState = false;
+                Assert.Equal(1.0, lcShf.ShfGainFloat.FloatValue);
+                Assert.Equal(new[] { 1.0, 1.0 }, flash.Coeffs.Items.Select(c => c.FloatValue));
+                Assert.Equal(3.0, lcShf.ShfDitherFloat.FloatValue);
+                compensator.ShfGainCompensationState = true;
+                Assert.Equal(1.25, lcShf.ShfGainFloat.FloatValue);
+
+                // A cal edit reaches the hardware only when its slot is the live one.
+                coefficients[8] = 0.25;                  // static RC calibrated: live
+                coefficients[7] = 2.0;                   // RC default: live while RC is off
+                coefficients[6] = 0.125;                 // RC calibrated: kept for later
+                Assert.Equal(0.25, radix.StOffset.FloatValue);
+                Assert.Equal(new[] { 2.0, 2.0 }, flash.Coeffs.Items.Select(c => c.FloatValue));
+                compensator.RCCompensationState = true;
+                Assert.Equal(new[] { 0.125, 0.125 }, flash.Coeffs.Items.Select(c => c.FloatValue));
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();      // takes the handler off the shared cal file
+            }
         }
     }
 }
