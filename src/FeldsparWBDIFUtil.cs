@@ -95,10 +95,9 @@ namespace HADS
                 }
                 catch
                 {
-                    // Any failure yields sizeMB = 2048 * 1048576, which the return multiplies by
-                    // 1048576 again, giving 2048 * 1048576 * 1048576.
+                    // Any failure yields 2048 MB, i.e. 2048 * 1048576 bytes.
                     multFactor = 1048576;
-                    sizeMB = 2048 * multFactor;
+                    sizeMB = 2048;
                 }
                 return sizeMB * multFactor;
             }
@@ -509,7 +508,7 @@ namespace HADS
         private bool readReply(ManagedNonTransparentBridgeDeviceInfo.NonTransparentBridgeChannel channel, StringBuilder reply, int timeOut, ref int returnStatus)
         {
 
-            int status = 0;
+            object status = 0;
             uint numToRead = 0, cnt;
             bool up = false, completedSynch = false;
             uint anInt = 0;
@@ -587,7 +586,7 @@ namespace HADS
                         if (!ok)
                             throw new Exception("FeldsparWBIFUtil:readReply: control io.GetResult");
 
-                        returnStatus = status;
+                        returnStatus = (int)status;
 
                         // Removing the completion handle leaves only read waits, so a later EndIO
                         // cannot return 1 again.

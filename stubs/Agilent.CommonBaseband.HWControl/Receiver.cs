@@ -1,5 +1,6 @@
 // Stand-in for the receiver API's FPGA receiver object (outside HADS), as a plain simulated device:
-// two receiver channels and the FPGA control block keep the settings written to them. Receiver
+// two receiver channels and the FPGA control block keep the settings written to them; the FPGA's
+// registers and the Feldspar status are read through the driver port. Receiver
 // events come from the driver port: a subscription is a port subscription on the receiver device
 // (1), and the port's event bits are handed on as the receiver event that was subscribed.
 using Agilent.CommonBaseband.DspLib;
@@ -13,6 +14,7 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly Port m_Port;
         private readonly ReceiverChannel[] m_Channels;
         private readonly RxFpga m_RxFpga;
+        private readonly Feldspar m_Feldspar;
 
         /// <summary>
         /// Each channel's input runs at the ADC clock rate; the ADC invert setting starts as given.
@@ -22,7 +24,8 @@ namespace Agilent.CommonBaseband.HWControl
         {
             m_Port = port;
             m_Channels = new ReceiverChannel[] { new ReceiverChannel(adcClockRate), new ReceiverChannel(adcClockRate) };
-            m_RxFpga = new RxFpga();
+            m_RxFpga = new RxFpga(port);
+            m_Feldspar = new Feldspar(port);
             m_RxFpga.Adc.Invert = invertAdcData ? 1 : 0;
         }
 
@@ -34,6 +37,11 @@ namespace Agilent.CommonBaseband.HWControl
         public RxFpga RxFpga
         {
             get { return m_RxFpga; }
+        }
+
+        public Feldspar Feldspar
+        {
+            get { return m_Feldspar; }
         }
 
         public void EventSubscribe(ReceiverEventDelegate handler, ReceiverEvents receiverEvent, bool clear)

@@ -175,13 +175,22 @@ namespace HADS
             return true;
         }
 
-        /// <summary>Keeps the in-buffer under its control code and returns the last one kept in the out-buffer.</summary>
+        /// <summary>
+        /// Keeps the in-buffer under its control code and returns the last one kept in the out-buffer.
+        /// The wideband IF board's num-read control answers the bytes waiting on the channel.
+        /// </summary>
         public static bool DeviceControl(IntPtr device, IntPtr channel, uint ioctl, uint[] inBuffer, uint inBufSize, uint[] outBuffer, uint outBufSize, ref uint bytesReturned, int timeOut, IntPtr abortHandle)
         {
             SimulatedChannel c = Channel(device, channel);
             if (c == null)
                 return false;
             bytesReturned = 0;
+            if (ioctl == Agilent.Physics.RawHardware.NativeDefinitions.DeviceDriverControlCodes.Feldspar_Wbdif_Ioctrl_Num_Read && outBuffer != null && outBuffer.Length > 0 && outBufSize >= 4)
+            {
+                outBuffer[0] = (uint)c.Available;
+                bytesReturned = 4;
+                return true;
+            }
             lock (c.Device.Controls)
             {
                 if (inBuffer != null && inBufSize > 0)

@@ -25,5 +25,35 @@ namespace NativeWrapper
 
         /// <summary>True when the transfer finished without error inside the Begin call.</summary>
         public bool CompletedSynchronously { get; internal set; }
+
+        /// <summary>True once the transfer has finished (done, failed or cancelled).</summary>
+        public bool IsCompleted
+        {
+            get { return Completed; }
+        }
+
+        private System.Threading.ManualResetEvent m_Done;
+
+        /// <summary>Set once the transfer has finished.</summary>
+        public System.Threading.WaitHandle AsyncWaitHandle
+        {
+            get
+            {
+                lock (this)
+                {
+                    if (m_Done == null)
+                        m_Done = new System.Threading.ManualResetEvent(Completed);
+                    return m_Done;
+                }
+            }
+        }
+
+        /// <summary>Sets the wait handle of a transfer that has just finished.</summary>
+        internal void Signal()
+        {
+            lock (this)
+                if (m_Done != null)
+                    m_Done.Set();
+        }
     }
 }

@@ -2,9 +2,14 @@
 // of the simulated device by its driver path (HardwareManagerWrapper.GetDevicePathName), or by its
 // device name and suffix; the bind control names the channel that reads and writes then go to, the
 // DMA-channel control picks channel "dma<n>", and the interrupt control reads one event word from
-// channel "interrupt". A write completes at once; a read completes at once when bytes are waiting,
-// else it stays pending until EndIO sees data, one of the extra wait handles, or the timeout. A
-// transfer begun with an OverlapInfoBase is kept there, so EndIO can finish it by that overlap.
+// channel "interrupt". The wideband IF board's completion-message control is pending with its
+// event already set (the simulated board has finished), hands back the exit status last kept under
+// it on the device (DeviceControl in-buffer) and completes when EndIO wakes on that event. A path
+// that names no device but a local file opens that file for Read; a session can also be opened on
+// a bridge channel's file descriptor. A write completes at once; a read completes at once when
+// bytes are waiting, else it stays pending until EndIO sees data, one of the extra wait handles, or
+// the timeout. A transfer begun with an OverlapInfoBase is kept there, so EndIO can finish it by
+// that overlap.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,15 +24,39 @@ namespace NativeWrapper
     public class IOSession : IDisposable
     {
         private readonly SimulatedDevice m_Device;
+        private readonly FileStream m_File;
         private SimulatedChannel m_Channel;
         private IOResult m_Pending;
+        private readonly List<IOResult> m_Controls = new List<IOResult>();
         private int m_LastError;
 
         public IOSession(string pathName, FileAccess access, FileShare share, bool overlapped)
         {
             m_Device = HADS.HardwareManagerWrapper.FindDevice(pathName);
-            if (m_Device == null)
+            if (m_Device == null && pathName != null && File.Exists(pathName))
+                m_File = new FileStream(pathName, FileMode.Open, access, share);
+            else if (m_Device == null)
                 throw new IOException("IOSession: cannot open " + pathName);
+        }
+
+        /// <summary>Opens a session on an open bridge channel, by its file descriptor.</summary>
+        public IOSession(IntPtr fileHandle, bool overlapped)
+        {
+            m_Channel = HADS.HardwareManagerWrapper.Find<SimulatedChannel>(fileHandle);
+            if (m_Channel == null)
+                throw new IOException("IOSession: invalid handle");
+            m_Device = m_Channel.Device;
+        }
+
+        /// <summary>A synchronous read of up to count bytes from the file (or the channel); 0 bytes at the end.</summary>
+        public IOResult Read(SafePinnedObject buffer, int count)
+        {
+            IOResult result = new IOResult { Completed = true, CompletedSynchronously = true };
+            byte[] bytes = new byte[Math.Min(count, Buffer.ByteLength(buffer.Target) - buffer.ByteOffset)];
+            int taken = m_File != null ? m_File.Read(bytes, 0, bytes.Length) : m_Channel.Take(bytes, 0, bytes.Length);
+            Buffer.BlockCopy(bytes, 0, buffer.Target, buffer.ByteOffset, taken);
+            result.NumBytesTransferred = (uint)taken;
+            return result;
         }
 
         /// <summary>Opens the device extension of that name and suffix.</summary>
@@ -55,6 +84,18 @@ namespace NativeWrapper
             else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Dma_Channel && inBuffer != null && inBuffer.Value is uint)
             {
                 m_Channel = m_Device.GetChannel("dma" + (uint)inBuffer.Value);
+            }
+            else if (controlCode == Native.DeviceDriverControlCodes.Feldspar_Wbdif_Ioctrl_Get_Iob_Message && outBuffer != null && outBuffer.Value is int)
+            {
+                uint[] status;
+                lock (m_Device.Controls)
+                    m_Device.Controls.TryGetValue((uint)controlCode, out status);
+                System.Runtime.CompilerServices.Unsafe.Unbox<int>(outBuffer.Value) = status == null || status.Length == 0 ? 0 : (int)status[0];
+                IOResult message = new IOResult();
+                ((ManualResetEvent)message.AsyncWaitHandle).Set();
+                lock (m_Controls)
+                    m_Controls.Add(message);
+                return Keep(message, overlap);
             }
             else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Interrupt_Signal && outBuffer != null && outBuffer.Target != null)
             {
@@ -118,6 +159,14 @@ namespace NativeWrapper
                 return Native.Win32ApiConstants.WaitTimeout;
             if (which == 0)
                 Complete(result);
+            else
+                lock (m_Controls)
+                    foreach (IOResult control in m_Controls.ToArray())
+                        if (control.AsyncWaitHandle == handles[which])
+                        {
+                            control.Completed = true;
+                            m_Controls.Remove(control);
+                        }
             return Native.Win32ApiConstants.WaitObject_0 + which;
         }
 
@@ -130,6 +179,7 @@ namespace NativeWrapper
             {
                 pending.Completed = true;
                 pending.ErrorCode = Native.Win32ApiConstants.Error_Operation_Aborted;
+                pending.Signal();
             }
             return true;
         }
@@ -146,6 +196,8 @@ namespace NativeWrapper
         public void Dispose()
         {
             CancelIO();
+            if (m_File != null)
+                m_File.Dispose();
         }
 
         /// <summary>Starts a read from the channel: at once when bytes wait, else pending.</summary>
@@ -195,6 +247,7 @@ namespace NativeWrapper
                 result.NumBytesTransferred = (uint)taken;
             }
             result.Completed = true;
+            result.Signal();
             if (m_Pending == result)
                 m_Pending = null;
         }

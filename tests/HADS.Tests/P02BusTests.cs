@@ -18,6 +18,93 @@ namespace HADS.Tests
             Assert.True(info.WriteToDevice(info.OpenNewChannel(channel), (sbyte[])(Array)bytes, bytes.Length, 0, IntPtr.Zero));
         }
 
+        /// <summary>What is still queued on a board channel, as text.</summary>
+        internal static string Queued(string device, string suffix, string channel)
+        {
+            ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo(device, suffix);
+            sbyte[] bytes = new sbyte[512];
+            info.ReadFromDevice(info.OpenNewChannel(channel), bytes, bytes.Length, 0, IntPtr.Zero, false);
+            string text = Encoding.ASCII.GetString((byte[])(Array)bytes);
+            return text.Substring(0, text.IndexOf('\0'));
+        }
+
+        /// <summary>The exit status the board's shell reports for the commands that follow.</summary>
+        internal static void SetExitStatus(string device, string suffix, uint status)
+        {
+            ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo(device, suffix);
+            uint returned = 0;
+            Assert.True(info.DeviceControl(info.OpenNewChannel("hostShell-control"), NativeDefinitions.DeviceDriverControlCodes.Feldspar_Wbdif_Ioctrl_Get_Iob_Message,
+                new[] { status }, 4, null, 0, ref returned, 0, IntPtr.Zero));
+        }
+
+        /// <summary>
+        /// Builds the model with the wideband IF utility. Its syslog relay reads its channel for the
+        /// life of the process, and every test builds the device anew, so none is started here.
+        /// </summary>
+        internal static HardwareManager StartWithShell(string model)
+        {
+            FeldsparWBDIFUtil.instanceCount = 1;
+            return Rig.Start(model);
+        }
+
+        [Fact]
+        public void ShellCommandReturnsBoardTextAndStatusAndMemorySizeIsParsedFromIt()
+        {
+            HardwareManager hwMgr = StartWithShell("j05");
+            try
+            {
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
+                SendToChannel("WBDIF", "0", "hostShell-control", "cmd-1\n");
+                SendToChannel("WBDIF", "0", "cmd-1", "fpga 0x2A\nready\n");
+                SetExitStatus("WBDIF", "0", 3);
+                StringBuilder reply = new StringBuilder();
+
+                Assert.Equal(3, util.SendCommand("getFpgaRev", reply, 1000));
+                Assert.Equal("fpga 0x2A\nready\n", reply.ToString());
+                Assert.Equal("open getFpgaRev\n", Queued("WBDIF", "0", "hostShell-control"));
+                // A command longer than 121 characters does not fit the buffer and never goes out.
+                Assert.Equal(-1, util.SendCommand(new string('x', 122), reply, 1000));
+                Assert.Equal("", Queued("WBDIF", "0", "hostShell-control"));
+
+                // "MB" replies are scaled to bytes; a bare number is bytes; no reply gives 2048 MB.
+                SetExitStatus("WBDIF", "0", 0);
+                SendToChannel("WBDIF", "0", "hostShell-control", "dimm-1\ndimm-2\ndimm-3\n");
+                SendToChannel("WBDIF", "0", "dimm-1", "4096MB\n");
+                SendToChannel("WBDIF", "0", "dimm-2", "65536\n");
+                Assert.Equal(4096UL * 1048576, util.CaptureMemorySize);
+                Assert.Equal(65536UL, util.CaptureMemorySize);
+                Assert.Equal(2048UL * 1048576, util.CaptureMemorySize);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void BoardTypeIsKeptAsPOrSInIdEepromByteZero()
+        {
+            HardwareManager hwMgr = StartWithShell("j05");
+            try
+            {
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
+                byte[] id = new byte[1];
+
+                util.DifType = "Primary";
+                util.IdEeprom.Get(1, id);
+                Assert.Equal((byte)'P', id[0]);
+                Assert.Equal("Primary", util.DifType);
+                util.DifType = "Secondary";
+                Assert.Equal("Secondary", util.DifType);
+                util.DifType = "Spare";
+                Assert.Equal("Unknown", util.DifType);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void BoardThatAnswersPrimaryOnItsShellSortsFirst()
         {

@@ -39,6 +39,81 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void WidebandIfImageIsCopiedThenFlashedUnderItsQuotedName()
+        {
+            HardwareManager hwMgr = P02BusTests.StartWithShell("j06");
+            string image = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(image, new byte[] { 0xAA, 0x55, 0x99 });
+                FeldsparWBDIFFpgaUpdate board = (FeldsparWBDIFFpgaUpdate)hwMgr.GetHardware("FeldsparWBDIFFpgaUpdate", "0");
+                // The shell names one reply channel for the copy and one for the flash command.
+                SendToShell("dd-1\nflash-1\n");
+
+                Assert.True(board.IsProgramable());
+                board.UpdateAssembly(image, 3, "Rev \"B\" $x");
+
+                Assert.Equal("open dd of=/tmp/fpga.bit\n" +
+                    "open /flash/opt/feldspar/bin/progImageFlash -b /tmp/fpga.bit -n 3 -N \"Rev \\\"B\\\" \\$x\"\n",
+                    P02BusTests.Queued("WBDIF", "0", "hostShell-control"));
+                // Without a receiver API the revision is empty, which reports 0.
+                Assert.Equal(0, board.ControlCodeVersion);
+            }
+            finally
+            {
+                File.Delete(image);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void ImageCommandsGiveTheBoardStatusAndOnlyWellFormedImageLines()
+        {
+            HardwareManager hwMgr = P02BusTests.StartWithShell("j06");
+            try
+            {
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
+                SendToShell("load-1\nlist-1\ncurrent-1\n");
+                SendToBoard("list-1", "Image\tPart\tBuilt\tName\tInstalled\n2: Sa\tXC6\t2020-01-02\tFactory\t2021-03-04\nshort\n" +
+                    "3: Sb\tXC6\t2022-05-06\tUser\t2023-07-08\n1:\tXC6\tdate\tname\tdate\n4: Sc\tXC6\ta\tb\tc\n");
+                SendToBoard("current-1", "2\n");
+
+                // The board's exit status comes back; a failing status gives image 0.
+                P02BusTests.SetExitStatus("WBDIF", "0", 5);
+                Assert.Equal(5, util.loadFpgaImage(2));
+                P02BusTests.SetExitStatus("WBDIF", "0", 0);
+                ArrayList images = util.getInstalledFpgaImages();
+                P02BusTests.SetExitStatus("WBDIF", "0", 1);
+                Assert.Equal(0u, util.getCurrentFpgaImage());
+
+                Assert.StartsWith("open /flash/opt/feldspar/bin/receiverControl -p 2\n", P02BusTests.Queued("WBDIF", "0", "hostShell-control"));
+                // The header and lines without five fields are skipped; a first field too short for
+                // a design name ends the list.
+                Assert.Equal(new[] { "2", "3" }, images.Cast<Hashtable>().Select(h => (string)h["ImageNumber"]).ToArray());
+                Hashtable first = (Hashtable)images[0];
+                Assert.Equal("Sa", first["DesignName"]);
+                Assert.Equal("Factory", first["ImageName"]);
+                Assert.Equal("2021-03-04", first["InstallDate"]);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        private static void SendToShell(string text)
+        {
+            SendToBoard("hostShell-control", text);
+        }
+
+        private static void SendToBoard(string channel, string text)
+        {
+            ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", "0");
+            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(text);
+            Assert.True(info.WriteToDevice(info.OpenNewChannel(channel), (sbyte[])(Array)bytes, bytes.Length, 0, IntPtr.Zero));
+        }
+
+        [Fact]
         public void BoardOnABusWithoutJtagFallsBackToTheBaseUpdate()
         {
             HardwareManager hwMgr = Rig.Start("j06");
