@@ -932,9 +932,7 @@ namespace HADS
         m_Low_Noise_Delta = LoadIntArrayFromTable("Src_Low_Noise_Delta", out NumFreqCalPoints);
         m_IQ_Boost = LoadDoubleArrayFromTable("Src_IQ_Boost", out NumFreqCalPoints);
         m_DetBw_Freq = LoadIntArrayFromTable("Src_DetBw_Freq", out NumFreqCalPoints);
-        // This load also writes m_NumFreqCalPoints, so after AlignDataLoaded it holds the
-        // Src_IQ_Frequency_Index count.
-        m_IQ_Frequency_Index = LoadIntArrayFromTable("Src_IQ_Frequency_Index", out m_NumFreqCalPoints);
+        m_IQ_Frequency_Index = LoadIntArrayFromTable("Src_IQ_Frequency_Index", out NumFreqCalPoints);
         m_IQ_VBLO = LoadIntArrayFromTable("Src_IQ_VBLO", out NumFreqCalPoints);
         m_IQ_Quad = LoadIntArrayFromTable("Src_IQ_Quad", out NumFreqCalPoints);
         m_IQ_Prelevel_Ref = LoadIntArrayFromTable("Src_IQ_Prelevel_Ref", out NumFreqCalPoints);

@@ -618,8 +618,8 @@ namespace HADS.SigAcq
         }
 
         /// <summary>
-        /// Written on every call with no read-back check; values other than CCTRIG1 and CCTRIG2 are
-        /// ignored.
+        /// Written on every call with no read-back check; values other than card cage lines 1 and 2
+        /// (CCTRIGn, or TRIG_n as the shared trigger manager hands them out) are ignored.
         /// </summary>
         public virtual void SetCardCageTrigEnable(SharedCardCageTrigger scct, bool enable)
         {
@@ -627,9 +627,11 @@ namespace HADS.SigAcq
 
             switch (scct)
             {
+                case SharedCardCageTrigger.TRIG_1:
                 case SharedCardCageTrigger.CCTRIG1:
                     ml_CardCageTrig1Enable.Set(en);
                     break;
+                case SharedCardCageTrigger.TRIG_2:
                 case SharedCardCageTrigger.CCTRIG2:
                     ml_CardCageTrig2Enable.Set(en);
                     break;
@@ -645,11 +647,13 @@ namespace HADS.SigAcq
 
             switch (scct)
             {
+                case SharedCardCageTrigger.TRIG_1:
                 case SharedCardCageTrigger.CCTRIG1:
                     ml_CardCageTrig1Mux.Get(ref readValue);
                     if (readValue != value)
                         ml_CardCageTrig1Mux.Set(value);
                     break;
+                case SharedCardCageTrigger.TRIG_2:
                 case SharedCardCageTrigger.CCTRIG2:
                     ml_CardCageTrig2Mux.Get(ref readValue);
                     if (readValue != value)

@@ -111,11 +111,11 @@ namespace HADS.SigGen
                     // connected to that port.
                     m_T2DifTrigger.SetExtTrigLevel(DifTrigger.ExtTrigPort.ExtTrig2, 1.2);
 
-		            m_T2DifTrigger.SetCardCageTrigMux(m_SharedCCTrigInLine, (int) DifTrigger.CardCageTriggerSource.ExtTrig2);		
+		            m_T2DifTrigger.SetCardCageTrigMux(m_SharedCCTrigInLine, (int) T2DifTrigger.CardCageTrigOutMux.ExtTrig2);		
                 }
 	            else
                 {
-		            m_T2DifTrigger.SetCardCageTrigMux(m_SharedCCTrigInLine, (int) DifTrigger.CardCageTriggerSource.Trig2Out);		
+		            m_T2DifTrigger.SetCardCageTrigMux(m_SharedCCTrigInLine, (int) T2DifTrigger.CardCageTrigOutMux.TrigOut2);		
                 }
             }
 
@@ -164,12 +164,13 @@ namespace HADS.SigGen
                 // output is set.
                 switch (m_SharedCCTrigOutLine)
                 {
+                    case SharedCardCageTrigger.TRIG_1:
                     case SharedCardCageTrigger.Trigger1:
                         SrccTrig1OutMux.Set(1);
 
                         if (useRearTrigOutSig)
                         {
-                            m_T2DifTrigger.SetRearPanelTrig2Mux((int)DifTrigger.RearPanelTrigOutput.CcTrig1);
+                            m_T2DifTrigger.SetRearPanelTrig2Mux((int)T2DifTrigger.RearPanelTrigOutMux.CCTrig1);
                         }
  
                         // The front-end router is optional hardware, so it is set only when it was
@@ -179,11 +180,12 @@ namespace HADS.SigGen
                             m_FeTriggerOutRouter.MpaAuxIn1TrigSource =  FeTriggerOutRouter.FeTriggerSource.CcTRIG_1;
                         }
                         break;
+                    case SharedCardCageTrigger.TRIG_2:
                     case SharedCardCageTrigger.Trigger2:
                         SrccTrig2OutMux.Set(1);
                         if (useRearTrigOutSig)
                         {
-                            m_T2DifTrigger.SetRearPanelTrig2Mux((int) DifTrigger.RearPanelTrigOutput.CcTrig2);
+                            m_T2DifTrigger.SetRearPanelTrig2Mux((int) T2DifTrigger.RearPanelTrigOutMux.CCTrig2);
                         }
 
                         if (m_FeTriggerOutRouter != null)
@@ -255,9 +257,11 @@ namespace HADS.SigGen
                     // line. If no line was reserved, ExternalTriggerSelect is left unchanged.
                     switch (m_SharedCCTrigInLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.Trigger1:
 					        m_SourceApi.ExternalTriggerSelect = Source.ExternalTrigger.CardCageTrigger1; 
 					        break;
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.Trigger2:
                             m_SourceApi.ExternalTriggerSelect = Source.ExternalTrigger.CardCageTrigger2; 
 					        break;
@@ -399,9 +403,11 @@ namespace HADS.SigGen
 				        m_SourceApi.TriggerSource = Source.TrigSource.External;
 			        	    switch (m_SharedCCTrigInLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.Trigger1:
 					        m_SourceApi.ExternalTriggerSelect = Source.ExternalTrigger.CardCageTrigger1; 
 						    break;
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.Trigger2:
                             m_SourceApi.ExternalTriggerSelect = Source.ExternalTrigger.CardCageTrigger2; 
 						    break;

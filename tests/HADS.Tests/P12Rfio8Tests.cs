@@ -184,5 +184,35 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();
             }
         }
+    
+
+        [Fact]
+        public void OptionsWidenOrNarrowTheTransmitAmpCorrectionLimits()
+        {
+            bool[] on = { true, true, true, false };
+            string[][] options = { new string[0], new[] { "PB1" }, new[] { "PB2" } };
+            double[][] expected =
+            {
+                new[] { 20.0, 5, 0, 50 },       // 20 dB at most, none below 0, off ports untouched
+                new[] { 20.0, 12, 12, 50 },     // PB1: within 8 dB of the biggest
+                new[] { 25.0, 5, 5, 50 },       // PB2: up to 100 dB, still within 20 dB of the biggest
+            };
+            for (int i = 0; i < options.Length; i++)
+            {
+                HardwareManager hwMgr = Rig.Build("j31pb", options[i]);
+                try
+                {
+                    hwMgr.BindHardware();
+                    double[] corrections = { 25, 5, -1, 50 };
+                    Assert.False(RFIO8Compensator.LimitExternalTxAmpCorrection(on, corrections));
+                    Assert.Equal(expected[i], corrections);
+                }
+                finally
+                {
+                    hwMgr.ShutdownHardware();
+                }
+            }
+            Assert.True(RFIO8Compensator.LimitExternalTxAmpCorrection(on, new double[] { 20, 18, 12, 0 }));
+        }
     }
 }
