@@ -160,7 +160,7 @@ namespace HADS.SigGen
                 m_T2DifTrigger.SetCardCageTrigEnable(m_SharedCCTrigOutLine, true);
            
                 // Routes the source output mux matching whichever line the manager granted. If
-                // neither Trigger1 nor Trigger2 comes back, the line is enabled but no mux or rear
+                // neither line 1 nor line 2 comes back, the line is enabled but no mux or rear
                 // output is set.
                 switch (m_SharedCCTrigOutLine)
                 {
