@@ -114,6 +114,7 @@ namespace Agilent.SA.Vision.BB { }
 namespace Agilent.SA.XA.BPF { }
 namespace Agilent.SA.XA.HighBand { }
 namespace Agilent.SA.XA.RMP { }
+namespace Agilent.SAPhysics.Acquisition.Waveforms { }
 namespace Agilent.SAPhysics.Agai { }
 namespace Agilent.SAPhysics.AlignCalManager { }
 namespace Agilent.SAPhysics.AlignData { }

@@ -11,5 +11,24 @@ namespace Agilent.Physics.BasicMath
         {
             return (value + multiple - 1) / multiple * multiple;
         }
+
+        /// <summary>
+        /// x raised to a whole power by repeated squaring (the callers evaluate polynomials with
+        /// it), e.g. 2 and 5 give 32.
+        /// </summary>
+        public static double FastPow(double x, int power)
+        {
+            double result = 1.0;
+            double factor = x;
+            int n = power;
+            while (n > 0)
+            {
+                if ((n & 1) != 0)
+                    result *= factor;
+                factor *= factor;
+                n >>= 1;
+            }
+            return result;
+        }
     }
 }

@@ -115,5 +115,61 @@ namespace HADS.Tests
             Assert.Equal(string.Format("Step Cal Signal too low.  Magnitude - {0:F4}, LO - {1:F4}", 2.0, Math.Sqrt(2.0)),
                 helper.GenerateInfoString());
         }
+
+        [Fact]
+        public void EconomyCalibratorRoutesTheCombThroughTheFrontEndAndKeepsThe50MHzRecordInEeprom()
+        {
+            HardwareManager hwMgr = Rig.Start("j20econ");
+            BasicCalFile record = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P08Ref50MHzFreqDacAdjust");
+            try
+            {
+                CalSignalsLiteP2 cal = (CalSignalsLiteP2)hwMgr.GetHardware("CalSignals");
+                EconomyUWaveSAFrontEndRev3 frontEnd = (EconomyUWaveSAFrontEndRev3)hwMgr.GetHardware("FrontEnd");
+                HadsHardwareSettling.Instance.WaitForSettling(false, false);
+
+                // Without a 22.5 MHz reading board the comb drive is the fixed 150 on the
+                // front-end supply control; the 50 MHz drive comes from its cal row.
+                Assert.Equal(150ul, hwMgr.GetLatch("FecPSControl_0").Value);
+                Assert.Equal(512ul, hwMgr.GetLatch("Cal50ALCDriveLevel_0").Value);
+                Assert.Equal(512, cal.Cal50ALCDriveLevelTarget);
+
+                cal.CalSignalSelection = CalSignals.CalSignalTypes.Cal322MHzCombForAlign;
+                cal.CalSignalState = true;
+                Assert.Equal(SAFrontEndLite.FETGCalSelectEnum.CalInput, frontEnd.CalInputRoute);
+                Assert.Equal(1ul, hwMgr.GetLatch("AlignmentSequenceEnable_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("Cal50Output_0").Value);
+
+                // Another selection while on gives the RF input back and turns the tone on.
+                cal.CalSignalSelection = CalSignals.CalSignalTypes.Cal50MHzCw;
+                Assert.Equal(SAFrontEndLite.FETGCalSelectEnum.RFInput, frontEnd.CalInputRoute);
+                Assert.Equal(0ul, hwMgr.GetLatch("AlignmentSequenceEnable_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("Cal50Output_0").Value);
+                cal.CalSignalState = false;
+                Assert.Equal(0ul, hwMgr.GetLatch("Cal50Output_0").Value);
+
+                // Record 601: amplitude kept to thousandths, temperature to hundredths, under a
+                // checksum that a changed byte breaks.
+                cal.WriteCalFile(601, record);
+                record.SetValue(1, 0.0, false);
+                cal.ReadCalFile(601, record);
+                Assert.Equal(40000.0, record[1]);
+                Assert.Equal(-12.346, record[2], 6);
+                Assert.Equal(25.38, record[3], 6);
+
+                ManagedEepromLatch eeprom = new ManagedEepromLatch("Ref50MHzFreqDACAdjust_0");
+                eeprom.Bind(hwMgr);
+                eeprom.Set(1, new byte[] { 0x55 }, 12);
+                Exception e = Assert.Throws<Exception>(() => cal.ReadCalFile(601, record));
+                Assert.Contains("Checksum failure", e.Message);
+            }
+            finally
+            {
+                record.SetValue(1, 40000.0, false);
+                record.SetValue(2, -12.3456, false);
+                record.SetValue(3, 25.376, false);
+                HadsHardwareSettling.Instance.WaitForSettling(false, false);
+                hwMgr.ShutdownHardware();
+            }
+        }
     }
 }
