@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J11: the millimetre-wave front end routes a band and reports its path delay.</summary>
+    /// <summary>J11: the millimetre-wave front end routes a band and reports its path delay; the low-cost route sets band, cal input, preamp and input attenuation.</summary>
     public class P04FrontEndTests
     {
         [Fact]
@@ -87,6 +87,31 @@ namespace HADS.Tests
                 foreach (KeyValuePair<int, double> row in saved)
                     bias.SetValue(row.Key, row.Value, false);
             }
+        }
+        [Fact]
+        public void LowCostRouteWritesBandCalInputPreampAndInputAttenuation()
+        {
+            HardwareManager hwMgr = Rig.Start("j11lc");
+            FESignalRoute route = (FESignalRoute)hwMgr.GetHardware("FESignalRoute");
+            ManagedLatch band = hwMgr.GetLatch("LCFecRfBandControl_0");
+
+            route.MixFreqBandRoute = MixFreqBandRouteSelectEnum.UWBand2;
+            Assert.Equal(2ul, band.Value);
+            route.InputRoute = FESignalRoute.InputRouteSelectEnum.Cal;
+            Assert.Equal(1ul, hwMgr.GetLatch("LCFecCalSwitch_0").Value);
+            route.PreampRoute = FESignalRoute.PreampRouteSelectEnum.Preamp;
+            Assert.Equal(1ul, hwMgr.GetLatch("LCFecPreamp_0").Value);
+            route.ElecAttenValueInDB = 20;
+            Assert.Equal(2ul, hwMgr.GetLatch("LCFeInputAtten_0").Value);
+            Assert.Equal(20.0, route.ElecAttenValueInDB);
+
+            // Any preamp route but Preamp bypasses it; a band the switch lacks writes the band 0 code.
+            route.PreampRoute = FESignalRoute.PreampRouteSelectEnum.RFPreampOnly;
+            Assert.Equal(0ul, hwMgr.GetLatch("LCFecPreamp_0").Value);
+            Assert.Equal(FESignalRoute.PreampRouteSelectEnum.PreampBypass, route.PreampRoute);
+            route.MixFreqBandRoute = MixFreqBandRouteSelectEnum.UWBand6;
+            Assert.Equal(0ul, band.Value);
+            Assert.Equal(MixFreqBandRouteSelectEnum.UWBand6, route.MixFreqBandRoute);
         }
     }
 }

@@ -1,9 +1,10 @@
+using Agilent.Physics;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J12: IF attenuation set through the Gain API reaches the attenuator latches.</summary>
+    /// <summary>J12: IF attenuation set through the Gain API reaches the attenuator latches; the lite IF route picks filters and gains.</summary>
     public class P04IFPathTests
     {
         [Fact]
@@ -68,6 +69,77 @@ namespace HADS.Tests
             atten.CurrentValueInDB = 15;
             Assert.Equal(0ul, latch.Value);
             Assert.Equal(15.0, atten.CurrentValueInDB);
+        }
+        private static AIFSignalRouteConfig LiteConfig(double ifbw, double ifGain)
+        {
+            AIFSignalRouteConfig config = new AIFSignalRouteConfig();
+            config.IFBW = ifbw;
+            config.IFGain = ifGain;
+            config.IFWide = false;
+            config.PeriodTrigSyncSource = PeriodTrigSyncSource.Immediate;
+            return config;
+        }
+
+        [Fact]
+        public void LiteRouteSetsFilterSwitchGainAndDitherForANarrowBandwidth()
+        {
+            HardwareManager hwMgr = Rig.Start("j12");
+            SAAifSignalRouteEconUW route = (SAAifSignalRouteEconUW)hwMgr.GetHardware("AifSignalRoute");
+            // Init: IF filter bypassed (mux 2) behind the wide anti-alias filter (switch closed).
+            Assert.Equal(2ul, hwMgr.GetLatch("IFFilterMux_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("AntiAliasingFilterSwitch_0").Value);
+
+            AIFSignalRouteConfig config = LiteConfig(10e3, 17);
+            config.DitherMode = ADCDitherMode.Low;
+            route.SetupIFSignalPath(null, config);
+
+            Assert.Equal(1ul, hwMgr.GetLatch("AifStepGain_0").Value);
+            Assert.Equal(7.0, route.IFGainAdjust);
+            Assert.Equal(1ul, hwMgr.GetLatch("IFFilterMux_0").Value);
+            Assert.Equal(0ul, hwMgr.GetLatch("AntiAliasingFilterSwitch_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("AdcDitherMode_0").Value);
+            Assert.Equal(10e3, route.CurrentIFBWInHz);
+        }
+
+        [Fact]
+        public void LiteRouteFilterRulesAndResidualGain()
+        {
+            HardwareManager hwMgr = Rig.Start("j12");
+            SAAifSignalRouteEconUW route = (SAAifSignalRouteEconUW)hwMgr.GetHardware("AifSignalRoute");
+            ManagedLatch mux = hwMgr.GetLatch("IFFilterMux_0");
+            ManagedLatch aaSwitch = hwMgr.GetLatch("AntiAliasingFilterSwitch_0");
+
+            // An external trigger moves a bandwidth-chosen SAW to the moderate filter ...
+            AIFSignalRouteConfig config = LiteConfig(30e3, 0);
+            config.TriggerSourceSetting = TriggerSource.ExternalTTL;
+            route.SetupIFSignalPath(null, config);
+            Assert.Equal(0ul, mux.Value);
+            // ... but not a SAW chosen for ACP.
+            config.IFACPFilter = true;
+            route.SetupIFSignalPath(null, config);
+            Assert.Equal(1ul, mux.Value);
+
+            // Wide IF beyond 8 MHz, or EMC time-domain mode, takes the bypass behind the wide filter.
+            config = LiteConfig(8e6, 0);
+            config.IFWide = true;
+            route.SetupIFSignalPath(null, config);
+            Assert.Equal(0ul, mux.Value);
+            Assert.Equal(0ul, aaSwitch.Value);
+            config.IFBW = 25e6;
+            route.SetupIFSignalPath(null, config);
+            Assert.Equal(2ul, mux.Value);
+            Assert.Equal(1ul, aaSwitch.Value);
+            config = LiteConfig(1e3, 0);
+            config.EMCTimeDomainMode = true;
+            route.SetupIFSignalPath(null, config);
+            Assert.Equal(2ul, mux.Value);
+
+            // A gain below the smallest step stays on the 0 dB step; the rest goes to the variable
+            // gain DAC (code 98 is -5.003 dB).
+            route.SetupIFSignalPath(null, LiteConfig(1e3, -5));
+            Assert.Equal(0ul, hwMgr.GetLatch("AifStepGain_0").Value);
+            Assert.Equal(-5.0, route.IFGainAdjust);
+            Assert.Equal(98ul, hwMgr.GetLatch("AifVarGain_0").Value);
         }
     }
 }
