@@ -61,6 +61,12 @@ namespace Agilent.SAPhysics.AlignData
             }
         }
 
+        /// <summary>One entry of a table of doubles, read live (see CalFileDoubleItem).</summary>
+        public CalFileItem.CalFileDoubleItem CalFileDoubleItemFactory(string calFileName, int index, bool required)
+        {
+            return new CalFileItem.CalFileDoubleItem(calFileName, index, required);
+        }
+
         public List<string> GetCalFileNames()
         {
             string dir = getInstallAlignDataPath();

@@ -1,9 +1,10 @@
+using System;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J13: RF preselector input control (overload thresholds and status) and LISN control.</summary>
+    /// <summary>J13: RF preselector input control (overload thresholds and status), LISN control and the conducted filter bank.</summary>
     public class P04RFPreselectorTests
     {
         [Fact]
@@ -110,6 +111,32 @@ namespace HADS.Tests
             lisn.CustomOutput = 0x42;
             lisn.ProcessOutput();
             Assert.Equal(0x42ul, output.Value);
+        }
+        [Fact]
+        public void ConductedFilterFollowsTheActiveConductedSegmentAndAttenuatesInHalfDecibels()
+        {
+            HardwareManager hwMgr = Rig.Start("j13");
+            ConductedFilterControlRev1 conducted = (ConductedFilterControlRev1)hwMgr.GetHardware("ConductedControl");
+            ManagedLatch path = hwMgr.GetLatch("CondPathSelect_0");
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.RFPreselectorSegments.Add(new RFPreselectorSegment { RFPreselectorActive = true, Band = RFPresel_BandLockEnum.Radiated30M });
+            segment.RFPreselectorSegments.Add(new RFPreselectorSegment { RFPreselectorActive = false, Band = RFPresel_BandLockEnum.Conducted5M });
+            segment.RFPreselectorSegments.Add(new RFPreselectorSegment { RFPreselectorActive = true, Band = RFPresel_BandLockEnum.Conducted2M });
+
+            conducted.SetupSweep(segment);
+            Assert.Equal(4ul, path.Value);
+            Assert.Equal(RFPresel_BandLockEnum.Conducted2M, conducted.BandSelect);
+            // A band of the other filter bank is kept but not latched.
+            conducted.BandSelect = RFPresel_BandLockEnum.Conducted1MHz3MHz;
+            Assert.Equal(4ul, path.Value);
+
+            conducted.ConductedVarStepAtt = 5.5;
+            Assert.Equal(11ul, hwMgr.GetLatch("CondVarStepAtt_0").Value);
+            conducted.ConductedVarStepAtt = 20.0;
+            Assert.Equal(31ul, hwMgr.GetLatch("CondVarStepAtt_0").Value);
+            Assert.Equal(15.5, conducted.ConductedVarStepAtt);
+            // The half-decibel check comes before the clamp.
+            Assert.Throws<ArgumentException>(() => conducted.ConductedVarStepAtt = 20.3);
         }
     }
 }
