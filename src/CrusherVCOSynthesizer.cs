@@ -999,7 +999,7 @@ namespace HADS
 				{ // only final segment, and only non gated
 					segControl.Mode |= 1;
 				}
-				if (loSegment.Sync == Sync.Dither)
+				if (loSegment.Sync == HADS.Sync.Dither)
 				{
 					segControl.Sync = 0;
 				}

@@ -1132,7 +1132,7 @@ namespace HADS
 					segCtrl.LastSegment = 1;
 				}
 
-				if (loSeg.Sync == Sync.Auto)
+				if (loSeg.Sync == HADS.Sync.Auto)
 				{
 					segCtrl.SyncMode = (byte)MiscLOControlConsts.SyncModeAuto;
 				}
@@ -2335,7 +2335,7 @@ namespace HADS
 			LODataAcqSegment lOSeg = (LODataAcqSegment)fromLOSegment.Clone();
 
 			lOSeg.SegmentType = SegmentType.Transition;
-			lOSeg.Sync = Sync.Auto;
+			lOSeg.Sync = HADS.Sync.Auto;
 			lOSeg.LOReadyEnable = false;
 			lOSeg.Start.LOFreq = startLOFreq;
 			lOSeg.Stop.LOFreq = stopLOFreq;

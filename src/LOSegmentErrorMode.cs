@@ -26,5 +26,9 @@ namespace HADS
         /// report error if any LO fails to lock
         /// </summary> 
         UnlockTimer = 0x02,
+        /// <summary>
+        /// The DDS LO's name for LockError: a segment that reports when the LO unlocks.
+        /// </summary>
+        UnLock = LockError,
     }
 }

@@ -14,6 +14,7 @@ using Agilent.Physics.NativeWrapper;
 using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.AlignData;
+using CalFiles = Agilent.SAPhysics.AlignData.CalFiles;
 
 namespace HADS
 {
@@ -3614,6 +3615,76 @@ namespace HADS
 
 		protected virtual void WriteSegmentsToFile(LODataAcqSegment[] loSegments)
 		{
+		}
+
+		/// <summary>
+		/// Plans the LO of each sweep segment: the internal table row of its band break gives the
+		/// LO and VCO harmonics and the LO band, and the segment becomes one data acquisition LO
+		/// segment under the current gating, limited to the row's single-loop sweep rate (wide
+		/// for the low sweep time and low power modes, narrow otherwise), applied so that its
+		/// sweep and FracN settings are worked out. The transitions are added by
+		/// PostPreviewFullSweep.
+		/// </summary>
+		/// <exception cref="Exception">A segment's band break index has no internal table row.</exception>
+		public override void PreviewFullSweep(ArrayList segments)
+		{
+			if (m_newInternalTable)
+				UpdateInternalFactors(ref m_InternalArr);
+
+			for (int i = 0; i < segments.Count; i++)
+			{
+				SweepSegmentInfo segment = (SweepSegmentInfo)segments[i];
+				Synthesizer.InternalTable it = (null == m_InternalHt) ? null : (Synthesizer.InternalTable)m_InternalHt[segment.BandBreakIndex.ToString()];
+				if (null == it)
+					throw new Exception(String.Format("VCOSynthesizer::PreviewFullSweep(): no LO band for band break {0}", segment.BandBreakIndex));
+
+				double ifFreq = 0.0;
+				if (!SpecifyLOFreqs)
+					ifFreq = (it.LOHarmonic == 0) ? m_CurrentIFreq + SecondLOFreq : m_CurrentIFreq;
+
+				if (Synthesizer.DualLoop(segment.LOMode))
+					segment.LOMode = LOMode.LowSweepTime;
+
+				VCOSynthLODataAcqSegment loSegment = DataAcqSegmentHelper(segment.NBuckets, ifFreq, it.LOHarmonic, it.VCOHarmonic, segment.LOMode);
+				loSegment.SegmentType = SegmentType.DataAcq;
+				loSegment.LOBand = it.LOBand;
+				loSegment.RFBand = it.RFBand;
+				loSegment.GateMethod = GateMethod;
+				loSegment.GateType = GateType;
+				loSegment.GateLengthUISecs = segment.GateLengthSecs;
+				loSegment.TGState = TGState;
+				loSegment.RFPreselStepMode = RFPreselStepMode;
+				loSegment.ResBw = segment.ResBw;
+				bool wideLoop = segment.LOMode == LOMode.LowSweepTime || segment.LOMode == LOMode.LowPower;
+				double maxSweepRate = wideLoop ? it.MaxSweepRateSLW : it.MaxSweepRateSLN;
+				if (0 < maxSweepRate)
+					loSegment.MaximumSweepRate = maxSweepRate;
+
+				// As for a manual tune, the tracking generator and the stepped preselector take
+				// their data half a bucket inside the segment's edges.
+				if ((loSegment.TGState || loSegment.RFPreselStepMode) && segment.NBuckets > 1)
+				{
+					double span = segment.StopFreq - segment.StartFreq;
+					loSegment.DataAcqStart.Freq = segment.StartFreq + span / (2 * (segment.NBuckets - 1));
+					loSegment.DataAcqStop.Freq = segment.StopFreq - span / (2 * (segment.NBuckets - 1));
+					loSegment.ApplyDelayCompensation = false;
+				}
+				else
+				{
+					loSegment.DataAcqStart.Freq = segment.StartFreq;
+					loSegment.DataAcqStop.Freq = segment.StopFreq;
+				}
+
+				double dataAcqSpan = loSegment.DataAcqStop.Freq - loSegment.DataAcqStart.Freq;
+				double totalSpan = segment.StopFreq - segment.StartFreq;
+				if (totalSpan != 0.0)
+					loSegment.DataAcqSweepTime = segment.SweepTime * dataAcqSpan / totalSpan;
+				else
+					loSegment.DataAcqSweepTime = segment.SweepTime;
+
+				loSegment.Apply();
+				segment.LOSegments.Add(loSegment);
+			}
 		}
 
 		private void PreviewFullSweep(SweepSegmentInfo[] segments, int loBand, int refSelect)
