@@ -562,7 +562,7 @@ namespace HADS
 		{
 			int band = 0;
 
-			Agilent.SA.Common.ModelOption.PathModelOptions pathModelOptions = Agilent.SA.Common.ModelOption.PathModelOptions.Instance;
+			PathModelOptions pathModelOptions = PathModelOptions.Instance;
 
 			// Option507
 			if (pathModelOptions.IsOption("507"))

@@ -30,12 +30,12 @@ namespace HADS
 			// Branches are tested in order, so the first match wins. Below 2.1e9, only the two
 			// TenMHz LO modes match here.
 			if (vcoFreqCenter <= 2.1e9 &&
-				loSegment.LOMode == Physics.LOMode.TenMHzHighCap)
+				loSegment.LOMode == LOMode.TenMHzHighCap)
 			{
                 loopGainNumber = 6;
 			}
 			else if (vcoFreqCenter <= 2.1e9 &&
-				loSegment.LOMode == Physics.LOMode.TenMHzLowCap)
+				loSegment.LOMode == LOMode.TenMHzLowCap)
 			{
                 loopGainNumber = 7;
 			}

@@ -546,7 +546,7 @@ namespace HADS
                 }
 
                 // setup the List latch Sync enable
-                if (segment.Sync == Sync.None)
+                if (segment.Sync == HADS.Sync.None)
                 {
                     sc.SyncMode = 0;
                 }

@@ -1384,6 +1384,72 @@ namespace HADS
             }
         }
 
+        /// <summary>
+        /// Plans the LO of each sweep segment. The band break index may count the extra breaks
+        /// set around LO spurs and residual responses, so the segment's band is found again in the
+        /// plain band breaks (under a band lock, the locked table row); that row gives the
+        /// harmonics and the LO band. The second LO is moved off the segment's spurs as the
+        /// moving-second-LO selection asks, kept with the segment, and sets the IF of the mixer
+        /// equation. The segment becomes one data acquisition LO segment under the current
+        /// gating, applied so that its sweep and FracN settings are worked out; the transitions
+        /// are added by PostPreviewFullSweep.
+        /// </summary>
+        /// <exception cref="Exception">No table row for the segment's band.</exception>
+        public override void PreviewFullSweep(ArrayList segments)
+        {
+            if (m_newInternalTable)
+                UpdateInternalFactors(ref m_InternalArr);
+            if (m_secondLOFreqForAllSegmentHt == null)
+                m_secondLOFreqForAllSegmentHt = new Hashtable();
+
+            foreach (SweepSegmentInfo segment in segments)
+            {
+                Synthesizer.InternalTable currentBand = null;
+                int realBandBreakIndex = segment.BandBreakIndex;
+                if ((LOBandLock != -1) && (BandLock != -1))
+                {
+                    FindBandInfoWhenBandLocked(ref currentBand, ref realBandBreakIndex);
+                }
+                else
+                {
+                    realBandBreakIndex = AdjustBandBreakIndex(segment.StartFreq, segment.StopFreq, segment.BandBreakIndex);
+                    if (m_InternalHt != null)
+                        currentBand = (Synthesizer.InternalTable)m_InternalHt[realBandBreakIndex.ToString()];
+                }
+                if (currentBand == null)
+                    throw new Exception(String.Format("VCOLiteBaseSynthesizer::PreviewFullSweep(): no LO band for band break {0}", segment.BandBreakIndex));
+
+                double secondLOFreq = GetSecondLOFreq(segment.StartFreq, segment.StopFreq, m_moving2ndLOSelect, realBandBreakIndex);
+                bool loFreqOffset = secondLOFreq != GetSecondLOFreq(segment.StartFreq, segment.StopFreq, Moving2ndLOSelectEnum.RemoveNull, realBandBreakIndex);
+                segment.VariableSecondLOFreq = secondLOFreq;
+                m_secondLOFreqForAllSegmentHt[segment.Index] = secondLOFreq;
+
+                double ifFreq = SpecifyLOFreqs ? 0.0 : CalculateIFFreq(currentBand.RFBand, secondLOFreq);
+
+                LODataAcqSegment loSegment = CreateLOSegment(segment, currentBand, ifFreq, loFreqOffset);
+                loSegment.SegmentType = SegmentType.DataAcq;
+                loSegment.LOBand = currentBand.LOBand;
+                loSegment.RFBand = currentBand.RFBand;
+                if (SaveBandBreakAndVCOBandInSegment)
+                    loSegment.VCOBand = currentBand.VCOBand;
+                loSegment.GateMethod = GateMethod;
+                loSegment.GateType = GateType;
+                loSegment.GateLengthUISecs = segment.GateLengthSecs;
+                loSegment.TGState = TGState;
+                loSegment.RFPreselStepMode = RFPreselStepMode;
+                loSegment.ResBw = segment.ResBw;
+                if (0 < currentBand.MaxSweepRateSLW)
+                    loSegment.MaximumSweepRate = currentBand.MaxSweepRateSLW;
+
+                loSegment.DataAcqStart.Freq = segment.StartFreq;
+                loSegment.DataAcqStop.Freq = segment.StopFreq;
+                loSegment.DataAcqSweepTime = segment.SweepTime;
+
+                loSegment.Apply();
+                segment.LOSegments.Add(loSegment);
+            }
+        }
+
         public override void PostPreviewFullSweep(SweepSegmentInfo[] segments)
         {
             LODataAcqSegment firstAcqSegment = null;
