@@ -10,7 +10,8 @@ namespace HADS.Tests
 {
     /// <summary>
     /// J17: the DDS first LO plans its sweep from the X-band tables of Config/AlignData (band 0 is
-    /// the LO-nulling row, merged away), and its main-coil ADC reads the loop integrator.
+    /// the LO-nulling row, merged away), and its main-coil ADC reads the loop integrator; the Rev2
+    /// board (Config/hardware.j17dds.xml) programs the DDS sweep state machine.
     /// </summary>
     public class P07DdsLoTests
     {
@@ -179,6 +180,46 @@ namespace HADS.Tests
                 hwMgr.GetHardware("DDSSynthesizer").Init();
                 Assert.Equal(0.0, customerSpurs[0]);
                 Assert.False(DDSSynthesizer.DDSSpurToAvoid(0, customer));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void SweepWritesTheDdsSegmentRegistersAndAutoLocks()
+        {
+            HardwareManager hwMgr = Rig.Start("j17dds");
+            try
+            {
+                DDSSynthesizerRev2 synth = (DDSSynthesizerRev2)hwMgr.GetHardware("DDSSynthesizer");
+                synth.CalculateCapability(LOMode.XOnly, PreAmpMode.Off);
+                SweepSegmentInfo segment = new SweepSegmentInfo();
+                segment.StartFreq = 4e9;
+                segment.StopFreq = 5e9;
+                segment.SweepTime = 10e-3;
+                segment.NBuckets = 1001;
+                segment.LOMode = LOMode.WideBand;
+                segment.BandBreakIndex = 1;
+                SweepSegmentInfo[] segments = { segment };
+                synth.PreviewFullSweep(new ArrayList(segments));
+                synth.PostPreviewFullSweep(segments);
+                synth.InitializeFullSweep(segments);
+
+                // The segment's DDS start and stop go to the state machine as 48-bit fractions
+                // of the 7.2 GHz DDS clock, with the increment per 50 MHz state-machine clock.
+                DDSSynthLODataAcqSegment seg = (DDSSynthLODataAcqSegment)Assert.Single(synth.LOSegments);
+                decimal start = ((DDSSynthLOFreqInfo)seg.Start).DDSFreq;
+                decimal stop = ((DDSSynthLOFreqInfo)seg.Stop).DDSFreq;
+                Func<decimal, ulong> word = f => (ulong)(long)Math.Round(f / 7.2e9m * DDSFrequency.TwoRaisedTo48D);
+                Assert.Equal(word(start), hwMgr.GetLatch("DDSSegStartFreq_0050").Value);
+                Assert.Equal(word(stop), hwMgr.GetLatch("DDSSegStopFreq_0050").Value);
+                Assert.Equal(word((stop - start) / (decimal)(seg.SweepTime * DDSSynthesizer.SsmClockFreq)), hwMgr.GetLatch("DDSSegIncrFreq_0050").Value);
+
+                // The one-shot auto-lock trigger is back low and the LO locked.
+                Assert.Equal(0ul, hwMgr.GetLatch("MB_CTRL_AUTOLOCK_TRIG_0050").Value);
+                Assert.False(StatusReporter.Instance.GetLOUnlock());
             }
             finally
             {
