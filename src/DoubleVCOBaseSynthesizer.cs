@@ -43,7 +43,7 @@ namespace HADS
 
         /// <summary>
         /// Loop modes of the double-VCO LOs that the host passes by number (cast to LOMode): Stop
-        /// is the host's non-gated mode, in which the LO tunes and moves between segments; the
+        /// is the host's non-gated mode, in which the LO tunes (VCOLiteBaseSynthesizer.Tune); the
         /// fast stepping modes follow the last LOMode.
         /// </summary>
         protected enum LOMode2
@@ -256,7 +256,8 @@ namespace HADS
 
         /// <summary>
         /// A transition between two LO frequencies, cloned from the segment it leads to: set up as
-        /// the initial transition (the LO in its stop mode, no lock reporting), swept at 2e12 Hz/s.
+        /// the initial transition (no lock reporting), swept at 2e12 Hz/s. It keeps the loop mode
+        /// of that segment, as the double-VCO LOs have a cycle slip time only for their own modes.
         /// </summary>
         protected override LODataAcqSegment GetTransitionSegment(double startFreq, double stopFreq, LODataAcqSegment fromLOSegment)
         {
@@ -264,6 +265,7 @@ namespace HADS
             transitionSegment.Start.LOFreq = startFreq;
             transitionSegment.Stop.LOFreq = stopFreq;
             SetupInitialTransitionSegment(ref transitionSegment);
+            transitionSegment.LOMode = fromLOSegment.LOMode;
             transitionSegment.SweepRate = TransitionSweepRate;
             transitionSegment.Apply();
             return transitionSegment;

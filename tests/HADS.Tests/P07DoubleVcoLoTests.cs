@@ -17,7 +17,7 @@ namespace HADS.Tests
         private const double SecondLO = 3.625e9;
 
         [Fact]
-        public void SweepRunsOnTheLowEndVcoWithItsLoopGainAndARetraceInTheStopMode()
+        public void SweepRunsOnTheLowEndVcoWithItsLoopGainAndARetraceInItsLoopMode()
         {
             HardwareManager hwMgr = Rig.Start("j17dvco");
             try
@@ -49,11 +49,11 @@ namespace HADS.Tests
                 Assert.Equal(0, data.VCOBand);
                 Assert.Equal(1, data.LOBand);
 
-                // The swept data segment is followed by a retrace back to its start, run in the
-                // stop mode; both are in the controller and the FracN hop RAM.
+                // The swept data segment is followed by a retrace back to its start, in the same
+                // loop mode; both are in the controller and the FracN hop RAM.
                 LODataAcqSegment retrace = (LODataAcqSegment)segment.LOSegments[1];
                 Assert.Equal(SegmentType.Retrace, retrace.SegmentType);
-                Assert.Equal(LOMode.NonGated, retrace.LOMode);
+                Assert.Equal(LOMode.Normal, retrace.LOMode);
                 Assert.Equal(data.Stop.LOFreq, retrace.Start.LOFreq, 0);
                 Assert.Equal(data.Start.LOFreq, retrace.Stop.LOFreq, 0);
                 Assert.Equal(new LODataAcqSegment[] { data, retrace }, synth.LOSegments);
@@ -63,7 +63,7 @@ namespace HADS.Tests
                 Assert.Equal(new NFFreqInfo(100e6) { Freq = retrace.Stop.FracNFreq }.Bits, hop[8]);
 
                 // The last segment written is the retrace: low-end VCO, a VCO centre of 2.62 GHz
-                // gives loop gain 5, the stop mode a 1 ms cycle slip time (100 ns ticks).
+                // gives loop gain 5, the normal loop mode a 1 ms cycle slip time (100 ns ticks).
                 Assert.Equal(0ul, hwMgr.GetLatch("LO_VcoBandsFilterSwitchCSC").Value);
                 Assert.Equal(5ul, hwMgr.GetLatch("LO_LoopGainControlCSC").Value);
                 Assert.Equal(10000ul, hwMgr.GetLatch("IO_CycleSlipTimerCountCSC").Value);
