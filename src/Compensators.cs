@@ -213,6 +213,17 @@ namespace HADS
 		}
 
 		/// <summary>
+		/// The cal file outlives this object, so the handler is taken off it again.
+		/// </summary>
+		public override void Shutdown()
+		{
+			if (m_calFile != null)
+			{
+				m_calFile.ItemChanged -= new BasicCalFile.ItemChangedEventHandler(ManzanitaPowerupItemChanged);
+			}
+		}
+
+		/// <summary>
 		/// Synchronize writes all cal values.  Typically used on powerup, since
 		/// the coefficient generation routine will only change those registers in 
 		/// PDS mode.

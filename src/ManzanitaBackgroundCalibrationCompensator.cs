@@ -190,6 +190,17 @@ namespace HADS
         {
             m_calFile.ItemChanged += new BasicCalFile.ItemChangedEventHandler(ManzanitaBackgroundCalibrationItemChanged);
         }
+
+        /// <summary>
+        /// The cal file outlives this object, so the handler is taken off it again.
+        /// </summary>
+        public override void Shutdown()
+        {
+            if (m_calFile != null)
+            {
+                m_calFile.ItemChanged -= new BasicCalFile.ItemChangedEventHandler(ManzanitaBackgroundCalibrationItemChanged);
+            }
+        }
 		
 		/// <summary>
 		/// Replays every field of the current apparent-gear slot through the change handler. It

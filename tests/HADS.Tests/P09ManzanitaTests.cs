@@ -221,5 +221,266 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();      // takes the handler off the shared cal file
             }
         }
+
+        [Fact]
+        public void AdcInitializesAndThePowerupCalibrationReachesItsRegisters()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            try
+            {
+                ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");
+                ManzanitaPowerupCompensator powerup = (ManzanitaPowerupCompensator)hwMgr.GetHardware("ManzanitaPowerupCompensator");
+                ManzanitaBackgroundCalibrationCompensator background = (ManzanitaBackgroundCalibrationCompensator)hwMgr.GetHardware("ManzanitaBackgroundCalibrationCompensator");
+                adc.DisturbanceGenerationRegister.ChopCode.Value = 0xB;   // staged in the register buffer
+
+                adc.Initialize();
+                Assert.True(adc.Initialized);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzResetN_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzXReset_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzTHLeakageDisable_0").Value);
+                Assert.Equal(0x01ul, hwMgr.GetLatch("Aif255ClockPhaseAlignmentControl_0").Value);  // phase sync back on
+                Assert.Equal((ulong)ManzanitaRevision.RevisionB, hwMgr.GetLatch("ManzV6ChipId_0").Value);
+                Assert.Equal(0x2C, LatchBytes(hwMgr, "ManzDistGen_0", 16)[15]);
+
+                // As the board's power-up does next: the calibrated set of the powerup table, whose
+                // gear (track) moves the background calibration to its gear-3 slot.
+                powerup.Synchronize();
+                Assert.Equal(5ul, hwMgr.GetLatch("ManzDacFlIDither0_0").Value);
+                Assert.Equal(5ul, hwMgr.GetLatch("ManzDacFlIDither1_0").Value);
+                Assert.Equal(0x2Aul, hwMgr.GetLatch("ManzChargeCompCoarse_0").Value);      // 679 = 0x2A7
+                Assert.Equal(0x7ul, hwMgr.GetLatch("ManzChargeCompFine_0").Value);
+                Assert.Equal(6ul, hwMgr.GetLatch("ManzSpare2NBiasBusControl_0").Value);
+                Assert.Equal(ManzanitaGear.track, background.Gear);
+                Assert.Equal(193ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                Assert.Equal(248ul, hwMgr.GetLatch("ManzBgB0LatBEStgRadix9_0").Value);
+                Assert.Equal(24ul, hwMgr.GetLatch("ManzRadixDitherMult0_0").Value);        // 1.5 * 2^4
+                Assert.True(adc.BackgroundCalibrationEnable);
+                Assert.Equal(Enumerable.Repeat((byte)0xFF, 7), LatchBytes(hwMgr, "ManzCalController_0", 7));
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void BackgroundCalibrationTakesTheApparentGearsSlotAndDefaultsShareSlotThree()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            BasicCalFile table = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcBackgroundCalibration");
+            try
+            {
+                ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");
+                ManzanitaBackgroundCalibrationCompensator background = (ManzanitaBackgroundCalibrationCompensator)hwMgr.GetHardware("ManzanitaBackgroundCalibrationCompensator");
+
+                background.Synchronize();                           // gear off: slot 3, the defaults
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                Assert.Equal(3ul, hwMgr.GetLatch("ManzRadixGainScale0_0").Value);
+                Assert.Equal(4.5, adc.RadixConverterControlRegisterArr.Items[0].DitherMultCoeff.FloatValue);
+                Assert.False(adc.BackgroundCalibrationEnable);
+
+                background.Gear = ManzanitaGear.startup;            // slot 2, every stage and slice
+                Assert.Equal(65ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                Assert.True(adc.BackgroundCalibrationEnable);
+                Assert.Equal(0x7F, LatchBytes(hwMgr, "ManzDistGen_0", 16)[7]);   // CMOS dither enables 8..14
+                background.Gear = ManzanitaGear.track;              // slot 0
+                Assert.Equal(193ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+
+                // Gears above track clamp to it: no new slot, nothing rewritten.
+                hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Set((byte)0);
+                background.Gear = ManzanitaGear.size;
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+
+                // Off reads slot 3 whatever the gear; a default edit is then live, a calibrated one waits.
+                background.CompensationState = false;
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                background.IntMaxGainDefault = 7;
+                Assert.Equal(7ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                Assert.Equal(7u, background.IntMaxGain);
+                table[0] = 250;
+                Assert.Equal(7ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                background.CompensationState = true;
+                Assert.Equal(250ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                background.IntMaxGainDefault = 9;                   // kept in the table only
+                Assert.Equal(250ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+                Assert.Equal(ManzanitaGear.size, background.Gear);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                table.SetValue(0, 193, false);
+                table.SetValue(3, 1, false);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void PowerupDefaultsAndTheCoefficientGroupsSwitchWithTheirCompensators()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            BasicCalFile powerupTable = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcPowerup");
+            BasicCalFile coefficients = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcCoefficients");
+            try
+            {
+                ManzanitaPowerupCompensator powerup = (ManzanitaPowerupCompensator)hwMgr.GetHardware("ManzanitaPowerupCompensator");
+                ManzanitaBackgroundCalibrationCompensator background = (ManzanitaBackgroundCalibrationCompensator)hwMgr.GetHardware("ManzanitaBackgroundCalibrationCompensator");
+                powerup.Synchronize();
+
+                powerup.CompensationState = false;                  // the default of every pair
+                Assert.Equal(3ul, hwMgr.GetLatch("ManzDacFlIDither0_0").Value);
+                Assert.Equal(0x20ul, hwMgr.GetLatch("ManzChargeCompCoarse_0").Value);      // 512
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzChargeCompFine_0").Value);
+                Assert.Equal(4ul, hwMgr.GetLatch("ManzSpare2NBiasBusControl_0").Value);
+                Assert.Equal(ManzanitaGear.off, background.Gear);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
+
+                powerup.FlDither = 9;                               // inactive slot: table only
+                Assert.Equal(3ul, hwMgr.GetLatch("ManzDacFlIDither0_0").Value);
+                powerup.NBiasBusControlDefault = 5;                 // active slot: written
+                Assert.Equal(5ul, hwMgr.GetLatch("ManzSpare2NBiasBusControl_0").Value);
+
+                // The SHF timing compensator switches the shared coefficients compensator's group,
+                // which only the revision-2 LC/SHF register carries.
+                ManzanitaShfTimingCompensator timing = (ManzanitaShfTimingCompensator)hwMgr.GetHardware("ManzanitaShfTimingCompensator");
+                LCAndSHFControlRegisterRev2 lcShf = ((LCAndSHFControlRegisterRev2Arr)hwMgr.GetHardware("ManzanitaLCAndSHFControlRegisterArr")).Items2[0];
+                coefficients[17] = -0.75;                           // timing default, not live yet
+                Assert.Equal(0.0, lcShf.ShfTimingFloat.FloatValue);
+                timing.CompensationState = false;
+                Assert.False(((ManzanitaCoefficientsCompensator)hwMgr.GetHardware("ManzanitaCoefficientsCompensator")).ShfTimingCompensationState);
+                Assert.Equal(-0.75, lcShf.ShfTimingFloat.FloatValue);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                powerupTable.SetValue(2, 5, false);
+                powerupTable.SetValue(7, 4, false);
+                coefficients.SetValue(17, 0, false);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void InitializeChecksTheChipRevisionAndTheRevBBypassFollowsItsCalFile()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            BasicCalFile bypass = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255ADCBypassAlignments");
+            try
+            {
+                ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");
+
+                hwMgr.GetLatch("ManzChipId_0").Set((byte)ManzanitaRevision.RevisionA);
+                adc.Initialize();
+                Assert.False(adc.Initialized);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzV6ChipId_0").Value);
+                Assert.Equal(new[] {
+                    "ManzanitaAdc.Initialize() - Initialization failed. RevisionA Manzanita version detected, but expected RevisionB. Ensure AIF255 assembly hardware ID is correct",
+                    "ManzanitaAdc.Initialize() - Initialization failed. One or more components failed to initialize" },
+                    HadsErrorBuilder.Instance.Reports.Select(r => r.Value));
+
+                HadsErrorBuilder.Instance.Clear();
+                hwMgr.GetLatch("ManzChipId_0").Set((byte)3);
+                adc.Initialize();
+                Assert.False(adc.Initialized);
+                Assert.Equal("ManzanitaAdc.Initialize() - Initialization failed. Manzanita version not supported.", HadsErrorBuilder.Instance.Reports.First().Value);
+
+                // Only a nonzero item 1 of the cal file turns the alignments off.
+                Assert.False(adc.BypassAdcAlignments);
+                bypass[0] = 1;
+                Assert.False(adc.BypassAdcAlignments);
+                bypass[1] = 2;
+                Assert.True(adc.BypassAdcAlignments);
+                bypass[1] = 0;
+                Assert.False(adc.BypassAdcAlignments);
+            }
+            finally
+            {
+                bypass.SetValue(0, 0, false);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void CorrelatorModeAndTheBypassesSaveAndRestoreTheirBits()
+        {
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            try
+            {
+                ManzanitaAdcRevB adc = (ManzanitaAdcRevB)hwMgr.GetHardware("ManzanitaAdc");
+                adc.LcBypass = false;
+                adc.ShfBypass = true;
+
+                adc.CorrelatorMode = true;
+                Assert.True(adc.LcBypass);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzTHLeakageDisable_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzFrontEndTh2DisableLeak_0").Value);
+                Assert.Equal(3ul, hwMgr.GetLatch("ManzSpare0Th1ForceTrack_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzLfsrChopFlipEn_0").Value);
+                Assert.Equal(0x3, LatchBytes(hwMgr, "ManzDistGen_0", 16)[15] & 0x3);   // dither and chop on
+
+                adc.CorrelatorMode = false;                         // the saved bypasses come back
+                Assert.False(adc.LcBypass);
+                Assert.True(adc.ShfBypass);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzTHLeakageDisable_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzSpare0Th1ForceTrack_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzLfsrChopFlipEn_0").Value);
+
+                // Chop filter bypass: every bypass bit, pushed to the latches together.
+                adc.ChopFilterBypass = true;
+                Assert.True(adc.ChopFilterBypass);
+                Assert.Equal(0x01, LatchBytes(hwMgr, "ManzChopFilterUnshared_0", 3)[0]);   // bit 16
+                adc.ChopFilterControlRegisterArr.Items[0].SliceRateBypass.Assert = Enable.Off;
+                Assert.False(adc.ChopFilterBypass);
+
+                // Glitch-free mode needs both bits; unfreezing alone leaves the filter on.
+                adc.GlitchFreeMode = true;
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzSpare4FreezeDivider_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzSpare4GlitchFilterEn_0").Value);
+                adc.FreezeClockDividerStateMachine(false);
+                Assert.False(adc.GlitchFreeMode);
+                Assert.Equal(1ul, hwMgr.GetLatch("ManzSpare4GlitchFilterEn_0").Value);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void DitherAndChopComeFromTheSlicesTapsWithoutSteppingTheLfsr()
+        {
+            HardwareManager hwMgr = Rig.Start("j22adc");
+            try
+            {
+                ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");
+                // The first 20 bits read ahead are the state itself, lowest bit first; 0xF0F0F reads
+                // the same both ways round.
+                adc.LFSR = new Lfsr(20, 0x90000, 0xF0F0F);
+                int dither, chop;
+
+                adc.GenerateDitherChop(true, 3, out dither, out chop);
+                Assert.Equal(-1075, dither);
+                Assert.Equal(0, chop);
+                adc.GenerateDitherChop(false, 3, out dither, out chop);
+                Assert.Equal(1059, dither);
+                adc.GenerateDitherChop(false, 0, out dither, out chop);
+                Assert.Equal(-1847, dither);
+                Assert.Equal(0xF0F0F, adc.LFSR.Current);
+
+                adc.LFSR.Current = 0xFFFFF;                         // every bit set: odd parities
+                adc.GenerateDitherChop(true, 3, out dither, out chop);
+                Assert.Equal(-7, dither);
+                Assert.Equal(1, chop);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
     }
 }
