@@ -11,7 +11,11 @@ namespace HADS.TrackingGeneratorEnums
         InvalidChannel = -1,
         BridgeChannel = 0,
         Att25dBChannel = 1,
-        DirectChannel = 2
+        DirectChannel = 2,
+        /// <summary>
+        /// The ordinary output: straight out, without the bridge or the 25 dB pad.
+        /// </summary>
+        Normal = DirectChannel
     };
 
     /// <summary>
