@@ -55,6 +55,7 @@ namespace HADS.SigAcq
 		private SharedCardCageTrigger m_CurrentCardCageTrigger = SharedCardCageTrigger.None;
 		private SyncConfig m_CurrentSyncRoute = SyncConfig.Local;
 		private IntSweepSourceSelect m_IntSweepSource = IntSweepSourceSelect.T2IntSweep;
+		private double m_AutoTrigger;
 
 		public TriggerSource TriggerType
 		{
@@ -120,6 +121,15 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// Seconds to wait for a trigger before triggering anyway; 0 waits without end.
+		/// </summary>
+		public double AutoTrigger
+		{
+			get { return m_AutoTrigger; }
+			set { m_AutoTrigger = value; }
+		}
+
+		/// <summary>
 		/// Copies the trigger settings of source; derived trigger configs copy their own as well.
 		/// </summary>
 		public virtual void copyFrom(SacqTriggerConfig source)
@@ -133,6 +143,7 @@ namespace HADS.SigAcq
 			m_CurrentCardCageTrigger = source.m_CurrentCardCageTrigger;
 			m_CurrentSyncRoute = source.m_CurrentSyncRoute;
 			m_IntSweepSource = source.m_IntSweepSource;
+			m_AutoTrigger = source.m_AutoTrigger;
 		}
 	}
 }

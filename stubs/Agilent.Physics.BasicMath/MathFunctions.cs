@@ -11,5 +11,21 @@ namespace Agilent.Physics.BasicMath
         {
             return (value + multiple - 1) / multiple * multiple;
         }
+
+        /// <summary>The base-2 logarithm of value.</summary>
+        public static double logTwo(double value)
+        {
+            return System.Math.Log(value, 2.0);
+        }
+
+        /// <summary>value clamped to the range low..high.</summary>
+        public static double Bound(double value, double low, double high)
+        {
+            if (value < low)
+                return low;
+            if (value > high)
+                return high;
+            return value;
+        }
     }
 }
