@@ -207,7 +207,7 @@ namespace HADS.SigAcq
 			{
 					{
 						double chirpTapDelay = this.m_chirpConfig.ChirpTapDelay;
-						double outputSampleRate = Agilent.SAPhysics.ChirpSweepConfig.PreviewFeldsparSampleRate_Hz(sweepRate_Hz_per_s,requestBw,mode);
+						double outputSampleRate = ChirpSweepConfig.PreviewFeldsparSampleRate_Hz(sweepRate_Hz_per_s,requestBw,mode);
 
 						// The cast through uint wraps a rounded value that is negative or too
 						// large before it reaches int. Example: a tap delay of 10 with a sample

@@ -1,17 +1,155 @@
 using System;
+using System.Text;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 using HADS.SigAcq;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J34: the swept digital IF's input filter taps and hardware overload masking.</summary>
+    /// <summary>J34: the swept digital IF (RBW decimation, the analog demodulator it drives, the
+    /// chirp filter path), its input filter taps and hardware overload masking.</summary>
     public class P13SweptTests
     {
+        /// <summary>The bucket generator the demodulator binds; no swept generator is in the build
+        /// yet, and the demodulator only needs one to exist.</summary>
+        private class IdleBucketGenerator : SacqBucketGenerator
+        {
+        }
+
+        /// <summary>Starts model j34 as Rig.Start does, with the bucket generator added.</summary>
+        private static HardwareManager Start()
+        {
+            HardwareManager hwMgr = Rig.Build("j34");
+            IdleBucketGenerator generator = new IdleBucketGenerator();
+            generator.Name = "SacqBucketGenerator_0";
+            StringBuilder errors = new StringBuilder();
+            hwMgr.AddHardware(new LogicalMeasHW[] { generator }, errors);
+            Assert.Equal("", errors.ToString());
+            PathModelOptions.Instance.Bind(hwMgr);
+            PathModelOptions.Instance.Init();
+            hwMgr.BindHardware();
+            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
+                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
+            hwMgr.PreInitHardware();
+            hwMgr.InitHardware();
+            return hwMgr;
+        }
+
+        private static ulong Latch(HardwareManager hwMgr, string name)
+        {
+            return hwMgr.GetLatch(name + "_0").Value;
+        }
+
+        [Fact]
+        public void IfBandwidthSetsDecimationAndRetunesTheRunningDemodulator()
+        {
+            HardwareManager hwMgr = Start();
+            try
+            {
+                ToronadoDigitalIf dif = (ToronadoDigitalIf)hwMgr.GetHardware("ToronadoDigitalIf");
+                ToronadoAnalogDemodControl demod = (ToronadoAnalogDemodControl)hwMgr.GetHardware("ToronadoAnalogDemodControl");
+
+                // 1 kHz Gaussian: 30 MHz decimated by 16 x 131.
+                Assert.Equal(1000.0, dif.SetIfBandwidth(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN, SacqReqTypes.SAAcq));
+                Assert.Equal(15ul, Latch(hwMgr, "A_DecFine"));
+                Assert.Equal(130ul, Latch(hwMgr, "A_DecCoarse"));
+                Assert.Equal(256ul, Latch(hwMgr, "A_DecSquared"));
+                Assert.Equal(8ul, Latch(hwMgr, "A_InterpScale"));
+
+                // FM: the gain 15 MHz / 2096 / 1 kHz = 7.2 goes as 2^2 to the pre-VBW stage.
+                demod.AnalogDemodType = AnalogDemod.DemodType.FM;
+                demod.IfBW = 1000.0;
+                demod.ScaleFactor = 1.0;
+                demod.StartDemod();
+                Assert.True(demod.GetDemodStatus());
+                Assert.Equal(1ul, Latch(hwMgr, "A_PreDist1"));
+                Assert.Equal(2ul, Latch(hwMgr, "A_SelPreVbw1"));
+                Assert.Equal(2ul, Latch(hwMgr, "A_PreVbwGain1"));
+                Assert.Equal(1ul, Latch(hwMgr, "A_DacSource"));       // reconstructed IF to the DAC
+
+                // A new RBW changes the decimation to 16, and the demodulator follows: 2^9.
+                Assert.Equal(100.0e3, dif.SetIfBandwidth(100.0e3, IfBwTypeSELECT.ifbwGAUSSIAN, SacqReqTypes.SAAcq));
+                Assert.Equal(0ul, Latch(hwMgr, "A_DecCoarse"));
+                Assert.Equal(9ul, Latch(hwMgr, "A_PreVbwGain1"));
+
+                demod.StopDemod();
+                Assert.False(demod.GetDemodStatus());
+                Assert.Equal(0ul, Latch(hwMgr, "A_PreVbwGain1"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_DacSource"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_ReconIfEnable"));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void OnlyPhaseDemodulationLocksTheCarrier()
+        {
+            HardwareManager hwMgr = Start();
+            try
+            {
+                ToronadoDigitalIf dif = (ToronadoDigitalIf)hwMgr.GetHardware("ToronadoDigitalIf");
+                ToronadoAnalogDemodControl demod = (ToronadoAnalogDemodControl)hwMgr.GetHardware("ToronadoAnalogDemodControl");
+                dif.SetIfBandwidth(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN, SacqReqTypes.SAAcq);
+
+                // PM with the hardware high pass: a 20 Hz phase loop on the 7.2 kHz word rate.
+                demod.AnalogDemodType = AnalogDemod.DemodType.PM;
+                demod.HPF = AnalogDemod.HPF.HPF_HDW;
+                demod.StartDemod();
+                Assert.Equal(1ul, Latch(hwMgr, "A_PhaseLockEn"));
+                Assert.Equal(3ul, Latch(hwMgr, "A_PhaseLockBw"));
+                Assert.Equal(1ul, Latch(hwMgr, "A_CarrTrack"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_PreDist1"));
+
+                // AM goes to the high-pass filter and does not track the carrier.
+                demod.StopDemod();
+                demod.AnalogDemodType = AnalogDemod.DemodType.AM;
+                demod.StartDemod();
+                Assert.Equal(2ul, Latch(hwMgr, "A_PreDist1"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_CarrTrack"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_SelPreVbw1"));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void ChirpFilterChangesTheT2PreviewsUnlessSuspended()
+        {
+            HardwareManager hwMgr = Start();
+            try
+            {
+                T2DigitalIf dif = (T2DigitalIf)hwMgr.GetHardware("ToronadoDigitalIf");
+                ChirpSweepConfig chirp = (ChirpSweepConfig)hwMgr.GetHardware("ChirpSweepConfig");
+                double swept = dif.PreviewIfBwNoiseFactor(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN);
+                Assert.Equal(0.0, dif.PreviewTriggerDelayDueToChirpInSec(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN, SacqCaptureSELECT.sacqIQcapture, 1.0e6));
+
+                chirp.UseChirpFilter = true;
+                Assert.Equal(1.06, dif.PreviewIfBwNoiseFactor(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN));
+                Assert.NotEqual(0.0, dif.PreviewTriggerDelayDueToChirpInSec(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN, SacqCaptureSELECT.sacqIQcapture, 1.0e6));
+
+                using (chirp.SuspendChirpFiltering())
+                {
+                    Assert.False(chirp.UseChirpFilter);
+                    Assert.Equal(swept, dif.PreviewIfBwNoiseFactor(1000.0, IfBwTypeSELECT.ifbwGAUSSIAN));
+                }
+                Assert.True(chirp.UseChirpFilter);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void InputFilterTapsFollowTheFpgaRevision()
         {
-            HardwareManager hwMgr = Rig.Start("j34");
+            HardwareManager hwMgr = Start();
             try
             {
                 FeldsparInputFilterTaps taps = (FeldsparInputFilterTaps)hwMgr.GetHardware("FeldsparInputFilterTaps");
@@ -38,7 +176,7 @@ namespace HADS.Tests
         [Fact]
         public void OverloadMaskDelaysGoToTheHardware()
         {
-            HardwareManager hwMgr = Rig.Start("j34");
+            HardwareManager hwMgr = Start();
             try
             {
                 OverloadDetector detector = (OverloadDetector)hwMgr.GetHardware("OverloadDetector");
