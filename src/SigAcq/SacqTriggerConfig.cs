@@ -56,6 +56,7 @@ namespace HADS.SigAcq
 		private SyncConfig m_CurrentSyncRoute = SyncConfig.Local;
 		private IntSweepSourceSelect m_IntSweepSource = IntSweepSourceSelect.T2IntSweep;
 		private double m_AutoTrigger;
+		private double m_TriggerHoldoff;
 
 		public TriggerSource TriggerType
 		{
@@ -130,6 +131,15 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// Seconds after a trigger during which further triggers are ignored; 0 is none.
+		/// </summary>
+		public double TriggerHoldoff
+		{
+			get { return m_TriggerHoldoff; }
+			set { m_TriggerHoldoff = value; }
+		}
+
+		/// <summary>
 		/// Copies the trigger settings of source; derived trigger configs copy their own as well.
 		/// </summary>
 		public virtual void copyFrom(SacqTriggerConfig source)
@@ -144,6 +154,7 @@ namespace HADS.SigAcq
 			m_CurrentSyncRoute = source.m_CurrentSyncRoute;
 			m_IntSweepSource = source.m_IntSweepSource;
 			m_AutoTrigger = source.m_AutoTrigger;
+			m_TriggerHoldoff = source.m_TriggerHoldoff;
 		}
 	}
 }

@@ -45,5 +45,11 @@ namespace Agilent.Common.MemoryManager
                 m_Array[m_Offset + index] = value;
             }
         }
+
+        /// <summary>Elements in the segment, the same as Length.</summary>
+        public int Count
+        {
+            get { return m_Count; }
+        }
     }
 }

@@ -2,17 +2,40 @@
 // two receiver channels and the FPGA control block keep the settings written to them. Receiver
 // events come from the driver port: a subscription is a port subscription on the receiver device
 // (1), and the port's event bits are handed on as the receiver event that was subscribed.
+// Start captures on every channel whose data input is not disabled: its capture memory is filled
+// with the raw words the simulated ADC gives, which sees no signal (all zero). The measurement
+// complete events are then set (the digitizer event for channel 0, the I/Q event for the others)
+// until the next Start or Stop. Data is read from capture memory: from its start for GetData, and
+// from the window StartDataOutput sets for GetRawData.
+using System;
+using System.Threading;
 using Agilent.CommonBaseband.DspLib;
+using Agilent.SAPhysics.CapturePlayback;
 
 namespace Agilent.CommonBaseband.HWControl
 {
     public class Receiver
     {
+        public enum Configurations
+        {
+            DigitizerAndIqSystem
+        }
+
+        public enum DigitalInputs
+        {
+            All
+        }
+
         private const uint ReceiverDevice = 1;
 
         private readonly Port m_Port;
+        private readonly IFeldsparAlignment m_Calibrator;
         private readonly ReceiverChannel[] m_Channels;
         private readonly RxFpga m_RxFpga;
+        private readonly int[][] m_CaptureMemory;
+        private readonly int[] m_ReadOffset;
+        private readonly int[] m_ReadLength;
+        private bool m_Running;
 
         /// <summary>
         /// Each channel's input runs at the ADC clock rate; the ADC invert setting starts as given.
@@ -21,9 +44,13 @@ namespace Agilent.CommonBaseband.HWControl
             double memoryClockRate, int memorySizeMB, bool invertAdcData, HardwareType type)
         {
             m_Port = port;
+            m_Calibrator = calibrator;
             m_Channels = new ReceiverChannel[] { new ReceiverChannel(adcClockRate), new ReceiverChannel(adcClockRate) };
             m_RxFpga = new RxFpga();
             m_RxFpga.Adc.Invert = invertAdcData ? 1 : 0;
+            m_CaptureMemory = new int[m_Channels.Length][];
+            m_ReadOffset = new int[m_Channels.Length];
+            m_ReadLength = new int[m_Channels.Length];
         }
 
         public ReceiverChannel[] Channels
@@ -36,10 +63,156 @@ namespace Agilent.CommonBaseband.HWControl
             get { return m_RxFpga; }
         }
 
+        /// <summary>The calibration object the receiver was made with.</summary>
+        public IFeldsparAlignment Calibration
+        {
+            get { return m_Calibrator; }
+        }
+
+        /// <summary>The driver port the receiver talks through.</summary>
+        public Port IOPort
+        {
+            get { return m_Port; }
+        }
+
+        public Configurations Configuration { get; set; }
+
+        public DigitalInputs DigitalInput { get; set; }
+
+        public ReceiverOptions Options { get; set; }
+
+        /// <summary>True between Start and Stop.</summary>
+        public bool Running
+        {
+            get { return m_Running; }
+        }
+
         public void EventSubscribe(ReceiverEventDelegate handler, ReceiverEvents receiverEvent, bool clear)
         {
             m_Port.EventSubscribe(delegate(object sender, PortEventArgs e) { handler(this, new ReceiverEventArgs(receiverEvent)); },
                 ReceiverDevice, (int)receiverEvent, clear, handler);
+        }
+
+        /// <summary>Sends the settings to the hardware; the simulated device already holds them.</summary>
+        public void Apply(bool force)
+        {
+        }
+
+        /// <summary>Stops any capture and empties the capture memory.</summary>
+        public void Reset()
+        {
+            Stop();
+            for (int i = 0; i < m_Channels.Length; i++)
+            {
+                m_CaptureMemory[i] = null;
+                m_ReadOffset[i] = 0;
+                m_ReadLength[i] = 0;
+            }
+        }
+
+        public void Start()
+        {
+            lock (m_CaptureMemory)
+            {
+                for (int i = 0; i < m_Channels.Length; i++)
+                {
+                    m_CaptureMemory[i] = (m_Channels[i].InputDataSelect == ReceiverChannel.DataSelection.Disabled)
+                        ? null
+                        : new int[m_Channels[i].CaptureWords];
+                }
+                m_Running = true;
+            }
+        }
+
+        public void Stop()
+        {
+            lock (m_CaptureMemory)
+            {
+                m_Running = false;
+            }
+        }
+
+        /// <summary>
+        /// Returns once the event is set; an abort event that is set throws AbortException, and an
+        /// event that is not set throws TimeoutException (nothing else would set it).
+        /// </summary>
+        public void WaitForEvent(ReceiverEvents receiverEvent, int msTimeout, WaitHandle abortEvent)
+        {
+            if (abortEvent != null && abortEvent.WaitOne(0))
+                throw new AbortException();
+            lock (m_CaptureMemory)
+            {
+                if (!m_Running)
+                    throw new TimeoutException();
+                for (int i = 0; i < m_Channels.Length; i++)
+                {
+                    bool digitizer = (i == 0);
+                    if (m_CaptureMemory[i] != null &&
+                        (((receiverEvent & ReceiverEvents.DigitizerMeasurementComplete) != 0 && digitizer) ||
+                         ((receiverEvent & ReceiverEvents.IandQMeasurementComplete) != 0 && !digitizer)))
+                        return;
+                }
+            }
+            throw new TimeoutException();
+        }
+
+        public void GetData(int channel, ArraySegment<double> data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
+        {
+            overRange = false;
+            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, m_Channels[channel].OutputDataType,
+                m_Channels[channel].DataSampleSize, gainCompensation, ref overRange);
+        }
+
+        public void GetData(int channel, ArraySegment<float> data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
+        {
+            overRange = false;
+            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, m_Channels[channel].OutputDataType,
+                m_Channels[channel].DataSampleSize, gainCompensation, ref overRange);
+        }
+
+        public void GetData(int channel, double[] data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
+        {
+            GetData(channel, new ArraySegment<double>(data), out overRange, gainCompensation, msTimeout, abortEvent);
+        }
+
+        public void GetData(int channel, float[] data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
+        {
+            GetData(channel, new ArraySegment<float>(data), out overRange, gainCompensation, msTimeout, abortEvent);
+        }
+
+        /// <summary>Sets the window of capture memory, in samples, that GetRawData reads.</summary>
+        public void StartDataOutput(int channel, int offset, int length)
+        {
+            m_ReadOffset[channel] = offset;
+            m_ReadLength[channel] = length;
+        }
+
+        public void StartDataOutput(int channel, CaptureSettings settings, int offset, int length)
+        {
+            StartDataOutput(channel, offset, length);
+        }
+
+        /// <summary>Copies the raw words of the output window into buffer; words past the capture read 0.</summary>
+        public void GetRawData(int channel, ArraySegment<int> buffer, int msTimeout, WaitHandle abortEvent)
+        {
+            if (abortEvent != null && abortEvent.WaitOne(0))
+                throw new AbortException();
+            bool packed = m_Channels[channel].DataSampleSize == ReceiverChannel.DataSizes.ThirtyTwoBit;
+            int firstWord = packed ? m_ReadOffset[channel] / 2 : m_ReadOffset[channel];
+            int words = packed ? (m_ReadLength[channel] + 1) / 2 : m_ReadLength[channel];
+            ArraySegment<int> source = Captured(channel, firstWord, words);
+            int n = Math.Min(buffer.Count, source.Count);
+            Array.Clear(buffer.Array, buffer.Offset, buffer.Count);
+            Array.Copy(source.Array, source.Offset, buffer.Array, buffer.Offset, n);
+        }
+
+        /// <summary>Words of the channel's capture memory from first on; count -1 takes all.</summary>
+        private ArraySegment<int> Captured(int channel, int first, int count)
+        {
+            int[] memory = m_CaptureMemory[channel] ?? new int[0];
+            first = Math.Max(0, Math.Min(first, memory.Length));
+            int available = memory.Length - first;
+            return new ArraySegment<int>(memory, first, (count < 0) ? available : Math.Min(count, available));
         }
     }
 }

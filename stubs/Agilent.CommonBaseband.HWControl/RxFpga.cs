@@ -1,6 +1,10 @@
 // Stand-in for the receiver API's receiver FPGA control block (outside HADS), as a plain simulated
-// device: its ADC settings keep what is written; Apply commits them, which on the simulated device
-// has nothing further to push.
+// device: its ADC settings and its command, event-clear and control registers keep what is written
+// (a pulse sets the bits and clears them again); Apply commits the ADC settings, which on the
+// simulated device has nothing further to push. The simulated memory interface has no clock timing
+// to search, so FindMemoryClockEye finds no eye and SetMemoryDelay keeps the delay it is given.
+using System;
+
 namespace Agilent.CommonBaseband.HWControl
 {
     public class RxFpga
@@ -9,17 +13,135 @@ namespace Agilent.CommonBaseband.HWControl
         {
             /// <summary>1 inverts the ADC data, 0 passes it as is.</summary>
             public int Invert { get; set; }
+
+            /// <summary>1 turns the ADC dither on.</summary>
+            public int DitherCtrl { get; set; }
+
+            public void Apply(bool force)
+            {
+            }
+        }
+
+        /// <summary>One FPGA register: the last value written.</summary>
+        public class Register
+        {
+            public int Value { get; private set; }
+
+            public void Write(int value)
+            {
+                Value = value;
+            }
+
+            /// <summary>Sets the bits and clears them again.</summary>
+            public void Pulse(ControlRegister.Bits bits)
+            {
+                Value |= (int)bits;
+                Value &= ~(int)bits;
+            }
+        }
+
+        public static class CommandRegister
+        {
+            [Flags]
+            public enum Bits
+            {
+                FeldsparPllReset = 0x1,
+                LvdsPllReset = 0x2,
+                RecoverFeldsparClock = 0x4,
+                ClearPllLvdsRegister = 0x8,
+                InvertFpgaLvdsClock = 0x10,
+                RecoverSampleClock = 0x20,
+                DigitizerDataValid = 0x40,
+                MemoryDataValid = 0x80
+            }
+        }
+
+        public static class PLLLvdsLatchRegister
+        {
+            [Flags]
+            public enum Bits
+            {
+                PllLvdsLockEnable = 0x1,
+                PllLvdsLockLatch = 0x2,
+                PllLvdsLockMaskFeldspar = 0x4,
+                PllLvdsLockMaskVco = 0x8,
+                PllLvdsLockMaskFpgaLvds = 0x10,
+                PllLvdsLockMaskRef = 0x20
+            }
+        }
+
+        public static class EventRegister
+        {
+            [Flags]
+            public enum Bits
+            {
+                ChannelBlock2Overrange = 0x1,
+                ChannelBlock3Overrange = 0x2,
+                All = 0x7FFFFFFF
+            }
+        }
+
+        public static class ControlRegister
+        {
+            [Flags]
+            public enum Bits
+            {
+                DigitizerSynch = 0x1,
+                Channel1Synch = 0x2
+            }
         }
 
         private readonly AdcSettings m_Adc = new AdcSettings();
+        private readonly Register m_Command = new Register();
+        private readonly Register m_EventClear = new Register();
+        private readonly Register m_Control = new Register();
 
         public AdcSettings Adc
         {
             get { return m_Adc; }
         }
 
+        public Register Command
+        {
+            get { return m_Command; }
+        }
+
+        public Register EventClear
+        {
+            get { return m_EventClear; }
+        }
+
+        public Register Control
+        {
+            get { return m_Control; }
+        }
+
+        /// <summary>Memory-clock delay last set.</summary>
+        public static int MemoryDelay { get; private set; }
+
         public void Apply(bool force)
         {
+        }
+
+        /// <summary>Puts the registers back to their power-up values.</summary>
+        public void Initialize()
+        {
+            m_Command.Write(0);
+            m_EventClear.Write(0);
+            m_Control.Write(0);
+        }
+
+        public static bool FindMemoryClockEye(Port port, object log, out int low, out int select, out int high)
+        {
+            low = 0;
+            select = 0;
+            high = 0;
+            return false;
+        }
+
+        public static void SetMemoryDelay(Port port, int channel, int delay)
+        {
+            MemoryDelay = delay;
         }
     }
 }

@@ -67,6 +67,27 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             }
         }
 
+        /// <summary>Columns addressed by the indexer: MaxBw is the one-channel baseband I/Q bandwidth.</summary>
+        public enum HwCapabilitiesColumn
+        {
+            MaxBw
+        }
+
+        /// <summary>A column of the row; setting it stores the row and raises ItemChanged.</summary>
+        public double this[HwCapabilitiesColumn column]
+        {
+            get
+            {
+                lock (this) return m_Row.MaxBBIQ1ChBW;
+            }
+            set
+            {
+                HwCapabilitiesRow row = GetRow();
+                row.MaxBBIQ1ChBW = value;
+                SetRow(row);
+            }
+        }
+
         /// <summary>A copy of the stored row; RowFound tells whether the file held one.</summary>
         public HwCapabilitiesRow GetRow()
         {

@@ -39,6 +39,18 @@ namespace Agilent.SAPhysics.DSPSignal
             }
         }
 
+        public DataType DataType
+        {
+            get
+            {
+                if (typeof(T) == typeof(float))
+                    return DataType.Single;
+                if (typeof(T) == typeof(int))
+                    return DataType.Int32;
+                return DataType.Double;
+            }
+        }
+
         public T this[int index]
         {
             get { return m_Buffer[m_Offset + index]; }

@@ -11,5 +11,8 @@ namespace Agilent.SAPhysics.DSPSignal
         int Offset { get; }
 
         int Length { get; }
+
+        /// <summary>The element type of Buffer.</summary>
+        DataType DataType { get; }
     }
 }

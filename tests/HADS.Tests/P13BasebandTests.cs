@@ -1,12 +1,140 @@
+using Agilent.CommonBaseband.HWControl;
+using Agilent.Physics;
+using Agilent.SAPhysics.BBIQ;
+using Agilent.SAPhysics.CapturePlayback;
+using Agilent.SAPhysics.DSPSignal;
 using HADS;
+using HADS.BBIQSignalRouteEnums;
 using HADS.SigAcq;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J33: baseband I/Q input gains and the B2 receiver's overload reporting.</summary>
+    /// <summary>J33: baseband I/Q input routing, gains, and the B2 receiver's setup, capture and
+    /// overload reporting.</summary>
     public class P13BasebandTests
     {
+        private static readonly InputImpedanceEnum[] sm_Fifty = { InputImpedanceEnum.Fifty, InputImpedanceEnum.Fifty };
+
+        private static ulong Latch(HardwareManager hwMgr, string name)
+        {
+            return hwMgr.GetLatch(name + "_0").Value;
+        }
+
+        /// <summary>The simulated device has no driver session, so the receiver API is made by hand,
+        /// as the B2 receiver makes it on hardware.</summary>
+        private static void MakeReceiverApi(HardwareManager hwMgr)
+        {
+            ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
+            api.Calibrator = new BbiqCalibration();
+            api.InstantiateReceiverApi(HardwareType.B1500);
+        }
+
+        [Fact]
+        public void LeavingNoInputsPowersTheReceiverAndItsCaptureCompletes()
+        {
+            HardwareManager hwMgr = Rig.Start("j33");
+            try
+            {
+                BBIQSignalRouteRev1 route = (BBIQSignalRouteRev1)hwMgr.GetHardware("BBIQSignalRoute");
+                B2Receiver receiver = (B2Receiver)hwMgr.GetHardware("B2Receiver");
+                InputConfigEnum[] differential = { InputConfigEnum.Differential, InputConfigEnum.Differential };
+                InputConfigEnum[] singleEnded = { InputConfigEnum.SingleEnded, InputConfigEnum.SingleEnded };
+                MakeReceiverApi(hwMgr);
+
+                // Init routes both inputs, 50 ohm differential: I relays 34, Q relays 264.
+                Assert.Equal(298ul, Latch(hwMgr, "BBIQRelayControl"));
+                Assert.Equal(170ul, Latch(hwMgr, "BBIQSpiRelayControl"));
+                Assert.Equal(1ul, Latch(hwMgr, "BBIQQBarOnLed"));
+
+                // No inputs: the relays keep their state and the receiver is shut down.
+                Assert.True(route.SetupInputSignalRoute(BBIQInputRouteEnum.NoInputs, differential, sm_Fifty));
+                Assert.Equal(298ul, Latch(hwMgr, "BBIQRelayControl"));
+                Assert.Equal(0ul, Latch(hwMgr, "BBIQIOnLed"));
+
+                // Input 1 single-ended brings the receiver back up with both channels.
+                Assert.True(route.SetupInputSignalRoute(BBIQInputRouteEnum.Input1, singleEnded, sm_Fifty));
+                Assert.Equal(32ul | 8ul, Latch(hwMgr, "BBIQRelayControl"));
+                Assert.Equal(1ul, Latch(hwMgr, "BBIQIOnLed"));
+                Assert.Equal(0ul, Latch(hwMgr, "BBIQIBarOnLed"));
+                Assert.Equal(2, receiver.AvailableChannels);
+
+                // 1000 complex points at 25 MHz on channel 0; channel 1 is off.
+                SacqBBIQConfig config = new SacqBBIQConfig();
+                config.ReceiverChannelConfigArray[0].SampleRate = 25.0e6;
+                config.ReceiverChannelConfigArray[0].BlockSize = 1000;
+                config.ReceiverChannelConfigArray[1].ChannelDataInput = InputModeEnum.Disabled;
+                Assert.True(receiver.SetupReceiver(config));
+                Assert.Equal(new bool[] { true, false }, receiver.EnabledChannels);
+                Assert.True(receiver.ApplySetup(config));
+                receiver.Start();
+
+                AbortHandler abortHandler = new AbortHandler();
+                Assert.True(receiver.VerifyCaptureComplete(0, abortHandler));
+                Assert.False(receiver.VerifyCaptureComplete(1, abortHandler));
+                SacqReceiverChannelResult result = new SacqReceiverChannelResult();
+                result.ReceiverSignal = new IQSignal(1000);
+                result.SampleRate = 25.0e6;
+                Assert.True(receiver.GetData(0, result, abortHandler));
+                Assert.Equal(40.0e-9, result.ReceiverSignal.SamplePeriod, 15);
+                Assert.False(result.OverLoadDetected);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void OnlyFastOrRequestedDeepCapturesPackTwoSamplesPerWord()
+        {
+            HardwareManager hwMgr = Rig.Start("j33");
+            try
+            {
+                B2Receiver receiver = (B2Receiver)hwMgr.GetHardware("B2Receiver");
+                MakeReceiverApi(hwMgr);
+                receiver.InitApi();
+                SacqReceiverChannelConfig channel = new SacqReceiverChannelConfig();
+                channel.BlockSize = 1001;
+
+                Assert.False(receiver.BitPacking32Bits(channel, 60.0e6));          // not deep
+                Assert.Equal(1001, receiver.LimitAcquiredPoints(channel, 60.0e6));
+                channel.DeepCapture = true;
+                Assert.True(receiver.BitPacking32Bits(channel, 60.0e6));           // above 50 MHz
+                Assert.False(receiver.BitPacking32Bits(channel, 40.0e6));
+                Assert.Equal(1002, receiver.LimitAcquiredPoints(channel, 60.0e6)); // packed: even
+                Assert.Equal(1001, receiver.LimitAcquiredPoints(channel, 40.0e6));
+                channel.BitPacking = CaptureBitPackingEnum.Bits32;
+                Assert.True(receiver.BitPacking32Bits(channel, 40.0e6));
+                channel.BlockSize = 0;
+                Assert.Equal(2, receiver.LimitAcquiredPoints(channel, 40.0e6));
+
+                // ADC direct always runs at the 100 MHz clock, and nothing runs faster.
+                Assert.Equal(100.0e6, receiver.LimitSampleRate(1.0e6, true));
+                Assert.Equal(100.0e6, receiver.LimitSampleRate(200.0e6, false));
+                Assert.Equal(0.0, receiver.LimitSampleRate(0.0, false));
+
+                // A deep capture at 60 MHz reads an odd length with one sample more.
+                SacqBBIQConfig config = new SacqBBIQConfig();
+                config.ReceiverChannelConfigArray[0].SampleRate = 60.0e6;
+                config.ReceiverChannelConfigArray[0].BlockSize = 1001;
+                config.ReceiverChannelConfigArray[0].DeepCapture = true;
+                Assert.True(receiver.SetupReceiver(config));
+                receiver.Start();
+                CapturePlaybackSettings settings = new CapturePlaybackSettings(0, 0, 1001,
+                    CapturePlaybackDataSourceEnum.LinearMemory, 1.0, new double[2002], null, null, null, null, null,
+                    new AbortHandler());
+                CapturePlaybackResults results = new CapturePlaybackResults();
+                receiver.ReadData(settings, results);
+                Assert.Equal(1002, results.SamplesRead);
+                Assert.False(results.OverRange);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void BasebandGainsStartAtUnityAndStepInPowersOfTwo()
         {

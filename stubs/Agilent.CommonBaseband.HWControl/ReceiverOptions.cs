@@ -1,0 +1,13 @@
+// Stand-in for the receiver API's receiver options (outside HADS): AdcDirect bypasses the input
+// filter and the DSP so the channel gets the raw ADC samples.
+using System;
+
+namespace Agilent.CommonBaseband.HWControl
+{
+    [Flags]
+    public enum ReceiverOptions
+    {
+        None = 0,
+        AdcDirect = 1
+    }
+}
