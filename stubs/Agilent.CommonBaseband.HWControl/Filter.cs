@@ -53,6 +53,12 @@ namespace Agilent.CommonBaseband.HWControl
 
         public double Bandwidth { get; set; }
 
+        /// <summary>A copy of the coefficients of a CUSTOM shape.</summary>
+        public double[] CustomTaps
+        {
+            get { return (double[])m_CustomTaps.Clone(); }
+        }
+
         /// <summary>Keeps a copy of the coefficients used by a CUSTOM shape.</summary>
         public void SetCustomFilterTaps(double[] taps)
         {

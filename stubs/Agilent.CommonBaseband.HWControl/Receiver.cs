@@ -1,5 +1,6 @@
 // Stand-in for the receiver API's FPGA receiver object (outside HADS), as a plain simulated device:
-// two receiver channels and the FPGA control block keep the settings written to them. Receiver
+// its settings (ReceiverSettings: two receiver channels, options, configuration) and the FPGA
+// control block keep what is written to them. Receiver
 // events come from the driver port: a subscription is a port subscription on the receiver device
 // (1), and the port's event bits are handed on as the receiver event that was subscribed.
 // Start captures on every channel whose data input is not disabled: its capture memory is filled
@@ -14,23 +15,12 @@ using Agilent.SAPhysics.CapturePlayback;
 
 namespace Agilent.CommonBaseband.HWControl
 {
-    public class Receiver
+    public class Receiver : ReceiverSettings
     {
-        public enum Configurations
-        {
-            DigitizerAndIqSystem
-        }
-
-        public enum DigitalInputs
-        {
-            All
-        }
-
         private const uint ReceiverDevice = 1;
 
         private readonly Port m_Port;
         private readonly IFeldsparAlignment m_Calibrator;
-        private readonly ReceiverChannel[] m_Channels;
         private readonly RxFpga m_RxFpga;
         private readonly int[][] m_CaptureMemory;
         private readonly int[] m_ReadOffset;
@@ -42,20 +32,15 @@ namespace Agilent.CommonBaseband.HWControl
         /// </summary>
         public Receiver(Port port, IFeldsparAlignment calibrator, double adcClockRate, double sandboxClockRate, double feldsparClockRate,
             double memoryClockRate, int memorySizeMB, bool invertAdcData, HardwareType type)
+            : base(adcClockRate)
         {
             m_Port = port;
             m_Calibrator = calibrator;
-            m_Channels = new ReceiverChannel[] { new ReceiverChannel(adcClockRate), new ReceiverChannel(adcClockRate) };
             m_RxFpga = new RxFpga();
             m_RxFpga.Adc.Invert = invertAdcData ? 1 : 0;
-            m_CaptureMemory = new int[m_Channels.Length][];
-            m_ReadOffset = new int[m_Channels.Length];
-            m_ReadLength = new int[m_Channels.Length];
-        }
-
-        public ReceiverChannel[] Channels
-        {
-            get { return m_Channels; }
+            m_CaptureMemory = new int[Channels.Length][];
+            m_ReadOffset = new int[Channels.Length];
+            m_ReadLength = new int[Channels.Length];
         }
 
         public RxFpga RxFpga
@@ -75,12 +60,6 @@ namespace Agilent.CommonBaseband.HWControl
             get { return m_Port; }
         }
 
-        public Configurations Configuration { get; set; }
-
-        public DigitalInputs DigitalInput { get; set; }
-
-        public ReceiverOptions Options { get; set; }
-
         /// <summary>True between Start and Stop.</summary>
         public bool Running
         {
@@ -98,11 +77,16 @@ namespace Agilent.CommonBaseband.HWControl
         {
         }
 
+        public void Apply()
+        {
+            Apply(false);
+        }
+
         /// <summary>Stops any capture and empties the capture memory.</summary>
         public void Reset()
         {
             Stop();
-            for (int i = 0; i < m_Channels.Length; i++)
+            for (int i = 0; i < Channels.Length; i++)
             {
                 m_CaptureMemory[i] = null;
                 m_ReadOffset[i] = 0;
@@ -114,11 +98,11 @@ namespace Agilent.CommonBaseband.HWControl
         {
             lock (m_CaptureMemory)
             {
-                for (int i = 0; i < m_Channels.Length; i++)
+                for (int i = 0; i < Channels.Length; i++)
                 {
-                    m_CaptureMemory[i] = (m_Channels[i].InputDataSelect == ReceiverChannel.DataSelection.Disabled)
+                    m_CaptureMemory[i] = (Channels[i].InputDataSelect == ReceiverChannel.DataSelection.Disabled)
                         ? null
-                        : new int[m_Channels[i].CaptureWords];
+                        : new int[Channels[i].CaptureWords];
                 }
                 m_Running = true;
             }
@@ -144,7 +128,7 @@ namespace Agilent.CommonBaseband.HWControl
             {
                 if (!m_Running)
                     throw new TimeoutException();
-                for (int i = 0; i < m_Channels.Length; i++)
+                for (int i = 0; i < Channels.Length; i++)
                 {
                     bool digitizer = (i == 0);
                     if (m_CaptureMemory[i] != null &&
@@ -159,15 +143,15 @@ namespace Agilent.CommonBaseband.HWControl
         public void GetData(int channel, ArraySegment<double> data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
         {
             overRange = false;
-            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, m_Channels[channel].OutputDataType,
-                m_Channels[channel].DataSampleSize, gainCompensation, ref overRange);
+            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, Channels[channel].OutputDataType,
+                Channels[channel].DataSampleSize, gainCompensation, ref overRange);
         }
 
         public void GetData(int channel, ArraySegment<float> data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
         {
             overRange = false;
-            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, m_Channels[channel].OutputDataType,
-                m_Channels[channel].DataSampleSize, gainCompensation, ref overRange);
+            ReceiverChannel.ScaleData(Captured(channel, 0, -1), data, Channels[channel].OutputDataType,
+                Channels[channel].DataSampleSize, gainCompensation, ref overRange);
         }
 
         public void GetData(int channel, double[] data, out bool overRange, double gainCompensation, int msTimeout, WaitHandle abortEvent)
@@ -197,7 +181,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             if (abortEvent != null && abortEvent.WaitOne(0))
                 throw new AbortException();
-            bool packed = m_Channels[channel].DataSampleSize == ReceiverChannel.DataSizes.ThirtyTwoBit;
+            bool packed = Channels[channel].DataSampleSize == ReceiverChannel.DataSizes.ThirtyTwoBit;
             int firstWord = packed ? m_ReadOffset[channel] / 2 : m_ReadOffset[channel];
             int words = packed ? (m_ReadLength[channel] + 1) / 2 : m_ReadLength[channel];
             ArraySegment<int> source = Captured(channel, firstWord, words);

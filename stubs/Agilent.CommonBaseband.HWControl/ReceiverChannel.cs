@@ -1,6 +1,6 @@
 // Stand-in for one channel of the receiver API's FPGA receiver (outside HADS), as a plain simulated
-// device: it keeps its sample rates, the settings of its input and channel filters, its data input
-// and output selections and its capture size. Capture memory holds raw ADC words: one 16-bit
+// device: it keeps its sample rates, the settings of its input and channel filters and of its
+// accumulation, its data input and output selections and its capture size. Capture memory holds raw ADC words: one 16-bit
 // sample per word, or two per word (low half first) when the data sample size is 32 bits.
 // ScaleData turns such words into volts (full scale 32768 counts = 1 V, times the gain
 // compensation) and flags an over-range when a sample reaches full scale.
@@ -38,11 +38,26 @@ namespace Agilent.CommonBaseband.HWControl
             Internal
         }
 
+        public enum TriggerModes
+        {
+            Off,
+            Single,
+            First,
+            All,
+            External,
+            FirstLastRapid,
+            TriggerQualificationHighLow,
+            TriggerQualificationLowHigh,
+            TriggerQualificationInTime,
+            TriggerQualificationOutOfTime
+        }
+
         private const double sm_FullScaleCounts = 32768.0;
 
         private double m_InputSampleRate;
         private readonly Filter m_ChannelFilter = new Filter();
         private readonly Filter m_InputFilter = new Filter();
+        private readonly Accumulation m_Accumulation = new Accumulation();
 
         /// <summary>The channel starts at its input sample rate.</summary>
         public ReceiverChannel(double inputSampleRate)
@@ -70,6 +85,11 @@ namespace Agilent.CommonBaseband.HWControl
         public Filter InputFilter
         {
             get { return m_InputFilter; }
+        }
+
+        public Accumulation Accumulation
+        {
+            get { return m_Accumulation; }
         }
 
         public DataSelection InputDataSelect { get; set; }

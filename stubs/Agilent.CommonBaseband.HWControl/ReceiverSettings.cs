@@ -1,0 +1,66 @@
+// Stand-in for the receiver API's receiver settings (outside HADS): the settings a receiver holds
+// (its options, configuration, digital input and two channels with their filters and accumulation),
+// apart from the hardware. Copy copies every value setting and the custom filter taps from one set
+// of settings to another, so a receiver's state can be saved and put back.
+using System.Reflection;
+
+namespace Agilent.CommonBaseband.HWControl
+{
+    public class ReceiverSettings
+    {
+        public enum Configurations
+        {
+            DigitizerAndIqSystem
+        }
+
+        public enum DigitalInputs
+        {
+            All
+        }
+
+        private readonly ReceiverChannel[] m_Channels;
+
+        /// <summary>Two channels whose inputs run at the given rate.</summary>
+        public ReceiverSettings(double inputSampleRate)
+        {
+            m_Channels = new ReceiverChannel[] { new ReceiverChannel(inputSampleRate), new ReceiverChannel(inputSampleRate) };
+        }
+
+        public ReceiverChannel[] Channels
+        {
+            get { return m_Channels; }
+        }
+
+        public Configurations Configuration { get; set; }
+
+        public DigitalInputs DigitalInput { get; set; }
+
+        public ReceiverOptions Options { get; set; }
+
+        public static void Copy(ReceiverSettings source, ReceiverSettings destination)
+        {
+            CopyValues(typeof(ReceiverSettings), source, destination);
+            for (int i = 0; i < source.m_Channels.Length && i < destination.m_Channels.Length; i++)
+            {
+                ReceiverChannel from = source.m_Channels[i];
+                ReceiverChannel to = destination.m_Channels[i];
+                CopyValues(typeof(ReceiverChannel), from, to);
+                CopyValues(typeof(Filter), from.InputFilter, to.InputFilter);
+                to.InputFilter.SetCustomFilterTaps(from.InputFilter.CustomTaps);
+                CopyValues(typeof(Filter), from.ChannelFilter, to.ChannelFilter);
+                to.ChannelFilter.SetCustomFilterTaps(from.ChannelFilter.CustomTaps);
+                CopyValues(typeof(Accumulation), from.Accumulation, to.Accumulation);
+            }
+        }
+
+        private static void CopyValues(System.Type type, object source, object destination)
+        {
+            foreach (PropertyInfo p in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (p.PropertyType.IsValueType && p.CanRead && p.CanWrite && p.GetSetMethod() != null
+                    && p.GetIndexParameters().Length == 0)
+                    p.SetValue(destination, p.GetValue(source, null), null);
+            }
+        }
+    }
+}
