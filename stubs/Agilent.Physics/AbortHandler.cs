@@ -7,14 +7,18 @@ namespace Agilent.Physics
 {
     public class AbortHandler
     {
-        private readonly ManualResetEvent m_AbortEvent = new ManualResetEvent(false);
+        private readonly AutoResetEvent m_AbortEvent = new AutoResetEvent(false);
 
+        /// <summary>Whether the abort event is set; looking does not clear it.</summary>
         public bool abortRequested()
         {
-            return m_AbortEvent.WaitOne(0);
+            bool set = m_AbortEvent.WaitOne(0);
+            if (set)
+                m_AbortEvent.Set();
+            return set;
         }
 
-        public WaitHandle getAbortEvent(ref bool aborted)
+        public AutoResetEvent getAbortEvent(ref bool aborted)
         {
             aborted = abortRequested();
             return m_AbortEvent;

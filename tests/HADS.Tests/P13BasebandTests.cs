@@ -1,5 +1,8 @@
+using System;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using Agilent.SAPhysics.BBIQ;
 using Agilent.SAPhysics.CapturePlayback;
 using Agilent.SAPhysics.DSPSignal;
@@ -81,6 +84,101 @@ namespace HADS.Tests
             }
             finally
             {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void EachAlignedPathLoadsItsOwnCorrectionFilter()
+        {
+            HardwareManager hwMgr = Rig.Start("j33");
+            try
+            {
+                MakeReceiverApi(hwMgr);
+                ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
+                BbiqCalibration calibration = (BbiqCalibration)api.ReceiverApi.Calibration;
+                BBIQFreqRespCompensator compensator = (BBIQFreqRespCompensator)hwMgr.GetHardware("BBIQFreqRespCompensator");
+                BBIQGain gainI = (BBIQGain)hwMgr.GetHardware("BBIQGainI");
+                compensator.CompensationState = true;
+
+                // I at gain 1 is aligned; Q is given its taps from outside.
+                StepCalResult result = compensator.AlignCurrentPath(BBIQInputEnum.I_Input, false, new AbortHandler());
+                Assert.Equal(1.0, result.Coefficients[(int)result.Delay]);
+                double[] qTaps = { 0.1, 0.8, 0.1 };
+                compensator.InitializeFilterCoefficientsTableEntry(BBIQInputEnum.Q_Input, InputImpedanceEnum.Fifty, 1.0, qTaps, 0.9, 1.0);
+                Assert.Throws<ArgumentException>(() =>
+                    compensator.InitializeFilterCoefficientsTableEntry(BBIQInputEnum.Q_Input, InputImpedanceEnum.Fifty, 1.0, qTaps, 0.9, 1.0));
+
+                compensator.CompensateCurrentPaths();
+                Assert.Equal(result.Coefficients, calibration.CorrectionFilter(BbiqInput.I));
+                Assert.Equal(128, calibration.CorrectionDelay(BbiqInput.I));
+                Assert.Equal(qTaps, calibration.CorrectionFilter(BbiqInput.Q));
+                Assert.Equal(1, calibration.CorrectionDelay(BbiqInput.Q));
+                Assert.Null(calibration.CorrectionFilter(BbiqInput.IBar));           // never aligned
+                Assert.Equal(InputConfig.Differential, calibration.InputConfigI);
+
+                // At gain 2 the I path is another path, not aligned yet.
+                gainI.CurrentValue = 2.0;
+                compensator.CompensateCurrentPaths();
+                Assert.Null(calibration.CorrectionFilter(BbiqInput.I));
+                Assert.Equal(128, calibration.CorrectionDelay(BbiqInput.I));
+
+                // The identity correction is flat.
+                Assert.All(compensator.GetFilterFreqResponse(result.Coefficients), db => Assert.Equal(0.0, db, 9));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void ACalibratedProbeReplacesTheCablePathCorrection()
+        {
+            HardwareManager hwMgr = Rig.Start("j33");
+            ProbeCalFile probes = (ProbeCalFile)AlignDataFactory.Instance.GetCalFile("Probes");
+            try
+            {
+                MakeReceiverApi(hwMgr);
+                ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
+                BbiqCalibration calibration = (BbiqCalibration)api.ReceiverApi.Calibration;
+                BBIQFreqRespCompensator compensator = (BBIQFreqRespCompensator)hwMgr.GetHardware("BBIQFreqRespCompensator");
+                BBIQSignalRouteRev1 route = (BBIQSignalRouteRev1)hwMgr.GetHardware("BBIQSignalRoute");
+                ProbeManager probeManager = (ProbeManager)hwMgr.GetHardware("ProbeManager");
+                compensator.CompensationState = true;
+                AbortHandler abortHandler = new AbortHandler();
+
+                // The cable path of I is aligned first: its step magnitude (1) is kept.
+                compensator.AlignCurrentPath(BBIQInputEnum.I_Input, false, abortHandler);
+                Assert.Null(probeManager.ConnectedProbesPerInputPort[0]);
+
+                // A probe the hardware cannot identify, taken from its cal file record.
+                probeManager.AddUnidentifiedProbe(0);
+                Probe probe = probeManager.ConnectedProbesPerInputPort[0];
+                Assert.Equal(10.0, probe.Attenuation);
+                Assert.Equal(0.0, probe.Calibrated);
+
+                // With the probe on the port, an alignment is not stored for the cable path.
+                StepCalResult probeResult = compensator.AlignCurrentPath(BBIQInputEnum.I_Input, false, abortHandler);
+                probeResult.Coefficients[0] = 0.5;                        // the probe's own response
+                probeResult.StepMagnitude = 0.5;
+                probeManager.StoreCalibrationData(0, 50.0, 1.0, probeResult, 0, 20240101.0, 0.0);
+                Assert.Equal(20240101.0, probe.Calibrated);
+
+                compensator.CompensateCurrentPaths();
+                Assert.Equal(probeResult.Coefficients, calibration.CorrectionFilter(BbiqInput.I));
+
+                // Attenuation 10, cable step 1 over probe step 0.5, less the nominal 2.
+                int key = route.GenerateHashKey(BBIQInputEnum.I_Input, InputImpedanceEnum.Fifty, 1.0);
+                Assert.Equal(10.0, probeManager.GetProbeGainCompensation(0, 50.0, 1.0, key), 9);
+
+                // Clearing the calibration of an unidentified probe drops it.
+                probeManager.ClearCalibrationData(0);
+                Assert.Null(probeManager.ConnectedProbesPerInputPort[0]);
+            }
+            finally
+            {
+                probes.Refresh();
                 hwMgr.ShutdownHardware();
             }
         }
