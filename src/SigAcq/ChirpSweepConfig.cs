@@ -125,7 +125,8 @@ namespace HADS.SigAcq
 
         /// <summary>
         /// Works out the chirp filter settings for the request: its RBW and, for a swept bucket
-        /// request, its sweep rate (other requests do not sweep).
+        /// request, its sweep rate (other requests do not sweep). The IF route of the sweep does not
+        /// change them.
         /// </summary>
         public void Configure(SacqBaseConfig config, AifSignalRoute route)
         {
