@@ -174,9 +174,18 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly ControlStreamBlock m_ControlStream = new ControlStreamBlock();
         private readonly Dictionary<int, int> m_UserRegisters = new Dictionary<int, int>();
 
-        /// <summary>The simulated source needs nothing from the port or the hardware family.</summary>
+        private readonly Port m_ActivePort;
+
+        /// <summary>The simulated source keeps the port it works through; the hardware family changes nothing.</summary>
         public Source(Port port, HardwareType type)
         {
+            m_ActivePort = port;
+        }
+
+        /// <summary>The driver port of the source; its mutex serialises register access.</summary>
+        public Port ActivePort
+        {
+            get { return m_ActivePort; }
         }
 
         public TransmitFpga TxFpga

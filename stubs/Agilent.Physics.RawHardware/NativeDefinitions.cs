@@ -24,6 +24,14 @@ namespace Agilent.Physics.RawHardware
             public const int IlbBufferDisable = 0x103;
             public const int GetShadowVal = 0x104;
             public const int IoRegisterCtrl = 0x105;
+            public const int CRFSSerialRegisterType = 0x106;
+            public const int CRFSSerialStreamState = 0x107;
+            // Register types that CRFSSerialRegisterType answers.
+            public const int CRFSSerial8 = 0x1008;
+            public const int CRFSSerial16 = 0x1010;
+            public const int CRFSSerial32 = 0x1020;
+            public const int CRFSPresto = 0x1040;
+            public const int CRFSPresto64 = 0x1080;
         }
 
         public static class DeviceDriverControlCodes

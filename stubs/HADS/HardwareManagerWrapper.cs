@@ -2,7 +2,7 @@
 // simulated latch per <Latch>, one simulated EEPROM per <Eeprom> and one device extension per
 // <Device>:
 //   <SimulatedDevices>
-//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" address="0x100" />
+//     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" address="0x100" serial="16" />
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
 //   </SimulatedDevices>
@@ -46,6 +46,8 @@ namespace HADS
                             latch.Write(0, Number((string)e.Attribute("value")));
                         if (e.Attribute("address") != null)
                             latch.RegisterAddress = (int)Number((string)e.Attribute("address"));
+                        if (e.Attribute("serial") != null)
+                            latch.SerialType = SerialType((string)e.Attribute("serial"));
                         latches.Add(name, Add(handles, latch));
                         break;
                     case "Eeprom":
@@ -167,6 +169,20 @@ namespace HADS
             long handle = System.Threading.Interlocked.Increment(ref m_LastHandle);
             table.Add(handle, o);
             return new IntPtr(handle);
+        }
+
+        /// <summary>serial="8", "16", "32", "presto" or "presto64": the register type on the source serial bus.</summary>
+        private static int SerialType(string text)
+        {
+            switch (text)
+            {
+                case "8": return Agilent.Physics.RawHardware.NativeDefinitions.GlobalControlCodes.CRFSSerial8;
+                case "16": return Agilent.Physics.RawHardware.NativeDefinitions.GlobalControlCodes.CRFSSerial16;
+                case "32": return Agilent.Physics.RawHardware.NativeDefinitions.GlobalControlCodes.CRFSSerial32;
+                case "presto": return Agilent.Physics.RawHardware.NativeDefinitions.GlobalControlCodes.CRFSPresto;
+                case "presto64": return Agilent.Physics.RawHardware.NativeDefinitions.GlobalControlCodes.CRFSPresto64;
+                default: throw new Exception("HardwareManagerWrapper.Build() - Unknown serial register type: " + text);
+            }
         }
 
         private static string DeviceKey(string name, string suffix)

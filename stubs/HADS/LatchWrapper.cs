@@ -93,6 +93,8 @@ namespace HADS
                     return l.BufferQueueEnabled ? 1 : 0;
                 case Native.GlobalControlCodes.IoRegisterCtrl:
                     return l.RegisterAddress;
+                case Native.GlobalControlCodes.CRFSSerialRegisterType:
+                    return l.SerialType;
                 case Native.GlobalControlCodes.AbortIoCtrl:
                     l.Abort.Set();
                     break;
@@ -153,6 +155,9 @@ namespace HADS
                     break;
                 case Native.DeviceDriverControlCodes.SpieLSRQSet:
                     l.SrqEnabled = (int)data;
+                    break;
+                case Native.GlobalControlCodes.CRFSSerialStreamState:
+                    l.StreamState = data != 0;
                     break;
                 case Native.DeviceDriverControlCodes.SpieLSRQWait:
                     int which = System.Threading.WaitHandle.WaitAny(new System.Threading.WaitHandle[] { l.Srq, l.Abort }, (int)data);

@@ -20,6 +20,10 @@ namespace HADS
         public int SrqEnabled;
         /// <summary>Byte offset of the latch in its board's register space (device file attribute address).</summary>
         public int RegisterAddress;
+        /// <summary>Serial-bus register type of the latch (device file attribute serial), 0 for none.</summary>
+        public int SerialType;
+        /// <summary>True while the latch is written as part of a control stream.</summary>
+        public bool StreamState;
         public readonly AutoResetEvent Srq = new AutoResetEvent(false);
         public readonly AutoResetEvent Abort = new AutoResetEvent(false);
 

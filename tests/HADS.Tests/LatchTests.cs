@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using HADS;
 using Xunit;
 
@@ -61,6 +62,40 @@ namespace HADS.Tests
             scl.Set((Int32)5);                               // the Int32 form always writes
             Assert.Equal(5ul, plain.Value);
             Assert.Throws<Exception>(() => scl.Set(-1));
+        }
+
+        [Fact]
+        public void StreamableLatchGoesOntoTheControlStreamOnlyInStreamMode()
+        {
+            HardwareManager hwMgr = Rig.Start("j32");
+            try
+            {
+                SourceApiWrapper source = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");
+                ManagedStreamableLatch serial = new ManagedStreamableLatch();
+                serial.Name = "StreamReg_0";
+                serial.Bind(hwMgr);
+                ManagedStreamableLatch plain = new ManagedStreamableLatch();
+                plain.Name = "PlainReg_0";
+                plain.Bind(hwMgr);
+                ushort value = 0;
+
+                plain.Set((ushort)0x1234);
+                plain.Get(ref value);
+                Assert.Equal(0x1234, value);
+
+                source.SetControlStreamMode(true);
+                serial.Set((ushort)0xABCD);
+                serial.Get(ref value);
+                Assert.Equal(0xABCD, value);
+                // A latch with no serial register type cannot go onto the stream.
+                Assert.Equal("Bad latch type in addToStream", Assert.Throws<Exception>(() => plain.Set((ushort)1)).Message);
+                // Both locks were given back, so another thread can change the mode.
+                Assert.True(Task.Run(() => source.SetControlStreamMode(false)).Wait(2000));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
     }
 }
