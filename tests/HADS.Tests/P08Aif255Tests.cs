@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
 using Xunit;
 
@@ -118,6 +120,142 @@ namespace HADS.Tests
             }
             finally
             {
+                hwMgr.ShutdownHardware();
+            }
+        }
+        /// <summary>The start binds every object as simulated; a real board is bound again as such.</summary>
+        private static Aif255Initialization RealBoard(HardwareManager hwMgr)
+        {
+            Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
+            board.SimulatedHardware = false;
+            ((Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl")).SimulatedHardware = false;
+            board.Bind(hwMgr);
+            return board;
+        }
+
+        [Fact]
+        public void BoardBringUpReachesHighPowerWithAlignedClockDelaysAndDataReceiver()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j21up");
+            try
+            {
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);   // no delays before analog power
+                Aif255Initialization board = RealBoard(hwMgr);
+
+                board.Initialize();   // the tuning curve of the reference is valid: high power
+
+                Assert.True(board.Initialized);
+                Assert.Equal((ulong)PSoCRunStates.ADC_Power_On, hwMgr.GetLatch("PSoCARunState_0").Value);
+                Assert.True(((Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution")).Initialized);
+                Assert.True(((ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc")).Initialized);
+                Assert.Equal(5ul, hwMgr.GetLatch("ManzDacFlIDither0_0").Value);          // powerup compensator
+                Assert.Equal(5ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);      // clock compensator, calibrated slots
+                Assert.Equal(70ul, hwMgr.GetLatch("ManzTimingCk2gTH1CmDel_0").Value);
+                Assert.Equal(0xFAul, hwMgr.GetLatch("ManzTimingCk3mTH2Delay0_0").Value);  // -6
+                Assert.Equal(90ul, hwMgr.GetLatch("ManzTimingCkPhaseRefDelay_0").Value);
+                Assert.True(((Aif255DataReceiver)hwMgr.GetHardware("Aif255DataReceiver")).Initialized);
+                Assert.Equal(1ul, hwMgr.GetLatch("DataBusControl_0").Value);             // bus from the data receiver
+                Assert.Equal(0ul, hwMgr.GetLatch("DataRxControl_0").Value);              // alignment done and cleared
+                Assert.Equal((ulong)Aif255IfSignalRoutes.MaxIsolationToAdc, hwMgr.GetLatch("SignalPathModeWrite_0").Value);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                HadsErrorBuilder.Instance.Clear();
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void BringUpStopsAtTheFirstFailedStepWithAMustRestartReport()
+        {
+            HardwareManager hwMgr = Rig.Start("j21up");
+            BasicCalFile tuningCurve = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RefPlusTuningCurveCoefficients");
+            try
+            {
+                Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
+                Aif255ClockDistribution clocks = (Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution");
+                HadsErrorBuilder.Instance.Clear();
+
+                // Simulated: the start's Initialize stays quiet, the explicit one reports.
+                board.Initialize();
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+                board.Initialize(Aif255PowerStates.HighPower, Aif255ClockSources.FrequencyReference);
+                Assert.Equal(ReportEnumType.MustRestartAnalyzer, Assert.Single(HadsErrorBuilder.Instance.Reports).Key);
+
+                // A real board whose PSoCs fail stops before the clocks.
+                RealBoard(hwMgr);
+                HadsErrorBuilder.Instance.Clear();
+                hwMgr.GetLatch("PSoCARunStateErrorStatus_0").Set((byte)PSoCRunStateErrorCodes.Bias_Supply_Error);
+                board.Initialize();
+                Assert.False(board.Initialized);
+                Assert.Equal((ulong)PSoCRunStates.FPGA_Networked, hwMgr.GetLatch("PSoCARunState_0").Value);
+                Assert.False(clocks.Initialized);
+                Assert.Equal(2, HadsErrorBuilder.Instance.Reports.Count);
+                Assert.Contains("failed to reach 'FPGA_Networked'", HadsErrorBuilder.Instance.Reports[1].Value);
+
+                // Without valid tuning-curve coefficients it stays at medium power: cold clock, no report.
+                hwMgr.GetLatch("PSoCARunStateErrorStatus_0").Set((byte)PSoCRunStateErrorCodes.Error_Okay);
+                tuningCurve[1] = 0;
+                HadsErrorBuilder.Instance.Clear();
+                board.Initialize();
+                Assert.False(board.Initialized);
+                Assert.False(clocks.Initialized);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                tuningCurve[1] = 1;
+                HadsErrorBuilder.Instance.Clear();
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void ClockDelaysFollowTheCompensationStateAndBypassRunsTheAdcFromItsEepromImage()
+        {
+            HardwareManager hwMgr = Rig.Start("j21up");
+            BasicCalFile bypass = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255ADCBypassAlignments");
+            BasicCalFile clockCal = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcClock");
+            try
+            {
+                Aif255Initialization board = RealBoard(hwMgr);
+                ManzanitaClockCompensator clock = (ManzanitaClockCompensator)hwMgr.GetHardware("ManzanitaClockCompensator");
+                ManzanitaBackupStateCompensator backup = (ManzanitaBackupStateCompensator)hwMgr.GetHardware("ManzanitaBackupStateCompensator");
+                HadsErrorBuilder.Instance.Clear();
+
+                clock.CompensationState = false;                 // defaults go live
+                Assert.Equal(8ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzTimingCk3mTH2Delay0_0").Value);
+                clockCal[0] = 3;                                 // the calibrated slot is not live
+                Assert.Equal(8ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);
+                clock.CompensationState = true;
+                Assert.Equal(3ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);
+
+                // Bypassed alignments: the EEPROM image takes the place of the compensators.
+                hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Set(0);
+                bypass[1] = 1;
+                board.Initialize();
+                Assert.True(board.Initialized);
+                Assert.True(backup.CompensationState);
+                Assert.Equal((ulong)ManzanitaImageApi.ManzanitaImageApiCommands.LoadImageFromEeprom, hwMgr.GetLatch("ManzImageCmd_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+
+                // An image that fails to load leaves the backup state off.
+                backup.CompensationState = false;
+                hwMgr.GetLatch("ManzImageError_0").Set((byte)PSoCStandardErrorCodes.Manz_Not_Powered);
+                backup.CompensationState = true;
+                Assert.False(backup.CompensationState);
+                Assert.Contains("Manz_Not_Powered", Assert.Single(HadsErrorBuilder.Instance.Reports).Value);
+            }
+            finally
+            {
+                bypass[1] = 0;
+                clockCal[0] = 5;
+                HadsErrorBuilder.Instance.Clear();
                 hwMgr.ShutdownHardware();
             }
         }
