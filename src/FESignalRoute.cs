@@ -85,6 +85,15 @@ namespace HADS
             set { }
         }
 
+        /// <summary>
+        /// Mixer band route that a harmonic band number stands for: the band numbers are the route
+        /// values (0 the low band, n the microwave band n).
+        /// </summary>
+        public virtual MixFreqBandRouteSelectEnum GetMixFreqBandRoute(int harmonicBand)
+        {
+            return (MixFreqBandRouteSelectEnum)harmonicBand;
+        }
+
         public virtual double MechAttenValueInDB
         {
             get { return 0.0; }

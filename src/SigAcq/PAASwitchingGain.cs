@@ -7,7 +7,6 @@ using System.Text;
 using System.Security.Cryptography;
 
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.Timing;
 using Agilent.SAPhysics;
 using Agilent.SAPhysics.DSPSignal;
@@ -612,7 +611,7 @@ namespace HADS.SigAcq
             m_SegmentedMemoryPool = new SegmentedMemoryPool<double>(MemoryManager.ArrayManagerDouble);
         }
 
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
             m_CALSource = hwMgr.GetHardware("CALSource") as CALSourceRev1;
             m_SAFecSignalRoute = hwMgr.GetHardware("FESignalRoute") as FESignalRoute;

@@ -10,6 +10,21 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
 
         public string FileName { get; private set; }
 
+        /// <summary>
+        /// Number the file goes by in the hardware objects' ReadCalFile/WriteCalFile: its entry in
+        /// AlignData/CalFileMap.xml, -1 when the map does not name it.
+        /// </summary>
+        public int FileNumber
+        {
+            get
+            {
+                foreach (System.Collections.DictionaryEntry e in AlignDataFactory.Instance.CalFileMap)
+                    if ((string)e.Value == FileName)
+                        return (int)e.Key;
+                return -1;
+            }
+        }
+
         internal void Open(string name, string path, XElement root)
         {
             FileName = name;
