@@ -171,7 +171,7 @@ namespace HADS
                                 flatnessCorectioninDB = 0.0;
                             }
 
-                            bool preamp = (segInfo.PreAmpModeSetting != HADS.FESignalRoute.PreampRouteSelectEnum.Bypass);
+                            bool preamp = (segInfo.PreAmpModeSetting != PreAmpMode.PreAmpBypass);
 
                             double systemGainInDB = GetSystemGainInDBPerPath(mfbRoute, preselector,
                                 preamp, eAtten, false);
@@ -249,7 +249,7 @@ namespace HADS
                         /// b. TemperatureTableFlatnessComp - User corrctions to the instrument flatness due to temperature 
                         double tempLossComp = segInfo.MinFlatnessLoss + segInfo.FlatnessTempComp;
 
-                        bool preamp = (segInfo.PreAmpModeSetting != HADS.FESignalRoute.PreampRouteSelectEnum.Bypass);
+                        bool preamp = (segInfo.PreAmpModeSetting != PreAmpMode.PreAmpBypass);
 
                         double systemGainInDB = GetSystemGainInDBPerPath(mfbRoute, preselector,
                             preamp, eAtten, false);

@@ -94,6 +94,12 @@ namespace HADS
             return (MixFreqBandRouteSelectEnum)harmonicBand;
         }
 
+        /// <summary>The input the route takes its signal from: the RF input.</summary>
+        public virtual Agilent.Physics.SignalInput SignalInput
+        {
+            get { return Agilent.Physics.SignalInput.RF_INPUT_NoNec; }
+        }
+
         public virtual double MechAttenValueInDB
         {
             get { return 0.0; }

@@ -5,6 +5,7 @@ namespace HADS
     /// </summary>
     public enum RBWType
     {
-        Gaussian
+        Gaussian,
+        Flatten
     }
 }

@@ -1607,7 +1607,7 @@ namespace HADS
                 MixFreqBandRouteSelectEnum currentBand = segment.MixFreqBandRoute;
 
                 if (m_RFPreselector != null 
-                    && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.RFPreselector
+                    && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected
                     && segment.RFPreselectorSegments.Count > 0)
                 {
 
@@ -3768,7 +3768,7 @@ namespace HADS
             // in and the segment carrying preselector sub-segments. Only the first sub-segment's
             // band is used.
             if (m_RFPreselector != null && CompensationState
-                && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.RFPreselector
+                && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected
                 && segment.RFPreselectorSegments.Count > 0)
             {
                 useRfPreselector = true;
@@ -3962,7 +3962,7 @@ namespace HADS
                 // The RF preselector gain replaces only the system gain. The alignment temperature
                 // and path gain delta stay those of the low band path chosen just above.
                 if (m_RFPreselector != null && CompensationState
-                    && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.RFPreselector
+                    && m_RFPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected
                     && segment.RFPreselectorSegments.Count > 0)
                 {
                     RFPreselectorSegment rfPreselSegment = (RFPreselectorSegment)segment.RFPreselectorSegments[0];

@@ -297,9 +297,9 @@ namespace HADS
                             }
 
 
-                            // Any preamp mode other than Bypass counts as preamp on, RFPreampOnly
+                            // Any preamp mode other than PreAmpBypass counts as preamp on, PreAmpHigh
                             // included.
-                            bool preamp = (segInfo.PreAmpModeSetting != HADS.FESignalRoute.PreampRouteSelectEnum.Bypass);
+                            bool preamp = (segInfo.PreAmpModeSetting != PreAmpMode.PreAmpBypass);
 
                             double systemGainInDB = GetSystemGainInDBPerPath(mfbRoute, preselector,
                                 preamp, eAtten, false);

@@ -49,6 +49,22 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             return parameters;
         }
 
+        /// <summary>
+        /// The key of an RF preselector entity: the reference key and the preselector's inputs and
+        /// filter path (second RF input, preselected, filter path).
+        /// </summary>
+        public static FlatnessParameters GetEntityParameters(string attenType, bool preselector, bool pa, bool ac, bool LowBandSwitchOff,
+            bool preselectorAbsent, int band, int atten, bool MechAttenBypass, bool FpSecondaryRf,
+            bool SecondRFInput, bool RFPreselected, int FilterPath)
+        {
+            FlatnessParameters parameters = GetEntityParameters(attenType, preselector, pa, ac, LowBandSwitchOff,
+                preselectorAbsent, band, atten, MechAttenBypass, FpSecondaryRf);
+            parameters.SecondRFInput = SecondRFInput;
+            parameters.RFPreselected = RFPreselected;
+            parameters.FilterPath = FilterPath;
+            return parameters;
+        }
+
         /// <summary>The values of the entity with this key in index order; empty when the table has none.</summary>
         public List<RFFlatnessValue> FlatnessEntityQuery(FlatnessParameters parameters)
         {
