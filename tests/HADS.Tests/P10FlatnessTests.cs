@@ -1,10 +1,14 @@
 using System.Collections;
+using System.Collections.Generic;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J25: RF flatness corrections read from the RFFlatness cal file.</summary>
+    /// <summary>J25: RF flatness corrections read from the RFFlatness cal file, the flatness pieces of
+    /// the paths and the auto front-end gain schedule.</summary>
     public class P10FlatnessTests
     {
         [Fact]
@@ -45,6 +49,134 @@ namespace HADS.Tests
             {
                 hwMgr.ShutdownHardware();
             }
+        }
+
+        private static ulong LatchValue(HardwareManager hwMgr, string name)
+        {
+            ManagedLatch latch = new ManagedLatch(name);
+            latch.Bind(hwMgr);
+            return latch.Value;
+        }
+
+        [Fact]
+        public void GainSchedulerSetsTheFrontEndForEachSystemGain()
+        {
+            HardwareManager hwMgr = Rig.Start("j25");
+            try
+            {
+                GainScheduler scheduler = (GainScheduler)hwMgr.GetHardware("GainScheduler");
+                Gain atten = (Gain)hwMgr.GetHardware("ElecAttenuator");
+                BasicSwitch bypass = (BasicSwitch)hwMgr.GetHardware("PreampBypassSwitch");
+
+                // Init published the schedule's range as the auto front-end gain capability.
+                FECapabilitiesContainer fe = (FECapabilitiesContainer)hwMgr.GetHardware("FECapabilitiesContainer");
+                Assert.True(fe.AutoFeGainPresent);
+                Assert.Equal(new double[] { 0, 20, 10 }, new double[] { fe.AutoFeGainMin, fe.AutoFeGainMax, fe.AutoFeGainStepInDB });
+
+                scheduler.Schedule(10);
+                Assert.Equal(4, atten.CurrentValueInDB);
+                Assert.Equal(1UL, LatchValue(hwMgr, "ElecAtten_0"));
+                Assert.Equal(BasicSwitch.PositionEnum.Opened, bypass.SwitchPosition);
+                scheduler.Schedule(20);
+                Assert.Equal(0, atten.CurrentValueInDB);
+                Assert.Equal(BasicSwitch.PositionEnum.Closed, bypass.SwitchPosition);
+
+                // Hop RAM takes the attenuator's code and the switch bit in its negative logic;
+                // the hardware itself is left as it is.
+                scheduler.ProgramHopRam(0);
+                Assert.Equal(3UL, LatchValue(hwMgr, "ElecAttenHopRam_0"));
+                Assert.Equal(1UL, LatchValue(hwMgr, "PreampHopRam_0"));
+                Assert.Equal(0, atten.CurrentValueInDB);
+
+                // The band path picks the flatness tables; it is no setting of its own.
+                Assert.Equal(3, scheduler.GetBandPathIndex(20));
+                Dictionary<string, object> settings = scheduler.GetSettings(10);
+                Assert.Equal(new[] { "ElecAttenuator", "PreampBypassSwitch" }, settings.Keys);
+                Assert.Equal(4.0, settings["ElecAttenuator"]);
+                Assert.Equal(false, settings["PreampBypassSwitch"]);
+
+                // A gain between the scheduled steps has no entry.
+                Assert.Throws<KeyNotFoundException>(() => scheduler.Schedule(5));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void FlatnessPiecesOfTheValidPathsFeedTheReferenceCorrection()
+        {
+            HardwareManager hwMgr = Rig.Start("j25");
+            try
+            {
+                Assert.NotNull(hwMgr.GetHardware("FrequencyResponseCompensator"));
+                Hashtable pieces = FlatnessPieces.getFlatnessPiecesHT();
+                FlatnessParameters key = new FlatnessParameters();
+                key.Preselector = true;
+
+                // "0~20:10" gives a reference piece at 0, 10 and 20 dB for each band of the path,
+                // and the couplings one piece each at 10 dB.
+                foreach (int band in new[] { 0, 1 })
+                {
+                    key.Band = band;
+                    foreach (int atten in new[] { 0, 10, 20 })
+                    {
+                        key.MAttenValue = atten;
+                        Assert.True(pieces.ContainsKey(key) || pieces.ContainsKey(Cached(key)));
+                    }
+                }
+                FlatnessParameters coupling = new FlatnessParameters(key);
+                coupling.Band = 0;
+                coupling.FlatnessType = 3;
+                coupling.MAttenValue = 10;
+                Assert.True(pieces.ContainsKey(coupling));
+                coupling.ACCoupling = true;
+                Assert.True(pieces.ContainsKey(coupling));
+
+                // A piece or path whose required hardware is missing, or whose excluded hardware is
+                // there, is left out; the electronic attenuator path (scheduler there, RF
+                // preselector not) is in.
+                key.Band = 2;
+                key.MAttenValue = 10;
+                Assert.False(pieces.ContainsKey(key));
+                FlatnessParameters preamp = new FlatnessParameters();
+                preamp.Preamp = true;
+                Assert.False(pieces.ContainsKey(preamp));
+                FlatnessParameters elec = new FlatnessParameters();
+                elec.Preselector = true;
+                elec.EAtten = true;
+                elec.EAttenValue = 6;
+                Assert.True(pieces.ContainsKey(elec) || pieces.ContainsKey(Cached(elec)));
+
+                // The path at 0 dB, band 0 takes its reference from the RFFlatness cal file, the
+                // fill cut off; a second request is served from the cache.
+                for (int i = 0; i < 2; i++)
+                {
+                    FlatnessParameters request = new FlatnessParameters();
+                    request.Preselector = true;
+                    CorrectionVector vector = new CorrectionVector();
+                    ArrayList reference = new ArrayList(), relative = new ArrayList(), couplings = new ArrayList(), ports = new ArrayList();
+                    FreqRespBand band0 = new FreqRespBand(MixFreqBandRouteSelectEnum.RFBand0, 10e6, 3.6e9);
+                    FlatnessPieces.ConfigureRFFlatnessCompensaton(request, vector, band0, band0, reference, relative, couplings, ports);
+                    Assert.Equal(new ArrayList { 10e6, 0.12, 1e9, -0.08, 3.6e9, 0.31 }, reference);
+                    Assert.Empty(relative);
+                }
+                FlatnessParameters loaded = new FlatnessParameters();
+                loaded.Preselector = true;
+                Assert.True(pieces.ContainsKey(Cached(loaded)));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        private static FlatnessParameters Cached(FlatnessParameters key)
+        {
+            FlatnessParameters cached = new FlatnessParameters(key);
+            cached.Cache = true;
+            return cached;
         }
     }
 }
