@@ -6,8 +6,8 @@
 //       <Value index="0">10e6</Value> <Value index="1">0.25</Value> ...
 //     </Entity>
 //   </CalFile>
-// An attribute left out keeps the key's default (false, 0, the first SignalInput). A query finds
-// the entity whose key equals the one asked for, whatever its Cache flag.
+// An attribute left out keeps the key's default (false, 0, the first SignalInput, filter path
+// Arbitrary). A query finds the entity whose key equals the one asked for, whatever its Cache flag.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -31,8 +31,13 @@ namespace Agilent.SAPhysics.AlignData
         /// <summary>Set on the copy under which a loaded piece is cached.</summary>
         public bool Cache { get; set; }
 
+        /// <summary>
+        /// A new key names a path through no particular RF preselector filter: filter path
+        /// Arbitrary, as the flatness compensator asks for the paths without an RF preselector.
+        /// </summary>
         public FlatnessParameters()
         {
+            FilterPath = (int)HADS.RFPresel_BandLockEnum.Arbitrary;
         }
 
         public FlatnessParameters(FlatnessParameters other)
