@@ -85,6 +85,21 @@ namespace HADS
             set { }
         }
 
+        /// <summary>
+        /// Mixer band route that a harmonic band number stands for: the band numbers are the route
+        /// values (0 the low band, n the microwave band n).
+        /// </summary>
+        public virtual MixFreqBandRouteSelectEnum GetMixFreqBandRoute(int harmonicBand)
+        {
+            return (MixFreqBandRouteSelectEnum)harmonicBand;
+        }
+
+        /// <summary>The input the route takes its signal from: the RF input.</summary>
+        public virtual Agilent.Physics.SignalInput SignalInput
+        {
+            get { return Agilent.Physics.SignalInput.RF_INPUT_NoNec; }
+        }
+
         public virtual double MechAttenValueInDB
         {
             get { return 0.0; }

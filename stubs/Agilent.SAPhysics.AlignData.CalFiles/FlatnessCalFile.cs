@@ -6,8 +6,8 @@
 //       <Value index="0">10e6</Value> <Value index="1">0.25</Value> ...
 //     </Entity>
 //   </CalFile>
-// An attribute left out keeps the key's default (false, 0, the first SignalInput). A query finds
-// the entity whose key equals the one asked for, whatever its Cache flag.
+// An attribute left out keeps the key's default (false, 0, the first SignalInput, filter path
+// Arbitrary). A query finds the entity whose key equals the one asked for, whatever its Cache flag.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,6 +46,22 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             parameters.Band = band;
             parameters.MechAttenBypass = MechAttenBypass;
             parameters.FpSecondaryRf = FpSecondaryRf;
+            return parameters;
+        }
+
+        /// <summary>
+        /// The key of an RF preselector entity: the reference key and the preselector's inputs and
+        /// filter path (second RF input, preselected, filter path).
+        /// </summary>
+        public static FlatnessParameters GetEntityParameters(string attenType, bool preselector, bool pa, bool ac, bool LowBandSwitchOff,
+            bool preselectorAbsent, int band, int atten, bool MechAttenBypass, bool FpSecondaryRf,
+            bool SecondRFInput, bool RFPreselected, int FilterPath)
+        {
+            FlatnessParameters parameters = GetEntityParameters(attenType, preselector, pa, ac, LowBandSwitchOff,
+                preselectorAbsent, band, atten, MechAttenBypass, FpSecondaryRf);
+            parameters.SecondRFInput = SecondRFInput;
+            parameters.RFPreselected = RFPreselected;
+            parameters.FilterPath = FilterPath;
             return parameters;
         }
 
