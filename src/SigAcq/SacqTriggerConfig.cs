@@ -57,6 +57,28 @@ namespace HADS.SigAcq
 		private IntSweepSourceSelect m_IntSweepSource = IntSweepSourceSelect.T2IntSweep;
 		private double m_AutoTrigger;
 		private double m_TriggerHoldoff;
+		private TrigDataType m_TrigData = TrigDataType.LogMag;
+		private double m_GlitchMaskHigh;
+		private double m_GlitchMaskLow;
+		private double m_FramePeriod;
+		private double m_FrameTrigOffset;
+		private double m_FrameGlitchMaskHigh;
+		private double m_FrameGlitchMaskLow;
+		private bool m_ForceFrameTrigSync;
+		private bool m_RxDrivesIntSwp;
+		private double m_VideoScale = 1.0;
+		private double m_VideoOffset;
+		private bool m_VbwActive;
+		private uint m_BucketLength;
+		private bool m_IsFirstAcquisition = true;
+		private bool m_ContinuousCapture;
+		private bool m_StripChartMode;
+		private bool m_ClickMode;
+		private double m_StripChartUISweepTime;
+		private double m_TvTrigLine;
+		private TVTriggerField m_TvTrigField;
+		private TVTriggerStandard m_TvTrigStandard;
+		private bool m_Triggered;
 
 		public TriggerSource TriggerType
 		{
@@ -140,6 +162,221 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// Which data a magnitude or auxiliary level trigger compares with its level.
+		/// </summary>
+		public TrigDataType TrigData
+		{
+			get { return m_TrigData; }
+			set { m_TrigData = value; }
+		}
+
+		/// <summary>
+		/// Seconds the trigger signal must stay high before a trigger counts; 0 is none.
+		/// </summary>
+		public double GlitchMaskHigh
+		{
+			get { return m_GlitchMaskHigh; }
+			set { m_GlitchMaskHigh = value; }
+		}
+
+		/// <summary>
+		/// Seconds the trigger signal must stay low before a trigger counts; 0 is none.
+		/// </summary>
+		public double GlitchMaskLow
+		{
+			get { return m_GlitchMaskLow; }
+			set { m_GlitchMaskLow = value; }
+		}
+
+		/// <summary>
+		/// Period of the frame (periodic) trigger, in seconds.
+		/// </summary>
+		public double FramePeriod
+		{
+			get { return m_FramePeriod; }
+			set { m_FramePeriod = value; }
+		}
+
+		/// <summary>
+		/// Offset of the frame trigger within its period, in seconds.
+		/// </summary>
+		public double FrameTrigOffset
+		{
+			get { return m_FrameTrigOffset; }
+			set { m_FrameTrigOffset = value; }
+		}
+
+		/// <summary>
+		/// Glitch mask of the frame sync input while high, in seconds.
+		/// </summary>
+		public double FrameGlitchMaskHigh
+		{
+			get { return m_FrameGlitchMaskHigh; }
+			set { m_FrameGlitchMaskHigh = value; }
+		}
+
+		/// <summary>
+		/// Glitch mask of the frame sync input while low, in seconds.
+		/// </summary>
+		public double FrameGlitchMaskLow
+		{
+			get { return m_FrameGlitchMaskLow; }
+			set { m_FrameGlitchMaskLow = value; }
+		}
+
+		/// <summary>
+		/// Syncs the frame trigger to its sync source even when the source is not a frame trigger.
+		/// </summary>
+		public bool ForceFrameTrigSync
+		{
+			get { return m_ForceFrameTrigSync; }
+			set { m_ForceFrameTrigSync = value; }
+		}
+
+		/// <summary>
+		/// True when the receiver, not the DIF, drives the internal sweep signal.
+		/// </summary>
+		public bool RxDrivesIntSwp
+		{
+			get { return m_RxDrivesIntSwp; }
+			set { m_RxDrivesIntSwp = value; }
+		}
+
+		/// <summary>
+		/// Units of the video trigger level per count of the video data; 1 until the acquisition sets it.
+		/// </summary>
+		public double VideoScale
+		{
+			get { return m_VideoScale; }
+			set { m_VideoScale = value; }
+		}
+
+		/// <summary>
+		/// Video trigger level at count 0.
+		/// </summary>
+		public double VideoOffset
+		{
+			get { return m_VideoOffset; }
+			set { m_VideoOffset = value; }
+		}
+
+		/// <summary>
+		/// True when the video bandwidth filter is in the path (it lengthens the settling).
+		/// </summary>
+		public bool VbwActive
+		{
+			get { return m_VbwActive; }
+			set { m_VbwActive = value; }
+		}
+
+		/// <summary>
+		/// Samples per bucket of the acquisition; 0 leaves the bucket length as it is.
+		/// </summary>
+		public uint BucketLength
+		{
+			get { return m_BucketLength; }
+			set { m_BucketLength = value; }
+		}
+
+		/// <summary>
+		/// True for the first acquisition of a continuous capture.
+		/// </summary>
+		public bool IsFirstAcquisition
+		{
+			get { return m_IsFirstAcquisition; }
+			set { m_IsFirstAcquisition = value; }
+		}
+
+		/// <summary>
+		/// True when acquisitions follow each other without re-arming the capture.
+		/// </summary>
+		public bool ContinuousCapture
+		{
+			get { return m_ContinuousCapture; }
+			set { m_ContinuousCapture = value; }
+		}
+
+		/// <summary>
+		/// True when a continuous capture runs as a strip chart.
+		/// </summary>
+		public bool StripChartMode
+		{
+			get { return m_StripChartMode; }
+			set { m_StripChartMode = value; }
+		}
+
+		/// <summary>
+		/// True when a strip chart advances one sweep per request.
+		/// </summary>
+		public bool ClickMode
+		{
+			get { return m_ClickMode; }
+			set { m_ClickMode = value; }
+		}
+
+		/// <summary>
+		/// Sweep time the display shows for a strip chart, in seconds.
+		/// </summary>
+		public double StripChartUISweepTime
+		{
+			get { return m_StripChartUISweepTime; }
+			set { m_StripChartUISweepTime = value; }
+		}
+
+		/// <summary>
+		/// Line of a TV trigger (1 to the lines of a frame).
+		/// </summary>
+		public double TvTrigLine
+		{
+			get { return m_TvTrigLine; }
+			set { m_TvTrigLine = value; }
+		}
+
+		/// <summary>
+		/// Field of a TV trigger.
+		/// </summary>
+		public TVTriggerField TvTrigField
+		{
+			get { return m_TvTrigField; }
+			set { m_TvTrigField = value; }
+		}
+
+		/// <summary>
+		/// Television standard of a TV trigger.
+		/// </summary>
+		public TVTriggerStandard TvTrigStandard
+		{
+			get { return m_TvTrigStandard; }
+			set { m_TvTrigStandard = value; }
+		}
+
+		/// <summary>
+		/// True once the trigger has arrived, until the trigger is shut down.
+		/// </summary>
+		public bool Triggered
+		{
+			get { return m_Triggered; }
+		}
+
+		/// <summary>
+		/// The trigger objects say here whether the trigger circuit is armed and waiting; the
+		/// instrument status shows it
+		/// (StatusReporter.GetWaitingForTrigger).
+		/// </summary>
+		public void SignalWaitForTriggerState(bool waiting)
+		{
+			StatusReporter.Instance.SetWaitingForTrigger(waiting);
+		}
+
+		/// <summary>
+		/// The trigger objects say here that the trigger has arrived (true) or was reset (false).
+		/// </summary>
+		public void SignalTriggeredState(bool triggered)
+		{
+			m_Triggered = triggered;
+		}
+
+		/// <summary>
 		/// Copies the trigger settings of source; derived trigger configs copy their own as well.
 		/// </summary>
 		public virtual void copyFrom(SacqTriggerConfig source)
@@ -155,6 +392,27 @@ namespace HADS.SigAcq
 			m_IntSweepSource = source.m_IntSweepSource;
 			m_AutoTrigger = source.m_AutoTrigger;
 			m_TriggerHoldoff = source.m_TriggerHoldoff;
+			m_TrigData = source.m_TrigData;
+			m_GlitchMaskHigh = source.m_GlitchMaskHigh;
+			m_GlitchMaskLow = source.m_GlitchMaskLow;
+			m_FramePeriod = source.m_FramePeriod;
+			m_FrameTrigOffset = source.m_FrameTrigOffset;
+			m_FrameGlitchMaskHigh = source.m_FrameGlitchMaskHigh;
+			m_FrameGlitchMaskLow = source.m_FrameGlitchMaskLow;
+			m_ForceFrameTrigSync = source.m_ForceFrameTrigSync;
+			m_RxDrivesIntSwp = source.m_RxDrivesIntSwp;
+			m_VideoScale = source.m_VideoScale;
+			m_VideoOffset = source.m_VideoOffset;
+			m_VbwActive = source.m_VbwActive;
+			m_BucketLength = source.m_BucketLength;
+			m_IsFirstAcquisition = source.m_IsFirstAcquisition;
+			m_ContinuousCapture = source.m_ContinuousCapture;
+			m_StripChartMode = source.m_StripChartMode;
+			m_ClickMode = source.m_ClickMode;
+			m_StripChartUISweepTime = source.m_StripChartUISweepTime;
+			m_TvTrigLine = source.m_TvTrigLine;
+			m_TvTrigField = source.m_TvTrigField;
+			m_TvTrigStandard = source.m_TvTrigStandard;
 		}
 	}
 }

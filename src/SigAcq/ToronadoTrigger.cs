@@ -54,6 +54,13 @@ namespace HADS.SigAcq
             }
         }
 
+        // Results of IOSession.EndIO: the request completed, the first extra wait handle (the
+        // abort event) was set, or the wait timed out; an abandoned wait as in Win32.
+        private const int WAIT_OBJECT_0 = NativeDefinitions.Win32ApiConstants.WaitObject_0;
+        private const int WAIT_FAILED = NativeDefinitions.Win32ApiConstants.WaitObject_0 + 1;
+        private const int WAIT_ABANDONED = 0x80;
+        private const int WAITIOCOMPLETE_TIMEOUT = NativeDefinitions.Win32ApiConstants.WaitTimeout;
+
         private const int sm_startTriggerDelayIndex = 1;
         private const int sm_stopTriggerDelayIndex = 5;
 

@@ -36,6 +36,7 @@ namespace Agilent.Physics.RawHardware
             public const int Agilent_Pci_Ioctrl_WBDIF_Bind = 0x203;
             public const int Agilent_Pci_Ioctrl_Dma_Channel = 0x204;
             public const int Agilent_Pci_Ioctrl_Interrupt_Signal = 0x205;
+            public const int Agilent_Pci_Ioctrl_Clear_Interrupts = 0x206;
             /// <summary>Wideband IF board channel: number of reply bytes waiting on the channel.</summary>
             public const int Feldspar_Wbdif_Ioctrl_Num_Read = 0x220;
             /// <summary>Wideband IF board channel: waits for the board's completion message (exit status).</summary>

@@ -8,5 +8,6 @@ namespace NativeDefinitions
     {
         public const int Agilent_Pci_Ioctrl_Dma_Channel = Raw.Agilent_Pci_Ioctrl_Dma_Channel;
         public const int Agilent_Pci_Ioctrl_Interrupt_Signal = Raw.Agilent_Pci_Ioctrl_Interrupt_Signal;
+        public const int Agilent_Pci_Ioctrl_Clear_Interrupts = Raw.Agilent_Pci_Ioctrl_Clear_Interrupts;
     }
 }
