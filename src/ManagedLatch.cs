@@ -81,6 +81,15 @@ namespace HADS
         }
 
         /// <summary>
+        /// Constructor naming the latch, the index of the field within it (0 in every use) and a
+        /// description of the field; Bind looks the latch up by name.
+        /// </summary>
+        public ManagedLatch(string name, int index, string description)
+            : this(name)
+        {
+        }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public ManagedLatch(string name, IntPtr unmanagedLatch)

@@ -68,14 +68,14 @@ namespace HADS {
                             switch (value)
                             {   
                                 case Agilent.Physics.TriggerOutType.WBIFFreqMaskReached:
-                                    // Returns None when no shared line or gate is free; nothing is
+                                    // Returns UNKNOWN when no shared line or gate is free; nothing is
                                     // then programmed, and the output stays enabled without a
                                     // source.
                                     m_scctTrigOut1 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID1);    
                                     m_gateTrigOut1 = m_SharedTrigMgr.RequestExtTrigOutGate(m_requestID1);   
                                                                  
-                                    if(m_scctTrigOut1 != SharedCardCageTrigger.None &&
-                                        m_gateTrigOut1 != ExtTrigOutGate.None)                                    
+                                    if(m_scctTrigOut1 != SharedCardCageTrigger.UNKNOWN &&
+                                        m_gateTrigOut1 != ExtTrigOutGate.UNKNOWN)                                    
                                     {
                                         regRxDaqTrigOut = null;
                                         regRxDaqTrigOut = m_RxApi.ReceiverApi.TriggerOutput[1];
@@ -100,8 +100,8 @@ namespace HADS {
                                         m_scctTrigOut1 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID1);
                                         m_gateTrigOut1 = m_SharedTrigMgr.RequestExtTrigOutGate(m_requestID1);
 
-                                        if (m_scctTrigOut1 != SharedCardCageTrigger.None &&
-                                         m_gateTrigOut1 != ExtTrigOutGate.None)
+                                        if (m_scctTrigOut1 != SharedCardCageTrigger.UNKNOWN &&
+                                         m_gateTrigOut1 != ExtTrigOutGate.UNKNOWN)
                                         {
                                             m_WBDIFReceiverTrig1OutStateMachineSignal = true;
                                             SetupRxTrigOut(m_scctTrigOut1, m_Trigger1Source);
@@ -176,8 +176,8 @@ namespace HADS {
                                     m_scctTrigOut2 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID2);
                                     m_gateTrigOut2 = m_SharedTrigMgr.RequestExtTrigOutGate(m_requestID2);
 
-                                    if (m_scctTrigOut2 != SharedCardCageTrigger.None &&
-                                     m_gateTrigOut2 != ExtTrigOutGate.None)                                    
+                                    if (m_scctTrigOut2 != SharedCardCageTrigger.UNKNOWN &&
+                                     m_gateTrigOut2 != ExtTrigOutGate.UNKNOWN)                                    
                                     {
                                         regRxDaqTrigOut = null;
                                         // Output 2 uses receiver trigger output index 2, matching
@@ -200,8 +200,8 @@ namespace HADS {
                                         m_scctTrigOut2 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID2);
                                         m_gateTrigOut2 = m_SharedTrigMgr.RequestExtTrigOutGate(m_requestID2);
 
-                                        if (m_scctTrigOut2 != SharedCardCageTrigger.None &&
-                                         m_gateTrigOut2 != ExtTrigOutGate.None)
+                                        if (m_scctTrigOut2 != SharedCardCageTrigger.UNKNOWN &&
+                                         m_gateTrigOut2 != ExtTrigOutGate.UNKNOWN)
                                         {
                                             m_WBDIFReceiverTrig2OutStateMachineSignal = true;
                                             SetupRxTrigOut(m_scctTrigOut2, m_Trigger2Source);
@@ -314,13 +314,15 @@ namespace HADS {
         protected override void SetupRxTrigOut(SharedCardCageTrigger scctTrigOutSel, TriggerSource rxTrigSrc)
         {
             ReceiverTriggerRegister rxTrigOutRegister = null;
-            // Any line other than Trigger1Out or Trigger2Out, None included, leaves the register
+            // Any line other than line 1 or 2 (TRIG_n or TriggerNOut), UNKNOWN included, leaves the register
             // null and does nothing.
             switch(scctTrigOutSel)
             {
+               case Agilent.Physics.SharedCardCageTrigger.TRIG_1:
                case Agilent.Physics.SharedCardCageTrigger.Trigger1Out:
                    rxTrigOutRegister = m_RxApi.ReceiverApi.TriggerOutput[1];
                    break;
+               case Agilent.Physics.SharedCardCageTrigger.TRIG_2:
                case Agilent.Physics.SharedCardCageTrigger.Trigger2Out:  
                    rxTrigOutRegister = m_RxApi.ReceiverApi.TriggerOutput[2];
                    break;
@@ -353,9 +355,11 @@ namespace HADS {
             ReceiverTriggerRegister rxTrigOutRegister = null;
             switch (scctTrigOutSel)
             {
+                case Agilent.Physics.SharedCardCageTrigger.TRIG_1:
                 case Agilent.Physics.SharedCardCageTrigger.Trigger1Out:
                     rxTrigOutRegister = m_RxApi.ReceiverApi.TriggerOutput[1];
                     break;
+                case Agilent.Physics.SharedCardCageTrigger.TRIG_2:
                 case Agilent.Physics.SharedCardCageTrigger.Trigger2Out:
                     rxTrigOutRegister = m_RxApi.ReceiverApi.TriggerOutput[2];
                     break;

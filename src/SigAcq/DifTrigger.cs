@@ -211,6 +211,15 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// True passes the gate trigger as it comes (rising edge, or the RF burst's falling edge),
+		/// false inverts it; the gate callers pass the opposite sense of SetSweepTriggerPolarity.
+		/// </summary>
+		public void SetGateTriggerPolarity(bool positive)
+		{
+			SetGateTrigInv((ushort)(positive ? 0 : 1));
+		}
+
+		/// <summary>
 		/// Level of an external trigger input in volts, clipped to -5..+5 V.
 		/// </summary>
 		public void SetExtTrigLevel(ExtTrigPort port, double level)

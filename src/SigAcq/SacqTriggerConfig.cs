@@ -78,6 +78,9 @@ namespace HADS.SigAcq
 		private double m_TvTrigLine;
 		private TVTriggerField m_TvTrigField;
 		private TVTriggerStandard m_TvTrigStandard;
+		private bool m_WaitForLOSettled;
+		private bool m_RelativeWBBurstTrigger;
+		private double m_RelativeWBBurstTriggerPeakHoldTime;
 		private bool m_Triggered;
 
 		public TriggerSource TriggerType
@@ -351,6 +354,33 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// True when the trigger waits for the LO settled signal of the receiver FPGA before it arms.
+		/// </summary>
+		public bool WaitForLOSettled
+		{
+			get { return m_WaitForLOSettled; }
+			set { m_WaitForLOSettled = value; }
+		}
+
+		/// <summary>
+		/// True when the wideband burst trigger level is relative to the peak of the burst.
+		/// </summary>
+		public bool RelativeWBBurstTrigger
+		{
+			get { return m_RelativeWBBurstTrigger; }
+			set { m_RelativeWBBurstTrigger = value; }
+		}
+
+		/// <summary>
+		/// Seconds the relative wideband burst trigger holds the peak it measures from.
+		/// </summary>
+		public double RelativeWBBurstTriggerPeakHoldTime
+		{
+			get { return m_RelativeWBBurstTriggerPeakHoldTime; }
+			set { m_RelativeWBBurstTriggerPeakHoldTime = value; }
+		}
+
+		/// <summary>
 		/// True once the trigger has arrived, until the trigger is shut down.
 		/// </summary>
 		public bool Triggered
@@ -413,6 +443,9 @@ namespace HADS.SigAcq
 			m_TvTrigLine = source.m_TvTrigLine;
 			m_TvTrigField = source.m_TvTrigField;
 			m_TvTrigStandard = source.m_TvTrigStandard;
+			m_WaitForLOSettled = source.m_WaitForLOSettled;
+			m_RelativeWBBurstTrigger = source.m_RelativeWBBurstTrigger;
+			m_RelativeWBBurstTriggerPeakHoldTime = source.m_RelativeWBBurstTriggerPeakHoldTime;
 		}
 	}
 }

@@ -120,11 +120,13 @@ namespace HADS.SigAcq
                     // stays false, so ShutdownTrigger releases nothing.
                     switch (m_WBBurstTrigLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.CardCageTrigger1:
                             trigger.TriggerType = TriggerSource.CardCageTrigger1;
                             m_IsWBBurstTrig = true;
                             break;
 
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.CardCageTrigger2:
                             trigger.TriggerType = TriggerSource.CardCageTrigger2;
                             m_IsWBBurstTrig = true;
@@ -170,11 +172,13 @@ namespace HADS.SigAcq
 
                     switch (m_FMTTrigLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.CardCageTrigger1:
                             trigger.TriggerType = TriggerSource.CardCageTrigger1;
                             m_IsFMTTrig = true;
                             break;
 
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.CardCageTrigger2:
                             trigger.TriggerType = TriggerSource.CardCageTrigger2;
                             m_IsFMTTrig = true;
@@ -409,9 +413,11 @@ namespace HADS.SigAcq
                 trigConfig.CurrentCardCageTrigger = m_WBBurstTrigLine;
                 switch (m_WBBurstTrigLine)
                 {
+                    case SharedCardCageTrigger.TRIG_1:
                     case SharedCardCageTrigger.CardCageTrigger1:
                         m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.MuxOutTrigger1;
                         break;
+                    case SharedCardCageTrigger.TRIG_2:
                     case SharedCardCageTrigger.CardCageTrigger2:
                         m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.MuxOutTrigger2;
                         break;

@@ -1025,12 +1025,15 @@ namespace HADS.SigAcq
                     SetupWBBurstTrigger(gate);
                     switch (m_WBBurstTrigLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.SCCT_1:
                             m_ExtGateTrigMux = 3;
                             break;
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.SCCT_2:
                             m_ExtGateTrigMux = 4;
                             break;
+                        case SharedCardCageTrigger.UNKNOWN:
                         case SharedCardCageTrigger.SCCT_NONE:
                             m_ExtGateTrigMux = 0;
                             break;
@@ -1139,12 +1142,15 @@ namespace HADS.SigAcq
                                     SetupWBBurstTrigger(gate);
                                     switch (m_WBBurstTrigLine)
                                     {
+                                        case SharedCardCageTrigger.TRIG_1:
                                         case SharedCardCageTrigger.SCCT_1:
                                             m_ExtGateTrigMux = 3;
                                             break;
+                                        case SharedCardCageTrigger.TRIG_2:
                                         case SharedCardCageTrigger.SCCT_2:
                                             m_ExtGateTrigMux = 4;
                                             break;
+                                        case SharedCardCageTrigger.UNKNOWN:
                                         case SharedCardCageTrigger.SCCT_NONE:
                                             m_ExtGateTrigMux = 0;
                                             break;
@@ -1432,14 +1438,17 @@ namespace HADS.SigAcq
                     m_WBBurstTrigLine = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(Name);
                     switch (m_WBBurstTrigLine)
                     {
+                        case SharedCardCageTrigger.TRIG_1:
                         case SharedCardCageTrigger.SCCT_1:
                             m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.CARDCAGE_PIN1_OUT;
                             m_IsWBBurstTrig = true;
                             break;
+                        case SharedCardCageTrigger.TRIG_2:
                         case SharedCardCageTrigger.SCCT_2:
                             m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.CARDCAGE_PIN5_OUT;
                             m_IsWBBurstTrig = true;
                             break;
+                        case SharedCardCageTrigger.UNKNOWN:
                         case SharedCardCageTrigger.SCCT_NONE:
                         default:
                             m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.DISABLED;

@@ -2434,6 +2434,11 @@ namespace HADS.SigAcq
         {
             bool retVal = false;
             bool abortTriggered = false;
+            // Simulated hardware opens no trigger session (see Bind), so there is nothing to clear.
+            if (null == m_TriggerIOSession)
+            {
+                return true;
+            }
             try
             {
                 // Hardware interrupt returns when a hardware trigger is detected
@@ -2897,6 +2902,15 @@ namespace HADS.SigAcq
             GateArm,
             MagTrig,
             AuxTrig
+        };
+
+        /// <summary>
+        /// Frame sync sources the gate names by their input: an external input reaches the frame
+        /// sync through the DIF's gate trigger line, so it is the gate trigger code of FrameSyncMux.
+        /// </summary>
+        public enum FrameSyncSource : int
+        {
+            FRAME_SYNC_EXT1 = (int)FrameSyncMux.GateTrig
         };
 
         protected enum ToronadoDIFConsts : int

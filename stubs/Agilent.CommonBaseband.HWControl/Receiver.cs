@@ -46,6 +46,15 @@ namespace Agilent.CommonBaseband.HWControl
             m_ReadLength = new int[Channels.Length];
         }
 
+        private readonly ReceiverTriggerRegister[] m_TriggerOutput =
+            { new ReceiverTriggerRegister(), new ReceiverTriggerRegister(), new ReceiverTriggerRegister() };
+
+        /// <summary>The receiver's three trigger outputs.</summary>
+        public ReceiverTriggerRegister[] TriggerOutput
+        {
+            get { return m_TriggerOutput; }
+        }
+
         public RxFpga RxFpga
         {
             get { return m_RxFpga; }

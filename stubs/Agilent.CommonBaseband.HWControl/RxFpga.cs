@@ -4,7 +4,8 @@
 // simulated device has nothing further to push. The simulated memory interface has no clock timing
 // to search, so FindMemoryClockEye finds no eye and SetMemoryDelay keeps the delay it is given. Its
 // version register is read through the receiver's driver port as the first receiver register
-// (receiver device, byte address 0).
+// (receiver device, byte address 0). The simulated FPGA is of the newest revision, so it has every
+// capability asked about, and its LO and hardware settle at once: the status reads settled.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -116,6 +117,41 @@ namespace Agilent.CommonBaseband.HWControl
                 DigitizerSynch = 0x1,
                 Channel1Synch = 0x2
             }
+        }
+
+        /// <summary>Features that only some FPGA images have.</summary>
+        public enum Capability
+        {
+            LoSettledSignal,
+            WaitForSettle
+        }
+
+        /// <summary>The status register: Read fetches it, Settled is its settled bit.</summary>
+        public class StatusRegister
+        {
+            private int m_Value;
+
+            public void Read()
+            {
+                m_Value = 1;
+            }
+
+            public int Settled
+            {
+                get { return m_Value & 1; }
+            }
+        }
+
+        private readonly StatusRegister m_Status = new StatusRegister();
+
+        public StatusRegister Status
+        {
+            get { return m_Status; }
+        }
+
+        public bool HaveCapability(Capability capability)
+        {
+            return true;
         }
 
         private readonly AdcSettings m_Adc = new AdcSettings();
