@@ -1,3 +1,4 @@
+using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
 using HADS;
 using HADS.SigAcq;
@@ -100,6 +101,47 @@ namespace HADS.Tests
                 mgr.ReleaseSharedCardCageTriggerLine("C", SharedCardCageTrigger.TRIG_1);
                 mgr.ReleaseExtTrigOutGate("A", ExtTrigOutGate.GATE_ARM);
                 mgr.ReleaseExtTrigOutGate("B", ExtTrigOutGate.GATE_TRIG);
+            }
+        }
+
+        [Fact]
+        public void T2RouterDrivesMeasurementEventsThroughTheReceiverTriggerOutputs()
+        {
+            HardwareManager hwMgr = Rig.Start("j39rx");
+            try
+            {
+                TriggerOutManager mgr = (TriggerOutManager)hwMgr.GetHardware("TriggerOutManager");
+                ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
+                wrapper.InstantiateReceiverApi(HardwareType.Feldspar);                  // as the receiver does
+                ReceiverTriggerRegister out1 = wrapper.ReceiverApi.TriggerOutput[0];
+                TriggerOutConfig meas = new TriggerOutConfig();
+                meas.TriggerOutDataSetting = TriggerOutConfig.TriggerOutDataType.IQPairs;
+                meas.TriggerOutSetting = TriggerOutType.MeasStart;
+
+                // IQ pairs go to the T2 router: the receiver's output 0 follows Run0 as a level, its
+                // BNC selector picks that output and the connector mux takes the receiver BNC.
+                mgr.SetupTrigger1Out(meas);
+                Assert.Equal(new[] { 1, 1 }, new[] { out1.Mask, out1.MaskField.Run0 });
+                Assert.True(out1.Level);
+                Assert.Equal(new ulong[] { 1, 6, 1 }, new[] {
+                    Latch(hwMgr, "RxBnc1Sel"), Latch(hwMgr, "TriggerOneOutMux"), Latch(hwMgr, "TriggerOneOutEnable") });
+
+                // The sync event is a stretched pulse, not a level.
+                meas.TriggerOutSetting = TriggerOutType.MeasSync;
+                mgr.SetupTrigger1Out(meas);
+                Assert.Equal(new[] { 0x40, 0x1E }, new[] { out1.Mask, out1.Stretch });
+                Assert.False(out1.Level);
+
+                // Another type quiets the receiver output (pulse mode, long stretch) and falls back to
+                // the shared-line routing: sweep start comes straight from the CPU output.
+                meas.TriggerOutSetting = TriggerOutType.SweepStart;
+                mgr.SetupTrigger1Out(meas);
+                Assert.Equal(new[] { 1, 0x1000 }, new[] { out1.MaskField.Pulse, out1.Stretch });
+                Assert.Equal(new ulong[] { 18, 1 }, new[] { Latch(hwMgr, "TriggerOneOutMux"), Latch(hwMgr, "TriggerOneOutEnable") });
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
             }
         }
 

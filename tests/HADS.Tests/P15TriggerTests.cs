@@ -123,6 +123,99 @@ namespace HADS.Tests
                 Latch(hwMgr, "LiteExtSweepTrigMux"), Latch(hwMgr, "LiteExtSweepTrigInv"), Latch(hwMgr, "LiteExtTrig1Level") });
         }
 
+        [Fact]
+        public void ToronadoTriggerSetsUpArmsVerifiesAndShutsDownASweepTrigger()
+        {
+            HardwareManager hwMgr = Rig.Start("j38");
+            ToronadoTrigger trig = (ToronadoTrigger)hwMgr.GetHardware("ToronadoTrigger");
+            SacqTriggerConfig burst = new SacqTriggerConfig();
+            burst.TriggerType = TriggerSource.RF_BURST_TRIGGER;
+            burst.TrigData = SacqTriggerConfig.TrigDataType.LogMag;
+            burst.UseSettled = true;
+            burst.TriggerHoldoff = 0.001;
+            burst.BucketLength = 4;
+
+            Assert.True(trig.SetupTrigger(burst, null));
+            Assert.Equal(new ulong[] { 1, 3, 0, 3, 1, 30000 }, new[] {        // aux comparator, log mag, no invert,
+                Latch(hwMgr, "TrigSweepTrigMux"), Latch(hwMgr, "TrigPreVbwTrigMode"),   // settled arm, 1 ms at 30 MHz
+                Latch(hwMgr, "TrigSweepTrigInvert"), Latch(hwMgr, "TrigSweepArmMux"),
+                Latch(hwMgr, "TrigTriggerEnableQualified"), Latch(hwMgr, "TrigTriggerHoldoff") });
+
+            Assert.True(trig.ArmTrigger(burst, null));
+            ulong control = Latch(hwMgr, "TrigSweepControl");
+            Assert.Equal(1ul, (control >> 9) & 1);                           // trigger enabled
+            Assert.Equal(1ul, (control >> 25) & 1);                          // new sweep started
+            Assert.Equal(1ul, (control >> 4) & 3);                           // edge trigger
+            Assert.Equal(3ul, Latch(hwMgr, "TrigBucketLength"));             // length - 1
+            Assert.Equal(1ul, Latch(hwMgr, "TrigTriggerEnableDelayEnable"));
+            Assert.True(StatusReporter.Instance.GetWaitingForTrigger());
+
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, trig.VerifyTrigger(burst, null));
+
+            Assert.True(trig.ShutdownTrigger(burst));
+            control = Latch(hwMgr, "TrigSweepControl");
+            Assert.Equal(new ulong[] { 0, 1 }, new[] { (control >> 9) & 1, (control >> 10) & 1 });
+            Assert.False(StatusReporter.Instance.GetWaitingForTrigger());
+
+            // A glitch mask moves the burst trigger to the magnitude comparator and counts the
+            // mask in sample clocks; a line trigger drives the sweep from the ASG without holdoff.
+            burst.GlitchMaskLow = 1.05e-6;                                    // 28.5 clocks, rounded up
+            trig.SetupTrigger(burst, null);
+            Assert.Equal(new ulong[] { 0, 29, 1 }, new[] { Latch(hwMgr, "TrigSweepTrigMux"),
+                Latch(hwMgr, "TrigTriggerGlitchLoCounter"), Latch(hwMgr, "TrigTriggerGlitchLoCounterEnable") });
+            SacqTriggerConfig line = new SacqTriggerConfig();
+            line.TriggerType = TriggerSource.LineTrigger0;
+            line.TriggerHoldoff = 0.001;
+            trig.SetupTrigger(line, null);
+            Assert.Equal(new ulong[] { 4, 0, 0 }, new[] { Latch(hwMgr, "TrigSweepTrigMux"),
+                Latch(hwMgr, "TrigTriggerHoldoff"), Latch(hwMgr, "TrigTriggerEnableQualified") });
+        }
+
+        [Fact]
+        public void ToronadoTriggerTvLineFollowsTheStandardAndFieldAndIsWrittenOnlyOnChange()
+        {
+            HardwareManager hwMgr = Rig.Start("j38");
+            ToronadoTrigger trig = (ToronadoTrigger)hwMgr.GetHardware("ToronadoTrigger");
+            SacqTriggerConfig tv = new SacqTriggerConfig();
+            tv.TriggerType = TriggerSource.LineTriggerPhase;
+            tv.TvTrigStandard = TVTriggerStandard.NTSC;
+            tv.TvTrigField = TVTriggerField.EVEN;
+            tv.TvTrigLine = 10;
+            trig.SetupTrigger(tv, null);
+            Assert.Equal(new ulong[] { 7, 0, 273 }, new[] {                  // even field: line + 263 of 525
+                Latch(hwMgr, "TrigSweepTrigMux"), Latch(hwMgr, "TrigTvStandard"), Latch(hwMgr, "TrigTvLine") });
+
+            tv.TvTrigField = TVTriggerField.ODD;
+            tv.TvTrigLine = 600;                                              // NTSC has 525 lines
+            trig.SetupTrigger(tv, null);
+            Assert.Equal(525ul, Latch(hwMgr, "TrigTvLine"));
+
+            tv.TvTrigStandard = TVTriggerStandard.PAL;                        // 625 lines
+            trig.SetupTrigger(tv, null);
+            Assert.Equal(new ulong[] { 5, 600 }, new[] { Latch(hwMgr, "TrigTvStandard"), Latch(hwMgr, "TrigTvLine") });
+
+            hwMgr.GetLatch("TrigTvLine_0").Set(0u);                           // same line and field: not rewritten
+            trig.SetupTrigger(tv, null);
+            Assert.Equal(0ul, Latch(hwMgr, "TrigTvLine"));
+        }
+
+        [Fact]
+        public void SystemDelayCompensatorSumsTheTriggerAndPathDelaysOfEachIFType()
+        {
+            HardwareManager hwMgr = Rig.Start("j38");
+            SystemDelayCompensator comp = (SystemDelayCompensator)hwMgr.GetHardware("SystemDelayCompensator");
+
+            // System delay slot 0, the trigger's own RF burst delay and the analog IF path.
+            Assert.Equal(1.5e-6 + 85e-9 + 2e-7, comp.GetSystemDelay(TriggerSource.RF_BURST_TRIGGER), 15);
+            // IQ latency: IF10MHz takes slot 2 and skips the analog IF, Video slot 1; other IF
+            // types slot 0 plus the analog IF; external and no trigger have no latency.
+            Assert.Equal(3.5e-6 + 85e-9, comp.GetIQTriggerLatency(IFTypes.IF10MHz, TriggerSource.RF_BURST_TRIGGER), 15);
+            Assert.Equal(2.5e-6 + 40e-9, comp.GetIQTriggerLatency(IFTypes.Video, TriggerSource.LEVEL_VIDEO_TRIGGER), 15);
+            Assert.Equal(1.5e-6 + 12e-9 + 2e-7, comp.GetIQTriggerLatency(IFTypes.DIF25, TriggerSource.LineTrigger0), 15);
+            Assert.Equal(0.0, comp.GetIQTriggerLatency(IFTypes.DIF25, TriggerSource.TriggerSourceExternal));
+            Assert.Equal(0.0, comp.GetIQTriggerLatency(IFTypes.DIF25, TriggerSource.TriggerSourceNone));
+        }
+
         private static ulong Latch(HardwareManager hwMgr, string name)
         {
             return hwMgr.GetLatch(name + "_0").Value;
