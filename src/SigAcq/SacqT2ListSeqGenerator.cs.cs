@@ -5,7 +5,6 @@ using Agilent.SAPhysics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.DSPSignal;
 using Agilent.Physics;
-using Agilent.Physics.AbortHandler;
 using Agilent.Physics.NativeWrapper;
 using Agilent.CommonBaseband.HWControl;
 

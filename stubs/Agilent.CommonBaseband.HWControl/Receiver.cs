@@ -55,6 +55,19 @@ namespace Agilent.CommonBaseband.HWControl
             get { return m_TriggerOutput; }
         }
 
+        /// <summary>The delays the receiver's trigger path adds (none on the simulated receiver).</summary>
+        public TriggerAdjustments GetTriggerAdjustments()
+        {
+            return new TriggerAdjustments();
+        }
+
+        /// <summary>Trigger alignment of the two channels in decimated clocks (0 on the simulated receiver).</summary>
+        public void GetTriggerAdjustments(out double channel1, out double channel2)
+        {
+            channel1 = 0;
+            channel2 = 0;
+        }
+
         public RxFpga RxFpga
         {
             get { return m_RxFpga; }
