@@ -54,6 +54,13 @@ namespace HADS.SigAcq
             }
         }
 
+        // Results of IOSession.EndIO: the request completed, the first extra wait handle (the
+        // abort event) was set, or the wait timed out; an abandoned wait as in Win32.
+        private const int WAIT_OBJECT_0 = NativeDefinitions.Win32ApiConstants.WaitObject_0;
+        private const int WAIT_FAILED = NativeDefinitions.Win32ApiConstants.WaitObject_0 + 1;
+        private const int WAIT_ABANDONED = 0x80;
+        private const int WAITIOCOMPLETE_TIMEOUT = NativeDefinitions.Win32ApiConstants.WaitTimeout;
+
         private const int sm_startTriggerDelayIndex = 1;
         private const int sm_stopTriggerDelayIndex = 5;
 
@@ -2427,6 +2434,11 @@ namespace HADS.SigAcq
         {
             bool retVal = false;
             bool abortTriggered = false;
+            // Simulated hardware opens no trigger session (see Bind), so there is nothing to clear.
+            if (null == m_TriggerIOSession)
+            {
+                return true;
+            }
             try
             {
                 // Hardware interrupt returns when a hardware trigger is detected
@@ -2890,6 +2902,15 @@ namespace HADS.SigAcq
             GateArm,
             MagTrig,
             AuxTrig
+        };
+
+        /// <summary>
+        /// Frame sync sources the gate names by their input: an external input reaches the frame
+        /// sync through the DIF's gate trigger line, so it is the gate trigger code of FrameSyncMux.
+        /// </summary>
+        public enum FrameSyncSource : int
+        {
+            FRAME_SYNC_EXT1 = (int)FrameSyncMux.GateTrig
         };
 
         protected enum ToronadoDIFConsts : int

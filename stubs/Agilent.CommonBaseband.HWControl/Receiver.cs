@@ -46,6 +46,28 @@ namespace Agilent.CommonBaseband.HWControl
             m_ReadLength = new int[Channels.Length];
         }
 
+        private readonly ReceiverTriggerRegister[] m_TriggerOutput =
+            { new ReceiverTriggerRegister(), new ReceiverTriggerRegister(), new ReceiverTriggerRegister() };
+
+        /// <summary>The receiver's three trigger outputs.</summary>
+        public ReceiverTriggerRegister[] TriggerOutput
+        {
+            get { return m_TriggerOutput; }
+        }
+
+        /// <summary>The delays the receiver's trigger path adds (none on the simulated receiver).</summary>
+        public TriggerAdjustments GetTriggerAdjustments()
+        {
+            return new TriggerAdjustments();
+        }
+
+        /// <summary>Trigger alignment of the two channels in decimated clocks (0 on the simulated receiver).</summary>
+        public void GetTriggerAdjustments(out double channel1, out double channel2)
+        {
+            channel1 = 0;
+            channel2 = 0;
+        }
+
         public RxFpga RxFpga
         {
             get { return m_RxFpga; }
