@@ -1,14 +1,10 @@
 using HADS;
 using Agilent.SAPhysics.Interfaces13;
-using Agilent.CommonBaseband.HWControl.Receiver;
-using Agilent.CommonBaseband.HWControl.Receiver._2551x;
-using Agilent.CommonBaseband.HWControl.Receiver._25513;
 using System;
 using System.Collections.Generic;
 using Agilent.SAPhysics;
 using System.Security.Cryptography;
 using Agilent.Physics;
-using Agilent.CommonBaseband.HWControl.Filter;
 using Agilent.CommonBaseband.DspLib;
 using Agilent.SAPhysics.Interfaces10;
 using System.Diagnostics.Contracts;

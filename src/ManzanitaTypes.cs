@@ -316,6 +316,10 @@ namespace HADS
         /// </summary>
         PreselectorBypass = 6,
         /// <summary>
+        /// The preselector bypass under its short name: no switched filter in the path.
+        /// </summary>
+        Bypass = PreselectorBypass,
+        /// <summary>
         /// Invalid band, used to control flow.
         /// </summary>
         InvalidBand     = -99,

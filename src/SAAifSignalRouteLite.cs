@@ -10,7 +10,7 @@ namespace HADS
     /// gain, a variable attenuator, an IF filter select (moderate bandwidth, SAW or bypass) and an
     /// anti-alias filter choice that the derived board drives. The lite IF has no prefilter.
     /// </summary>
-    public abstract class SAAifSignalRouteLite : AifSignalRoute
+    public abstract class SAAifSignalRouteLite : SAAifSignalRoute
     {
         /// <summary>IF bandwidths above this use the wide (bypass) path when IF wide is allowed.</summary>
         protected const double sm_WideBandIFBWThresholdInHz = 8.0e6;
@@ -58,7 +58,7 @@ namespace HADS
         }
 
         /// <summary>The dither mode of the ADC fed by this route; setting it drives the ADC dither.</summary>
-        public ADCDitherMode AifDitherMode
+        public override ADCDitherMode AifDitherMode
         {
             get { return m_AifDitherMode; }
             set
@@ -69,6 +69,32 @@ namespace HADS
                     m_AdcDither.Dither = value;
                 }
             }
+        }
+
+        /// <summary>The step gain counts as enabled while it stands above its smallest step.</summary>
+        public override SignalRouteEnums.StepGainSelectEnum StepGain
+        {
+            get
+            {
+                return (null != m_AifStepGain && m_AifStepGain.CurrentValueInDB > m_AifStepGain.MinValueInDB)
+                    ? SignalRouteEnums.StepGainSelectEnum.StepGainEnabled
+                    : SignalRouteEnums.StepGainSelectEnum.StepGainDisabled;
+            }
+            set
+            {
+                if (null != m_AifStepGain)
+                {
+                    m_AifStepGain.CurrentValueInDB = (value == SignalRouteEnums.StepGainSelectEnum.StepGainEnabled)
+                        ? m_AifStepGain.MaxValueInDB
+                        : m_AifStepGain.MinValueInDB;
+                }
+            }
+        }
+
+        /// <summary>The route follows from the filter choices; it cannot be set as such.</summary>
+        public override SignalRouteEnums.AifSignalRouteSelectEnum AifSignalRoute
+        {
+            get { return m_AifSignalRoute; }
         }
 
         public override double AifVarAttenInDB

@@ -21,7 +21,6 @@ namespace Agilent.CommonBBTest.HWControl { }
 namespace Agilent.CommonBaseband.DspLib { }
 namespace Agilent.CommonBaseband.HWControl.CalModules { }
 namespace Agilent.CommonBaseband.HWControl.EMC { }
-namespace Agilent.CommonBaseband.HWControl.IFCalibration { }
 namespace Agilent.CommonBaseband.HWControl.RTSA { }
 namespace Agilent.CommonBaseband.HWControl.RfIfControl { }
 namespace Agilent.CommonBaseband.Instrument { }

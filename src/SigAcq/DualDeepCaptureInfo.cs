@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Agilent.Physics;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.IFCalibration;
 
 namespace HADS.SigAcq
 {

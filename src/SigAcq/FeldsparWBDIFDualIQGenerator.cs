@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.IFCalibration;
 using Agilent.Physics;
 using Agilent.SAPhysics.DSPSignal;
 using Agilent.SAPhysics.AlignData;

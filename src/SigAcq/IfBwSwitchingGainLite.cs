@@ -74,9 +74,9 @@ namespace HADS.SigAcq
         public override double getGainError(AbortHandler abortHandler)
         {
             SacqIQConfig IQConfig = m_IQGenerator.CurrentConfig as SacqIQConfig;
-            SacqIQResult IQResult = m_IQGenerator.CurrentResult;
+            SacqIQResult IQResult = (SacqIQResult)m_IQGenerator.CurrentResult;
             ADCDitherMode Dither = m_AifSignalRoute.AifDitherMode;
-            AifSignalRoute.AifSignalRouteSelectEnum Route = m_AifSignalRoute.AifSignalRoute;
+            AifSignalRouteEnums.AifSignalRouteSelectEnum Route = m_AifSignalRoute.AifSignalRoute;
             int aifVarAttenInDB = (int)m_AifSignalRoute.AifVarAttenInDB;
 
             // The key uses the bandwidth the IQ generator would actually select, not the requested

@@ -88,10 +88,10 @@ namespace HADS.SigAcq
             SacqBucketConfig bwConfig = m_BucketGenerator.CurrentConfig as SacqBucketConfig;
             SacqBucketResult bwResult = m_BucketGenerator.CurrentResult as SacqBucketResult;
             ADCDitherMode Dither = m_AifSignalRoute.AifDitherMode;
-            AifSignalRoute.AifSignalRouteSelectEnum Route = m_AifSignalRoute.AifSignalRoute;
+            AifSignalRouteEnums.AifSignalRouteSelectEnum Route = m_AifSignalRoute.AifSignalRoute;
             // With the reference bandwidth, dither on and NarrowBandSwept3 the measurement would
             // compare the reference with itself, so only the reference-path delta applies.
-            if ((bwConfig.IfBw == m_AifSignalRoute.ReferenceIFBWInHz) && (Dither == ADCDitherMode.eqnAdcDitherOn) && (Route == AifSignalRoute.AifSignalRouteSelectEnum.NarrowBandSwept3))
+            if ((bwConfig.IfBw == m_AifSignalRoute.ReferenceIFBWInHz) && (Dither == ADCDitherMode.eqnAdcDitherOn) && (Route == AifSignalRouteEnums.AifSignalRouteSelectEnum.NarrowBandSwept3))
             {
                 // if IFBW matches ReferenceIFBW and other modes match, gain correction is correct
                 return m_GainCompensator.GetCurrentAifRefPathGainDelta();
@@ -109,9 +109,9 @@ namespace HADS.SigAcq
             if (info.Expired)
             {
                 // Save current settings
-                AifSignalRoute.StepGainSelectEnum step = AifSignalRoute.StepGainSelectEnum.StepGainDisabled;
-                AifSignalRoute.IFInputRouteSelectEnum inputRoute = AifSignalRoute.IFInputRouteSelectEnum.UserInput;
-                AifSignalRoute.IFCalSignalLevelSelectEnum calLevel = AifSignalRoute.IFCalSignalLevelSelectEnum.IFCalSignalHigh;
+                AifSignalRouteEnums.StepGainSelectEnum step = AifSignalRouteEnums.StepGainSelectEnum.StepGainDisabled;
+                AifSignalRouteEnums.IFInputRouteSelectEnum inputRoute = AifSignalRouteEnums.IFInputRouteSelectEnum.UserInput;
+                AifSignalRouteEnums.IFCalSignalLevelSelectEnum calLevel = AifSignalRouteEnums.IFCalSignalLevelSelectEnum.IFCalSignalHigh;
                 AlignmentSequenceGenerator.AlignmentSequenceTypes sequence = AlignmentSequenceGenerator.AlignmentSequenceTypes.CW22pt5MHzSignal;
                 bool enable = false;
                 double currentDelay = 0;
@@ -152,8 +152,8 @@ namespace HADS.SigAcq
 
                     // configure hardware for measurement
                     m_AifSignalRoute.AifDitherMode = ADCDitherMode.eqnAdcDitherOn;
-                    m_AifSignalRoute.AifSignalRoute = AifSignalRoute.AifSignalRouteSelectEnum.NarrowBandSwept3;
-                    m_AifSignalRoute.StepGain = AifSignalRoute.StepGainSelectEnum.StepGainDisabled;
+                    m_AifSignalRoute.AifSignalRoute = AifSignalRouteEnums.AifSignalRouteSelectEnum.NarrowBandSwept3;
+                    m_AifSignalRoute.StepGain = AifSignalRouteEnums.StepGainSelectEnum.StepGainDisabled;
                     EnableCalibaratorForFastAlingment();
                     
                     // configure and prepare acquisition
@@ -382,8 +382,8 @@ namespace HADS.SigAcq
         }
         public virtual void EnableCalibaratorForFastAlingment()
         {
-            m_AifSignalRoute.IFInputRoute = AifSignalRoute.IFInputRouteSelectEnum.IF22pt5MHzCWCal;
-            m_AifSignalRoute.IFCalSignalLevel = AifSignalRoute.IFCalSignalLevelSelectEnum.IFCalSignalHigh;
+            m_AifSignalRoute.IFInputRoute = AifSignalRouteEnums.IFInputRouteSelectEnum.IF22pt5MHzCWCal;
+            m_AifSignalRoute.IFCalSignalLevel = AifSignalRouteEnums.IFCalSignalLevelSelectEnum.IFCalSignalHigh;
         }
 
         public virtual void saveCurrentState()
@@ -459,7 +459,7 @@ namespace HADS.SigAcq
             private short m_GainPathIndex;
             private short m_Dither;
 
-            public HashtableKey(double resBw, AifSignalRoute.AifSignalRouteSelectEnum route, ADCDitherMode dither)
+            public HashtableKey(double resBw, AifSignalRouteEnums.AifSignalRouteSelectEnum route, ADCDitherMode dither)
             {
                 // Example: 1 kHz gives 2 * log1.1(1000) = 144.95, plus 0.5 truncates to 145.
                 m_ResBwIndex = (short)(2.0 * Math.Log(resBw, 1.1) + 0.5);
