@@ -1,7 +1,8 @@
 // Stand-in for the receiver API's receiver settings (outside HADS): the settings a receiver holds
 // (its options, configuration, digital input and two channels with their filters and accumulation),
 // apart from the hardware. Copy copies every value setting and the custom filter taps from one set
-// of settings to another, so a receiver's state can be saved and put back.
+// of settings to another, so a receiver's state can be saved and put back; Reset puts the defaults
+// of a new set of settings back.
 using System.Reflection;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -51,6 +52,12 @@ namespace Agilent.CommonBaseband.HWControl
                 to.ChannelFilter.SetCustomFilterTaps(from.ChannelFilter.CustomTaps);
                 CopyValues(typeof(Accumulation), from.Accumulation, to.Accumulation);
             }
+        }
+
+        /// <summary>Back to the settings of a new receiver whose inputs run at the same rate.</summary>
+        public void Reset()
+        {
+            Copy(new ReceiverSettings(m_Channels[0].InputSampleRate), this);
         }
 
         private static void CopyValues(System.Type type, object source, object destination)

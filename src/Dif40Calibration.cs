@@ -1,0 +1,23 @@
+using Agilent.CommonBaseband.HWControl;
+
+namespace HADS
+{
+    /// <summary>
+    /// IF calibration of the 40 MHz digital IF, made by its receiver. The IF path it calibrates
+    /// (wideband, narrowband, low band or the 10/25 MHz demodulation paths) is set before each
+    /// step calibration and kept.
+    /// </summary>
+    public class Dif40Calibration : IFCalibration
+    {
+        public enum Paths
+        {
+            Wideband,
+            Narrowband,
+            LowBand,
+            Dif10MHz,
+            Dif25MHz
+        }
+
+        public Paths Path { get; set; }
+    }
+}
