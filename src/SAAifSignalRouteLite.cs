@@ -80,6 +80,21 @@ namespace HADS
                     ? SignalRouteEnums.StepGainSelectEnum.StepGainEnabled
                     : SignalRouteEnums.StepGainSelectEnum.StepGainDisabled;
             }
+            set
+            {
+                if (null != m_AifStepGain)
+                {
+                    m_AifStepGain.CurrentValueInDB = (value == SignalRouteEnums.StepGainSelectEnum.StepGainEnabled)
+                        ? m_AifStepGain.MaxValueInDB
+                        : m_AifStepGain.MinValueInDB;
+                }
+            }
+        }
+
+        /// <summary>The route follows from the filter choices; it cannot be set as such.</summary>
+        public override SignalRouteEnums.AifSignalRouteSelectEnum AifSignalRoute
+        {
+            get { return m_AifSignalRoute; }
         }
 
         public override double AifVarAttenInDB

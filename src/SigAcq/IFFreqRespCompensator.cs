@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace HADS.SigAcq
 {
@@ -8,5 +9,20 @@ namespace HADS.SigAcq
     /// </summary>
     public abstract class IFFreqRespCompensator : Compensator
     {
+        private readonly object m_CorrectionLock = new object();
+
+        /// <summary>
+        /// Holds the correction still: another thread that takes the lock waits until the holder
+        /// calls Unlock. The holder may lock again; each Lock needs its Unlock.
+        /// </summary>
+        public void Lock()
+        {
+            Monitor.Enter(m_CorrectionLock);
+        }
+
+        public void Unlock()
+        {
+            Monitor.Exit(m_CorrectionLock);
+        }
     }
 }
