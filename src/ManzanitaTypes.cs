@@ -320,6 +320,21 @@ namespace HADS
         /// </summary>
         Bypass = PreselectorBypass,
         /// <summary>
+        /// The internal-mixing band under its noise-model name: band 0, the path with the
+        /// electronic attenuator.
+        /// </summary>
+        InternalMixing = Band0,
+        /// <summary>
+        /// First band through the YIG-tuned filter; the bands below it take their mixer gain per
+        /// path.
+        /// </summary>
+        YTF = 2,
+        /// <summary>
+        /// One past the highest band value: the number of per-band entries a table indexed by band
+        /// needs.
+        /// </summary>
+        Mixed = 26,
+        /// <summary>
         /// Invalid band, used to control flow.
         /// </summary>
         InvalidBand     = -99,

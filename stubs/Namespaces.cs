@@ -232,6 +232,7 @@ namespace HADS.Hardware.HwUtils { }
 namespace HadsCore { }
 namespace HadsLoggerNET { }
 namespace HardwareManagerWrapper { }
+namespace HardwareNative.Hardware { }
 namespace Mapack { }
 namespace NativeDefinitions { }
 namespace NativeWrapper { }
