@@ -8,6 +8,10 @@
 //   </CalFile>
 // An attribute left out keeps the key's default (false, 0, the first SignalInput, filter path
 // Arbitrary). A query finds the entity whose key equals the one asked for, whatever its Cache flag.
+// An entity also goes by a cal file number in [140000, 160000), as the front-end flash stores it:
+//   number - 140000 = FlatnessType*5000 + Band*1000 + (Preselector ? 500 : 0) + (Preamp ? 250 : 0)
+//                     + (EAtten ? 125 : 0) + attenuation (EAttenValue or MAttenValue, 0..124),
+// every other field of the key at its default.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -63,6 +67,58 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             parameters.RFPreselected = RFPreselected;
             parameters.FilterPath = FilterPath;
             return parameters;
+        }
+
+        /// <summary>
+        /// The key of the entity a cal file number in [140000, 160000) stands for (see the head of
+        /// this file); for example 147510 is a relative piece (1) of band 2, preselector on,
+        /// mechanical attenuator at 10 dB.
+        /// </summary>
+        public static FlatnessParameters GetParametersForNumber(int number)
+        {
+            if (number < 140000 || number >= 160000)
+                throw new ArgumentOutOfRangeException("number", number, "FlatnessCalFile: no flatness entity for cal file number");
+            int offset = number - 140000;
+            FlatnessParameters parameters = new FlatnessParameters();
+            parameters.FlatnessType = offset / 5000;
+            offset %= 5000;
+            parameters.Band = offset / 1000;
+            offset %= 1000;
+            parameters.Preselector = offset >= 500;
+            offset %= 500;
+            parameters.Preamp = offset >= 250;
+            offset %= 250;
+            parameters.EAtten = offset >= 125;
+            offset %= 125;
+            if (parameters.EAtten)
+                parameters.EAttenValue = offset;
+            else
+                parameters.MAttenValue = offset;
+            return parameters;
+        }
+
+        /// <summary>
+        /// Sets the values at indices startIndex..stopIndex of the entity the cal file number stands
+        /// for from values[0..], adding the entity when the table has none; other indices are kept.
+        /// Raises the change notice once.
+        /// </summary>
+        public void SetFlatnessValueRange(int number, int startIndex, int stopIndex, double[] values)
+        {
+            FlatnessParameters key = GetParametersForNumber(number);
+            lock (this)
+            {
+                SortedDictionary<int, double> entity;
+                if (!m_Entities.TryGetValue(key, out entity))
+                {
+                    entity = new SortedDictionary<int, double>();
+                    m_Entities[key] = entity;
+                }
+                for (int i = startIndex; i <= stopIndex; i++)
+                    entity[i] = values[i - startIndex];
+            }
+            ItemChangedEventHandler handler = ItemChanged;
+            if (handler != null)
+                handler(this, new FlatnessCalFileChangedEventArgs());
         }
 
         /// <summary>The values of the entity with this key in index order; empty when the table has none.</summary>
