@@ -428,7 +428,7 @@ namespace HADS
              Serialdic.Add(serialnumberstr, Checksum);
              checkFlatSerialnum.CopyFrom(Serialdic);
              Serialnumberbuffer1 = Encoding.Default.GetBytes(serialnumberstr);
-             FEFlatnessInfoLatch.Set(FlatnessInfor.SerialNumberLen, Encoding.Default.GetBytes(serialnumberstr.PadRight(FlatnessInfor.SerialNumberLen, '\0')), FlatnessInfor.SerialNumberAdr);
+             FEFlatnessInfoLatch.Set(FlatnessInfor.SerialNumberLen, Encoding.Default.GetBytes(serialnumberstr.PadRight(FlatnessInfor.SerialNumberLen)), FlatnessInfor.SerialNumberAdr);
              FEFlatnessInfoLatch.Get(FlatnessInfor.SerialNumberLen, Serialnumberbuffer, FlatnessInfor.SerialNumberAdr);
              // Only the serial's own length is compared. The rest of the 64-byte field is not
              // checked.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Text;
 using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
@@ -93,6 +94,104 @@ namespace HADS.Tests
             Assert.NotNull(values);
             Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02NoSuchTable", new[] { 0 }, out values));
             Assert.Null(values);
+        }
+
+        private const int FlashFileNum = 0;
+        private const int FlashFlagAdr = 180;
+        private const int FlashChecksumAdr = 164;
+        /// <summary>Reference piece, band 0, mechanical attenuator at 6 dB: the entity of P02FEFlatness.xml.</summary>
+        private const int SmallEntity = 140006;
+        /// <summary>Relative piece, band 2, preselector on, mechanical attenuator at 10 dB.</summary>
+        private const int BigEntity = 147510;
+
+        private static double[] Values(FlatnessCalFile file, int number)
+        {
+            return file.FlatnessEntityQuery(FlatnessCalFile.GetParametersForNumber(number)).ConvertAll(v => v.Value).ToArray();
+        }
+
+        private static string FlashText(HardwareManager hwMgr, int count, int address)
+        {
+            ManagedEepromLatch flash = new ManagedEepromLatch("FEFlatnessFlash_0");
+            flash.Bind(hwMgr);
+            byte[] buffer = new byte[count];
+            flash.Get(count, buffer, address);
+            return Encoding.ASCII.GetString(buffer);
+        }
+
+        [Fact]
+        public void FlatnessIsPackedIntoTheFrontEndFlashAndRestoredOnlyForANewSerialAndChecksum()
+        {
+            HardwareManager hwMgr = Rig.Start("j07flash");
+            LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
+            FlatnessCalFile file = (FlatnessCalFile)AlignDataFactory.Instance.GetCalFile("P02FEFlatness");
+            StringCalFile serials = (StringCalFile)AlignDataFactory.Instance.GetCalFile("FE_SerialNumber");
+            double[] small = { 10e6, 0.12, 3.6e9 };
+            double[] big = new double[200];
+            for (int i = 0; i < big.Length; i++)
+                big[i] = 0.5 * i - 7;
+            file.SetFlatnessValueRange(SmallEntity, 0, 2, small);
+            file.SetFlatnessValueRange(BigEntity, 0, 199, big);
+            serials.CopyFrom(new Dictionary<string, string>());
+            HadsErrorBuilder.Instance.Clear();
+
+            // A blank flash (no "OK" flag) loads nothing.
+            EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(flash, FlashFileNum, file);
+            Assert.Equal(big, Values(file, BigEntity));
+
+            EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(flash, FlashFileNum, file);
+            Assert.Equal("OK", FlashText(hwMgr, 2, FlashFlagAdr));
+            KeyValuePair<string, string> pair = Assert.Single(serials.GetTable());
+            Assert.Equal("14800012345", pair.Key);
+            Assert.Equal(pair.Value, FlashText(hwMgr, 16, FlashChecksumAdr));
+
+            // Another front end's record: the values are read back, the small file's three values
+            // and the big one's across the page boundary right after them.
+            serials.CopyFrom(new Dictionary<string, string>());
+            file.SetFlatnessValueRange(SmallEntity, 0, 2, new double[3]);
+            file.SetFlatnessValueRange(BigEntity, 0, 199, new double[200]);
+            EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(flash, FlashFileNum, file);
+            Assert.Equal(small, Values(file, SmallEntity));
+            Assert.Equal(big, Values(file, BigEntity));
+            Assert.StartsWith("14800012345", Assert.Single(serials.GetTable()).Key);
+
+            // The same serial and checksum again: the flash is not read a second time.
+            file.SetFlatnessValueRange(SmallEntity, 0, 2, new double[3]);
+            EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(flash, FlashFileNum, file);
+            Assert.Equal(new double[3], Values(file, SmallEntity));
+            Assert.Equal("", string.Join("\n", HadsErrorBuilder.Instance.Reports));
+        }
+
+        [Fact]
+        public void TemperatureTableAndAcCornerComeBackFromTheFlashUnlessASlotIsErased()
+        {
+            HardwareManager hwMgr = Rig.Start("j07flash");
+            LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
+            BasicCalFile temps = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P02TempAtFlatness");
+            BasicCalFile corner = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ACCouplingCorner");
+            for (int i = 1; i <= 44; i++)
+                temps.SetValue(i, 20 + 0.25 * i, false);
+            corner.SetValue(1, 9e6, false);
+            EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(flash, FlashFileNum, temps);
+
+            for (int i = 1; i <= 44; i++)
+                temps.SetValue(i, 0, false);
+            corner.SetValue(1, 0, false);
+            EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(flash, FlashFileNum, temps);
+            for (int i = 1; i <= 44; i++)
+                Assert.Equal(20 + 0.25 * i, temps[i]);
+            Assert.Equal(9e6, corner[1]);
+
+            // Slot 10 erased: no temperature is taken, the corner still is.
+            ManagedEepromLatch eeprom = new ManagedEepromLatch("FEFlatnessFlash_0");
+            eeprom.Bind(hwMgr);
+            eeprom.Set(8, new byte[] { 255, 255, 255, 255, 255, 255, 255, 255 }, 244 + 8 * 10);
+            for (int i = 1; i <= 44; i++)
+                temps.SetValue(i, 0, false);
+            corner.SetValue(1, 0, false);
+            EEPROMCalFileReaderWriter.Instance.ReadFileForAssy(flash, FlashFileNum, temps);
+            Assert.Equal(0, temps[1]);
+            Assert.Equal(0, temps[44]);
+            Assert.Equal(9e6, corner[1]);
         }
     }
 }
