@@ -2121,9 +2121,7 @@ namespace HADS
                     SweepRateReg = preselectorSegment.SweepRateRegister;
                     FreqReg = freqReg;
 
-                    // This passes the register count, not Hz, so a later RFPreselFreqStep adds
-                    // register counts of two counts.
-                    RFPreselStartFreq = freqReg;
+                    RFPreselStartFreq = freq;
                     }
                 else
                     {
