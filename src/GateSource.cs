@@ -18,6 +18,8 @@ namespace HADS
 		GateSourceFree,
 		// Names the IF path configuration uses for the free-run and external trigger gates.
 		Free = GateSourceFree,
-		External = ExternalTrigger
+		External = ExternalTrigger,
+		// The frequency counter's timed gate: free run keeps the gate armed and its length times it.
+		GateSourceTimer = GateSourceFree
 	}
 }

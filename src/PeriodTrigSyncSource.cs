@@ -29,6 +29,11 @@ namespace HADS
 		FRAME_SYNC_IF,
 		FRAME_SYNC_RFBURST,
 		FRAME_SYNC_WBRFBURST,
-		External
+		External,
+		// Sync sources of a frame trigger that the I/Q path resolves to the trigger it follows.
+		Frame_Mask,
+		Frame_LineTrigger,
+		Frame_GPIO,
+		Frame_Video
 	}
 }

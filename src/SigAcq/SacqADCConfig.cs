@@ -47,7 +47,10 @@ namespace HADS.SigAcq
             set { m_UseRamp = value; }
         }
 
-        /// <summary>The ADC settings are copied only from another ADC config.</summary>
+        /// <summary>
+        /// The ADC settings are copied only from another ADC config; an I/Q config the ADC data is
+        /// taken for gives its trigger delay.
+        /// </summary>
         public override void copyFrom(SacqBaseConfig source)
         {
             base.copyFrom(source);
@@ -58,6 +61,11 @@ namespace HADS.SigAcq
                 m_TriggerDelaySec = s.m_TriggerDelaySec;
                 m_ADCFormat = s.m_ADCFormat;
                 m_UseRamp = s.m_UseRamp;
+            }
+            SacqIQConfig iq = source as SacqIQConfig;
+            if (iq != null)
+            {
+                m_TriggerDelaySec = iq.TriggerDelaySec;
             }
         }
     }

@@ -8,6 +8,7 @@ namespace HADS.SigAcq
     {
         private uint m_DIFInvQ = 2u;
         private bool m_UsePrefilterCompensation;
+        private SacqGateConfig m_GateConfig = new SacqGateConfig();
 
         public SacqFreqCountConfig()
         {
@@ -26,6 +27,13 @@ namespace HADS.SigAcq
             set { m_UsePrefilterCompensation = value; }
         }
 
+        /// <summary>The gate the count runs over; its duration is the counting time.</summary>
+        public SacqGateConfig GateConfig
+        {
+            get { return m_GateConfig; }
+            set { m_GateConfig = value; }
+        }
+
         public override void copyFrom(SacqBaseConfig source)
         {
             base.copyFrom(source);
@@ -34,6 +42,12 @@ namespace HADS.SigAcq
             {
                 m_DIFInvQ = s.m_DIFInvQ;
                 m_UsePrefilterCompensation = s.m_UsePrefilterCompensation;
+                if (s.m_GateConfig != null)
+                {
+                    if (m_GateConfig == null || m_GateConfig == s.m_GateConfig)
+                        m_GateConfig = new SacqGateConfig();
+                    m_GateConfig.copyFrom(s.m_GateConfig);
+                }
             }
         }
     }

@@ -80,6 +80,7 @@ namespace HADS.SigAcq
 		private TVTriggerStandard m_TvTrigStandard;
 		private bool m_WaitForLOSettled;
 		private bool m_RelativeWBBurstTrigger;
+		private bool m_EnableAuxTriggerDelay;
 		private double m_RelativeWBBurstTriggerPeakHoldTime;
 		private bool m_Triggered;
 
@@ -381,6 +382,16 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// True when the path delays the acquisition computes are added to the trigger delay asked
+		/// for; false when a positive delay is taken as the master/slave post-trigger delay.
+		/// </summary>
+		public bool EnableAuxTriggerDelay
+		{
+			get { return m_EnableAuxTriggerDelay; }
+			set { m_EnableAuxTriggerDelay = value; }
+		}
+
+		/// <summary>
 		/// True once the trigger has arrived, until the trigger is shut down.
 		/// </summary>
 		public bool Triggered
@@ -446,6 +457,7 @@ namespace HADS.SigAcq
 			m_WaitForLOSettled = source.m_WaitForLOSettled;
 			m_RelativeWBBurstTrigger = source.m_RelativeWBBurstTrigger;
 			m_RelativeWBBurstTriggerPeakHoldTime = source.m_RelativeWBBurstTriggerPeakHoldTime;
+			m_EnableAuxTriggerDelay = source.m_EnableAuxTriggerDelay;
 		}
 	}
 }

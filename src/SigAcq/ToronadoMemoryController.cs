@@ -11,5 +11,11 @@ namespace HADS.SigAcq
         {
             get { return (uint)AvailableMemoryInMegaBytes; }
         }
+
+        /// <summary>Samples the capture memory holds, as the last SetupMemoryController found it.</summary>
+        public ulong MaxCaptureSamples
+        {
+            get { return (ulong)MaxSamplesAllowedByMemory; }
+        }
     }
 }

@@ -82,5 +82,21 @@ namespace Agilent.SAPhysics.DSPSignal
             m_Data.Length = source.m_Data.Length;
             m_SamplePeriod = source.m_SamplePeriod;
         }
+
+        /// <summary>
+        /// Takes the points of an ADC signal: each word times its volts per count becomes the first
+        /// value of a point (I of an I/Q point), the other values of the point are 0.
+        /// </summary>
+        public void CopyFrom(ADCSignal source)
+        {
+            int points = source.NumberOfPoints;
+            Resize(points);
+            int[] words = (int[])source.Data.Buffer;
+            int offset = source.Data.Offset;
+            System.Array.Clear(m_Data.Buffer, m_Data.Offset, points * m_ValuesPerPoint);
+            for (int i = 0; i < points; i++)
+                m_Data[i * m_ValuesPerPoint] = words[offset + i] * source.ScaleValue;
+            m_SamplePeriod = source.SamplePeriod;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using HADS;
 using HADS.SigAcq;
@@ -188,6 +189,97 @@ namespace HADS.Tests
                 Assert.Equal(5000000000ul, hwMgr.GetLatch("OverloadRemaskDelay_0").Value);
                 Assert.Equal(1250, detector.OverloadMaskDelay);
                 Assert.Equal(5000000000ul, detector.OverloadRemaskDelay);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        private static SacqFreqCountConfig TimedCount(double gateDuration)
+        {
+            SacqFreqCountConfig config = new SacqFreqCountConfig();
+            config.IfBw = 1000.0;
+            config.IfBwType = IfBwTypeSELECT.ifbwGAUSSIAN;
+            config.TriggerConfig.TriggerType = TriggerSource.LineTrigger0;    // the sweep generator
+            config.GateConfig.GateMethod = GateMethod.GateMethodOn;
+            config.GateConfig.GateSource = GateSource.GateSourceTimer;
+            config.GateConfig.GateDuration = gateDuration;
+            return config;
+        }
+
+        [Fact]
+        public void FrequencyCountRunsAGatedCountAndBlendsTheCounters()
+        {
+            HardwareManager hwMgr = Start();
+            try
+            {
+                SacqGenerator counter = (SacqGenerator)hwMgr.GetHardware("SacqToronadoFreqCountGenerator");
+                AbortHandler abort = new AbortHandler();
+                SacqFreqCountConfig config = TimedCount(0.01);
+                SacqFreqCountResult result = new SacqFreqCountResult();
+                Assert.True(counter.SupportedAcquisition(config));
+                Assert.True(counter.PreviewSetupData(config, result));
+                Assert.Equal(1000.0, result.ActualIFBW);
+
+                Assert.True(counter.EarlyConfigure(config, result));
+                Assert.True(counter.LateConfigure(abort));
+                Assert.Equal(300000ul, Latch(hwMgr, "GateLength"));           // 10 ms at 30 MHz
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, counter.SetupTrigger(abort));
+                Assert.Equal(1ul, Latch(hwMgr, "A_FreqCountEnable"));
+                Assert.Equal(0ul, Latch(hwMgr, "A_FreqCountClear"));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, counter.ArmTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, counter.VerifyTrigger(abort));
+                Assert.Equal(1ul, Latch(hwMgr, "GateTrigEnable"));           // the timed gate ran
+
+                // 100 zero crossings and half a crossing of phase over 1000 count periods.
+                hwMgr.GetLatch("A_ZeroCrossCount_0").Set(100u);
+                hwMgr.GetLatch("A_DeltaPhase_0").Set(0x8000u);
+                hwMgr.GetLatch("A_CountPeriod_0").Set(1000u);
+                Assert.True(counter.AutoRetrieval(abort));
+                Assert.Equal(30.0e6 * 100.5 / 1000.0, result.IFFreqCount, 6);
+
+                Assert.True(counter.PostAcquire());
+                Assert.False(result.ADCOverRange);
+                Assert.True(counter.DoneWithHw());
+                Assert.Equal(0ul, Latch(hwMgr, "A_FreqCountEnable"));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void FrequencyCountGateIsClampedAndNeedsTheTimer()
+        {
+            HardwareManager hwMgr = Start();
+            try
+            {
+                SacqGenerator counter = (SacqGenerator)hwMgr.GetHardware("SacqToronadoFreqCountGenerator");
+                AbortHandler abort = new AbortHandler();
+
+                // Too short for a 1 kHz IF to settle: stretched to 0.15 / 1 kHz.
+                SacqFreqCountConfig config = TimedCount(1.0e-6);
+                counter.EarlyConfigure(config, new SacqFreqCountResult());
+                Assert.True(counter.LateConfigure(abort));
+                Assert.Equal(150.0e-6, config.GateConfig.GateDuration, 12);
+                Assert.Equal(4500ul, Latch(hwMgr, "GateLength"));
+
+                // Longer than the hardware can time: cut to 0.559 s.
+                config = TimedCount(2.0);
+                counter.EarlyConfigure(config, new SacqFreqCountResult());
+                Assert.True(counter.LateConfigure(abort));
+                Assert.Equal(0.559, config.GateConfig.GateDuration);
+                Assert.Equal((ulong)Math.Ceiling(0.559 * 30.0e6), Latch(hwMgr, "GateLength"));
+
+                // A count that is not timed by the gate is refused once the trigger is seen.
+                config = TimedCount(0.01);
+                config.GateConfig.GateSource = GateSource.GateSourceExt1;
+                counter.EarlyConfigure(config, new SacqFreqCountResult());
+                counter.LateConfigure(abort);
+                Assert.Equal(SacqReturnCODE.sacqReturnSPEC_INVALID, counter.VerifyTrigger(abort));
+                Assert.False(counter.SupportedAcquisition(new SacqADCConfig()));
             }
             finally
             {

@@ -12,7 +12,6 @@ namespace Agilent.Physics
         Backup,
         Continuous,
         GateMethodFree,
-        GateMethodOn,
         GateMethodQualified,
         Gated,
         HardwareGate,
@@ -24,6 +23,8 @@ namespace Agilent.Physics
         Source,
         Sweep,
         Ungated,
-        gateMethodEdge
+        gateMethodEdge,
+        // The gated count of the frequency counter names the edge-triggered gate this way.
+        GateMethodOn = gateMethodEdge
     }
 }

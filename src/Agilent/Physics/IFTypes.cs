@@ -59,6 +59,9 @@ namespace Agilent.Physics
         WideBandDif,
         Wideband,
         Wideband10Hz,
-        ifABSOLUTE_FREQ
+        ifABSOLUTE_FREQ,
+        // IF types the digital IF capability containers are published under.
+        NarrowBandIF,
+        DIF25MHz
     }
 }
