@@ -1,11 +1,15 @@
+using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
+using Agilent.SAPhysics.FrequencyMaskTrigger;
 
 namespace HADS.SigAcq
 {
 	/// <summary>
 	/// Settings of an acquisition trigger: the source, its level and slope, the route the trigger
 	/// takes, whether it waits for settled hardware, the period-trigger sync source, the card-cage
-	/// line and sync route given to it, and the internal sweep source.
+	/// line and sync route given to it, and the internal sweep source; for the receiver trigger also
+	/// the trigger mode, delays, sync scope, frequency mask and time qualification, and the level
+	/// compensation of each trigger input.
 	/// </summary>
 	public class SacqTriggerConfig
 	{
@@ -46,6 +50,27 @@ namespace HADS.SigAcq
 			IntSync
 		}
 
+		/// <summary>
+		/// How far the receiver's trigger sync reaches: the channel, the channels of the receiver,
+		/// the instrument or every card in the card cage.
+		/// </summary>
+		public enum SyncScopeType
+		{
+			Local,
+			LocalMultiChannel,
+			Instrument,
+			Global
+		}
+
+		/// <summary>
+		/// Trigger states that a trigger spanning several receivers can hold while each of them
+		/// signals its own.
+		/// </summary>
+		public enum TriggerStateType
+		{
+			WaitingToArmTrigger
+		}
+
 		private TriggerSource m_TriggerType = TriggerSource.FreeRun;
 		private TriggerControlRouteType m_TriggerControlRoute = TriggerControlRouteType.ToronadoTrigger;
 		private double m_TriggerLevel;
@@ -82,6 +107,28 @@ namespace HADS.SigAcq
 		private bool m_RelativeWBBurstTrigger;
 		private double m_RelativeWBBurstTriggerPeakHoldTime;
 		private bool m_Triggered;
+		private bool m_InternalFreeRun;
+		private TriggerModeEnum m_TriggerMode = TriggerModeEnum.First;
+		private bool m_PairedSync;
+		private bool m_ForceTriggerArm;
+		private double m_TriggerLatencyAdjust;
+		private ReceiverExternalTrigger m_RxExtTrigSelect = ReceiverExternalTrigger.ExtTrigSelect_Off;
+		private double m_TriggerDelaySec;
+		private int m_TriggerFilterDelayAdjust;
+		private SyncScopeType m_SyncScope = SyncScopeType.Local;
+		private FrequencyMaskTriggerSetup m_FrequencyMaskTriggerSpecification;
+		private double m_InputImpedance = 50.0;
+		private bool m_LinearMode;
+		private double m_AmplitudeScale = 10.0;
+		private TriggerTimeQualificationCriteria m_TimeQualifyCriterion = TriggerTimeQualificationCriteria.None;
+		private double m_TimeQualifyDuration1;
+		private double m_TimeQualifyDuration2;
+		private double m_ReceiverALevelCompensation = 1.0;
+		private double m_ReceiverBLevelCompensation = 1.0;
+		private double m_Input1LevelCompensation = 1.0;
+		private double m_Input2LevelCompensation = 1.0;
+		private bool m_WaitingToArmTrigger;
+		private bool m_WaitingToArmTriggerLocked;
 
 		public TriggerSource TriggerType
 		{
@@ -381,6 +428,188 @@ namespace HADS.SigAcq
 		}
 
 		/// <summary>
+		/// True when the receiver channel triggers itself (free run) rather than on the trigger source.
+		/// </summary>
+		public bool InternalFreeRun
+		{
+			get { return m_InternalFreeRun; }
+			set { m_InternalFreeRun = value; }
+		}
+
+		/// <summary>
+		/// Which triggers of the receiver count: the first, the first and last, or all.
+		/// </summary>
+		public TriggerModeEnum TriggerMode
+		{
+			get { return m_TriggerMode; }
+			set { m_TriggerMode = value; }
+		}
+
+		/// <summary>
+		/// True when the channels of a receiver pair are synced in hardware and armed together.
+		/// </summary>
+		public bool PairedSync
+		{
+			get { return m_PairedSync; }
+			set { m_PairedSync = value; }
+		}
+
+		/// <summary>
+		/// True arms the receiver trigger even where the route would leave it unarmed.
+		/// </summary>
+		public bool ForceTriggerArm
+		{
+			get { return m_ForceTriggerArm; }
+			set { m_ForceTriggerArm = value; }
+		}
+
+		/// <summary>
+		/// Latency of the external trigger path, in seconds, that the receiver's delay removes.
+		/// </summary>
+		public double TriggerLatencyAdjust
+		{
+			get { return m_TriggerLatencyAdjust; }
+			set { m_TriggerLatencyAdjust = value; }
+		}
+
+		/// <summary>
+		/// The receiver's external trigger line the trigger arrives on.
+		/// </summary>
+		public ReceiverExternalTrigger RxExtTrigSelect
+		{
+			get { return m_RxExtTrigSelect; }
+			set { m_RxExtTrigSelect = value; }
+		}
+
+		/// <summary>
+		/// Delay from the trigger to the start of the capture, in seconds (negative: pre-trigger).
+		/// </summary>
+		public double TriggerDelaySec
+		{
+			get { return m_TriggerDelaySec; }
+			set { m_TriggerDelaySec = value; }
+		}
+
+		/// <summary>
+		/// Samples added to the trigger delay for the delay of the receiver's filters.
+		/// </summary>
+		public int TriggerFilterDelayAdjust
+		{
+			get { return m_TriggerFilterDelayAdjust; }
+			set { m_TriggerFilterDelayAdjust = value; }
+		}
+
+		public SyncScopeType SyncScope
+		{
+			get { return m_SyncScope; }
+			set { m_SyncScope = value; }
+		}
+
+		/// <summary>
+		/// The masks of a frequency mask trigger; null when there is none.
+		/// </summary>
+		public FrequencyMaskTriggerSetup FrequencyMaskTriggerSpecification
+		{
+			get { return m_FrequencyMaskTriggerSpecification; }
+			set { m_FrequencyMaskTriggerSpecification = value; }
+		}
+
+		/// <summary>
+		/// Input impedance in ohms, for turning mask levels in dBm into volts.
+		/// </summary>
+		public double InputImpedance
+		{
+			get { return m_InputImpedance; }
+			set { m_InputImpedance = value; }
+		}
+
+		/// <summary>
+		/// True when the display the mask is drawn on is in volts rather than dBm.
+		/// </summary>
+		public bool LinearMode
+		{
+			get { return m_LinearMode; }
+			set { m_LinearMode = value; }
+		}
+
+		/// <summary>
+		/// dB per division of the display the mask is drawn on (ten divisions).
+		/// </summary>
+		public double AmplitudeScale
+		{
+			get { return m_AmplitudeScale; }
+			set { m_AmplitudeScale = value; }
+		}
+
+		public TriggerTimeQualificationCriteria TimeQualifyCriterion
+		{
+			get { return m_TimeQualifyCriterion; }
+			set { m_TimeQualifyCriterion = value; }
+		}
+
+		/// <summary>
+		/// First qualifying time of a time-qualified trigger, in seconds.
+		/// </summary>
+		public double TimeQualifyDuration1
+		{
+			get { return m_TimeQualifyDuration1; }
+			set { m_TimeQualifyDuration1 = value; }
+		}
+
+		/// <summary>
+		/// Second qualifying time of a time-qualified trigger, in seconds.
+		/// </summary>
+		public double TimeQualifyDuration2
+		{
+			get { return m_TimeQualifyDuration2; }
+			set { m_TimeQualifyDuration2 = value; }
+		}
+
+		/// <summary>
+		/// Gain of receiver channel A's path, by which its trigger level is divided; 1 is none.
+		/// </summary>
+		public double ReceiverALevelCompensation
+		{
+			get { return m_ReceiverALevelCompensation; }
+			set { m_ReceiverALevelCompensation = value; }
+		}
+
+		/// <summary>
+		/// Gain of receiver channel B's path, by which its trigger level is divided; 1 is none.
+		/// </summary>
+		public double ReceiverBLevelCompensation
+		{
+			get { return m_ReceiverBLevelCompensation; }
+			set { m_ReceiverBLevelCompensation = value; }
+		}
+
+		/// <summary>
+		/// Gain of input 1's path, by which its trigger level is divided; 1 is none.
+		/// </summary>
+		public double Input1LevelCompensation
+		{
+			get { return m_Input1LevelCompensation; }
+			set { m_Input1LevelCompensation = value; }
+		}
+
+		/// <summary>
+		/// Gain of input 2's path, by which its trigger level is divided; 1 is none.
+		/// </summary>
+		public double Input2LevelCompensation
+		{
+			get { return m_Input2LevelCompensation; }
+			set { m_Input2LevelCompensation = value; }
+		}
+
+		/// <summary>
+		/// True while the trigger waits for its arming.
+		/// </summary>
+		public bool WaitingToArmTrigger
+		{
+			get { return m_WaitingToArmTrigger; }
+		}
+
+		/// <summary>
 		/// True once the trigger has arrived, until the trigger is shut down.
 		/// </summary>
 		public bool Triggered
@@ -404,6 +633,32 @@ namespace HADS.SigAcq
 		public void SignalTriggeredState(bool triggered)
 		{
 			m_Triggered = triggered;
+		}
+
+		/// <summary>
+		/// The trigger objects say here whether the trigger waits for its arming; while the state is
+		/// locked it keeps its value.
+		/// </summary>
+		public void SignalWaitingToArmTriggerState(bool waiting)
+		{
+			if (!m_WaitingToArmTriggerLocked)
+			{
+				m_WaitingToArmTrigger = waiting;
+			}
+		}
+
+		/// <summary>
+		/// Holds the state as it is, so that the triggers of several receivers arming one after
+		/// another do not change it, until it is unlocked.
+		/// </summary>
+		public void LockTriggerState(TriggerStateType state)
+		{
+			m_WaitingToArmTriggerLocked = true;
+		}
+
+		public void UnlockTriggerState(TriggerStateType state)
+		{
+			m_WaitingToArmTriggerLocked = false;
 		}
 
 		/// <summary>
@@ -446,6 +701,26 @@ namespace HADS.SigAcq
 			m_WaitForLOSettled = source.m_WaitForLOSettled;
 			m_RelativeWBBurstTrigger = source.m_RelativeWBBurstTrigger;
 			m_RelativeWBBurstTriggerPeakHoldTime = source.m_RelativeWBBurstTriggerPeakHoldTime;
+			m_InternalFreeRun = source.m_InternalFreeRun;
+			m_TriggerMode = source.m_TriggerMode;
+			m_PairedSync = source.m_PairedSync;
+			m_ForceTriggerArm = source.m_ForceTriggerArm;
+			m_TriggerLatencyAdjust = source.m_TriggerLatencyAdjust;
+			m_RxExtTrigSelect = source.m_RxExtTrigSelect;
+			m_TriggerDelaySec = source.m_TriggerDelaySec;
+			m_TriggerFilterDelayAdjust = source.m_TriggerFilterDelayAdjust;
+			m_SyncScope = source.m_SyncScope;
+			m_FrequencyMaskTriggerSpecification = source.m_FrequencyMaskTriggerSpecification;
+			m_InputImpedance = source.m_InputImpedance;
+			m_LinearMode = source.m_LinearMode;
+			m_AmplitudeScale = source.m_AmplitudeScale;
+			m_TimeQualifyCriterion = source.m_TimeQualifyCriterion;
+			m_TimeQualifyDuration1 = source.m_TimeQualifyDuration1;
+			m_TimeQualifyDuration2 = source.m_TimeQualifyDuration2;
+			m_ReceiverALevelCompensation = source.m_ReceiverALevelCompensation;
+			m_ReceiverBLevelCompensation = source.m_ReceiverBLevelCompensation;
+			m_Input1LevelCompensation = source.m_Input1LevelCompensation;
+			m_Input2LevelCompensation = source.m_Input2LevelCompensation;
 		}
 	}
 }

@@ -9,7 +9,15 @@
 // complete events are then set (the digitizer event for channel 0, the I/Q event for the others)
 // until the next Start or Stop. Data is read from capture memory: from its start for GetData, and
 // from the window StartDataOutput sets for GetRawData.
+// Triggering: the receiver keeps an event register. Arming a channel (TriggerArm, or Start for a
+// channel that needs no arm command) raises the channel's waiting-for-trigger event; a channel
+// whose trigger source is free run then triggers at once and raises its trigger-start event. The
+// simulated ADC and trigger inputs see no signal, so no other source triggers. ClearEvents clears
+// bits of the register and WaitForEvent returns at once for an event it holds. The sync, settle,
+// external trigger line, time shift, magnitude block and mask cross-trigger settings and the
+// control stream switch keep what is written.
 using System;
+using HADS.SigAcq;
 using System.Threading;
 using Agilent.CommonBaseband.DspLib;
 using Agilent.SAPhysics.CapturePlayback;
@@ -28,6 +36,17 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly int[] m_ReadOffset;
         private readonly int[] m_ReadLength;
         private bool m_Running;
+        private ReceiverEvents m_Events;
+        private readonly double[] m_TimeShift;
+        private bool m_MagnitudeTriggerBlocked;
+        private bool m_FMTCrossTriggerEnabled;
+        private readonly ControlStreamBlock m_ControlStream = new ControlStreamBlock();
+
+        public class ControlStreamBlock
+        {
+            /// <summary>True while the receiver is driven by its control stream.</summary>
+            public bool Enabled;
+        }
 
         /// <summary>
         /// Each channel's input runs at the ADC clock rate; the ADC invert setting starts as given.
@@ -44,6 +63,70 @@ namespace Agilent.CommonBaseband.HWControl
             m_CaptureMemory = new int[Channels.Length][];
             m_ReadOffset = new int[Channels.Length];
             m_ReadLength = new int[Channels.Length];
+            m_TimeShift = new double[Channels.Length];
+        }
+
+        public SyncScopes SyncScope { get; set; }
+
+        public SyncModes SyncMode { get; set; }
+
+        /// <summary>Whether the receiver waits for the hardware to settle before a sync.</summary>
+        public SettledWait WaitForSettle { get; set; }
+
+        /// <summary>Line the channels with an external trigger source listen to.</summary>
+        public ReceiverExternalTrigger ExternalTriggerSelect { get; set; }
+
+        public ControlStreamBlock ControlStream
+        {
+            get { return m_ControlStream; }
+        }
+
+        /// <summary>Software trigger offset of the channel, in seconds.</summary>
+        public void TimeShift(double seconds, int channel)
+        {
+            m_TimeShift[channel] = seconds;
+        }
+
+        public void BlockMagnitudeTrigger(bool block)
+        {
+            m_MagnitudeTriggerBlocked = block;
+        }
+
+        public void EnableFMTCrossTrigger(bool enable)
+        {
+            m_FMTCrossTriggerEnabled = enable;
+        }
+
+        public void ClearEvents(ReceiverEvents events)
+        {
+            lock (m_CaptureMemory)
+            {
+                m_Events &= ~events;
+            }
+        }
+
+        /// <summary>Arms the channels of the mask (bit 0 = first channel).</summary>
+        public void TriggerArm(int channelMask)
+        {
+            for (int i = 0; i < Channels.Length; i++)
+            {
+                if ((channelMask & (1 << i)) != 0)
+                    Arm(i);
+            }
+        }
+
+        private void Arm(int channel)
+        {
+            lock (m_CaptureMemory)
+            {
+                m_Events |= (channel == 0) ? ReceiverEvents.IRQ_WaitingForExtTrigger : ReceiverEvents.IRQ_WaitingForExtTrigger2;
+                if (Channels[channel].TriggerSource == ReceiverChannel.TriggerSources.free_run)
+                {
+                    m_Events |= (channel == 0)
+                        ? ReceiverEvents.IRQ_AdcTriggerStart | ReceiverEvents.IRQ_TriggerDetected
+                        : ReceiverEvents.IRQ_AdcTriggerStart2;
+                }
+            }
         }
 
         private readonly ReceiverTriggerRegister[] m_TriggerOutput =
@@ -112,10 +195,11 @@ namespace Agilent.CommonBaseband.HWControl
             Apply(false);
         }
 
-        /// <summary>Stops any capture and empties the capture memory.</summary>
+        /// <summary>Stops any capture, empties the capture memory and clears the events.</summary>
         public void Reset()
         {
             Stop();
+            ClearEvents((ReceiverEvents)~0);
             for (int i = 0; i < Channels.Length; i++)
             {
                 m_CaptureMemory[i] = null;
@@ -133,6 +217,8 @@ namespace Agilent.CommonBaseband.HWControl
                     m_CaptureMemory[i] = (Channels[i].InputDataSelect == ReceiverChannel.DataSelection.Disabled)
                         ? null
                         : new int[Channels[i].CaptureWords];
+                    if (m_CaptureMemory[i] != null && !Channels[i].TriggerArmRequired)
+                        Arm(i);
                 }
                 m_Running = true;
             }
@@ -156,6 +242,8 @@ namespace Agilent.CommonBaseband.HWControl
                 throw new AbortException();
             lock (m_CaptureMemory)
             {
+                if ((m_Events & receiverEvent) != 0)
+                    return;
                 if (!m_Running)
                     throw new TimeoutException();
                 for (int i = 0; i < Channels.Length; i++)

@@ -4,6 +4,10 @@
 // sample per word, or two per word (low half first) when the data sample size is 32 bits.
 // ScaleData turns such words into volts (full scale 32768 counts = 1 V, times the gain
 // compensation) and flags an over-range when a sample reaches full scale.
+// The channel's trigger settings (source, mode, level, slope, hysteresis, holdoff, delay, level
+// stable count, whether it waits for an arm command, the frequency mask trigger condition, masks,
+// minimum FFT count and card route, and the time qualification) keep what is written; the
+// receiver reads the source and the arm setting when it arms the channel.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -23,7 +27,8 @@ namespace Agilent.CommonBaseband.HWControl
             Disabled,
             Combined,
             ChannelOne,
-            ChannelTwo
+            ChannelTwo,
+            NoTrigger
         }
 
         public enum DataSizes
@@ -35,7 +40,35 @@ namespace Agilent.CommonBaseband.HWControl
         public enum TriggerSources
         {
             None,
-            Internal
+            Internal,
+            free_run,
+            External,
+            SoftwareTrigger,
+            channel1_magnitude,
+            channel2_magnitude,
+            channel1_glitch,
+            channel2_glitch
+        }
+
+        /// <summary>Where the spectrum must be against the masks for the frequency mask trigger to fire.</summary>
+        public enum TriggerConditionsForFMT
+        {
+            None,
+            IGamAny,
+            IGamUp,
+            IGamLow,
+            OGamAny,
+            OGamUp,
+            OGamLow
+        }
+
+        public enum TimeQualifiedTriggerModes
+        {
+            Off,
+            TriggerQualificationHighLow,
+            TriggerQualificationLowHigh,
+            TriggerQualificationInTime,
+            TriggerQualificationOutOfTime
         }
 
         public enum TriggerModes
@@ -66,6 +99,8 @@ namespace Agilent.CommonBaseband.HWControl
             SampleRate = inputSampleRate;
             BlocksPerCapture = 1;
             AutoDataOutput = true;
+            DisplayedAmplitudeBins = 225;
+            DisplayedFrequencyBins = 821;
         }
 
         /// <summary>Rate of the samples that enter the channel, in samples per second.</summary>
@@ -110,6 +145,71 @@ namespace Agilent.CommonBaseband.HWControl
 
         /// <summary>True sends the data as it is captured; false keeps it in memory until read.</summary>
         public bool AutoDataOutput { get; set; }
+
+        public TriggerModes TriggerMode { get; set; }
+
+        /// <summary>True: the channel waits for the receiver's TriggerArm; false: it arms itself when the receiver starts.</summary>
+        public bool TriggerArmRequired { get; set; }
+
+        /// <summary>Trigger level in volts (0..1 of full scale for magnitude sources).</summary>
+        public double TriggerLevel { get; set; }
+
+        public TriggerSlopes TriggerSlope { get; set; }
+
+        /// <summary>Hysteresis of the level trigger, 0..1 of full scale.</summary>
+        public double TriggerHysteresis { get; set; }
+
+        /// <summary>ADC samples after a trigger during which further triggers are ignored.</summary>
+        public uint TriggerHoldoff { get; set; }
+
+        /// <summary>Trigger delay in samples of the channel's sample rate (negative: pre-trigger).</summary>
+        public int TriggerDelay { get; set; }
+
+        /// <summary>Samples the trigger condition must hold (negative: glitch mask on the other level).</summary>
+        public int TriggerLevelStable { get; set; }
+
+        public TriggerConditionsForFMT TriggerFMTCondition { get; set; }
+
+        /// <summary>True when the mask values differ from those last written.</summary>
+        public bool TrigFMTMaskChange { get; set; }
+
+        /// <summary>Upper mask, one amplitude bin per frequency bin (int.MinValue: no mask).</summary>
+        public int[] TrigFMTUpperMaskValues { get; set; }
+
+        /// <summary>Lower mask, one amplitude bin per frequency bin (int.MinValue: no mask).</summary>
+        public int[] TrigFMTLowerMaskValues { get; set; }
+
+        /// <summary>FFTs the mask trigger waits for before it tests the mask.</summary>
+        public int TrigFMTMinFFTCount { get; set; }
+
+        /// <summary>Whether the mask trigger drives (source) or follows (destination) the card-cage trigger.</summary>
+        public int TrigFMTCardRoute { get; set; }
+
+        /// <summary>Amplitude bins of the displayed spectrum the mask is drawn on.</summary>
+        public int DisplayedAmplitudeBins { get; set; }
+
+        /// <summary>Frequency bins of the displayed spectrum the mask is drawn on.</summary>
+        public int DisplayedFrequencyBins { get; set; }
+
+        public TimeQualifiedTriggerModes TimeQualifiedTriggerMode { get; set; }
+
+        private int m_TimeQualifiedValue1;
+        private int m_TimeQualifiedValue2;
+        private bool m_TimeQualifiedInFFTs;
+
+        /// <summary>First time-qualification count: FFTs when fmt is set, samples otherwise.</summary>
+        public void SetTimeQualifiedTriggerValue1(int value, bool fmt)
+        {
+            m_TimeQualifiedValue1 = value;
+            m_TimeQualifiedInFFTs = fmt;
+        }
+
+        /// <summary>Second time-qualification count: FFTs when fmt is set, samples otherwise.</summary>
+        public void SetTimeQualifiedTriggerValue2(int value, bool fmt)
+        {
+            m_TimeQualifiedValue2 = value;
+            m_TimeQualifiedInFFTs = fmt;
+        }
 
         /// <summary>Samples one capture of the channel holds.</summary>
         internal int CaptureSamples

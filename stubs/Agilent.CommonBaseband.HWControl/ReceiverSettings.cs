@@ -1,8 +1,8 @@
 // Stand-in for the receiver API's receiver settings (outside HADS): the settings a receiver holds
-// (its options, configuration, digital input and two channels with their filters and accumulation),
-// apart from the hardware. Copy copies every value setting and the custom filter taps from one set
-// of settings to another, so a receiver's state can be saved and put back; Reset puts the defaults
-// of a new set of settings back.
+// (its options, configuration, digital input, real-time spectrum settings and two channels with
+// their filters and accumulation), apart from the hardware. Copy copies every value setting and the
+// custom filter taps of the channels from one set of settings to another, so a receiver's state can
+// be saved and put back; Reset puts the defaults of a new set of settings back.
 using System.Reflection;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -20,6 +20,7 @@ namespace Agilent.CommonBaseband.HWControl
         }
 
         private readonly ReceiverChannel[] m_Channels;
+        private readonly RTSA.RTSASettings m_RTSA = new RTSA.RTSASettings();
 
         /// <summary>Two channels whose inputs run at the given rate.</summary>
         public ReceiverSettings(double inputSampleRate)
@@ -30,6 +31,12 @@ namespace Agilent.CommonBaseband.HWControl
         public ReceiverChannel[] Channels
         {
             get { return m_Channels; }
+        }
+
+        /// <summary>The real-time spectrum settings.</summary>
+        public RTSA.RTSASettings RTSA
+        {
+            get { return m_RTSA; }
         }
 
         public Configurations Configuration { get; set; }
