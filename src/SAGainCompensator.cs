@@ -1695,7 +1695,7 @@ namespace HADS
                         }
                         else if (segBand == MixFreqBandRouteSelectEnum.RFBand0 && m_measuredElecAttenValueInDB != null)
                         {
-                            autogainValue = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue];
+                            autogainValue = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue / (int)m_ElecAttenuator.StepValueInDB];
                         }
                         //depending on the AIF path - this call will change.
                         aifAttenuator = systemGain + clippingHeadroom + autogainValue - flatnessLoss;
@@ -1910,7 +1910,7 @@ namespace HADS
                     }
                     else if (segBand == MixFreqBandRouteSelectEnum.RFBand0 && m_measuredElecAttenValueInDB != null)
                     {
-                        autogainValue = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue];
+                        autogainValue = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue / (int)m_ElecAttenuator.StepValueInDB];
                     }
 
                     //depending on the AIF path - this call will change.

@@ -311,9 +311,9 @@ namespace HADS
                             if (mfbRoute == MixFreqBandRouteSelectEnum.RFBand0 && m_measuredElecAttenValueInDB != null)
                             {
                                 // Error of the measured elec atten, e.g. a nominal 6 dB measured
-                                // as 5.8 gives +0.2 dB. eAttenValue must be a valid index into the
-                                // measured list.
-                                elecAttenDeltaInDB = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue];
+                                // as 5.8 gives +0.2 dB. The measured list holds one entry per
+                                // attenuator step.
+                                elecAttenDeltaInDB = eAttenValue - m_measuredElecAttenValueInDB[eAttenValue / (int)m_ElecAttenuator.StepValueInDB];
                             }
 
 			                // Note: 4dB added that was part of baselining but not as common to put into CALTABLE	

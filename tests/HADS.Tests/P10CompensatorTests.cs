@@ -1,13 +1,110 @@
 using System;
 using System.Collections;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J24: the list of compensators and their on/off state, and the temperature corrections.</summary>
+    /// <summary>J24: the list of compensators and their on/off state, the temperature corrections and
+    /// the system gain compensator (AIF attenuation per band, path gains).</summary>
     public class P10CompensatorTests
     {
+        private static SweepSegmentInfo Segment(MixFreqBandRouteSelectEnum band, double minFlatnessLoss, double flatnessTempComp)
+        {
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.MixFreqBandRoute = band;
+            segment.PreAmpModeSetting = PreAmpMode.PreAmpBypass;
+            segment.MinFlatnessLoss = minFlatnessLoss;
+            segment.FlatnessTempComp = flatnessTempComp;
+            return segment;
+        }
+
+        private static ulong LatchValue(HardwareManager hwMgr, string name)
+        {
+            ManagedLatch latch = new ManagedLatch(name);
+            latch.Bind(hwMgr);
+            return latch.Value;
+        }
+
+        [Fact]
+        public void SystemGainSetsTheAifAttenuatorPerBandAndGivesTheTotalPathGain()
+        {
+            HardwareManager hwMgr = Rig.Start("j24gain");
+            try
+            {
+                GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
+                FESignalRoute fe = (FESignalRoute)hwMgr.GetHardware("FESignalRoute");
+                Gain aifAtten = (Gain)hwMgr.GetHardware("AifVarAttenuator");
+                // The measured IF attenuator table is made in Init, after the start raised the cal
+                // rows; raised again, as an edited cal file raises them, they reach it.
+                AlignDataFactory.Instance.GetCalFile("AifAttenMeasuredAttenuation").DoNotify();
+
+                SweepSegmentInfo low = Segment(MixFreqBandRouteSelectEnum.RFBand0, 0.4, 0.1);
+                SweepSegmentInfo high = Segment(MixFreqBandRouteSelectEnum.UWBand1, 0.2, 0);
+                gain.ComputeAifAttenForAllSegments(new[] { low, high }, true, false, 0, false, false);
+                // System gain + clipping headroom - flatness loss + system gain offset, per band.
+                double[] perBand = gain.GetCalculatedAifAttenForAllSegments();
+                Assert.Equal(6.5 + 2 - 0.5 + 0.25, perBand[0], 12);
+                Assert.Equal(8 + 1.5 - 0.2, perBand[1], 12);
+
+                // Each segment sets the AIF attenuator to its band's value rounded up; the path
+                // gain is the front end (measured mech atten 0 dB, AC path loss 10.4 against the
+                // 10 dB reference) plus the IF (system gain less the measured AIF attenuation).
+                gain.SetupSweep(low);
+                Assert.Equal(9, aifAtten.CurrentValueInDB);
+                Assert.Equal(6UL, LatchValue(hwMgr, "AifVarAtten_0"));
+                Assert.Equal((10 - 10.4) + (6.5 - 9.0), gain.GetTotalPathGainInDB(), 12);
+
+                fe.MixFreqBandRoute = MixFreqBandRouteSelectEnum.UWBand1;
+                gain.SetupSweep(high);
+                Assert.Equal(10, aifAtten.CurrentValueInDB);
+                Assert.Equal(10UL, LatchValue(hwMgr, "AifVarAtten_0"));
+                Assert.Equal((10 - 10.4) + (8 - 10.1), gain.GetTotalPathGainInDB(), 12);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void AifAttenuationTakesTheMeasuredElectronicAttenuatorStepIsClampedAndFallsBackToTheReference()
+        {
+            HardwareManager hwMgr = Rig.Start("j24gain");
+            try
+            {
+                GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
+                SweepSegmentInfo[] low = { Segment(MixFreqBandRouteSelectEnum.RFBand0, 0.4, 0.1) };
+
+                // The electronic attenuator path (4 dB steps) adds nominal less measured attenuation
+                // of the step set and its own system gain offset; 8 dB is a step like any other.
+                gain.ComputeAifAttenForAllSegments(low, true, true, 4, false, false);
+                Assert.Equal(5 + 2 + (4 - 4.2) - 0.5 - 0.5, gain.GetCalculatedAifAttenForAllSegments()[0], 12);
+                gain.ComputeAifAttenForAllSegments(low, true, true, 8, false, false);
+                Assert.Equal(5 + 2 + (8 - 8.1) - 0.5 - 0.5, gain.GetCalculatedAifAttenForAllSegments()[0], 12);
+                Assert.Equal(5 + 2 + (4 - 4.2) - 0.5 - 0.5,
+                    gain.PreviewAifAttenForAllSegments(low, true, true, 4, false, IFTypes.Normal, false, false)[0], 12);
+
+                // A preamp path far below the IF attenuator's range is held at its minimum.
+                low[0].PreAmpModeSetting = PreAmpMode.Normal;
+                gain.ComputeAifAttenForAllSegments(low, true, false, 0, false, false);
+                Assert.Equal(0, gain.GetCalculatedAifAttenForAllSegments()[0]);
+
+                // Switched off, the IF attenuator goes back to the compensator's reference (4 dB
+                // until ThirdConvAlignTools names another) and so does every band the sweep uses.
+                gain.CompensationState = false;
+                Assert.Equal(4, ((Gain)hwMgr.GetHardware("AifVarAttenuator")).CurrentValueInDB);
+                gain.ComputeAifAttenForAllSegments(low, true, false, 0, false, false);
+                Assert.Equal(4, gain.GetCalculatedAifAttenForAllSegments()[0]);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void CompensatorListSwitchesItsCompensatorsAndRecallsTheSavedState()
         {

@@ -11,6 +11,53 @@ namespace HADS.Tests
     /// the paths and the auto front-end gain schedule.</summary>
     public class P10FlatnessTests
     {
+        /// <summary>
+        /// Starts the j25 model with an empty table of flatness pieces, as a new process has it: the
+        /// table is static, and pieces another test loaded would otherwise stand in it twice.
+        /// </summary>
+        private static HardwareManager StartWithFreshPieces()
+        {
+            FlatnessPieces.getFlatnessPiecesHT().Clear();
+            return Rig.Start("j25");
+        }
+
+        [Fact]
+        public void RFFlatnessCorrectionJoinsTheFlatnessDataAndTheSystemGainTemperatures()
+        {
+            HardwareManager hwMgr = StartWithFreshPieces();
+            try
+            {
+                FreqRespCompensator frc = (FreqRespCompensator)hwMgr.GetHardware("FrequencyResponseCompensator");
+
+                // Preselected band 0, mechanical attenuator at 0 dB, RF input.
+                frc.GetRFFlatnessCorrection(true, false, 0, 0, false, false, false, MixFreqBandRouteSelectEnum.RFBand0,
+                    false, SignalInput.RF_INPUT_NoNec, false);
+                CorrectionVector flatness = frc.Flatness;
+                Assert.True(frc.ValidCorrection());
+                Assert.Equal(new ArrayList { 10e6, 1e9, 3.6e9 }, flatness.FrequencyList);
+                Assert.Equal(new ArrayList { 0.12, -0.08, 0.31 }, flatness.AmplitudeList);
+
+                // Temperature terms at 35 degC: the flatness slope (-0.002 dB/degC, aligned at
+                // 24.5 degC) over 1 GHz less the 50 MHz reference, and the gain compensator's
+                // system gain slope (-0.01 dB/degC) from its alignment at 27 degC.
+                Assert.Equal(10.5 * 0.95 * -0.002, flatness.GetTemperatureSlopeCompensation(35, 1e9, MixFreqBandRouteSelectEnum.RFBand0, false), 12);
+                Assert.Equal(8 * -0.01, flatness.GetTemperatureOffsetCompensation(35, MixFreqBandRouteSelectEnum.RFBand0, false), 12);
+
+                // The same request is served from the cache; a band whose path has no pieces here
+                // gives no valid correction.
+                frc.GetRFFlatnessCorrection(true, false, 0, 0, false, false, false, MixFreqBandRouteSelectEnum.RFBand0,
+                    false, SignalInput.RF_INPUT_NoNec, false);
+                Assert.Same(flatness, frc.Flatness);
+                frc.GetRFFlatnessCorrection(true, false, 0, 10, false, false, false, MixFreqBandRouteSelectEnum.UWBand2,
+                    false, SignalInput.RF_INPUT_NoNec, false);
+                Assert.False(frc.ValidCorrection());
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         [Fact]
         public void FlatnessDataIsTheDefaultPathCorrectionInDB()
         {
@@ -107,7 +154,7 @@ namespace HADS.Tests
         [Fact]
         public void FlatnessPiecesOfTheValidPathsFeedTheReferenceCorrection()
         {
-            HardwareManager hwMgr = Rig.Start("j25");
+            HardwareManager hwMgr = StartWithFreshPieces();
             try
             {
                 Assert.NotNull(hwMgr.GetHardware("FrequencyResponseCompensator"));
