@@ -320,6 +320,10 @@ namespace HADS
         /// </summary>
         Bypass = PreselectorBypass,
         /// <summary>
+        /// Number of band values (0 to 25); per-band tables are sized by it.
+        /// </summary>
+        Mixed           = 26,
+        /// <summary>
         /// Invalid band, used to control flow.
         /// </summary>
         InvalidBand     = -99,

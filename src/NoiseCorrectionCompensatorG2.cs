@@ -216,7 +216,7 @@ namespace HADS
                     // the measured value for index 3.
                     int mechAttenIdx = (int)Math.Ceiling(parms.GetAifAtten(currentBand));
                     excessADCElecAtten_dB = m_GainComp.GetMeasuredAifAttenValueInDB(mechAttenIdx);
-                    if (currentBand == MixFreqBandRouteSelectEnum.InternalMixing)
+                    if (currentBand == MixFreqBandRouteSelectEnum.Band0)
                     {
                         prefilterAtten_dB = attenCorrectionFactor[0];
                     }
@@ -279,7 +279,7 @@ namespace HADS
                         }
 
                         //  - ( ΣGi + ΣEPr )
-                        if (currentBand < MixFreqBandRouteSelectEnum.YTF)
+                        if (currentBand < MixFreqBandRouteSelectEnum.UWBand2)
                         {
                             systemGain_dB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preSelected, preampOn, eAttenState
                                                                             , lowBandSwitchOff, IFTypes.ResBwIndependent, false);
