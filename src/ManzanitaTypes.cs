@@ -320,20 +320,9 @@ namespace HADS
         /// </summary>
         Bypass = PreselectorBypass,
         /// <summary>
-        /// The internal-mixing band under its noise-model name: band 0, the path with the
-        /// electronic attenuator.
+        /// Number of band values (0 to 25); per-band tables are sized by it.
         /// </summary>
-        InternalMixing = Band0,
-        /// <summary>
-        /// First band through the YIG-tuned filter; the bands below it take their mixer gain per
-        /// path.
-        /// </summary>
-        YTF = 2,
-        /// <summary>
-        /// One past the highest band value: the number of per-band entries a table indexed by band
-        /// needs.
-        /// </summary>
-        Mixed = 26,
+        Mixed           = 26,
         /// <summary>
         /// Invalid band, used to control flow.
         /// </summary>
