@@ -5,15 +5,10 @@
 //          SpurClkHarm="2" AvoidXOnly="1"/> ...
 //   </CalFile>
 // A field left out of a row reads 0.
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.Reflection;
-using System.Xml.Linq;
 
 namespace Agilent.SAPhysics.AlignData.CalFiles
 {
-    public class DDSLOSpurDataCalFile : IndexedCalFile<DDSStandardSpurDataCalRow>
+    public class DDSLOSpurDataCalFile : RowCalFile<DDSStandardSpurDataCalRow>
     {
         public delegate void ItemChangedEventHandler(object sender, DDSLOSpurDataChangedEventArgs e);
 
@@ -31,32 +26,6 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             ItemChangedEventHandler handler = ItemChanged;
             if (handler != null)
                 handler(this, new DDSLOSpurDataChangedEventArgs(index, value));
-        }
-
-        protected override void Load(XElement root)
-        {
-            foreach (XElement e in root.Elements("Row"))
-            {
-                DDSStandardSpurDataCalRow row = new DDSStandardSpurDataCalRow();
-                foreach (FieldInfo f in typeof(DDSStandardSpurDataCalRow).GetFields())
-                {
-                    XAttribute a = e.Attribute(f.Name);
-                    if (a != null)
-                        f.SetValue(row, Convert.ChangeType(a.Value, f.FieldType, CultureInfo.InvariantCulture));
-                }
-                Store((int)e.Attribute("index"), row, false);
-            }
-        }
-
-        protected override void Save(XElement root)
-        {
-            foreach (KeyValuePair<int, DDSStandardSpurDataCalRow> entry in GetTable())
-            {
-                XElement e = new XElement("Row", new XAttribute("index", entry.Key));
-                foreach (FieldInfo f in typeof(DDSStandardSpurDataCalRow).GetFields())
-                    e.Add(new XAttribute(f.Name, Convert.ToString(f.GetValue(entry.Value), CultureInfo.InvariantCulture)));
-                root.Add(e);
-            }
         }
     }
 }

@@ -7,13 +7,10 @@
 // A field left out of a row reads 0.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Reflection;
-using System.Xml.Linq;
 
 namespace Agilent.SAPhysics.AlignData.CalFiles
 {
-    public class DoublyFlatnessCalFile : IndexedCalFile<DoublyFlatnessCalRow>
+    public class DoublyFlatnessCalFile : RowCalFile<DoublyFlatnessCalRow>
     {
         public delegate void ItemChangedEventHandler(object sender, DoublyFlatnessCalFileChangedEventArgs e);
 
@@ -51,32 +48,6 @@ namespace Agilent.SAPhysics.AlignData.CalFiles
             ItemChangedEventHandler handler = ItemChanged;
             if (handler != null)
                 handler(this, new DoublyFlatnessCalFileChangedEventArgs(value));
-        }
-
-        protected override void Load(XElement root)
-        {
-            foreach (XElement e in root.Elements("Row"))
-            {
-                DoublyFlatnessCalRow row = new DoublyFlatnessCalRow();
-                foreach (FieldInfo f in typeof(DoublyFlatnessCalRow).GetFields())
-                {
-                    XAttribute a = e.Attribute(f.Name);
-                    if (a != null)
-                        f.SetValue(row, Convert.ChangeType(a.Value, f.FieldType, CultureInfo.InvariantCulture));
-                }
-                Store((int)e.Attribute("index"), row, false);
-            }
-        }
-
-        protected override void Save(XElement root)
-        {
-            foreach (KeyValuePair<int, DoublyFlatnessCalRow> entry in GetTable())
-            {
-                XElement e = new XElement("Row", new XAttribute("index", entry.Key));
-                foreach (FieldInfo f in typeof(DoublyFlatnessCalRow).GetFields())
-                    e.Add(new XAttribute(f.Name, Convert.ToString(f.GetValue(entry.Value), CultureInfo.InvariantCulture)));
-                root.Add(e);
-            }
         }
     }
 }
