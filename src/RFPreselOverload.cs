@@ -458,14 +458,15 @@ namespace HADS
             }
 
             // The slope table is looked up by band.ToString(). The keys produced by
-            // BandPathHashKey in the slope handlers must therefore equal these enum names.
+            // BandPathHashKey in the slope handlers must therefore equal these enum names; a band
+            // without a slope row gets no temperature correction.
             if (rfPort == InputPortSelectEnum.RFInput2 && m_Rf2OverloadDataValid == true)
             {
-                tempCoeff = (double)m_Rf2RFPreselOverloadTempSlopeHt[str_band];
+                tempCoeff = Convert.ToDouble(m_Rf2RFPreselOverloadTempSlopeHt[str_band]);
             }
             else
             {
-                tempCoeff = (double)m_Rf1RFPreselOverloadTempSlopeHt[str_band];
+                tempCoeff = Convert.ToDouble(m_Rf1RFPreselOverloadTempSlopeHt[str_band]);
             }
 
             // The correction is exponential in temperature. For example, at 35 degC with a
