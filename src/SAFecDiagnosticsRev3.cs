@@ -9,7 +9,7 @@ namespace HADS
 	/// Front-end diagnostics of the Rev3 board: a diagnostic mux routes one test point at a time
 	/// to the diagnostic ADC, and an EEPROM block keeps the fault detective data (cal file 229).
 	/// </summary>
-	public class SAFecDiagnosticsRev3 : LogicalMeasHW
+	public class SAFecDiagnosticsRev3 : SAFecDiagnostics
 	{
 		private const int FAULT_DETECTIVE_FILE_NUM = 229;
 
@@ -70,7 +70,7 @@ namespace HADS
 		/// <summary>
 		/// Counts one switching of the aux IF output relay; this board keeps no relay statistics.
 		/// </summary>
-		public virtual int IncrementAuxIFOutRelayIF()
+		public override int IncrementAuxIFOutRelayIF()
 		{
 			return 0;
 		}
@@ -78,7 +78,7 @@ namespace HADS
 		/// <summary>
 		/// Counts one switching of the log video relay; this board keeps no relay statistics.
 		/// </summary>
-		public virtual int IncrementAuxIFOutRelayLogVideo()
+		public override int IncrementAuxIFOutRelayLogVideo()
 		{
 			return 0;
 		}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
@@ -88,6 +89,98 @@ namespace HADS.Tests
                     bias.SetValue(row.Key, row.Value, false);
             }
         }
+        private static SweepSegmentInfo RouteSegment(int index, MixFreqBandRouteSelectEnum band, double stopFreq, PreAmpMode preamp)
+        {
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.Index = index;
+            segment.MixFreqBandRoute = band;
+            segment.StopFreq = stopFreq;
+            segment.PreAmpModeSetting = preamp;
+            segment.LOSegments.Add(new LODataAcqSegment(101, 322.5e6, 1, 1, default(LOMode)));
+            return segment;
+        }
+
+        [Fact]
+        public void SweepSegmentRoutesBandPreampHopRamAndLOFilterAndReportsItsDelay()
+        {
+            HardwareManager hwMgr = Rig.Start("j11fec");
+            SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("FESignalRoute");
+            BasicCalFile delays = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RFPathDelays");
+
+            route.SetupSweep(RouteSegment(3, MixFreqBandRouteSelectEnum.UWBand6, 30e9, PreAmpMode.PreAmpBypass));
+            Assert.Equal(MixFreqBandRouteSelectEnum.UWBand6, route.MixFreqBandRoute);
+            // Hop RAM entry 3 holds the Band6 route word; 30 GHz lies above the 26.5 GHz break.
+            Assert.Equal(3ul, hwMgr.GetLatch("FecHopRamAddress_0").Value);
+            Assert.Equal(0x3A00ul, hwMgr.GetLatch("FecHopRamData_0").Value);
+            Assert.Equal(4ul, hwMgr.GetLatch("FecHopRamStop_0").Value);
+            Assert.Equal(2ul, hwMgr.GetLatch("LOFilterSelect_0").Value);
+            Assert.Equal(0x3A00ul, hwMgr.GetLatch("FeSwitchControl_0").Value & 0xFF00);
+
+            hwMgr.GetLatch("FecHopRamReset_0").Set(0);
+            route.Launch();
+            Assert.Equal(1ul, hwMgr.GetLatch("FecHopRamReset_0").Value);
+
+            // The low band with the low preamp mode: preamp route, low-band path delay with the preamp.
+            route.SetupSweep(RouteSegment(0, MixFreqBandRouteSelectEnum.RFBand0, 3e9, PreAmpMode.PreAmpLow));
+            Assert.Equal(FESignalRoute.PreampRouteSelectEnum.Preamp, route.PreampRoute);
+            Assert.Equal(0ul, hwMgr.GetLatch("LOFilterSelect_0").Value);
+            Assert.Equal(delays[1] + delays[3], route.SystemDelay, 15);
+        }
+
+        [Fact]
+        public void FrontEndConfigSetsInputCouplingAndAttenuationAndLeavesWhatItsRulesKeep()
+        {
+            HardwareManager hwMgr = Rig.Start("j11fec");
+            SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("FESignalRoute");
+            ManagedLatch calSwitch = hwMgr.GetLatch("RFCalInputSwitch_0");
+            ManagedLatch dcSwitch = hwMgr.GetLatch("DCSwitch_0");
+            // Init: user input (cal switch open), AC coupling (DC switch closed).
+            Assert.Equal(0ul, calSwitch.Value);
+            Assert.Equal(1ul, dcSwitch.Value);
+
+            FESignalRouteConfig config = new FESignalRouteConfig { SignalInput = SignalInput.Intern, DCCoupled = true, EAtten = true, EAttenSetting = 10 };
+            route.SetupFESignalRoute(config);
+            Assert.Equal(FESignalRoute.InputRouteSelectEnum.Cal, route.InputRoute);
+            Assert.Equal(1ul, calSwitch.Value);
+            Assert.Equal(0ul, dcSwitch.Value);
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
+            Assert.Equal(10.0, route.ElecAttenValueInDB);
+
+            // The calibrator selects ECal and keeps the cal input; the direct IF input only moves
+            // the IF mux input; automatic gain leaves the attenuator as it was.
+            route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Calibrator, EAtten = true, EAttenSetting = 10 });
+            Assert.Equal(FESignalRoute.ECalRouteSelectEnum.ECal, route.ECalRoute);
+            Assert.Equal(FESignalRoute.InputRouteSelectEnum.Cal, route.InputRoute);
+            config = new FESignalRouteConfig { SignalInput = SignalInput.DirectIFInput250, AutoFEGainEnabled = true, EAtten = false };
+            route.SetupFESignalRoute(config);
+            Assert.Equal(IFMuxInput.AuxIF, config.IFMuxInput);
+            Assert.Equal(FESignalRoute.ECalRouteSelectEnum.ECal, route.ECalRoute);
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
+
+            route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input });
+            Assert.Equal(0ul, calSwitch.Value);
+            Assert.Equal(1ul, dcSwitch.Value);
+            Assert.Equal(FESignalRoute.ECalRouteSelectEnum.FEInput, route.ECalRoute);
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenBypass, route.ElecAttenRoute);
+        }
+
+        [Fact]
+        public void EconomyRouteTakesZeroDecibelsAsBypassAndKeepsTheRouteForANegativeSetting()
+        {
+            HardwareManager hwMgr = Rig.Start("j11fec");
+            SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("EconomyFESignalRoute");
+
+            route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input, EAttenSetting = 12 });
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
+            Assert.Equal(12.0, route.ElecAttenValueInDB);
+            route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input, EAttenSetting = -3 });
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten, route.ElecAttenRoute);
+            Assert.Equal(12.0, route.ElecAttenValueInDB);
+            // The EAtten flag plays no part here.
+            route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input, EAtten = true, EAttenSetting = 0 });
+            Assert.Equal(FESignalRoute.ElecAttenRouteSelectEnum.ElecAttenBypass, route.ElecAttenRoute);
+        }
+
         [Fact]
         public void LowCostRouteWritesBandCalInputPreampAndInputAttenuation()
         {

@@ -1,4 +1,5 @@
 using Agilent.Physics;
+using Agilent.SAPhysics.ExternalMixing;
 using HADS;
 using Xunit;
 
@@ -70,6 +71,91 @@ namespace HADS.Tests
             Assert.Equal(0ul, latch.Value);
             Assert.Equal(15.0, atten.CurrentValueInDB);
         }
+        private static FESignalRouteConfig MuxConfig(IFTypes ifType, IFPathSelection path, AuxIFOutType auxOut, double arbFreq)
+        {
+            FESignalRouteConfig config = new FESignalRouteConfig();
+            config.IFMuxInput = IFMuxInput.AuxIF;
+            config.IFType = ifType;
+            config.IFPathSelection = path;
+            config.AuxIFOutType = auxOut;
+            config.ArbIFOutFreq = arbFreq;
+            config.ExternalMixerSetup = new MixerSetup();
+            config.ExternalMixerSetup.MixerBias = 2.5;
+            return config;
+        }
+
+        private static SweepSegmentInfo BandSegment(MixFreqBandRouteSelectEnum band)
+        {
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.MixFreqBandRoute = band;
+            return segment;
+        }
+
+        [Fact]
+        public void IFMuxRouteSelectsPathsAndTheSweepSetsTheAuxAttenuatorWithItsError()
+        {
+            HardwareManager hwMgr = Rig.Start("j12mux");
+            IFMuxSignalRoute mux = (IFMuxSignalRoute)hwMgr.GetHardware("IFMuxSignalRoute");
+            ManagedLatch atten = hwMgr.GetLatch("IFMuxIFOutAtten_0");
+
+            // Wide IF on the 750 MHz first IF: 18 output, log amp filter in, reference from row 4.
+            mux.SetupIFMuxRoute(MuxConfig(IFTypes.IFWide, new IFPathSelection(null, 750e6, null), AuxIFOutType.ArbitraryIF, 100e6));
+            Assert.Equal((ulong)IFMuxInput.AuxIF, hwMgr.GetLatch("IFMuxInputSel_0").Value);
+            Assert.Equal((ulong)IFMuxOutput.If18OutPut, hwMgr.GetLatch("IFMuxOutputSel_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("IFMuxLogAmpFilterSel_0").Value);
+            Assert.Equal((ulong)AuxIFOutType.ArbitraryIF, hwMgr.GetLatch("IFMuxAuxIFOutSel_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("IFMuxArbIFVcoBiasEn_0").Value);
+            // 300 MHz combiner LO + 100 MHz in 500 kHz steps; +2.5 V of the +-10 V bias span.
+            Assert.Equal(800ul, hwMgr.GetLatch("IFMuxArbIFVcoFreq_0").Value);
+            Assert.Equal(100e6, mux.ArbAuxIFOutFreq);
+            Assert.Equal(2559ul, hwMgr.GetLatch("IFMuxExtMixBiasDac_0").Value);
+
+            // Without aux attenuation the sweep takes the reference: 14.6 dB is set as 14 dB.
+            mux.SetupSweep(BandSegment(MixFreqBandRouteSelectEnum.RFBand0));
+            Assert.Equal(14ul, atten.Value);
+            Assert.Equal(0.6, mux.GetAuxIFOutAttenErr(), 12);
+            // An external mixer band takes its own whole-dB value.
+            mux.SetupSweep(BandSegment(MixFreqBandRouteSelectEnum.ExMxBandX1));
+            Assert.Equal(7ul, atten.Value);
+            Assert.Equal(0.0, mux.GetAuxIFOutAttenErr());
+        }
+
+        [Fact]
+        public void IFMuxReferenceFallsBackToRowOneAndClampsWhatTheHardwareCannotSet()
+        {
+            HardwareManager hwMgr = Rig.Start("j12mux");
+            IFMuxSignalRoute mux = (IFMuxSignalRoute)hwMgr.GetHardware("IFMuxSignalRoute");
+            FreqRespCompensator flatness = (FreqRespCompensator)hwMgr.GetHardware("FrequencyResponseCompensator");
+            ManagedLatch atten = hwMgr.GetLatch("IFMuxIFOutAtten_0");
+
+            // No path selection, or another first IF: filter out, reference from row 1.
+            mux.SetupIFMuxRoute(MuxConfig(IFTypes.IFNormal, new IFPathSelection(null, 750e6, null), AuxIFOutType.LogVideo, 0));
+            Assert.Equal(1ul, hwMgr.GetLatch("IFMuxLogAmpFilterSel_0").Value);
+            mux.SetupIFMuxRoute(MuxConfig(IFTypes.IFNormal, new IFPathSelection(null, 322.5e6, null), AuxIFOutType.LogVideo, 0));
+            Assert.Equal(0ul, hwMgr.GetLatch("IFMuxLogAmpFilterSel_0").Value);
+            Assert.Equal(10.25, mux.GetAuxIFOutAttenRefValue());
+            mux.SetupIFMuxRoute(MuxConfig(IFTypes.IFNormal, null, AuxIFOutType.LogVideo, 0));
+            Assert.Equal(10.25, mux.GetAuxIFOutAttenRefValue());
+            Assert.Equal((ulong)IFMuxOutput.If07OutPut, hwMgr.GetLatch("IFMuxOutputSel_0").Value);
+            Assert.Equal(0ul, hwMgr.GetLatch("IFMuxArbIFVcoBiasEn_0").Value);
+
+            // Without flatness corrections even an external mixer band takes the reference.
+            flatness.ToggleFlatnessCorrections(false);
+            mux.SetupSweep(BandSegment(MixFreqBandRouteSelectEnum.ExMxBandX1));
+            Assert.Equal(10ul, atten.Value);
+            Assert.Equal(0.25, mux.GetAuxIFOutAttenErr(), 12);
+
+            // Below the attenuator's 0 dB the error stays positive.
+            mux.AuxIFOutAtten = -2.5;
+            Assert.Equal(0ul, atten.Value);
+            Assert.Equal(2.5, mux.GetAuxIFOutAttenErr(), 12);
+
+            // 322.5 MHz + 200 MHz lies above the 450 MHz VCO: clamped to code 900.
+            mux.ArbAuxIFOutFreq = 200e6;
+            Assert.Equal(900ul, hwMgr.GetLatch("IFMuxArbIFVcoFreq_0").Value);
+            Assert.Equal(127.5e6, mux.ArbAuxIFOutFreq);
+        }
+
         private static AIFSignalRouteConfig LiteConfig(double ifbw, double ifGain)
         {
             AIFSignalRouteConfig config = new AIFSignalRouteConfig();

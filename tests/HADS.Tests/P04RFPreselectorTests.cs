@@ -1,4 +1,6 @@
 using System;
+using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
 
@@ -112,6 +114,154 @@ namespace HADS.Tests
             lisn.ProcessOutput();
             Assert.Equal(0x42ul, output.Value);
         }
+
+        private static SweepSegmentInfo PreselSegment(double startFreq)
+        {
+            SweepSegmentInfo segment = new SweepSegmentInfo();
+            segment.StartFreq = startFreq;
+            segment.MixFreqBandRoute = MixFreqBandRouteSelectEnum.RFBand0;
+            segment.LOSegments.Add(new LODataAcqSegment(101, 322.5e6, 1, 1, default(LOMode)));
+            return segment;
+        }
+
+        [Fact]
+        public void LockedConductedSweepPreselectsWritesTheInterpolatedOverloadDacAndReportsOverload()
+        {
+            HardwareManager hwMgr = Rig.Start("j13");
+            RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
+            RFPreselInputControl input = (RFPreselInputControl)hwMgr.GetHardware("InputControl");
+            // The DAC rows only land on entries the filter path rows made, so they are delivered again.
+            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
+            try
+            {
+                // Init: bypassed (input and coaxial switches open), through path.
+                Assert.Equal(0ul, hwMgr.GetLatch("RFPreselCoaxialSwitch_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
+
+                presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
+                Assert.Equal(RFPreselector.FilterPathEnum.Conducted, presel.FilterRoute);
+                Assert.Equal(0ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("RFPreselFilterPathSwitch_0").Value);
+
+                SweepSegmentInfo[] sweep = { PreselSegment(2e6) };
+                presel.PreviewFullSweep(sweep);
+                presel.InitializeFullSweep(sweep);
+                // An overload is pending when the route switches; it is read after the settling.
+                hwMgr.GetLatch("RFPreselInterruptsStatus_0").Set((uint)RFPreselInputControl.OverloadStatusBitsRegister.ConductedOverloadINT);
+                presel.SetupSweep(sweep[0]);
+
+                // 2 MHz lies halfway between the 1 MHz (100) and 3 MHz (120) points.
+                Assert.Equal(110, presel.RFPreselectorSegments[0].RFPreselOverloadDac);
+                Assert.Equal(110ul, hwMgr.GetLatch("ConductedOverloadDac_0").Value);
+                Assert.Equal(255ul, hwMgr.GetLatch("RadiatedOverloadDac_0").Value);
+                Assert.Equal(RFPreselector.RFPreselectorRouteSelectEnum.Preselected, presel.RFPreselectorRoute);
+                Assert.Equal(1ul, hwMgr.GetLatch("RFPreselCoaxialSwitch_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("RFPreselInputSwitch_0").Value);
+                Assert.True(input.RFPreselectorOverloaded);
+                Assert.True(StatusReporter.Instance.GetRFPreselOverload());
+            }
+            finally
+            {
+                StatusReporter.Instance.ClearRFPreselOverload();
+            }
+        }
+
+        [Fact]
+        public void AutoSweepTunesTheRadiatedFilterOverTheLOSpanAndLeavesOtherSegmentsInactive()
+        {
+            HardwareManager hwMgr = Rig.Start("j13");
+            RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
+            SweepSegmentInfo segment = PreselSegment(90e6);
+            segment.BandBreakIndex = 11;
+            LODataAcqSegment lo = (LODataAcqSegment)segment.LOSegments[0];
+            lo.SegmentType = SegmentType.DataAcq;
+            lo.Start.Freq = 90e6;
+            lo.DataAcqStart.Freq = 100e6;
+            lo.DataAcqStop.Freq = 140e6;
+            lo.SweepRate = 20e9;
+            LODataAcqSegment retrace = new LODataAcqSegment(101, 322.5e6, 1, 1, default(LOMode));
+            retrace.SegmentType = SegmentType.Transition;
+            segment.LOSegments.Add(retrace);
+            SweepSegmentInfo[] sweep = { segment };
+
+            presel.PreviewFullSweep(sweep);
+            RFPreselectorSegment active = (RFPreselectorSegment)segment.RFPreselectorSegments[0];
+            Assert.Equal(RFPresel_BandLockEnum.Radiated70MHz150MHz, active.Band);
+            // 10 MHz from the LO start to the acquisition start at 20 GHz/s.
+            Assert.Equal(0.5e-3, active.PreSweepTime, 12);
+            Assert.False(((RFPreselectorSegment)segment.RFPreselectorSegments[1]).RFPreselectorActive);
+
+            presel.InitializeFullSweep(sweep);
+            Assert.Single(presel.RFPreselectorSegments);
+            // A radiated band without overload rows takes the byte maximum.
+            Assert.Equal(255, active.RFPreselOverloadDac);
+
+            presel.SetupSweep(segment);
+            // Widened back to the LO start: 90 MHz and 140 MHz as 16-bit fractions of 4 GHz.
+            Assert.Equal(1475ul, hwMgr.GetLatch("RadStartFrequencyLatch_0").Value);
+            Assert.Equal(2294ul, hwMgr.GetLatch("RadStopFrequencyLatch_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("RadSweepEnableLatch_0").Value);
+            Assert.Equal(1ul, hwMgr.GetLatch("RFPreselFilterPathSwitch_0").Value);
+            // The retrace segment comes last and bypasses the filter.
+            Assert.Equal(RFPreselector.RFPreselectorRouteSelectEnum.Bypassed, presel.RFPreselectorRoute);
+        }
+
+        [Fact]
+        public void OverloadDacTakesTheEndPointsOutsideTheTableAndTheMaximumWithoutRows()
+        {
+            HardwareManager hwMgr = Rig.Start("j13");
+            RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
+            ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDac_0");
+            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
+            presel.PreviewFullSweep(new SweepSegmentInfo[0]);
+
+            presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
+            presel.ConfigurePreselOverloadDACforTDS(8e6, 1e3);
+            Assert.Equal(140ul, radiated.Value);
+            presel.ConfigurePreselOverloadDACforTDS(0.5e6, 1e3);
+            Assert.Equal(100ul, radiated.Value);
+
+            // The second input has no rows of its own yet, so nothing is found for it.
+            presel.RfSignalInput2Selected = true;
+            Assert.Equal(0ul, hwMgr.GetLatch("RFPreselFilter2ndInputSwitch_0").Value);
+            presel.ConfigurePreselOverloadDACforTDS(2e6, 1e3);
+            Assert.Equal(255ul, radiated.Value);
+            presel.RfSignalInput2Selected = false;
+            presel.RFPreselBandLock = RFPresel_BandLockEnum.Conducted2MHz5MHz;
+            presel.ConfigurePreselOverloadDACforTDS(2e6, 1e3);
+            Assert.Equal(255ul, radiated.Value);
+        }
+
+        [Fact]
+        public void Rev1SweepWritesTwelveBitThresholdsAndDisablesTheUnusedPathAt1023()
+        {
+            HardwareManager hwMgr = Rig.Start("j13rev1");
+            RFPreselectorRev1 presel = (RFPreselectorRev1)hwMgr.GetHardware("RFPreselector");
+            ManagedLatch conducted = hwMgr.GetLatch("ConductedOverloadDacLatch12_0");
+            ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDacLatch12_0");
+            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
+            // Init bypasses the filter through the thru-path switch.
+            Assert.Equal(1ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
+
+            presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
+            SweepSegmentInfo[] sweep = { PreselSegment(2e6) };
+            presel.PreviewFullSweep(sweep);
+            presel.InitializeFullSweep(sweep);
+            presel.SetupSweep(sweep[0]);
+            Assert.Equal(110ul, conducted.Value);
+            Assert.Equal(1023ul, radiated.Value);
+            Assert.Equal(0ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
+
+            // A conducted filter of the Rev1 bank without overload rows: its filter is selected and
+            // its threshold is the 12-bit maximum, not the byte maximum.
+            presel.RFPreselBandLock = RFPresel_BandLockEnum.Conducted2M;
+            presel.PreviewFullSweep(sweep);
+            presel.InitializeFullSweep(sweep);
+            presel.SetupSweep(sweep[0]);
+            Assert.Equal(4ul, hwMgr.GetLatch("CondPathSelect_0").Value);
+            Assert.Equal(1023ul, conducted.Value);
+        }
+
         [Fact]
         public void ConductedFilterFollowsTheActiveConductedSegmentAndAttenuatesInHalfDecibels()
         {
