@@ -375,7 +375,7 @@ namespace HADS
                     // segment with no band lock, and only when the MFlo band is locked or, with no
                     // lock, the mix route is MFlo.
                     if ((curLODataAeqsegment.SegmentType == SegmentType.DataAcq) &&
-                        (RFPreselBandLock == RFPresel_BandLockEnum.None) &&
+                        (RFPreselBandLock == RFPresel_BandLockEnum.NotAssigned) &&
                         ((BandLock == RFBand.MFlo) && (curLODataAeqsegment.RFBand == RFBand.MFlo) ||
                          (BandLock == RFBand.None) && (curSegment.MixFreqBandRoute == RouteMix.MFlo)))
                     {
@@ -417,7 +417,7 @@ namespace HADS
 
                     // A band lock overrides the sweep-derived settings above: the filter stays
                     // fixed at one frequency, so rate and pre-sweep time are 0.
-                    if (RFPreselBandLock != RFPresel_BandLockEnum.None)
+                    if (RFPreselBandLock != RFPresel_BandLockEnum.NotAssigned)
                     {
                         sweepSegmentRFPreselector.RFPreselectorActive = true;
 

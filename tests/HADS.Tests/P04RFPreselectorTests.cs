@@ -243,6 +243,15 @@ namespace HADS.Tests
             // Init bypasses the filter through the thru-path switch.
             Assert.Equal(1ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
 
+            // No band lock, as Init leaves it: a sweeping low-route segment is tuned from the sweep.
+            SweepSegmentInfo swept = PreselSegment(2e6);
+            ((LODataAcqSegment)swept.LOSegments[0]).SegmentType = SegmentType.DataAcq;
+            presel.PreviewFullSweep(new[] { swept });
+            RFPreselectorSegment fromSweep = (RFPreselectorSegment)swept.RFPreselectorSegments[0];
+            Assert.True(fromSweep.RFPreselectorActive);
+            Assert.NotEqual(RFPresel_BandLockEnum.NotAssigned, fromSweep.Band);
+            Assert.NotEqual(0.0, fromSweep.SweepRate);
+
             presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
             SweepSegmentInfo[] sweep = { PreselSegment(2e6) };
             presel.PreviewFullSweep(sweep);
