@@ -1,7 +1,8 @@
 namespace HADS.SigAcq
 {
     /// <summary>
-    /// Number of wideband DIF channels a deep capture holds: the broadband channel alone, or both.
+    /// Channels of a wideband DIF deep capture, as the count of active channels a capture info
+    /// holds: the broadband channel alone, or it and the second channel.
     /// </summary>
     public enum DifActiveChannels
     {

@@ -138,7 +138,7 @@ namespace HADS.SigAcq
 			bool isProductionAbort = false;
 
 			//Adding check for FMTMagnitudeTrigger
-			if(m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.False)
+			if(m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.None)
 			{
 				if(m_ReceiverApi.ReceiverApi.RTSA.FMTTriggerState == FMTTriggerStateType.Ready)
 				{
@@ -179,7 +179,7 @@ namespace HADS.SigAcq
 
 				if ( ! m_ReceiverApi.ReceiverApi.RTSA.AutoSwapping )
 				{
-					if (m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.False)
+					if (m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.None)
 					{
 						// Polls until the trigger is seen or an abort is requested.
 						do
@@ -197,7 +197,7 @@ namespace HADS.SigAcq
 						}while(!m_ReceiverApi.ReceiverApi.PollRTSATrigger(abortEvent));
 					}
 				}
-				else if (m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.False
+				else if (m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerFMTCondition != ReceiverChannel.TriggerConditionsForFMT.None
 						|| m_ReceiverApi.ReceiverApi.RTSA.PvTMagnitudeTrigger)
 				{
 					m_Receiver.WaitForRTSATrigger(abortHandler);

@@ -1,10 +1,10 @@
 using System;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.SAPhysics;
-using Physics = Agilent.Physics;
 
 namespace HADS.SigAcq
 {
+	using Physics = Agilent.Physics;
     /// <summary>
     /// Real-time variant: front-panel and external mixer sources use the synced Toronado route, and
     /// a monotonic ramp is handled by the receiver.

@@ -30,6 +30,8 @@ namespace HADS.SigAcq
         private int m_ChannelFilterTapCount;
         private double m_ChannelFilterDelay;
         private double[] m_ChannelFilterTaps;
+        private Filter.FilterModes m_ChannelFilterMode = Filter.FilterModes.NoDecimation;
+        private AccumulationModes m_AccumulationMode = AccumulationModes.Off;
 
         public SacqIQConfig()
         {
@@ -160,6 +162,19 @@ namespace HADS.SigAcq
             set { m_ChannelFilterTaps = value; }
         }
 
+        public Filter.FilterModes ChannelFilterMode
+        {
+            get { return m_ChannelFilterMode; }
+            set { m_ChannelFilterMode = value; }
+        }
+
+        /// <summary>How the receiver accumulates the captures of a block (Off: none).</summary>
+        public AccumulationModes AccumulationMode
+        {
+            get { return m_AccumulationMode; }
+            set { m_AccumulationMode = value; }
+        }
+
         /// <summary>
         /// Copies the base settings, then the I/Q settings when source is an I/Q config. The
         /// channel filter taps are shared, not copied.
@@ -190,6 +205,8 @@ namespace HADS.SigAcq
                 m_ChannelFilterTapCount = s.m_ChannelFilterTapCount;
                 m_ChannelFilterDelay = s.m_ChannelFilterDelay;
                 m_ChannelFilterTaps = s.m_ChannelFilterTaps;
+                m_ChannelFilterMode = s.m_ChannelFilterMode;
+                m_AccumulationMode = s.m_AccumulationMode;
             }
         }
     }

@@ -121,6 +121,8 @@ namespace HADS.SigAcq
 		private double m_InputImpedance = 50.0;
 		private bool m_LinearMode;
 		private double m_AmplitudeScale = 10.0;
+		private double m_UserAmplitudeOffset;
+		private double m_UserTriggerLevel;
 		private TriggerTimeQualificationCriteria m_TimeQualifyCriterion = TriggerTimeQualificationCriteria.None;
 		private double m_TimeQualifyDuration1;
 		private double m_TimeQualifyDuration2;
@@ -552,6 +554,25 @@ namespace HADS.SigAcq
 			set { m_AmplitudeScale = value; }
 		}
 
+		/// <summary>
+		/// Amplitude at the top of the display the mask is drawn on, in dBm, as the user set it.
+		/// </summary>
+		public double UserAmplitudeOffset
+		{
+			get { return m_UserAmplitudeOffset; }
+			set { m_UserAmplitudeOffset = value; }
+		}
+
+		/// <summary>
+		/// Trigger level as the user set it (dBm for the IF power trigger), before it is turned
+		/// into the receiver's level.
+		/// </summary>
+		public double UserTriggerLevel
+		{
+			get { return m_UserTriggerLevel; }
+			set { m_UserTriggerLevel = value; }
+		}
+
 		public TriggerTimeQualificationCriteria TimeQualifyCriterion
 		{
 			get { return m_TimeQualifyCriterion; }
@@ -726,6 +747,8 @@ namespace HADS.SigAcq
 			m_InputImpedance = source.m_InputImpedance;
 			m_LinearMode = source.m_LinearMode;
 			m_AmplitudeScale = source.m_AmplitudeScale;
+			m_UserAmplitudeOffset = source.m_UserAmplitudeOffset;
+			m_UserTriggerLevel = source.m_UserTriggerLevel;
 			m_TimeQualifyCriterion = source.m_TimeQualifyCriterion;
 			m_TimeQualifyDuration1 = source.m_TimeQualifyDuration1;
 			m_TimeQualifyDuration2 = source.m_TimeQualifyDuration2;

@@ -13,7 +13,17 @@
 // channel that needs no arm command) raises the channel's waiting-for-trigger event; a channel
 // whose trigger source is free run then triggers at once and raises its trigger-start event. The
 // simulated ADC and trigger inputs see no signal, so no other source triggers. ClearEvents clears
-// bits of the register and WaitForEvent returns at once for an event it holds. The sync, settle,
+// bits of the register and WaitForEvent returns at once for an event it holds (the lowest of them).
+// Start also raises each capturing channel's acquisition-done event (AcquisitionDone for the first
+// channel, AcquisitionDone2 for the second, and AcquisitionDoneInternal with the first); these are
+// one-shot: the WaitForEvent that returns one clears it. The software Trigger triggers every channel
+// that is waiting for its trigger, and with a real-time measurement active it raises the RTSA
+// trigger events of those channels too; the RTSA polls report whether such a trigger was seen. The
+// event register seen by the FPGA block is this one. The histogram memory of the real-time engine
+// sees no signal: a flush hands zero words on through the first channel's output. With calibration
+// filter auto scaling on, the custom channel filter of the first channel is scaled so its largest
+// tap uses the full coefficient range; the scale factor is 1 over that tap (1 with no custom taps
+// or with auto scaling off). The trigger path adds no delays. The sync, settle,
 // external trigger line, time shift, magnitude block and mask cross-trigger settings and the
 // control stream switch keep what is written.
 using System;
@@ -64,6 +74,81 @@ namespace Agilent.CommonBaseband.HWControl
             m_ReadOffset = new int[Channels.Length];
             m_ReadLength = new int[Channels.Length];
             m_TimeShift = new double[Channels.Length];
+            m_HistogramFlushWords = new int[Channels.Length];
+            m_RxFpga.Event.Source = delegate { lock (m_CaptureMemory) { return m_Events; } };
+        }
+
+        private readonly int[] m_HistogramFlushWords;
+
+        private const ReceiverEvents sm_OneShotEvents =
+            ReceiverEvents.AcquisitionDone | ReceiverEvents.AcquisitionDone2 | ReceiverEvents.AcquisitionDoneInternal;
+
+        /// <summary>The simulated FPGA's capabilities are fixed, so there is nothing to re-read.</summary>
+        public void ResetCapabilities()
+        {
+        }
+
+        /// <summary>Hands count words of the histogram memory from address on out through the first channel.</summary>
+        public void StartHistogramDataFlush(int address, int count)
+        {
+            m_HistogramFlushWords[0] = count;
+        }
+
+        public double GetCalFilterScaleFactor()
+        {
+            if (!CalFilterAutoScaling)
+                return 1.0;
+            double peak = 0.0;
+            foreach (double tap in Channels[0].ChannelFilter.CustomTaps)
+                peak = Math.Max(peak, Math.Abs(tap));
+            return (peak > 0.0) ? 1.0 / peak : 1.0;
+        }
+
+        /// <summary>The trigger zone, delay, delay compensation and trigger filter delays (all 0 on the simulated receiver).</summary>
+        public void GetTriggerAdjustments(out double zone, out double delayTicks, out int delayCompSamples,
+            out double triggerRcFilterDelaySamples, out double triggerFirFilterDelaySamples)
+        {
+            zone = 0;
+            delayTicks = 0;
+            delayCompSamples = 0;
+            triggerRcFilterDelaySamples = 0;
+            triggerFirFilterDelaySamples = 0;
+        }
+
+        /// <summary>Software trigger of every channel that waits for its trigger.</summary>
+        public void Trigger()
+        {
+            lock (m_CaptureMemory)
+            {
+                bool rtsa = RTSA.ActiveMeasurements != Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.None;
+                if ((m_Events & ReceiverEvents.IRQ_WaitingForExtTrigger) != 0)
+                {
+                    m_Events |= ReceiverEvents.IRQ_AdcTriggerStart | ReceiverEvents.IRQ_TriggerDetected;
+                    if (rtsa)
+                        m_Events |= ReceiverEvents.RTSATriggerDetected | ReceiverEvents.RTSATriggerCHA;
+                }
+                if ((m_Events & ReceiverEvents.IRQ_WaitingForExtTrigger2) != 0)
+                {
+                    m_Events |= ReceiverEvents.IRQ_AdcTriggerStart2;
+                    if (rtsa)
+                        m_Events |= ReceiverEvents.RTSATriggerDetected | ReceiverEvents.RTSATriggerCHB;
+                }
+            }
+        }
+
+        /// <summary>True once a frequency mask trigger was seen.</summary>
+        public bool PollFMTTrigger(WaitHandle abortEvent)
+        {
+            return PollRTSATrigger(abortEvent);
+        }
+
+        /// <summary>True once a real-time trigger was seen.</summary>
+        public bool PollRTSATrigger(WaitHandle abortEvent)
+        {
+            lock (m_CaptureMemory)
+            {
+                return (m_Events & ReceiverEvents.RTSATriggerDetected) != 0;
+            }
         }
 
         public SyncScopes SyncScope { get; set; }
@@ -219,6 +304,8 @@ namespace Agilent.CommonBaseband.HWControl
                         : new int[Channels[i].CaptureWords];
                     if (m_CaptureMemory[i] != null && !Channels[i].TriggerArmRequired)
                         Arm(i);
+                    if (m_CaptureMemory[i] != null)
+                        m_Events |= (i == 0) ? ReceiverEvents.AcquisitionDone | ReceiverEvents.AcquisitionDoneInternal : ReceiverEvents.AcquisitionDone2;
                 }
                 m_Running = true;
             }
@@ -236,23 +323,28 @@ namespace Agilent.CommonBaseband.HWControl
         /// Returns once the event is set; an abort event that is set throws AbortException, and an
         /// event that is not set throws TimeoutException (nothing else would set it).
         /// </summary>
-        public void WaitForEvent(ReceiverEvents receiverEvent, int msTimeout, WaitHandle abortEvent)
+        public ReceiverEvents WaitForEvent(ReceiverEvents receiverEvent, int msTimeout, WaitHandle abortEvent)
         {
             if (abortEvent != null && abortEvent.WaitOne(0))
                 throw new AbortException();
             lock (m_CaptureMemory)
             {
-                if ((m_Events & receiverEvent) != 0)
-                    return;
+                ReceiverEvents held = m_Events & receiverEvent;
+                if (held != 0)
+                {
+                    ReceiverEvents first = (ReceiverEvents)((int)held & -(int)held);
+                    m_Events &= ~(first & sm_OneShotEvents);
+                    return first;
+                }
                 if (!m_Running)
                     throw new TimeoutException();
                 for (int i = 0; i < Channels.Length; i++)
                 {
                     bool digitizer = (i == 0);
-                    if (m_CaptureMemory[i] != null &&
-                        (((receiverEvent & ReceiverEvents.DigitizerMeasurementComplete) != 0 && digitizer) ||
-                         ((receiverEvent & ReceiverEvents.IandQMeasurementComplete) != 0 && !digitizer)))
-                        return;
+                    if (m_CaptureMemory[i] != null && (receiverEvent & ReceiverEvents.DigitizerMeasurementComplete) != 0 && digitizer)
+                        return ReceiverEvents.DigitizerMeasurementComplete;
+                    if (m_CaptureMemory[i] != null && (receiverEvent & ReceiverEvents.IandQMeasurementComplete) != 0 && !digitizer)
+                        return ReceiverEvents.IandQMeasurementComplete;
                 }
             }
             throw new TimeoutException();
@@ -299,6 +391,12 @@ namespace Agilent.CommonBaseband.HWControl
         {
             if (abortEvent != null && abortEvent.WaitOne(0))
                 throw new AbortException();
+            if (m_HistogramFlushWords[channel] > 0)
+            {
+                Array.Clear(buffer.Array, buffer.Offset, Math.Min(buffer.Count, m_HistogramFlushWords[channel]));
+                m_HistogramFlushWords[channel] = 0;
+                return;
+            }
             bool packed = Channels[channel].DataSampleSize == ReceiverChannel.DataSizes.ThirtyTwoBit;
             int firstWord = packed ? m_ReadOffset[channel] / 2 : m_ReadOffset[channel];
             int words = packed ? (m_ReadLength[channel] + 1) / 2 : m_ReadLength[channel];

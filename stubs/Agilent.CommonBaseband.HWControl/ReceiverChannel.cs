@@ -6,7 +6,8 @@
 // compensation) and flags an over-range when a sample reaches full scale.
 // The channel's trigger settings (source, mode, level, slope, hysteresis, holdoff, delay, level
 // stable count, whether it waits for an arm command, the frequency mask trigger condition, masks,
-// minimum FFT count and card route, and the time qualification) keep what is written; the
+// minimum FFT count and card route, and the time qualification) keep what is written, as do its
+// continuous and FIFO modes; the
 // receiver reads the source and the arm setting when it arms the channel.
 using System;
 
@@ -19,7 +20,9 @@ namespace Agilent.CommonBaseband.HWControl
             Combined,
             Complex,
             ChannelsIandQ,
-            MagnitudeSquared
+            MagnitudeSquared,
+            Double,
+            Fft2032
         }
 
         public enum DataSelection
@@ -28,13 +31,16 @@ namespace Agilent.CommonBaseband.HWControl
             Combined,
             ChannelOne,
             ChannelTwo,
-            NoTrigger
+            NoTrigger,
+            Flash
         }
 
         public enum DataSizes
         {
             SixteenBit,
-            ThirtyTwoBit
+            ThirtyTwoBit,
+            Int16 = SixteenBit,
+            Int32 = ThirtyTwoBit
         }
 
         public enum TriggerSources
@@ -47,7 +53,8 @@ namespace Agilent.CommonBaseband.HWControl
             channel1_magnitude,
             channel2_magnitude,
             channel1_glitch,
-            channel2_glitch
+            channel2_glitch,
+            FMTMagnitudeTrigger
         }
 
         /// <summary>Where the spectrum must be against the masks for the frequency mask trigger to fire.</summary>
@@ -145,6 +152,27 @@ namespace Agilent.CommonBaseband.HWControl
 
         /// <summary>True sends the data as it is captured; false keeps it in memory until read.</summary>
         public bool AutoDataOutput { get; set; }
+
+        /// <summary>Seconds between the triggers of accumulated captures (0: none).</summary>
+        public double TriggerPeriod { get; set; }
+
+        /// <summary>True captures block after block until stopped.</summary>
+        public bool ContinuousMode { get; set; }
+
+        /// <summary>True streams the data through the channel's FIFO.</summary>
+        public bool FifoMode { get; set; }
+
+        /// <summary>
+        /// The layout of one capture: the blocks it holds, the type the data is handed on as, the
+        /// samples of a block and the blocks per capture (a capture count of 0 counts as one block).
+        /// </summary>
+        public void GetDataInfo(out int blockCount, out DataTypes dataType, out int blockSize, out int blocksPerCapture)
+        {
+            blocksPerCapture = BlocksPerCapture;
+            blockCount = Math.Max(1, BlocksPerCapture);
+            dataType = OutputDataType;
+            blockSize = BlockSize;
+        }
 
         public TriggerModes TriggerMode { get; set; }
 

@@ -6,6 +6,9 @@
 // version register is read through the receiver's driver port as the first receiver register
 // (receiver device, byte address 0). The simulated FPGA is of the newest revision, so it has every
 // capability asked about, and its LO and hardware settle at once: the status reads settled.
+// The event register reads the receiver's event bits (its ADC over-range flags are the receiver's
+// ADC clipped events). The frequency-domain and PvT blocks keep what is written; the trigger time
+// stamp runs on the 10 MHz time base from the wall-clock time it was last set to.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -48,6 +51,12 @@ namespace Agilent.CommonBaseband.HWControl
             public int Value
             {
                 get { return (int)Read(); }
+                set { Write(value); }
+            }
+
+            /// <summary>Sends the value to the FPGA; the simulated register already holds it.</summary>
+            public void Apply(bool force)
+            {
             }
 
             public uint Read()
@@ -98,7 +107,7 @@ namespace Agilent.CommonBaseband.HWControl
             }
         }
 
-        public static class EventRegister
+        public class EventRegister
         {
             [Flags]
             public enum Bits
@@ -106,6 +115,102 @@ namespace Agilent.CommonBaseband.HWControl
                 ChannelBlock2Overrange = 0x1,
                 ChannelBlock3Overrange = 0x2,
                 All = 0x7FFFFFFF
+            }
+
+            private Func<ReceiverEvents> m_Source;
+            private ReceiverEvents m_Value;
+
+            internal Func<ReceiverEvents> Source
+            {
+                set { m_Source = value; }
+            }
+
+            /// <summary>Latches the receiver's event bits.</summary>
+            public void Read()
+            {
+                m_Value = (m_Source != null) ? m_Source() : ReceiverEvents.None;
+            }
+
+            /// <summary>1 when the I ADC was over range at the last Read.</summary>
+            public int AdcIOverRange
+            {
+                get { return ((m_Value & ReceiverEvents.AdcIClipped) != 0) ? 1 : 0; }
+            }
+
+            /// <summary>1 when the Q ADC was over range at the last Read.</summary>
+            public int AdcQOverRange
+            {
+                get { return ((m_Value & ReceiverEvents.AdcQClipped) != 0) ? 1 : 0; }
+            }
+        }
+
+        /// <summary>The control register and its named fields.</summary>
+        public class ControlSettings : Register
+        {
+            /// <summary>1 takes the ADC data as 15-bit samples (the 255 MHz analog IF).</summary>
+            public int ADC15Bit { get; set; }
+
+            public int AIF255Mark0 { get; set; }
+
+            public int AIF255Mark1 { get; set; }
+        }
+
+        /// <summary>The frequency-domain (hardware FFT) processor's settings.</summary>
+        public class FreqDomainSettings
+        {
+            public int FiltEn { get; set; }
+            public int MagSel { get; set; }
+            public int MuxSel { get; set; }
+            public int RstMrk0 { get; set; }
+            public int RstMrk1 { get; set; }
+
+            /// <summary>Coefficients of the processor's input filter.</summary>
+            public int C0 { get; set; }
+            public int C1 { get; set; }
+            public int C2 { get; set; }
+            public int C3 { get; set; }
+
+            /// <summary>The whole control word; 0 turns the processor off.</summary>
+            public int Ctrl
+            {
+                get { return FiltEn | (MagSel << 1) | (MuxSel << 2) | (RstMrk0 << 3) | (RstMrk1 << 4); }
+                set
+                {
+                    FiltEn = value & 1;
+                    MagSel = (value >> 1) & 1;
+                    MuxSel = (value >> 2) & 1;
+                    RstMrk0 = (value >> 3) & 1;
+                    RstMrk1 = (value >> 4) & 1;
+                }
+            }
+        }
+
+        /// <summary>The power-versus-time engine's settings.</summary>
+        public class PVTControlSettings
+        {
+            /// <summary>Power-of-two shift the engine applies to each trace before output.</summary>
+            public int TracePreShiftFact { get; set; }
+        }
+
+        /// <summary>
+        /// The trigger time stamp: the wall-clock time set by SetTime, run on by the 10 MHz time
+        /// base (one count is one DateTime tick); ReadTime latches it.
+        /// </summary>
+        public class TrigTimeRegister
+        {
+            private DateTime m_SetAt = DateTime.Now;
+            private long m_SetCount = HADS.TimeBase.TimeBaseCount;
+
+            public DateTime ReadTime()
+            {
+                return m_SetAt.AddTicks(HADS.TimeBase.TimeBaseCount - m_SetCount);
+            }
+
+            /// <summary>Sets the time stamp to the present time.</summary>
+            public void SetTime()
+            {
+                m_SetCount = HADS.TimeBase.TimeBaseCount;
+                m_SetAt = DateTime.Now;
             }
         }
 
@@ -158,7 +263,11 @@ namespace Agilent.CommonBaseband.HWControl
         private readonly Register m_Version;
         private readonly Register m_Command = new Register();
         private readonly Register m_EventClear = new Register();
-        private readonly Register m_Control = new Register();
+        private readonly ControlSettings m_Control = new ControlSettings();
+        private readonly EventRegister m_Event = new EventRegister();
+        private readonly FreqDomainSettings m_FreqDomain = new FreqDomainSettings();
+        private readonly PVTControlSettings m_PVTControl = new PVTControlSettings();
+        private readonly TrigTimeRegister m_TrigTime = new TrigTimeRegister();
 
         public RxFpga(Port port)
         {
@@ -186,9 +295,29 @@ namespace Agilent.CommonBaseband.HWControl
             get { return m_EventClear; }
         }
 
-        public Register Control
+        public ControlSettings Control
         {
             get { return m_Control; }
+        }
+
+        public EventRegister Event
+        {
+            get { return m_Event; }
+        }
+
+        public FreqDomainSettings FreqDomain
+        {
+            get { return m_FreqDomain; }
+        }
+
+        public PVTControlSettings PVTControl
+        {
+            get { return m_PVTControl; }
+        }
+
+        public TrigTimeRegister TrigTime
+        {
+            get { return m_TrigTime; }
         }
 
         /// <summary>Memory-clock delay last set.</summary>
@@ -204,6 +333,11 @@ namespace Agilent.CommonBaseband.HWControl
             m_Command.Write(0);
             m_EventClear.Write(0);
             m_Control.Write(0);
+        }
+
+        /// <summary>Sets up the FPGA behind the port for the hardware family; the simulated FPGA needs nothing.</summary>
+        public static void Initialize(Port port, HardwareType type)
+        {
         }
 
         public static bool FindMemoryClockEye(Port port, object log, out int low, out int select, out int high)

@@ -1,0 +1,39 @@
+namespace HADS.SigAcq
+{
+    /// <summary>
+    /// Book-keeping of one real-time result column: the slices asked for (first slice number and
+    /// count), the last slice the hardware has made available, and the number and time of the
+    /// first slice of the capture. A result holds one per result type, indexed as ResultType.
+    /// </summary>
+    public class SliceInfo
+    {
+        /// <summary>
+        /// The columns of the slice table, at the index of the result type they hold.
+        /// </summary>
+        public enum ColumnType
+        {
+            Histogram = 0,
+            Spectrum = 4,
+            Spectrogram = 6,
+            PowerVsTime = 7
+        }
+
+        /// <summary>Number of columns: one per result type.</summary>
+        public const int Columns = 8;
+
+        private long m_CurrentSliceNumber;
+        private uint m_CurrentNumberOfSlices;
+
+        public long CurrentSliceNumber
+        {
+            get { return m_CurrentSliceNumber; }
+            set { m_CurrentSliceNumber = value; }
+        }
+
+        public uint CurrentNumberOfSlices
+        {
+            get { return m_CurrentNumberOfSlices; }
+            set { m_CurrentNumberOfSlices = value; }
+        }
+    }
+}
