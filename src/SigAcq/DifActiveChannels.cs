@@ -1,8 +1,7 @@
 namespace HADS.SigAcq
 {
     /// <summary>
-    /// Channels of a wideband DIF deep capture, as the count of active channels a capture info
-    /// holds: the broadband channel alone, or it and the second channel.
+    /// Number of wideband DIF channels a deep capture holds: the broadband channel alone, or both.
     /// </summary>
     public enum DifActiveChannels
     {
