@@ -8,7 +8,9 @@ namespace HADS.SigAcq
     /// Settings of one receiver channel for an acquisition: the data input it takes, its output
     /// sample rate and centre frequency, the block it captures (samples per block and blocks), the
     /// channel filter, the output data type, deep capture with its bit packing, and the gain
-    /// compensation the read data is multiplied by.
+    /// compensation the read data is multiplied by; also the input filter ahead of the channel
+    /// filter, the accumulation of the channel (mode, blocks accumulated and the trigger period
+    /// between them, in samples) and the auxiliary mux connection the channel's data is sent out on.
     /// </summary>
     public class SacqReceiverChannelConfig
     {
@@ -28,6 +30,30 @@ namespace HADS.SigAcq
         private bool m_DeepCapture;
         private CaptureBitPackingEnum m_BitPacking;
         private double m_GainCompensation = 1.0;
+
+        public ChannelFilterShapeEnum InputFilterShape { get; set; }
+
+        public double InputFilterAlpha { get; set; }
+
+        /// <summary>Input filter bandwidth as a fraction of the input sample rate.</summary>
+        public double InputFilterBandwidth { get; set; }
+
+        /// <summary>Delay of a user input filter in taps.</summary>
+        public double InputFilterDelay { get; set; }
+
+        public int InputFilterTapCount { get; set; }
+
+        public double[] InputFilterTaps { get; set; }
+
+        public AccumulationModes AccumulationMode { get; set; }
+
+        /// <summary>Blocks accumulated into one result.</summary>
+        public int AccumulationCount { get; set; }
+
+        /// <summary>Seconds from the trigger of one accumulated capture to the next.</summary>
+        public double AccumulationPeriod { get; set; }
+
+        public AuxiliaryMuxConnections AuxiliaryMuxConnection { get; set; }
 
         public InputModeEnum ChannelDataInput
         {

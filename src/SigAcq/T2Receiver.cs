@@ -13,6 +13,8 @@ using Agilent.SAPhysics.BBIQ;
 using Agilent.SAPhysics.DSPSignal;
 
 using NativeDefinitions;
+using EMC = Agilent.CommonBaseband.HWControl.EMC;
+using RTSA = Agilent.CommonBaseband.HWControl.RTSA;
 
 namespace HADS.SigAcq
 {

@@ -4,6 +4,7 @@ using System.Text;
 using Agilent.Physics;
 using Agilent.CommonBaseband.HWControl;
 using Agilent.SAPhysics.BBIQ;
+using RTSA = Agilent.CommonBaseband.HWControl.RTSA;
 
 namespace HADS.SigAcq
 {
@@ -643,8 +644,8 @@ namespace HADS.SigAcq
                 if (power.Combine)
                 {
                     acqResult.PwrAccResults[powerGroup - 1].MinRecovery = 0.0;
-                    double prevEndTime = prevPower.PwrAccDelay + prevPower.PwrAccTime;
-                    CheckPowerAccDelay(power.PwrAccDelay, prevEndTime, acqIndex, powerGroup);
+                    double combinedPrevEndTime = prevPower.PwrAccDelay + prevPower.PwrAccTime;
+                    CheckPowerAccDelay(power.PwrAccDelay, combinedPrevEndTime, acqIndex, powerGroup);
                     continue;
                 }
                 receiver.WaitForEvent(ReceiverEvents.Count2);

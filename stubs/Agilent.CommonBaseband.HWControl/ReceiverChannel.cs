@@ -6,8 +6,14 @@
 // compensation) and flags an over-range when a sample reaches full scale.
 // The channel's trigger settings (source, mode, level, slope, hysteresis, holdoff, delay, level
 // stable count, whether it waits for an arm command, the frequency mask trigger condition, masks,
-// minimum FFT count and card route, and the time qualification) keep what is written; the
+// minimum FFT count and card route, and the time qualification) keep what is written, as do its
+// continuous and FIFO modes; the
 // receiver reads the source and the arm setting when it arms the channel.
+// So do its free-run sync mode, the capture memory segment it writes to and the hardware scaling
+// factor (and whether it is on). The simulated accumulator does not scale its sums, so the
+// accumulation scale factor is 1. Several receiver families name the same data selections, sizes
+// and trigger sources their own way: the 16- and 32-bit sizes are one setting under each name,
+// and a data selection of None is Disabled.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -19,7 +25,13 @@ namespace Agilent.CommonBaseband.HWControl
             Combined,
             Complex,
             ChannelsIandQ,
-            MagnitudeSquared
+            MagnitudeSquared,
+            Double,
+            Fft2032,
+            Magnitude,
+            Phase,
+            Int16,
+            Unknown
         }
 
         public enum DataSelection
@@ -28,13 +40,23 @@ namespace Agilent.CommonBaseband.HWControl
             Combined,
             ChannelOne,
             ChannelTwo,
-            NoTrigger
+            NoTrigger,
+            Flash,
+            ADCCapture,
+            DDS,
+            Unpacked,
+            ChannelBAndChannelD,
+            None = Disabled
         }
 
         public enum DataSizes
         {
             SixteenBit,
-            ThirtyTwoBit
+            ThirtyTwoBit,
+            Int16 = SixteenBit,
+            Int32 = ThirtyTwoBit,
+            Bits16 = SixteenBit,
+            Bits32 = ThirtyTwoBit
         }
 
         public enum TriggerSources
@@ -47,7 +69,13 @@ namespace Agilent.CommonBaseband.HWControl
             channel1_magnitude,
             channel2_magnitude,
             channel1_glitch,
-            channel2_glitch
+            channel2_glitch,
+            FMTMagnitudeTrigger,
+            Disabled,
+            ProceedOneShot,
+            FeldsparTriggerA,
+            SystemTrigger,
+            SAVideo
         }
 
         /// <summary>Where the spectrum must be against the masks for the frequency mask trigger to fire.</summary>
@@ -98,6 +126,7 @@ namespace Agilent.CommonBaseband.HWControl
             m_InputSampleRate = inputSampleRate;
             SampleRate = inputSampleRate;
             BlocksPerCapture = 1;
+            ScalingFactor = 1.0;
             AutoDataOutput = true;
             DisplayedAmplitudeBins = 225;
             DisplayedFrequencyBins = 821;
@@ -145,6 +174,44 @@ namespace Agilent.CommonBaseband.HWControl
 
         /// <summary>True sends the data as it is captured; false keeps it in memory until read.</summary>
         public bool AutoDataOutput { get; set; }
+
+        /// <summary>Seconds between the triggers of accumulated captures (0: none).</summary>
+        public double TriggerPeriod { get; set; }
+
+        /// <summary>True captures block after block until stopped.</summary>
+        public bool ContinuousMode { get; set; }
+
+        /// <summary>True streams the data through the channel's FIFO.</summary>
+        public bool FifoMode { get; set; }
+
+        /// <summary>
+        /// The layout of one capture: the blocks it holds, the type the data is handed on as, the
+        /// samples of a block and the blocks per capture (a capture count of 0 counts as one block).
+        /// </summary>
+        public void GetDataInfo(out int blockCount, out DataTypes dataType, out int blockSize, out int blocksPerCapture)
+        {
+            blocksPerCapture = BlocksPerCapture;
+            blockCount = Math.Max(1, BlocksPerCapture);
+            dataType = OutputDataType;
+            blockSize = BlockSize;
+        }
+
+        /// <summary>True runs the channel free once the receiver is synchronised.</summary>
+        public bool SyncFreeRun { get; set; }
+
+        /// <summary>Capture memory the channel writes its data to.</summary>
+        public CaptureSegment CaptureSegment { get; set; }
+
+        /// <summary>True multiplies the channel's data by ScalingFactor in the hardware.</summary>
+        public bool ScalingFactorOn { get; set; }
+
+        public double ScalingFactor { get; set; }
+
+        /// <summary>Factor that turns the channel's accumulated sums into power.</summary>
+        public double AccumulationScaleFactor
+        {
+            get { return 1.0; }
+        }
 
         public TriggerModes TriggerMode { get; set; }
 
@@ -249,6 +316,18 @@ namespace Agilent.CommonBaseband.HWControl
                 int counts = Sample(source, size, i, ref overRange);
                 destination.Array[destination.Offset + i] = (float)(counts * scale);
             }
+        }
+
+        /// <summary>ScaleData into a buffer of double or float.</summary>
+        public static void ScaleData<T>(ArraySegment<int> source, ArraySegment<T> destination, DataTypes type,
+            DataSizes size, double gainCompensation, ref bool overRange)
+        {
+            if (typeof(T) == typeof(double))
+                ScaleData(source, (ArraySegment<double>)(object)destination, type, size, gainCompensation, ref overRange);
+            else if (typeof(T) == typeof(float))
+                ScaleData(source, (ArraySegment<float>)(object)destination, type, size, gainCompensation, ref overRange);
+            else
+                throw new ArgumentException("Data can only be scaled into double or float");
         }
 
         private static int Samples(ArraySegment<int> source, DataSizes size)

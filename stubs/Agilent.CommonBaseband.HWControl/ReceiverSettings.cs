@@ -1,5 +1,6 @@
 // Stand-in for the receiver API's receiver settings (outside HADS): the settings a receiver holds
-// (its options, configuration, digital input, real-time spectrum settings and two channels with
+// (its options, configuration, digital input, auxiliary mux, calibration filter scaling, real-time
+// spectrum settings and two channels with
 // their filters and accumulation), apart from the hardware. Copy copies every value setting and the
 // custom filter taps of the channels from one set of settings to another, so a receiver's state can
 // be saved and put back; Reset puts the defaults of a new set of settings back.
@@ -11,12 +12,17 @@ namespace Agilent.CommonBaseband.HWControl
     {
         public enum Configurations
         {
-            DigitizerAndIqSystem
+            DigitizerAndIqSystem,
+            OneChannelIF,
+            INormalQnormal
         }
 
         public enum DigitalInputs
         {
-            All
+            All,
+            Ofdm,
+            ADC,
+            Rx2500MhzHighRate
         }
 
         private readonly ReceiverChannel[] m_Channels;
@@ -44,6 +50,12 @@ namespace Agilent.CommonBaseband.HWControl
         public DigitalInputs DigitalInput { get; set; }
 
         public ReceiverOptions Options { get; set; }
+
+        /// <summary>Where the auxiliary data mux sends the wideband data.</summary>
+        public MuxConnections AuxiliaryMuxConnections { get; set; }
+
+        /// <summary>True scales the calibration filter up to the full coefficient range.</summary>
+        public bool CalFilterAutoScaling { get; set; }
 
         public static void Copy(ReceiverSettings source, ReceiverSettings destination)
         {
