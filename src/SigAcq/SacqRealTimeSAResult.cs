@@ -34,6 +34,8 @@ namespace HADS.SigAcq
         private uint m_PvTSamplesPerBin;
         private uint m_NumPvTSpectrogramFFTs;
         private uint m_PvTFFTOverlap;
+        private int m_HistogramFFTCounts;
+        private bool m_FFTFifoOverflow;
         private int m_DisplayAmplitudeBins;
         private int m_DisplayFrequencyBins;
         private int m_SingleDifFrequencyBins;
@@ -64,6 +66,24 @@ namespace HADS.SigAcq
         {
             get { return m_OverflowHistogramSignal; }
             set { m_OverflowHistogramSignal = value; }
+        }
+
+        /// <summary>
+        /// The FFTs gathered into the histogram handed over.
+        /// </summary>
+        public int HistogramFFTCounts
+        {
+            get { return m_HistogramFFTCounts; }
+            set { m_HistogramFFTCounts = value; }
+        }
+
+        /// <summary>
+        /// True when the FFT FIFO overflowed: FFTs were lost, so the acquisition was not gap-free.
+        /// </summary>
+        public bool FFTFifoOverflow
+        {
+            get { return m_FFTFifoOverflow; }
+            set { m_FFTFifoOverflow = value; }
         }
 
         public RawSignal SpectrumSignal

@@ -3,7 +3,8 @@
 // from the Feldspar control registers (receiver device, byte address 0x0200 on). The temperature
 // word is the FPGA system monitor's 10-bit code, turned into degrees Celsius by its transfer
 // function T = code * 503.975 / 1024 - 273.15. Its mode A, OFDM and second filter mode settings keep
-// what is written; Apply sends them, which the simulated device needs no more for.
+// what is written; Apply sends them, which the simulated device needs no more for. So do the
+// offsets its output A adds to the I and Q samples.
 namespace Agilent.CommonBaseband.HWControl
 {
     public class Feldspar
@@ -56,6 +57,25 @@ namespace Agilent.CommonBaseband.HWControl
 
         public void Apply(bool force)
         {
+        }
+
+        public class OutputOffset
+        {
+            public int I { get; set; }
+
+            public int Q { get; set; }
+        }
+
+        private readonly OutputOffset m_OffsetOutA = new OutputOffset();
+
+        public OutputOffset OffsetOutA
+        {
+            get { return m_OffsetOutA; }
+        }
+
+        public void Apply()
+        {
+            Apply(false);
         }
 
         /// <summary>Fills statusParams with that many status words, one register each.</summary>

@@ -9,6 +9,11 @@
 // minimum FFT count and card route, and the time qualification) keep what is written, as do its
 // continuous and FIFO modes; the
 // receiver reads the source and the arm setting when it arms the channel.
+// So do its free-run sync mode, the capture memory segment it writes to and the hardware scaling
+// factor (and whether it is on). The simulated accumulator does not scale its sums, so the
+// accumulation scale factor is 1. Several receiver families name the same data selections, sizes
+// and trigger sources their own way: the 16- and 32-bit sizes are one setting under each name,
+// and a data selection of None is Disabled.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -22,7 +27,11 @@ namespace Agilent.CommonBaseband.HWControl
             ChannelsIandQ,
             MagnitudeSquared,
             Double,
-            Fft2032
+            Fft2032,
+            Magnitude,
+            Phase,
+            Int16,
+            Unknown
         }
 
         public enum DataSelection
@@ -32,7 +41,12 @@ namespace Agilent.CommonBaseband.HWControl
             ChannelOne,
             ChannelTwo,
             NoTrigger,
-            Flash
+            Flash,
+            ADCCapture,
+            DDS,
+            Unpacked,
+            ChannelBAndChannelD,
+            None = Disabled
         }
 
         public enum DataSizes
@@ -40,7 +54,9 @@ namespace Agilent.CommonBaseband.HWControl
             SixteenBit,
             ThirtyTwoBit,
             Int16 = SixteenBit,
-            Int32 = ThirtyTwoBit
+            Int32 = ThirtyTwoBit,
+            Bits16 = SixteenBit,
+            Bits32 = ThirtyTwoBit
         }
 
         public enum TriggerSources
@@ -54,7 +70,12 @@ namespace Agilent.CommonBaseband.HWControl
             channel2_magnitude,
             channel1_glitch,
             channel2_glitch,
-            FMTMagnitudeTrigger
+            FMTMagnitudeTrigger,
+            Disabled,
+            ProceedOneShot,
+            FeldsparTriggerA,
+            SystemTrigger,
+            SAVideo
         }
 
         /// <summary>Where the spectrum must be against the masks for the frequency mask trigger to fire.</summary>
@@ -105,6 +126,7 @@ namespace Agilent.CommonBaseband.HWControl
             m_InputSampleRate = inputSampleRate;
             SampleRate = inputSampleRate;
             BlocksPerCapture = 1;
+            ScalingFactor = 1.0;
             AutoDataOutput = true;
             DisplayedAmplitudeBins = 225;
             DisplayedFrequencyBins = 821;
@@ -172,6 +194,23 @@ namespace Agilent.CommonBaseband.HWControl
             blockCount = Math.Max(1, BlocksPerCapture);
             dataType = OutputDataType;
             blockSize = BlockSize;
+        }
+
+        /// <summary>True runs the channel free once the receiver is synchronised.</summary>
+        public bool SyncFreeRun { get; set; }
+
+        /// <summary>Capture memory the channel writes its data to.</summary>
+        public CaptureSegment CaptureSegment { get; set; }
+
+        /// <summary>True multiplies the channel's data by ScalingFactor in the hardware.</summary>
+        public bool ScalingFactorOn { get; set; }
+
+        public double ScalingFactor { get; set; }
+
+        /// <summary>Factor that turns the channel's accumulated sums into power.</summary>
+        public double AccumulationScaleFactor
+        {
+            get { return 1.0; }
         }
 
         public TriggerModes TriggerMode { get; set; }
@@ -277,6 +316,18 @@ namespace Agilent.CommonBaseband.HWControl
                 int counts = Sample(source, size, i, ref overRange);
                 destination.Array[destination.Offset + i] = (float)(counts * scale);
             }
+        }
+
+        /// <summary>ScaleData into a buffer of double or float.</summary>
+        public static void ScaleData<T>(ArraySegment<int> source, ArraySegment<T> destination, DataTypes type,
+            DataSizes size, double gainCompensation, ref bool overRange)
+        {
+            if (typeof(T) == typeof(double))
+                ScaleData(source, (ArraySegment<double>)(object)destination, type, size, gainCompensation, ref overRange);
+            else if (typeof(T) == typeof(float))
+                ScaleData(source, (ArraySegment<float>)(object)destination, type, size, gainCompensation, ref overRange);
+            else
+                throw new ArgumentException("Data can only be scaled into double or float");
         }
 
         private static int Samples(ArraySegment<int> source, DataSizes size)

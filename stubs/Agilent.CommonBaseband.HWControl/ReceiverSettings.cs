@@ -12,13 +12,17 @@ namespace Agilent.CommonBaseband.HWControl
     {
         public enum Configurations
         {
-            DigitizerAndIqSystem
+            DigitizerAndIqSystem,
+            OneChannelIF,
+            INormalQnormal
         }
 
         public enum DigitalInputs
         {
             All,
-            Ofdm
+            Ofdm,
+            ADC,
+            Rx2500MhzHighRate
         }
 
         private readonly ReceiverChannel[] m_Channels;

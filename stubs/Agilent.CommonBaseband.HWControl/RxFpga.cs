@@ -9,6 +9,11 @@
 // The event register reads the receiver's event bits (its ADC over-range flags are the receiver's
 // ADC clipped events). The frequency-domain and PvT blocks keep what is written; the trigger time
 // stamp runs on the 10 MHz time base from the wall-clock time it was last set to.
+// The digital IF receiver's measurement block (Meas0: shifts, block fill and count, histogram,
+// trigger delay, magnitude trigger mode, packing, accumulation and sum, sample selection), its
+// fast-capture block, its data mux and its sample-select lists keep what is written; the control
+// register's force-idle fields are bits of the control word. The simulated FFT FIFO never
+// overflows (the status reads 0 for it).
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -153,6 +158,74 @@ namespace Agilent.CommonBaseband.HWControl
             public int AIF255Mark0 { get; set; }
 
             public int AIF255Mark1 { get; set; }
+
+            /// <summary>1 holds the first measurement block idle.</summary>
+            public int Meas0_ForceIdle
+            {
+                get { return (Value & (int)ControlRegister.Bits.Meas0ForceIdle) != 0 ? 1 : 0; }
+                set { SetBit(ControlRegister.Bits.Meas0ForceIdle, value); }
+            }
+
+            /// <summary>1 holds the second measurement block idle.</summary>
+            public int Meas1_ForceIdle
+            {
+                get { return (Value & (int)ControlRegister.Bits.Meas1ForceIdle) != 0 ? 1 : 0; }
+                set { SetBit(ControlRegister.Bits.Meas1ForceIdle, value); }
+            }
+
+            private void SetBit(ControlRegister.Bits bit, int value)
+            {
+                Write((value & 1) != 0 ? (Value | (int)bit) : (Value & ~(int)bit));
+            }
+        }
+
+        /// <summary>A measurement block of the digital IF receiver.</summary>
+        public class MeasSettings
+        {
+            public int IShift { get; set; }
+            public int QShift { get; set; }
+            public int Ctrl { get; set; }
+            public int BlockFill { get; set; }
+            public int Blocks { get; set; }
+            public int BlocksRegister { get; set; }
+            public int Hist { get; set; }
+            public int TrigDelay { get; set; }
+            public int MagTrigMode { get; set; }
+            public int Pack { get; set; }
+            public int Accumulate { get; set; }
+            public int Sum { get; set; }
+            public int SampleSelectEnable { get; set; }
+
+            /// <summary>Sample-select words in use, less one.</summary>
+            public int SegmentCount { get; set; }
+
+            public void Apply(bool force)
+            {
+            }
+        }
+
+        /// <summary>The fast-capture block of the digital IF receiver.</summary>
+        public class FastCapSettings
+        {
+            public int Ctrl { get; set; }
+            public int Len { get; set; }
+            public int DblBuf { get; set; }
+            public int ReadClr { get; set; }
+            public int Mode { get; set; }
+
+            public void Apply(bool force)
+            {
+            }
+        }
+
+        /// <summary>The data mux of the digital IF receiver.</summary>
+        public class MuxSettings
+        {
+            public MuxConnections Enable { get; set; }
+
+            public void Apply(bool force)
+            {
+            }
         }
 
         /// <summary>The frequency-domain (hardware FFT) processor's settings.</summary>
@@ -220,7 +293,9 @@ namespace Agilent.CommonBaseband.HWControl
             public enum Bits
             {
                 DigitizerSynch = 0x1,
-                Channel1Synch = 0x2
+                Channel1Synch = 0x2,
+                Meas0ForceIdle = 0x4,
+                Meas1ForceIdle = 0x8
             }
         }
 
@@ -245,6 +320,11 @@ namespace Agilent.CommonBaseband.HWControl
             {
                 get { return m_Value & 1; }
             }
+
+            public int FFTFifoOverflow
+            {
+                get { return 0; }
+            }
         }
 
         private readonly StatusRegister m_Status = new StatusRegister();
@@ -252,6 +332,41 @@ namespace Agilent.CommonBaseband.HWControl
         public StatusRegister Status
         {
             get { return m_Status; }
+        }
+
+        private readonly MeasSettings m_Meas0 = new MeasSettings();
+        private readonly FastCapSettings m_FastCap = new FastCapSettings();
+        private readonly MuxSettings m_Mux = new MuxSettings();
+        private readonly int[][] m_SampleSelect = new int[2][];
+
+        public MeasSettings Meas0
+        {
+            get { return m_Meas0; }
+        }
+
+        public FastCapSettings FastCap
+        {
+            get { return m_FastCap; }
+        }
+
+        public MuxSettings Mux
+        {
+            get { return m_Mux; }
+        }
+
+        /// <summary>Loads a measurement block's sample-select list from offset on.</summary>
+        public void SetSampleSelect(Port port, int measBlock, ArraySegment<int> words, int offset)
+        {
+            int[] list = new int[offset + words.Count];
+            if (m_SampleSelect[measBlock] != null)
+                Array.Copy(m_SampleSelect[measBlock], list, Math.Min(offset, m_SampleSelect[measBlock].Length));
+            Array.Copy(words.Array, words.Offset, list, offset, words.Count);
+            m_SampleSelect[measBlock] = list;
+        }
+
+        /// <summary>Sends the blocks' settings through the port; the simulated FPGA already holds them.</summary>
+        public void Apply(Port port, bool force)
+        {
         }
 
         public bool HaveCapability(Capability capability)
