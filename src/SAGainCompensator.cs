@@ -585,6 +585,19 @@ namespace HADS
                 m_measuredMechAttenValueInDB = new List<double>(numMeasuredAtten);
             }
 
+            // The measured IF attenuator tables are made here, with the handlers that fill them,
+            // so the rows raised before Init reach them. The attenuators may not be bound yet, so
+            // their step count is no size hint here.
+            if (m_AifVarAttenuator != null)
+            {
+                m_measuredAifAttenValueInDB = new List<double>();
+            }
+
+            if (m_WBAifVarAtten != null)
+            {
+                m_measuredWBAifAttenValueInDB = new List<double>();
+            }
+
             if (m_Dif40AifVarAttenuator != null)
             {
                 m_measuredDif40AifAttenValueInDB = new Dictionary<double, double>();
@@ -631,16 +644,6 @@ namespace HADS
 
         public override void Init()
         {
-            if (m_AifVarAttenuator != null)
-            {
-                m_measuredAifAttenValueInDB = new List<double>(m_AifVarAttenuator.NumberOfAttenuatorSteps);
-            }
-
-            if (m_WBAifVarAtten != null)
-            {
-                m_measuredWBAifAttenValueInDB = new List<double>(m_WBAifVarAtten.NumberOfAttenuatorSteps);
-            }
-
             BasicCalFile basicCalFile;
             // The aligned high band file is read when AlignHighBandPaths is set, and the unaligned
             // alternative paths file otherwise. Only the unaligned file also fills the values at

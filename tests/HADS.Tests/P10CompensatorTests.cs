@@ -37,10 +37,6 @@ namespace HADS.Tests
                 GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
                 FESignalRoute fe = (FESignalRoute)hwMgr.GetHardware("FESignalRoute");
                 Gain aifAtten = (Gain)hwMgr.GetHardware("AifVarAttenuator");
-                // The measured IF attenuator table is made in Init, after the start raised the cal
-                // rows; raised again, as an edited cal file raises them, they reach it.
-                AlignDataFactory.Instance.GetCalFile("AifAttenMeasuredAttenuation").DoNotify();
-
                 SweepSegmentInfo low = Segment(MixFreqBandRouteSelectEnum.RFBand0, 0.4, 0.1);
                 SweepSegmentInfo high = Segment(MixFreqBandRouteSelectEnum.UWBand1, 0.2, 0);
                 gain.ComputeAifAttenForAllSegments(new[] { low, high }, true, false, 0, false, false);
