@@ -634,18 +634,6 @@ namespace HADS
                 sweepFlatnessCorrection.CreateRFPreselFlatnessCorrection();
             }
             catch { }
-            //Cache span versus frequency into hash table
-            // Caching calculated correction factor is only valid for span vs. freq because its valid over the entire sensor range.
-            if (bands.Count == 1 && SweptMode == (int)SweepMode.Linear)
-            {
-                // When the limit of 2800 is reached, the whole cache is dropped instead of
-                // removing single entries.
-                if (m_RFPreselFlatnessCorrectionsHT.Count >= RFPreselMaxNumFlatnessVecton)
-                    m_RFPreselFlatnessCorrectionsHT.Clear();
-                // The ContainsKey check keeps Add from throwing when the same key is stored twice.
-                if (!m_RFPreselFlatnessCorrectionsHT.ContainsKey(preselKey))
-                    m_RFPreselFlatnessCorrectionsHT.Add(preselKey, sweepFlatnessCorrection);
-            }
 
             //Apply range 1 correction in overlapping region, where range1 block overlaps range 0
             
@@ -714,6 +702,20 @@ namespace HADS
                     sweepFlatnessCorrection = Flatness;
                 }
             }
+            }
+            //Cache span versus frequency into hash table
+            // Caching calculated correction factor is only valid for span vs. freq because its valid over the entire sensor range.
+            // The vector is stored as it is returned, after the range 1 handling above may have
+            // replaced it, so a repeated request gets the same correction.
+            if (bands.Count == 1 && SweptMode == (int)SweepMode.Linear)
+            {
+                // When the limit of 2800 is reached, the whole cache is dropped instead of
+                // removing single entries.
+                if (m_RFPreselFlatnessCorrectionsHT.Count >= RFPreselMaxNumFlatnessVecton)
+                    m_RFPreselFlatnessCorrectionsHT.Clear();
+                // The ContainsKey check keeps Add from throwing when the same key is stored twice.
+                if (!m_RFPreselFlatnessCorrectionsHT.ContainsKey(preselKey))
+                    m_RFPreselFlatnessCorrectionsHT.Add(preselKey, sweepFlatnessCorrection);
             }
             return sweepFlatnessCorrection;
         }
