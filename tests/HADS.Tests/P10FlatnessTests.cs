@@ -1,14 +1,17 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
 using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
+using HADS.SigAcq;
 using Xunit;
 
 namespace HADS.Tests
 {
     /// <summary>J25: RF flatness corrections read from the RFFlatness cal file, the flatness pieces of
-    /// the paths and the auto front-end gain schedule.</summary>
+    /// the paths, the PAA deltas and the auto front-end gain schedule.</summary>
     public class P10FlatnessTests
     {
         /// <summary>
@@ -54,6 +57,95 @@ namespace HADS.Tests
             }
             finally
             {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        /// <summary>
+        /// The first LO for the PAA switching gain's Init alone, which reads its band breaks: the
+        /// real double-VCO LO would build the process-wide LO spur tables of its kind, which the
+        /// other LO tests of this process build for theirs.
+        /// </summary>
+        private sealed class BandBreaksLO : DoubleVCOSynthesizer
+        {
+            public BandBreaksLO() { Name = "Synthesizer_0"; }
+            public override void Bind(HardwareManager hwMgr) { }
+            public override void Init() { }
+            public override double[] CalculateCapability(LOMode mode, PreAmpMode preamp) { return new[] { -80e6, 3.6e9, 8.4e9 }; }
+        }
+
+        /// <summary>Rig.Start of the j25paa model with the LO added before the binding.</summary>
+        private static HardwareManager StartPaa(params string[] options)
+        {
+            FlatnessPieces.getFlatnessPiecesHT().Clear();
+            HardwareManager hwMgr = Rig.Build("j25paa", options);
+            StringBuilder errors = new StringBuilder();
+            hwMgr.AddHardware(new LogicalMeasHW[] { new BandBreaksLO() }, errors);
+            Assert.Equal("", errors.ToString());
+            PathModelOptions.Instance.Bind(hwMgr);
+            PathModelOptions.Instance.Init();
+            hwMgr.BindHardware();
+            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
+                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
+            hwMgr.PreInitHardware();
+            hwMgr.InitHardware();
+            return hwMgr;
+        }
+
+        private static CorrectionVector BandZeroFlatness(FreqRespCompensator frc, bool preamp)
+        {
+            frc.GetRFFlatnessCorrection(true, preamp, 0, 0, false, false, false, MixFreqBandRouteSelectEnum.RFBand0,
+                false, SignalInput.RF_INPUT_NoNec, false);
+            return frc.Flatness;
+        }
+
+        [Fact]
+        public void PaaDeltaTakesTheBandsAlignmentPointsAndFollowsANewAlignment()
+        {
+            // Without the PAA option the band's delta points are there but count nothing.
+            HardwareManager hwMgr = StartPaa();
+            try
+            {
+                CorrectionVector flatness = BandZeroFlatness((FreqRespCompensator)hwMgr.GetHardware("FrequencyResponseCompensator"), false);
+                Assert.Equal(2, flatness.DeltaPAACompensation.Count);
+                Assert.Equal(0, flatness.GetDeltPAACompensation(2e9, MixFreqBandRouteSelectEnum.RFBand0));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+
+            hwMgr = StartPaa("PAA");
+            BasicCalFile alignment = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("PAAAlignmentData");
+            try
+            {
+                FreqRespCompensator frc = (FreqRespCompensator)hwMgr.GetHardware("FrequencyResponseCompensator");
+                PAASwitchingGain paa = (PAASwitchingGain)hwMgr.GetHardware("PAASwitchingGain");
+                paa.PAAAlignmentFinished = true;
+
+                // Preamp off: the 10 dB deltas of the band 0 points (the 50 MHz reference 0, 2 GHz
+                // 0.25 dB), interpolated between them and held beyond; the band 1 point is left out.
+                CorrectionVector flatness = BandZeroFlatness(frc, false);
+                Assert.Equal(2, flatness.DeltaPAACompensation.Count);
+                Assert.Equal(0.25 * (1e9 - 50e6) / (2e9 - 50e6), flatness.GetDeltPAACompensation(1e9, MixFreqBandRouteSelectEnum.RFBand0), 12);
+                Assert.Equal(0.25, flatness.GetDeltPAACompensation(3e9, MixFreqBandRouteSelectEnum.RFBand0));
+                // Taking the delta ends the switching gain's finished alignment.
+                Assert.False(paa.PAAAlignmentFinished);
+
+                // A new alignment reaches the cached vector: its delta is built again, not added to.
+                paa.PAAAlignmentFinished = true;
+                alignment.SetValue(49, 0.4, true);
+                Assert.Same(flatness, BandZeroFlatness(frc, false));
+                Assert.Equal(2, flatness.DeltaPAACompensation.Count);
+                Assert.Equal(0.4, flatness.GetDeltPAACompensation(2e9, MixFreqBandRouteSelectEnum.RFBand0));
+                Assert.False(paa.PAAAlignmentFinished);
+
+                // With the preamp on, the 30 dB column counts.
+                Assert.Equal(0.5, BandZeroFlatness(frc, true).GetDeltPAACompensation(2e9, MixFreqBandRouteSelectEnum.RFBand0));
+            }
+            finally
+            {
+                alignment.SetValue(49, 0.25, true);
                 hwMgr.ShutdownHardware();
             }
         }
