@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Agilent.Physics;
-using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
 
