@@ -163,8 +163,9 @@ namespace HADS.Tests
             Assert.Contains("Temperature Of Last RFPresel Conducted Alignment,26.5", list);
             Assert.Contains("Time Of Last RFPresel Radiated Alignment,4000", list);
             Assert.Contains("Temperature Of Last Characterize RF Preselector,29.5", list);
-            // No noise model alignment files: the defaults are reported.
-            Assert.Equal("Temperature Of Last System Noise Model Alignment,-275", list[list.Length - 1]);
+            // The noise model alignment: its time stamp and temperature (row 0 of each file).
+            Assert.Equal("Time Of Last System Noise Model Alignment,20240101", list[list.Length - 2]);
+            Assert.Equal("Temperature Of Last System Noise Model Alignment,20", list[list.Length - 1]);
 
             PathModelOptions.Instance.Build(Rig.ConfigPath, "CXA-1", "j44", new string[0], "");
             list = (string[])stats.GetStatsList().ToArray(typeof(string));
