@@ -424,11 +424,10 @@ namespace HADS
                     inputResponseCorrection = rfPreselCorrectionParms.GetRFPreselFlatnessVariation(currentRfpBand);
 
                     // Determine Rf1 or Rf2 for marker noise correction
+                    // The band's offsets go onto a fresh base array, so each band has its own.
+                    markerNoiseCorrection = base.CalculateMarkerNoiseCorrection(parms);
                     if (rfPreselCorrectionParms.RfPreselSecondInputSelected)
                     {
-                        // The per-band offsets are added onto the same array each time the band
-                        // changes, so it holds the base value plus the offsets of every band met
-                        // so far.
                         this.CalculateMarkerNoiseCorrectionFromCalFle( parms, (int)currentRfpBand, markerNoiseCorrection, false);
                     }
                     else
@@ -660,13 +659,13 @@ namespace HADS
         {
           int index = e.Index;
           double value = e.Value;
-          // Index 0 and below are ignored. Otherwise the event index is used directly as the array
-          // slot.
+          // Index 0 and below are ignored. Rows are 1-based, so row n lands in slot n - 1, as in
+          // Init.
           if (index <= 0)
           {
               return;
           }
-          this.m_RFPreselQPDOffsetValuesRF1[index] = value;
+          this.m_RFPreselQPDOffsetValuesRF1[index - 1] = value;
          }
 
         /// <summary>
@@ -682,7 +681,7 @@ namespace HADS
             {
                 return;
             }
-            this.m_RFPreselQPDOffsetValuesRF2[index] = value;
+            this.m_RFPreselQPDOffsetValuesRF2[index - 1] = value;
         }
 
         /// <summary>
@@ -698,7 +697,7 @@ namespace HADS
             {
                 return;
             }
-            this.m_RFPreselRMSOffsetValuesRF1[index] = value;
+            this.m_RFPreselRMSOffsetValuesRF1[index - 1] = value;
         }
         
         /// <summary>
@@ -714,7 +713,7 @@ namespace HADS
             {
                 return;
             }
-            this.m_RFPreselRMSOffsetValuesRF2[index] = value;
+            this.m_RFPreselRMSOffsetValuesRF2[index - 1] = value;
         }
 
 		/// <summary>
