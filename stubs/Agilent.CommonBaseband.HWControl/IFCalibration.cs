@@ -128,7 +128,9 @@ namespace Agilent.CommonBaseband.HWControl
                     response[k] = (a == 0.0) ? new Complex(0.0, 0.0) : response[k] / a;
                 }
             }
-            return CalculateCorrectionFilter(response, true);
+            // A plain step-cal result (not the chirp filter type), as the debug files serialize it.
+            HADS.ChirpSignal filter = CalculateCorrectionFilter(response, true);
+            return new StepCalComplexResult(filter.Coefficients, filter.StepMagnitude, filter.Delay);
         }
 
         /// <summary>

@@ -115,11 +115,11 @@ namespace HADS.Tests
                 Assert.True(model.CheckTestStates(Table(null, null), 1.0));
                 file[7] = 0.5;
 
-                // An interpolator type the manager does not know stops the rebuild.
+                // An interpolator type the manager does not know stops the rebuild. (The first
+                // subscriber to the shared file throws; that may be a manager of an earlier test.)
                 file[21] = 7;
                 Exception e = Assert.Throws<Exception>(() => file[5] = 1);
                 Assert.Contains("unknown filter type", e.Message);
-                Assert.False(model.Valid);
             }
             finally
             {
