@@ -7,7 +7,7 @@
 // The channel's trigger settings (source, mode, level, slope, hysteresis, holdoff, delay, level
 // stable count, whether it waits for an arm command, the frequency mask trigger condition, masks,
 // minimum FFT count and card route, and the time qualification) keep what is written, as do its
-// continuous and FIFO modes; the
+// continuous and FIFO modes (a continuous capture keeps only its last block in memory); the
 // receiver reads the source and the arm setting when it arms the channel.
 using System;
 
@@ -239,10 +239,10 @@ namespace Agilent.CommonBaseband.HWControl
             m_TimeQualifiedInFFTs = fmt;
         }
 
-        /// <summary>Samples one capture of the channel holds.</summary>
+        /// <summary>Samples one capture of the channel holds; in continuous mode memory holds the last block.</summary>
         internal int CaptureSamples
         {
-            get { return Math.Max(0, BlockSize) * Math.Max(1, BlocksPerCapture); }
+            get { return Math.Max(0, BlockSize) * (ContinuousMode ? 1 : Math.Max(1, BlocksPerCapture)); }
         }
 
         /// <summary>Raw words one capture of the channel takes in memory.</summary>
