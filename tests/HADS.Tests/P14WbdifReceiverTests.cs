@@ -255,6 +255,39 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void CapabilitiesOfThe255RouteAreDoubledOnceAndLaterPathsComeOutDoubled()
+        {
+            HardwareManager hwMgr = Rig.Start("j03wb");
+            try
+            {
+                DifCapabilitiesManagerFeldsparWBDIF manager = (DifCapabilitiesManagerFeldsparWBDIF)hwMgr.GetHardware("DifCapabilitiesManagerFeldsparWBDIF");
+                HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
+                manager.AddSupportedRequest("WBDIF", IFTypes.Digital, DifCapabilitiesManager.BandwidthOptions.B160, "IQPairs");
+                manager.AddSupportedRequest("WBDIF", IFTypes.Digital, DifCapabilitiesManager.BandwidthOptions.B160, "RealTimeSA");
+                DifCapabilitiesContainer path = Assert.Single(capabilities.GetAllDifsByType(IFTypes.Digital));
+                Assert.Equal(new[] { "IQPairs", "RealTimeSA" }, path.SupportedAcquisitionRequests);
+                Assert.Equal(750e6, path.IFFreq);                              // the 255 route ignores B160
+                Assert.Equal(255.176e6, path.MaxIFBw);
+                Assert.Equal(400e6, path.MaxSampleRate);                       // the receiver's ADC rate
+                Assert.True(path.HardwareDBFS);
+
+                manager.SetDoubler();
+                manager.SetDoubler();
+                Assert.Equal(2 * 255.176e6, path.MaxIFBw);
+                Assert.Equal(800e6, path.MaxSampleRate);
+                manager.AddSupportedRequest("WBDIF2", IFTypes.Digital, DifCapabilitiesManager.BandwidthOptions.B40, "IQPairs");
+                DifCapabilitiesContainer later = capabilities.GetAllDifsByType(IFTypes.Digital)[1];
+                Assert.Equal(2 * 255.176e6, later.MaxIFBw);
+                Assert.Equal(877.1484375e6, later.IFFreq);
+                Assert.Equal(new[] { 750e6, 877.1484375e6 }, later.IFFreqList);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void PackingDisplayBinsAndGainOverflowFollowTheRateWindowAndChannelRules()
         {
             HardwareManager hwMgr = Rig.Start("j36wb");
