@@ -139,5 +139,19 @@ namespace HADS.SigAcq
                 || trigConfig.TriggerControlRoute == SacqTriggerConfig.TriggerControlRouteType.ToronadoTriggerNoSync
                 || trigConfig.TriggerControlRoute == SacqTriggerConfig.TriggerControlRouteType.ToFeldsparRxTrig;
         }
+
+        /// <summary>
+        /// Shuts the trigger down; with stopReceiver false only the Toronado trigger is shut down
+        /// and the receiver trigger (which stops the receiver) is left running, as between the
+        /// loops of a repeated acquisition.
+        /// </summary>
+        public virtual bool ShutdownTrigger(SacqTriggerConfig trigConfig, bool stopReceiver)
+        {
+            if (stopReceiver)
+            {
+                return ShutdownTrigger(trigConfig);
+            }
+            return m_ToronadoTrigger.ShutdownTrigger(trigConfig);
+        }
     }
 }

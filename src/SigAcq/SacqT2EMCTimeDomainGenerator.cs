@@ -642,11 +642,11 @@ namespace HADS.SigAcq
             SacqReceiverConfig receiverConfig = PrepareReceiver(iqConfig);
 
             ////Silent Tune RF Preselector Order Prep Begin////
-            if (m_rfPreselector != null && m_rfPreselector.RFPreselectorRoute == RFPreselectorRoutes.T2ToRFIF && m_RFPreselFreqRespCompensator.RBandCorrectionState
-                && m_rfPreselector.FilterRoute != RFPreselectorFilterRoutes.CAL) // Toggle FilterRoute from CAL if only in CAL path
+            if (m_rfPreselector != null && m_rfPreselector.RFPreselectorRoute == RFPreselector.RFPreselectorRouteSelectEnum.Preselected && m_RFPreselFreqRespCompensator.RBandCorrectionState
+                && m_rfPreselector.CalSignalRoute == RFPresel_CalPathEnum.Removed) // Not while a cal signal is routed in
             {
-                // The preselector is centered only on the T2-to-RF/IF route with R-band correction
-                // on and the filter route not CAL.
+                // The preselector is centered only on the preselected route with R-band correction
+                // on and no cal signal routed in.
                 m_RFPreselFreqRespCompensator.ApplyRFPreselCenteringforTDS();
             }
             ////Silent Tune RF Preselector Order Prep End////

@@ -126,5 +126,121 @@ namespace Agilent.CommonBaseband.HWControl.EMC
         {
             Configured = true;
         }
+
+        #region Engine state, detector read-out and CISPR peak compensation
+
+        // CISPR 16 measurement bandwidths (bands A, B, C/D and E).
+        private static readonly double[] sm_CisprBandwidths = { 200.0, 9.0e3, 120.0e3, 1.0e6 };
+
+        /// <summary>State of the EMC engine (idle, sweep setup, idle after a time-domain scan).</summary>
+        public EMCState EMCCurrentState { get; set; }
+
+        /// <summary>True while the short-time FFT engine is paused.</summary>
+        public bool STFFTEnginePaused { get; internal set; }
+
+        /// <summary>Volts per output unit of each detector: the detector gain compensation.</summary>
+        public double[] DetectorScaleFactors
+        {
+            get
+            {
+                double[] factors = new double[sm_Detectors];
+                for (int i = 0; i < factors.Length; i++)
+                    factors[i] = DetectorCompensation;
+                return factors;
+            }
+        }
+
+        /// <summary>Detector output samples per second: one per FFT, which moves OverlapFactor samples.</summary>
+        public double StandardDetectorOutSampleRate
+        {
+            get { return SampleRate / ((OverlapFactor > 0) ? OverlapFactor : (1 << FFTLength)); }
+        }
+
+        /// <summary>The first quasi-peak detector in use (CISPR or plain), -1 without one.</summary>
+        public int CISPRCompensationQPDIndex
+        {
+            get
+            {
+                int index = FindDetector(EMIDetectorModeType.QPeakA);
+                return (index >= 0) ? index : FindDetector(EMIDetectorModeType.QPeak);
+            }
+        }
+
+        /// <summary>The first (RMS) average detector in use, -1 without one.</summary>
+        public int CISPRCompensationRMSAvgIndex
+        {
+            get { return FindDetector(EMIDetectorModeType.Average); }
+        }
+
+        /// <summary>The first CISPR average detector in use, -1 without one.</summary>
+        public int CISPRCompensationEMIAvgIndex
+        {
+            get { return FindDetector(EMIDetectorModeType.QPeakB); }
+        }
+
+        /// <summary>
+        /// True when the CISPR detectors were looked up for a CISPR bandwidth and a peak detector
+        /// runs beside a quasi-peak and an average detector, so the peak can be held above them.
+        /// </summary>
+        public bool IsCISPRComopensationNeeded
+        {
+            get
+            {
+                bool cisprRbw = Array.IndexOf(sm_CisprBandwidths, CISPRResolutionBandwidth) >= 0;
+                bool peak = false;
+                for (int i = 0; i < Math.Min(NumberOfDetectors, sm_Detectors); i++)
+                    peak |= GetDetectorPeakCompensation(i);
+                return cisprRbw && peak && CISPRCompensationQPDIndex >= 0
+                    && (CISPRCompensationRMSAvgIndex >= 0 || CISPRCompensationEMIAvgIndex >= 0);
+            }
+        }
+
+        /// <summary>True when the detector is in use and is a peak detector.</summary>
+        public bool GetDetectorPeakCompensation(int detector)
+        {
+            if (detector < 0 || detector >= Math.Min(NumberOfDetectors, sm_Detectors))
+                return false;
+            EMIDetectorModeType mode = m_DetectorModes[detector];
+            return mode == EMIDetectorModeType.Peak || mode == EMIDetectorModeType.PeakAB;
+        }
+
+        /// <summary>A peak reading is never below the quasi-peak or the RMS average of the same signal.</summary>
+        public double PeakCompensationQPDandRMSAvg(double peak, double qpd, double rmsAverage)
+        {
+            return Math.Max(peak, Math.Max(qpd, rmsAverage));
+        }
+
+        /// <summary>A peak reading is never below the quasi-peak or the CISPR average of the same signal.</summary>
+        public double PeakCompensationQPDandEMIAvg(double peak, double qpd, double emiAverage)
+        {
+            return Math.Max(peak, Math.Max(qpd, emiAverage));
+        }
+
+        /// <summary>
+        /// Fills the first count readings (dB) of the monitor spectrum; false unless the spectrum
+        /// measurement runs. The simulated engine sees no signal, so every detector reads the
+        /// thermal noise floor in the RBW: -174 dBm/Hz + 10 log10(RBW).
+        /// </summary>
+        internal bool ReadDetectors(int count, double[] readings, double rbw)
+        {
+            if (ActiveMeasurement != MeasurementType.EMISpectrum || count > readings.Length)
+                return false;
+            double floor = -174.0 + ((rbw >= 1.0) ? 10.0 * Math.Log10(rbw) : 0.0);
+            for (int i = 0; i < Math.Min(count, sm_Detectors); i++)
+                readings[i] = floor;
+            return true;
+        }
+
+        private int FindDetector(EMIDetectorModeType mode)
+        {
+            for (int i = 0; i < Math.Min(NumberOfDetectors, sm_Detectors); i++)
+            {
+                if (m_DetectorModes[i] == mode)
+                    return i;
+            }
+            return -1;
+        }
+
+        #endregion
     }
 }

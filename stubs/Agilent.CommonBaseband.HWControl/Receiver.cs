@@ -718,5 +718,27 @@ namespace Agilent.CommonBaseband.HWControl
         }
 
         #endregion
+
+        #region EMC engine read-out
+
+        /// <summary>Held (meter) readings of the monitor spectrum's detectors, in dB; false unless it runs.</summary>
+        public bool GetEMCMeterReadings(int count, double[] readings, double rbw)
+        {
+            return m_EMC.ReadDetectors(count, readings, rbw);
+        }
+
+        /// <summary>Present (bar) readings of the monitor spectrum's detectors, in dB; false unless it runs.</summary>
+        public bool GetEMCBarReadings(int count, double[] readings, double rbw)
+        {
+            return m_EMC.ReadDetectors(count, readings, rbw);
+        }
+
+        /// <summary>Pauses the EMC block's short-time FFT engine (resume false) or lets it run on.</summary>
+        public void EMCPauseSTFFTEngine(Agilent.CommonBaseband.HWControl.EMC.EMCSettings emc, bool resume, int msTimeout)
+        {
+            emc.STFFTEnginePaused = !resume;
+        }
+
+        #endregion
     }
 }
