@@ -7,14 +7,15 @@ namespace HADS.SigAcq
     /// the receiver's two channels (ReceiverChannelIndexes), the IF path the data comes from, the
     /// kind of acquisition, ADC-direct capture, whether applying the set-up synchronises the
     /// receiver, the calibration filter's auto scaling and whether the calibration reverses the
-    /// frequency axis (the T2 path is reversed, as the receiver's own set-ups have it).
+    /// frequency axis (the T2 path is reversed, as the receiver's own set-ups have it). The
+    /// common acquisition settings (IF path among them) come from SacqBaseConfig, so a request can
+    /// be copied in.
     /// </summary>
-    public class SacqReceiverConfig
+    public class SacqReceiverConfig : SacqBaseConfig
     {
         private const int sm_Channels = 2;
 
         private SacqReceiverChannelConfig[] m_ReceiverChannelConfigArray;
-        private IFTypes m_IFType;
         private SacqReqTypes m_RequestType;
         private bool m_AdcDirect;
         private bool m_SynchUpReceiver = true;
@@ -31,12 +32,6 @@ namespace HADS.SigAcq
         public SacqReceiverChannelConfig[] ReceiverChannelConfigArray
         {
             get { return m_ReceiverChannelConfigArray; }
-        }
-
-        public IFTypes IFType
-        {
-            get { return m_IFType; }
-            set { m_IFType = value; }
         }
 
         public SacqReqTypes RequestType

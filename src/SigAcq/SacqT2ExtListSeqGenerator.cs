@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Agilent.PhysicsServices;
+using Agilent.Physics;
 using Agilent.CommonBaseband.HWControl;
 
 namespace HADS.SigAcq

@@ -48,6 +48,7 @@
 // delay of a channel, in its output samples, is a fixed pipeline of 16 samples plus half the
 // Feldspar correction filter taps at the input rate and half the channel filter taps. Capture
 // memory (MemorySizeMB) is handed out by the capture memory manager.
+// User registers read back what was last written to them.
 using System;
 using HADS.SigAcq;
 using System.Threading;
@@ -715,6 +716,36 @@ namespace Agilent.CommonBaseband.HWControl
                           | ReceiverEvents.CaptureStartB);
                 }
             }
+        }
+
+        #endregion
+
+        #region List sequencer
+
+        /// <summary>User registers the list sequence reports its progress in.</summary>
+        public enum UserRegisters
+        {
+            /// <summary>Acquisitions of the sequence completed so far.</summary>
+            SACQ_CURRENT_LSS_SEQ_STEP = 0,
+            /// <summary>Stage the sequence loop has reached (30 once it has run through).</summary>
+            SACQ_CURRENT_LSS_SEQ_DONE = 1
+        }
+
+        /// <summary>The value last written to the user register.</summary>
+        public int ReadUserRegister(int register)
+        {
+            return m_UserRegisters[register];
+        }
+
+        /// <summary>
+        /// Time from the trigger of a capture to the moment it can be read and the driver's
+        /// correction of its trigger time, in seconds (both 0: the trigger path adds no delays).
+        /// </summary>
+        public void GetTriggerAdjustments(int sweepMode, CaptureSegment segment, CaptureSettings settings,
+            out double timeToSacqRead, out double driverTimeAdjust)
+        {
+            timeToSacqRead = 0;
+            driverTimeAdjust = 0;
         }
 
         #endregion

@@ -13,7 +13,8 @@
 // factor (and whether it is on). The simulated accumulator does not scale its sums, so the
 // accumulation scale factor is 1. Several receiver families name the same data selections, sizes
 // and trigger sources their own way: the 16- and 32-bit sizes are one setting under each name,
-// and a data selection of None is Disabled.
+// and a data selection of None is Disabled. Float-sized data is IEEE singles (1.0 at full scale),
+// and I/Q data scales into the power of each I/Q pair.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -31,7 +32,9 @@ namespace Agilent.CommonBaseband.HWControl
             Magnitude,
             Phase,
             Int16,
-            Unknown
+            Unknown,
+            dataIQ,
+            Accumulation
         }
 
         public enum DataSelection
@@ -56,7 +59,8 @@ namespace Agilent.CommonBaseband.HWControl
             Int16 = SixteenBit,
             Int32 = ThirtyTwoBit,
             Bits16 = SixteenBit,
-            Bits32 = ThirtyTwoBit
+            Bits32 = ThirtyTwoBit,
+            dataSizeFloat
         }
 
         public enum TriggerSources
@@ -297,6 +301,11 @@ namespace Agilent.CommonBaseband.HWControl
         public static void ScaleData(ArraySegment<int> source, ArraySegment<double> destination, DataTypes type,
             DataSizes size, double gainCompensation, ref bool overRange)
         {
+            if (type == DataTypes.dataIQ || size == DataSizes.dataSizeFloat)
+            {
+                ScaleFloatOrIQ(source, destination, type, size, gainCompensation, ref overRange);
+                return;
+            }
             double scale = gainCompensation / sm_FullScaleCounts;
             int n = Math.Min(destination.Count, Samples(source, size));
             for (int i = 0; i < n; i++)
@@ -329,6 +338,61 @@ namespace Agilent.CommonBaseband.HWControl
             else
                 throw new ArgumentException("Data can only be scaled into double or float");
         }
+
+        #region List sequencer
+
+        /// <summary>How the list sequencer's captures are timed.</summary>
+        public enum SweepModes
+        {
+            Sweep
+        }
+
+        /// <summary>
+        /// Value of one count of the data type: volts per ADC count (full scale 32768 counts = 1 V),
+        /// or for magnitude-squared and accumulated power, volts squared per count squared.
+        /// </summary>
+        public static double GetDataScaleFactor(DataTypes type)
+        {
+            if (type == DataTypes.Accumulation || type == DataTypes.MagnitudeSquared)
+                return 1.0 / (sm_FullScaleCounts * sm_FullScaleCounts);
+            return 1.0 / sm_FullScaleCounts;
+        }
+
+        /// <summary>
+        /// Float words (the dataSizeFloat size) are IEEE singles, 1.0 at full scale; I/Q data
+        /// (dataIQ) gives one point per I and Q sample pair: its power I² + Q² in volts squared.
+        /// </summary>
+        private static void ScaleFloatOrIQ(ArraySegment<int> source, ArraySegment<double> destination, DataTypes type,
+            DataSizes size, double gainCompensation, ref bool overRange)
+        {
+            bool iq = (type == DataTypes.dataIQ);
+            int n = Math.Min(destination.Count, iq ? Samples(source, size) / 2 : Samples(source, size));
+            for (int i = 0; i < n; i++)
+            {
+                if (iq)
+                {
+                    double vi = Scaled(source, size, 2 * i, gainCompensation, ref overRange);
+                    double vq = Scaled(source, size, 2 * i + 1, gainCompensation, ref overRange);
+                    destination.Array[destination.Offset + i] = vi * vi + vq * vq;
+                }
+                else
+                {
+                    destination.Array[destination.Offset + i] = Scaled(source, size, i, gainCompensation, ref overRange);
+                }
+            }
+        }
+
+        private static double Scaled(ArraySegment<int> source, DataSizes size, int index, double gainCompensation, ref bool overRange)
+        {
+            if (size != DataSizes.dataSizeFloat)
+                return Sample(source, size, index, ref overRange) * gainCompensation / sm_FullScaleCounts;
+            float value = BitConverter.Int32BitsToSingle(source.Array[source.Offset + index]);
+            if (Math.Abs(value) >= 1.0f)
+                overRange = true;
+            return value * gainCompensation;
+        }
+
+        #endregion
 
         private static int Samples(ArraySegment<int> source, DataSizes size)
         {
