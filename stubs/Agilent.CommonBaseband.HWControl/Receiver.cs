@@ -26,29 +26,29 @@
 // or with auto scaling off). The trigger path adds no delays. The sync, settle,
 // external trigger line, time shift, magnitude block and mask cross-trigger settings and the
 // control stream switch keep what is written.
-// The digital IF receiver (hardware type DocsisInitialFixed40) has its own event bits. Start marks
-// each capturing channel running (RunningChannelA/B) and arms the channels that need no arm
-// command; arming raises the channel's FRun0/FRun1, and a channel whose trigger source is free run
-// or a one-shot proceed triggers at once: its capture completes and raises MagTrig, ADCCap, FifoDne
-// and CaptureEnd of the channel and AdcDataDone, with TriggerA, CaptureStartF, CaptureEndF and
-// Count2 for the first channel (A, which feeds the fast capture and the power counter) and
-// CaptureStartB for the second. Stop raises TaskIsDone. A channel that accumulates a histogram
-// (the APD measurement) keeps, instead of samples, a histogram of 2^HistogramISize bins of its
-// sample magnitudes; the simulated ADC sees no signal, so every sample falls into bin 0. With a
-// real-time histogram measurement active the capture feeds the real-time engine: each capture pass
-// is BlocksPerCapture 1024-point FFTs of the first channel, binned per frequency bin into the
-// amplitude row of the display (DisplayOffset - level * DisplayMultiplier); a level off the display
-// is counted in the overflow histogram of its frequency bin. SwapRTSABuffers2 hands the histogram
-// of the last pass over for reading (the main histogram through the second channel, the overflow
-// histogram through the first) and returns its FFT count. The control stream records the commands
-// given while it is enabled and connected (Apply, user register writes, timer, marks, trigger-state
-// saves and event waits), so a rewound Count drops the commands after it; the simulated receiver
-// also carries every command out at once, and a wait recorded in the stream does not block.
-// Connecting raises ControlStreamReady. The timer expires at once (Timer and Count1). The transit
-// delay of a channel, in its output samples, is a fixed pipeline of 16 samples plus half the
-// Feldspar correction filter taps at the input rate and half the channel filter taps. Capture
-// memory (MemorySizeMB) is handed out by the capture memory manager.
-// User registers read back what was last written to them.
+// The digital IF receiver (hardware type DocsisInitialFixed40) has its own event bits as well.
+// Start marks each capturing channel running (RunningChannelA/B) and arms the channels that need no
+// arm command; arming raises, besides the trigger events above, the channel's FRun0/FRun1, and a
+// channel whose trigger source is free run or a one-shot proceed triggers at once: its capture
+// completes and raises MagTrig, ADCCap, FifoDne and CaptureEnd of the channel and AdcDataDone, with
+// TriggerA, CaptureStartF, CaptureEndF and Count2 for the first channel (A, which feeds the fast
+// capture and the power counter) and CaptureStartB for the second. Stop raises TaskIsDone. A
+// channel that accumulates a histogram (the APD measurement) keeps, instead of samples, a histogram
+// of 2^HistogramISize bins of its sample magnitudes; the simulated ADC sees no signal, so every
+// sample falls into bin 0. With a real-time histogram measurement active the capture feeds the
+// real-time engine: each capture pass is BlocksPerCapture 1024-point FFTs of the first channel,
+// binned per frequency bin into the amplitude row of the display (DisplayOffset - level *
+// DisplayMultiplier); a level off the display is counted in the overflow histogram of its frequency
+// bin. SwapRTSABuffers2 hands the histogram of the last pass over for reading (the main histogram
+// through the second channel, the overflow histogram through the first) and returns its FFT count.
+// The control stream records the commands given while it is enabled and connected (Apply, user
+// register writes, timer, marks, trigger-state saves and event waits), so a rewound Count drops the
+// commands after it; the simulated receiver also carries every command out at once, and a wait
+// recorded in the stream does not block. Connecting raises ControlStreamReady. The timer expires at
+// once (Timer and Count1). The transit delay of a channel, in its output samples, is a fixed
+// pipeline of 16 samples plus half the Feldspar correction filter taps at the input rate and half
+// the channel filter taps. Capture memory (MemorySizeMB) is handed out by the capture memory
+// manager.
 using System;
 using HADS.SigAcq;
 using System.Threading;
@@ -267,11 +267,6 @@ namespace Agilent.CommonBaseband.HWControl
 
         private void Arm(int channel)
         {
-            if (IsDigitalIf)
-            {
-                ArmDigitalIf(channel);
-                return;
-            }
             lock (m_CaptureMemory)
             {
                 m_Events |= (channel == 0) ? ReceiverEvents.IRQ_WaitingForExtTrigger : ReceiverEvents.IRQ_WaitingForExtTrigger2;
@@ -282,6 +277,8 @@ namespace Agilent.CommonBaseband.HWControl
                         : ReceiverEvents.IRQ_AdcTriggerStart2;
                 }
             }
+            if (IsDigitalIf)
+                ArmDigitalIf(channel);
         }
 
         private readonly ReceiverTriggerRegister[] m_TriggerOutput =
@@ -683,7 +680,7 @@ namespace Agilent.CommonBaseband.HWControl
                         m_CaptureMemory[i] = new int[channel.CaptureWords];
                     m_Events |= (i == 0) ? ReceiverEvents.RunningChannelA : ReceiverEvents.RunningChannelB;
                     if (!channel.TriggerArmRequired)
-                        ArmDigitalIf(i);
+                        Arm(i);
                 }
                 m_RtsaRunning = rtsa;
                 m_Running = true;
