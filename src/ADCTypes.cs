@@ -111,7 +111,8 @@ namespace HADS
         sacqReturnACQ_FAILURE,
         sacqReturnFAILURE,
         sacqReturnAUTOTRIGGERED,
-        sacqReturnACQ_ALREADYDONE
+        sacqReturnACQ_ALREADYDONE,
+        sacqReturnBAD_SEGMENT
     };
 
     public enum SacqStatusCODE

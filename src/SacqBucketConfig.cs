@@ -34,7 +34,7 @@ namespace HADS
         private double m_SweepRate;
         private double m_SweepTime;
         private double m_SegSweeptime;
-        private int m_SweepLength;
+        private ulong m_SweepLength;
         private bool m_IsFirstAcquisition = true;
         private bool m_ContinuousCapture;
         private bool m_StartSegment = true;
@@ -53,6 +53,8 @@ namespace HADS
         private double m_UpdateInterval;
         private UpdateIntervalDelegate m_UpdateIntervalMethod;
         private SacqGateConfig m_GateConfig = new SacqGateConfig();
+        private EmiBand m_emiBand = EmiBand.EMI_BAND_A;
+        private AmplitudeScaleType m_ScaleType = AmplitudeScaleType.Log;
 
         public SacqBucketConfig()
         {
@@ -205,7 +207,7 @@ namespace HADS
         }
 
         /// <summary>Sample clocks of the sweep.</summary>
-        public int SweepLength
+        public ulong SweepLength
         {
             get { return m_SweepLength; }
             set { m_SweepLength = value; }
@@ -327,6 +329,20 @@ namespace HADS
             set { m_GateConfig = value; }
         }
 
+        /// <summary>CISPR band of an EMI measurement; it sets the quasi-peak detector time constants.</summary>
+        public EmiBand emiBand
+        {
+            get { return m_emiBand; }
+            set { m_emiBand = value; }
+        }
+
+        /// <summary>Display scale the analog output follows.</summary>
+        public AmplitudeScaleType ScaleType
+        {
+            get { return m_ScaleType; }
+            set { m_ScaleType = value; }
+        }
+
         /// <summary>
         /// Copies the base settings, then the bucket settings when source is a bucket config. The
         /// detector arrays and the gate are copied into this config's own objects.
@@ -375,6 +391,8 @@ namespace HADS
             m_AttenuationValue = s.m_AttenuationValue;
             m_UpdateInterval = s.m_UpdateInterval;
             m_UpdateIntervalMethod = s.m_UpdateIntervalMethod;
+            m_emiBand = s.m_emiBand;
+            m_ScaleType = s.m_ScaleType;
             if (s.m_GateConfig != null)
             {
                 if (m_GateConfig == null || m_GateConfig == s.m_GateConfig)

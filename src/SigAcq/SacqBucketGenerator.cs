@@ -31,5 +31,14 @@ namespace HADS.SigAcq
         public virtual void ClearAlignments()
         {
         }
+
+        /// <summary>
+        /// The RF preselector route under which the generators watch the preselector's overload
+        /// detector: the signal runs through the preselector filters on to the attenuator.
+        /// </summary>
+        protected static class RFPreselectorRoute
+        {
+            public const RFPreselector.RFPreselectorRouteSelectEnum ToAtten1dB = RFPreselector.RFPreselectorRouteSelectEnum.Preselected;
+        }
     }
 }

@@ -5,7 +5,7 @@ using Agilent.Physics.Timing;
 using Agilent.Common.MemoryManager;
 using Agilent.SAPhysics.BBIQ;
 using Agilent.CommonBaseband.HWControl;
-using Agilent.CommonBaseband.HWControl.Filter;
+using static Agilent.CommonBaseband.HWControl.Filter;
 using Agilent.SAPhysics.Interfaces10;
 using Agilent.SAPhysics.Interfaces11;
 using Agilent.SAPhysics.Interfaces13;

@@ -132,6 +132,8 @@ namespace HADS.SigAcq
 		private double m_Input2LevelCompensation = 1.0;
 		private bool m_WaitingToArmTrigger;
 		private bool m_WaitingToArmTriggerLocked;
+		private bool m_DelayTriggerEvents;
+		private System.Collections.Generic.List<System.Action> m_DelayedTriggerEvents = new System.Collections.Generic.List<System.Action>();
 
 		public TriggerSource TriggerType
 		{
@@ -656,6 +658,11 @@ namespace HADS.SigAcq
 		/// </summary>
 		public void SignalWaitForTriggerState(bool waiting)
 		{
+			if (m_DelayTriggerEvents)
+			{
+				m_DelayedTriggerEvents.Add(delegate { SignalWaitForTriggerState(waiting); });
+				return;
+			}
 			StatusReporter.Instance.SetWaitingForTrigger(waiting);
 		}
 
@@ -664,6 +671,11 @@ namespace HADS.SigAcq
 		/// </summary>
 		public void SignalTriggeredState(bool triggered)
 		{
+			if (m_DelayTriggerEvents)
+			{
+				m_DelayedTriggerEvents.Add(delegate { SignalTriggeredState(triggered); });
+				return;
+			}
 			m_Triggered = triggered;
 		}
 
@@ -691,6 +703,34 @@ namespace HADS.SigAcq
 		public void UnlockTriggerState(TriggerStateType state)
 		{
 			m_WaitingToArmTriggerLocked = false;
+		}
+
+		/// <summary>
+		/// While true, the wait-for-trigger and triggered states the trigger objects signal are held
+		/// back (e.g. while the gates of the discarded buckets are filled by the CPU) until
+		/// SignalDelayedTriggerEvents passes them on.
+		/// </summary>
+		public bool DelayTriggerEvents
+		{
+			get { return m_DelayTriggerEvents; }
+			set { m_DelayTriggerEvents = value; }
+		}
+
+		/// <summary>
+		/// Passes on the states held back while DelayTriggerEvents was set, in the order they were
+		/// signalled.
+		/// </summary>
+		public void SignalDelayedTriggerEvents()
+		{
+			bool delay = m_DelayTriggerEvents;
+			m_DelayTriggerEvents = false;
+			System.Action[] events = m_DelayedTriggerEvents.ToArray();
+			m_DelayedTriggerEvents.Clear();
+			foreach (System.Action signal in events)
+			{
+				signal();
+			}
+			m_DelayTriggerEvents = delay;
 		}
 
 		/// <summary>

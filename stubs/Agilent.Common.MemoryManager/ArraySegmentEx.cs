@@ -6,13 +6,15 @@ namespace Agilent.Common.MemoryManager
     {
         private readonly T[] m_Array;
         private readonly int m_Offset;
-        private readonly int m_Count;
+        private int m_Count;
+        private readonly int m_MaxLength;
 
         public ArraySegmentEx(T[] array, int offset, int count)
         {
             m_Array = array;
             m_Offset = offset;
             m_Count = count;
+            m_MaxLength = count;
         }
 
         public T[] InnerArray()
@@ -50,6 +52,20 @@ namespace Agilent.Common.MemoryManager
         public int Count
         {
             get { return m_Count; }
+        }
+
+        /// <summary>Elements the segment can hold: the count it was made with.</summary>
+        public int MaxLength
+        {
+            get { return m_MaxLength; }
+        }
+
+        /// <summary>Sets the elements in use, within MaxLength.</summary>
+        public void Resize(int count)
+        {
+            if (count < 0 || count > MaxLength)
+                throw new System.ArgumentOutOfRangeException("count");
+            m_Count = count;
         }
     }
 }
