@@ -1,6 +1,8 @@
 // Stand-in for the receiver API's filter block (outside HADS). An instance holds the settings of
 // one receiver filter (as the plain simulated device keeps them); the static part combines two FIR
-// filters into one by convolving their coefficients, the way the receiver cascades them.
+// filters into one by convolving their coefficients, the way the receiver cascades them. A flat
+// shape is a flat (pass-through) response, that is no filter: FLAT is the same setting as
+// FilterShapeNone.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -11,7 +13,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             FilterShapeNone,
             None = FilterShapeNone,
-            FLAT,
+            FLAT = FilterShapeNone,
             Flat = FLAT,
             GAUSSIAN,
             ROOT_RAISED_COSINE,
