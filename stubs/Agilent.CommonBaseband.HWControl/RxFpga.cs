@@ -467,5 +467,24 @@ namespace Agilent.CommonBaseband.HWControl
         {
             MemoryDelay = delay;
         }
+
+        /// <summary>A counter register of the FPGA; the simulated counter reads what it was last set to.</summary>
+        public class CounterRegister
+        {
+            public int Value { get; set; }
+
+            public int Read()
+            {
+                return Value;
+            }
+        }
+
+        private readonly CounterRegister m_Meas0SampCnt = new CounterRegister();
+
+        /// <summary>Samples measurement block 0 has counted since it was armed.</summary>
+        public CounterRegister Meas0SampCnt
+        {
+            get { return m_Meas0SampCnt; }
+        }
     }
 }

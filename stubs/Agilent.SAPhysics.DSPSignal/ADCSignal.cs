@@ -1,11 +1,13 @@
 // Stand-in for the DSP signal library's ADC signal (outside HADS): raw ADC words as Int32, with the
 // volts per count the words are to be scaled by, whether two samples are packed in a word, and the
-// time between samples.
+// time between samples. A signal captured by several receivers holds a merged buffer: Data gives
+// the sub-buffer it has active, the Signal base's Data the whole merged buffer.
 namespace Agilent.SAPhysics.DSPSignal
 {
-    public class ADCSignal
+    public class ADCSignal : Signal
     {
         private DataBuffer<int> m_Data;
+        private MergedDataBuffer<int> m_Merged;
         private double m_ScaleValue = 1.0;
         private bool m_Packed;
         private double m_SamplePeriod;
@@ -15,9 +17,27 @@ namespace Agilent.SAPhysics.DSPSignal
             m_Data = new DataBuffer<int>(new int[points], 0, points);
         }
 
-        public IDataBuffer Data
+        /// <summary>The signal's points; of a merged signal, the sub-buffer its merged buffer has active.</summary>
+        public new IDataBuffer Data
         {
-            get { return m_Data; }
+            get
+            {
+                if (m_Merged != null && m_Merged.ActiveBuffer > 0)
+                    return (IDataBuffer)m_Merged.GetBuffer(m_Merged.ActiveBuffer);
+                return m_Data;
+            }
+        }
+
+        /// <summary>A signal captured by several receivers: a merged buffer of points words each.</summary>
+        public ADCSignal(int points, int receivers)
+        {
+            m_Merged = new MergedDataBuffer<int>(points, receivers);
+            m_Data = (DataBuffer<int>)m_Merged.GetBuffer(1);
+        }
+
+        protected override IDataBuffer SignalData
+        {
+            get { return (m_Merged != null) ? (IDataBuffer)m_Merged : m_Data; }
         }
 
         /// <summary>Points held; setting it within the room of the buffer changes the points in use.</summary>
