@@ -34,6 +34,19 @@ namespace HADS
 		Frame_Mask,
 		Frame_LineTrigger,
 		Frame_GPIO,
-		Frame_Video
+		Frame_Video,
+		// Sync protocols and lines of a frame-synchronised I/Q trigger on the wideband receivers.
+		CW,
+		ECL,
+		LVDS,
+		PXIStar,
+		TTL,
+		None,
+		Line2,
+		Line3,
+		PassNumber,
+		SynthSweepBus,
+		Magnitude,
+		Off
 	}
 }

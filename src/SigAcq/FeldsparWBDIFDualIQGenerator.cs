@@ -144,7 +144,7 @@ namespace HADS.SigAcq
         ///     }
         /// </summary>
         /// <param name="hwMgr"></param>
-        public override void Bind(Agilent.Physics.HardwareManager hwMgr)
+        public override void Bind(HardwareManager hwMgr)
         {
                 base.Bind(hwMgr);
                 // ReBind must run before the single-object lookups below. Init and every

@@ -707,7 +707,7 @@ namespace HADS.SigAcq
                 if (m_FeldsparWBDIFReceiver != null && m_FeldsparWBDIFReceiver.ReceiverApi != null &&
                     m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi != null && m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.RTSA.Available)
                 {
-                    Hashtable default_BinInfo = m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.Channels[0].DisplayedAmplitudeBins;
+                    int default_BinInfo = m_FeldsparWBDIFReceiver.ReceiverApi.ReceiverApi.Channels[0].DisplayedAmplitudeBins;
 
                     int offsetStartFreqInBins = 0;
                     int offsetNumFreqBins = 0;
@@ -814,6 +814,7 @@ namespace HADS.SigAcq
                                                                                    null,                      /// time stamps
                                                                                    null,                      /// RawADC 1
                                                                                    null,                      /// RawADC 2
+                                                                                   null,                      /// generator
                                                                                    abortHandler);
 
                     CapturePlaybackResults results = new CapturePlaybackResults();

@@ -1,5 +1,6 @@
 using Agilent.CommonBaseband.HWControl;
 using Agilent.Physics;
+using Agilent.SAPhysics.IQPairs;
 
 namespace HADS.SigAcq
 {
@@ -32,6 +33,7 @@ namespace HADS.SigAcq
         private double[] m_ChannelFilterTaps;
         private Filter.FilterModes m_ChannelFilterMode = Filter.FilterModes.NoDecimation;
         private AccumulationModes m_AccumulationMode = AccumulationModes.Off;
+        private FeldsparHardbopControl m_HardbopControl;
 
         public SacqIQConfig()
         {
@@ -175,6 +177,13 @@ namespace HADS.SigAcq
             set { m_AccumulationMode = value; }
         }
 
+        /// <summary>The client's hardware band-hopping request, called at the acquisition's steps; null for none.</summary>
+        public FeldsparHardbopControl HardbopControl
+        {
+            get { return m_HardbopControl; }
+            set { m_HardbopControl = value; }
+        }
+
         /// <summary>
         /// Copies the base settings, then the I/Q settings when source is an I/Q config. The
         /// channel filter taps are shared, not copied.
@@ -207,6 +216,7 @@ namespace HADS.SigAcq
                 m_ChannelFilterTaps = s.m_ChannelFilterTaps;
                 m_ChannelFilterMode = s.m_ChannelFilterMode;
                 m_AccumulationMode = s.m_AccumulationMode;
+                m_HardbopControl = s.m_HardbopControl;
             }
         }
     }

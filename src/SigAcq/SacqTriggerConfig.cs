@@ -122,6 +122,7 @@ namespace HADS.SigAcq
 		private bool m_LinearMode;
 		private double m_AmplitudeScale = 10.0;
 		private double m_UserAmplitudeOffset;
+		private double m_UserCenterFrequency;
 		private double m_UserTriggerLevel;
 		private TriggerTimeQualificationCriteria m_TimeQualifyCriterion = TriggerTimeQualificationCriteria.None;
 		private double m_TimeQualifyDuration1;
@@ -565,6 +566,13 @@ namespace HADS.SigAcq
 			set { m_UserAmplitudeOffset = value; }
 		}
 
+		/// <summary>Centre frequency, in Hz, the user's frequency mask is drawn about.</summary>
+		public double UserCenterFrequency
+		{
+			get { return m_UserCenterFrequency; }
+			set { m_UserCenterFrequency = value; }
+		}
+
 		/// <summary>
 		/// Trigger level as the user set it (dBm for the IF power trigger), before it is turned
 		/// into the receiver's level.
@@ -788,6 +796,7 @@ namespace HADS.SigAcq
 			m_LinearMode = source.m_LinearMode;
 			m_AmplitudeScale = source.m_AmplitudeScale;
 			m_UserAmplitudeOffset = source.m_UserAmplitudeOffset;
+			m_UserCenterFrequency = source.m_UserCenterFrequency;
 			m_UserTriggerLevel = source.m_UserTriggerLevel;
 			m_TimeQualifyCriterion = source.m_TimeQualifyCriterion;
 			m_TimeQualifyDuration1 = source.m_TimeQualifyDuration1;

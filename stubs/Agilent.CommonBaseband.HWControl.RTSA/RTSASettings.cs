@@ -150,5 +150,17 @@ namespace Agilent.CommonBaseband.HWControl.RTSA
             pvtFFTOverlap = (uint)(sm_FFTLength - samples / spectrogramFFTs);
             return samples / sampleRate;
         }
+
+        /// <summary>The window lengths the engine takes for the current window: the powers of two from 32 to the FFT length.</summary>
+        public int[] WindowLengths
+        {
+            get
+            {
+                System.Collections.Generic.List<int> lengths = new System.Collections.Generic.List<int>();
+                for (int length = sm_MinWindowLength; length <= sm_FFTLength; length *= 2)
+                    lengths.Add(length);
+                return lengths.ToArray();
+            }
+        }
     }
 }

@@ -182,5 +182,8 @@ namespace Agilent.CommonBaseband.HWControl
                 magnitude[i] = bins[(i - points / 2 + n) % n].Magnitude;
             return magnitude;
         }
+
+        /// <summary>The kind of correction filter the calibration has in use.</summary>
+        public CalibrationFilterType CurrentFilterType { get; set; }
     }
 }

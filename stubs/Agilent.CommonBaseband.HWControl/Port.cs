@@ -95,5 +95,11 @@ namespace Agilent.CommonBaseband.HWControl
             foreach (Subscription s in targets)
                 s.Handler(this, new PortEventArgs(events));
         }
+
+        /// <summary>The devices of a target word: the receiver FPGA is device 1.</summary>
+        public enum TargetBlock : uint
+        {
+            Receiver = 1
+        }
     }
 }

@@ -17,14 +17,13 @@ namespace Agilent.SAPhysics.DSPSignal
             m_Data = new DataBuffer<int>(new int[points], 0, points);
         }
 
-        /// <summary>The signal's points; of a merged signal, the sub-buffer its merged buffer has active.</summary>
+        /// <summary>The signal's points; of a merged signal, the sub-buffer of the calling thread or the active one.</summary>
         public new IDataBuffer Data
         {
             get
             {
-                if (m_Merged != null && m_Merged.ActiveBuffer > 0)
-                    return (IDataBuffer)m_Merged.GetBuffer(m_Merged.ActiveBuffer);
-                return m_Data;
+                IDataBuffer current = (m_Merged != null) ? m_Merged.Current : null;
+                return current ?? m_Data;
             }
         }
 

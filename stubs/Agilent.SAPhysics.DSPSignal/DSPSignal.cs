@@ -4,7 +4,7 @@ using Agilent.Common.MemoryManager;
 
 namespace Agilent.SAPhysics.DSPSignal
 {
-    public class DSPSignal
+    public class DSPSignal : Signal
     {
         private readonly int m_ValuesPerPoint;
         private readonly SegmentedMemoryPool<double> m_Pool;
@@ -28,7 +28,12 @@ namespace Agilent.SAPhysics.DSPSignal
             return new DataBuffer<double>(new double[length], 0, length);
         }
 
-        public IDataBuffer Data
+        public new IDataBuffer Data
+        {
+            get { return m_Data; }
+        }
+
+        protected override IDataBuffer SignalData
         {
             get { return m_Data; }
         }

@@ -1,7 +1,10 @@
 // Stand-in for the DSP signal library's merged data buffer (outside HADS): one array holding a
 // sub-buffer of equal length per receiver, one after the other. ActiveBuffer and GetBuffer count
-// the sub-buffers from 1; 0 selects none.
+// the sub-buffers from 1; 0 selects none. ThreadBuffer is kept per thread, so parallel readers
+// each write their own sub-buffer; a signal's Data gives the calling thread's sub-buffer, else the
+// active one.
 using System;
+using System.Threading;
 
 namespace Agilent.SAPhysics.DSPSignal
 {
@@ -16,12 +19,27 @@ namespace Agilent.SAPhysics.DSPSignal
             m_SubBuffers = new DataBuffer<T>[buffers];
             for (int i = 0; i < buffers; i++)
                 m_SubBuffers[i] = new DataBuffer<T>(m_Buffer, i * pointsPerBuffer, pointsPerBuffer);
-            ThreadBuffer = -1;
         }
 
         public uint ActiveBuffer { get; set; }
 
-        public int ThreadBuffer { get; set; }
+        private readonly ThreadLocal<int> m_ThreadBuffer = new ThreadLocal<int>(() => -1);
+
+        public int ThreadBuffer
+        {
+            get { return m_ThreadBuffer.Value; }
+            set { m_ThreadBuffer.Value = value; }
+        }
+
+        /// <summary>The calling thread's sub-buffer, else the active one, else null.</summary>
+        public IDataBuffer Current
+        {
+            get
+            {
+                int thread = ThreadBuffer;
+                return (IDataBuffer)GetBuffer(thread > 0 ? (uint)thread : ActiveBuffer);
+            }
+        }
 
         /// <summary>The sub-buffer of the given number (from 1), or null for none.</summary>
         public object GetBuffer(uint index)
