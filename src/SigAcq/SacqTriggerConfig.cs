@@ -122,6 +122,7 @@ namespace HADS.SigAcq
 		private bool m_LinearMode;
 		private double m_AmplitudeScale = 10.0;
 		private double m_UserAmplitudeOffset;
+		private double m_UserCenterFrequency;
 		private double m_UserTriggerLevel;
 		private TriggerTimeQualificationCriteria m_TimeQualifyCriterion = TriggerTimeQualificationCriteria.None;
 		private double m_TimeQualifyDuration1;
@@ -132,6 +133,8 @@ namespace HADS.SigAcq
 		private double m_Input2LevelCompensation = 1.0;
 		private bool m_WaitingToArmTrigger;
 		private bool m_WaitingToArmTriggerLocked;
+		private bool m_DelayTriggerEvents;
+		private System.Collections.Generic.List<System.Action> m_DelayedTriggerEvents = new System.Collections.Generic.List<System.Action>();
 
 		public TriggerSource TriggerType
 		{
@@ -563,6 +566,13 @@ namespace HADS.SigAcq
 			set { m_UserAmplitudeOffset = value; }
 		}
 
+		/// <summary>Centre frequency, in Hz, the user's frequency mask is drawn about.</summary>
+		public double UserCenterFrequency
+		{
+			get { return m_UserCenterFrequency; }
+			set { m_UserCenterFrequency = value; }
+		}
+
 		/// <summary>
 		/// Trigger level as the user set it (dBm for the IF power trigger), before it is turned
 		/// into the receiver's level.
@@ -656,6 +666,11 @@ namespace HADS.SigAcq
 		/// </summary>
 		public void SignalWaitForTriggerState(bool waiting)
 		{
+			if (m_DelayTriggerEvents)
+			{
+				m_DelayedTriggerEvents.Add(delegate { SignalWaitForTriggerState(waiting); });
+				return;
+			}
 			StatusReporter.Instance.SetWaitingForTrigger(waiting);
 		}
 
@@ -664,6 +679,11 @@ namespace HADS.SigAcq
 		/// </summary>
 		public void SignalTriggeredState(bool triggered)
 		{
+			if (m_DelayTriggerEvents)
+			{
+				m_DelayedTriggerEvents.Add(delegate { SignalTriggeredState(triggered); });
+				return;
+			}
 			m_Triggered = triggered;
 		}
 
@@ -691,6 +711,34 @@ namespace HADS.SigAcq
 		public void UnlockTriggerState(TriggerStateType state)
 		{
 			m_WaitingToArmTriggerLocked = false;
+		}
+
+		/// <summary>
+		/// While true, the wait-for-trigger and triggered states the trigger objects signal are held
+		/// back (e.g. while the gates of the discarded buckets are filled by the CPU) until
+		/// SignalDelayedTriggerEvents passes them on.
+		/// </summary>
+		public bool DelayTriggerEvents
+		{
+			get { return m_DelayTriggerEvents; }
+			set { m_DelayTriggerEvents = value; }
+		}
+
+		/// <summary>
+		/// Passes on the states held back while DelayTriggerEvents was set, in the order they were
+		/// signalled.
+		/// </summary>
+		public void SignalDelayedTriggerEvents()
+		{
+			bool delay = m_DelayTriggerEvents;
+			m_DelayTriggerEvents = false;
+			System.Action[] events = m_DelayedTriggerEvents.ToArray();
+			m_DelayedTriggerEvents.Clear();
+			foreach (System.Action signal in events)
+			{
+				signal();
+			}
+			m_DelayTriggerEvents = delay;
 		}
 
 		/// <summary>
@@ -748,6 +796,7 @@ namespace HADS.SigAcq
 			m_LinearMode = source.m_LinearMode;
 			m_AmplitudeScale = source.m_AmplitudeScale;
 			m_UserAmplitudeOffset = source.m_UserAmplitudeOffset;
+			m_UserCenterFrequency = source.m_UserCenterFrequency;
 			m_UserTriggerLevel = source.m_UserTriggerLevel;
 			m_TimeQualifyCriterion = source.m_TimeQualifyCriterion;
 			m_TimeQualifyDuration1 = source.m_TimeQualifyDuration1;
