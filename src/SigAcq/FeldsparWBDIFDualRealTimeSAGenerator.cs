@@ -697,13 +697,13 @@ namespace HADS.SigAcq
                     {
                     if (autoSwap)
                         {
-                        m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.HistogramAutoMode;
+                        m_RealTimeSAResult.CurrentResult = ResultType.HistogramAutoMode;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Histogram].CurrentSliceNumber = m_RealTimeSAConfig.HistogramNumber;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Histogram].CurrentNumberOfSlices = m_RealTimeSAConfig.NumberOfHistogramsToReturn;
                         }
                     else
                         {
-                        m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.Histogram;
+                        m_RealTimeSAResult.CurrentResult = ResultType.Histogram;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Histogram].CurrentSliceNumber = 1;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Histogram].CurrentNumberOfSlices = 1;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Histogram].MaxSliceAvailable = 0;
@@ -736,11 +736,11 @@ namespace HADS.SigAcq
                             }
                         if (autoSwap)
                             {
-                            m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.OverflowHistogramAutoMode;
+                            m_RealTimeSAResult.CurrentResult = ResultType.OverflowHistogramAutoMode;
                             }
                         else
                             {
-                            m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.OverflowHistogram;
+                            m_RealTimeSAResult.CurrentResult = ResultType.OverflowHistogram;
                             }
                         }
 
@@ -796,7 +796,7 @@ namespace HADS.SigAcq
                     {
                     if (autoSwap)
                         {
-                        m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.SpectrumAutoMode;
+                        m_RealTimeSAResult.CurrentResult = ResultType.SpectrumAutoMode;
                         bool measActive = rxapi.ReceiverApi.ReceiverApi.RTSA.IsMeasurementActive(MeasurementType.Tracking);
                         bool active = m_RealTimeSAConfig.IsActiveAndRequired(ActiveResults.Histogram);
                         // In auto mode the spectrum follows the histogram numbering unless
@@ -817,7 +817,7 @@ namespace HADS.SigAcq
                         }
                     else
                         {
-                        m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.Spectrum;
+                        m_RealTimeSAResult.CurrentResult = ResultType.Spectrum;
                         m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Spectrum].CurrentNumberOfSlices = 1;
                         m_RealTimeSAResult.SharedSpectrumSpectrogram = false;
                         }
@@ -855,7 +855,7 @@ namespace HADS.SigAcq
                     (m_RealTimeSAConfig.IsActive(ActiveResults.PowerVsTime)))
                     {
                     m_RealTimeSAResult.MarkSpectrogram = true;
-                    m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.Spectrogram;
+                    m_RealTimeSAResult.CurrentResult = ResultType.Spectrogram;
                     m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Spectrogram].CurrentSliceNumber = m_RealTimeSAConfig.SpectrogramSliceNumber;
                     m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.Spectrogram].CurrentNumberOfSlices = m_RealTimeSAConfig.NumSpectrogramSlicesToReturn;
 
@@ -909,7 +909,7 @@ namespace HADS.SigAcq
                 if (m_RealTimeSAConfig.IsActiveAndRequired(ActiveResults.PowerVsTime) ||
                     m_RealTimeSAConfig.IsActiveAndRequired(ActiveResults.RawPowerVsTime))
                     {
-                    m_RealTimeSAResult.CurrentResult = Agilent.Common.DataType.ResultType.PowerVsTime;
+                    m_RealTimeSAResult.CurrentResult = ResultType.PowerVsTime;
                     m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.PowerVsTime].CurrentSliceNumber = m_RealTimeSAConfig.PowerVsTimeSliceNumber;
                     m_RealTimeSAResult.SliceInfo[(int)SliceInfo.ColumnType.PowerVsTime].CurrentNumberOfSlices = m_RealTimeSAConfig.NumPowerVsTimeSlicesToReturn;
 

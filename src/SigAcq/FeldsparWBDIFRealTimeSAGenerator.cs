@@ -13,7 +13,6 @@ using Agilent.SAPhysics.DSPSignal;
 using Agilent.SAPhysics.IQPairs;
 using Agilent.SAPhysics.RealTimeSA;
 using System.Collections.Generic;
-using Agilent.CommonBaseband.HWControl.ReceiverChannel;
 
 namespace HADS.SigAcq
 {
@@ -807,7 +806,7 @@ namespace HADS.SigAcq
 						m_RealTimeSAResult.AutoSwapMode = true;
 					}
 
-                    DataTypes spectrumDataType = DataTypes.Packed;
+                    ReceiverChannel.DataTypes spectrumDataType = ReceiverChannel.DataTypes.Packed;
                     int bytesPerPoint;
                     int leftUnused;
                     int rightUnused;

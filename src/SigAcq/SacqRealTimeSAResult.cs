@@ -224,5 +224,70 @@ namespace HADS.SigAcq
             get { return m_CenterFrequencyBinsOffset; }
             set { m_CenterFrequencyBinsOffset = value; }
         }
+
+        private bool m_SharedSpectrumSpectrogram;
+        private bool m_AutoSwapMode;
+        private bool m_FMTTriggerPresent;
+        private double m_AverageDetectorScale;
+        private double m_VideoShift;
+        private double[] m_DualVideoShift = new double[2];
+        private uint m_NumHistogramBuffersInFlight;
+        private uint m_FFTsPerSlice;
+
+        /// <summary>True when the spectrum is not read on its own but taken from the spectrogram slices read.</summary>
+        public bool SharedSpectrumSpectrogram
+        {
+            get { return m_SharedSpectrumSpectrogram; }
+            set { m_SharedSpectrumSpectrogram = value; }
+        }
+
+        /// <summary>True when the hardware swapped the result buffers itself; false when they were swapped on reading.</summary>
+        public bool AutoSwapMode
+        {
+            get { return m_AutoSwapMode; }
+            set { m_AutoSwapMode = value; }
+        }
+
+        /// <summary>True when a frequency mask trigger occurred in the update handed over.</summary>
+        public bool FMTTriggerPresent
+        {
+            get { return m_FMTTriggerPresent; }
+            set { m_FMTTriggerPresent = value; }
+        }
+
+        /// <summary>Linear scale of the FFT trace average detector (2 to the FPGA's trace pre-shift).</summary>
+        public double AverageDetectorScale
+        {
+            get { return m_AverageDetectorScale; }
+            set { m_AverageDetectorScale = value; }
+        }
+
+        /// <summary>Gain shift (dB) the real-time engine applies to the video for the receiver gain compensation.</summary>
+        public double VideoShift
+        {
+            get { return m_VideoShift; }
+            set { m_VideoShift = value; }
+        }
+
+        /// <summary>The video shift of each receiver of a dual acquisition.</summary>
+        public double[] DualVideoShift
+        {
+            get { return m_DualVideoShift; }
+            set { m_DualVideoShift = value; }
+        }
+
+        /// <summary>Histograms produced but not yet handed over, counting the ones asked for.</summary>
+        public uint NumHistogramBuffersInFlight
+        {
+            get { return m_NumHistogramBuffersInFlight; }
+            set { m_NumHistogramBuffersInFlight = value; }
+        }
+
+        /// <summary>FFTs gathered into each spectrogram slice.</summary>
+        public uint FFTsPerSlice
+        {
+            get { return m_FFTsPerSlice; }
+            set { m_FFTsPerSlice = value; }
+        }
     }
 }

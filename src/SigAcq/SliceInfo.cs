@@ -35,5 +35,30 @@ namespace HADS.SigAcq
             get { return m_CurrentNumberOfSlices; }
             set { m_CurrentNumberOfSlices = value; }
         }
+
+        private long m_MaxSliceAvailable;
+        private ulong m_FirstSliceTime;
+        private long m_FirstSliceNumber;
+
+        /// <summary>Number of the last slice the hardware has made available (0 while none is complete).</summary>
+        public long MaxSliceAvailable
+        {
+            get { return m_MaxSliceAvailable; }
+            set { m_MaxSliceAvailable = value; }
+        }
+
+        /// <summary>Time of the first slice of the capture, in DateTime ticks.</summary>
+        public ulong FirstSliceTime
+        {
+            get { return m_FirstSliceTime; }
+            set { m_FirstSliceTime = value; }
+        }
+
+        /// <summary>Number of the first slice of the capture.</summary>
+        public long FirstSliceNumber
+        {
+            get { return m_FirstSliceNumber; }
+            set { m_FirstSliceNumber = value; }
+        }
     }
 }

@@ -30,5 +30,47 @@ namespace HADS.SigAcq
             }
             slices.Add(sliceNumber);
         }
+
+        private readonly Dictionary<SliceType, SortedDictionary<ulong, ulong>> m_Times = new Dictionary<SliceType, SortedDictionary<ulong, ulong>>();
+        private bool m_SpectrogramTimes;
+        private bool m_PvTTimes;
+
+        /// <summary>Which buffers are timed in the running capture: the spectrogram and the PvT buffer.</summary>
+        public void SetMode(bool spectrogram, bool pvt)
+        {
+            m_SpectrogramTimes = spectrogram;
+            m_PvTTimes = pvt;
+        }
+
+        /// <summary>Records the time (DateTime ticks) of a slice of the buffer.</summary>
+        public void SetSliceTime(SliceType type, ulong sliceNumber, ulong time)
+        {
+            Times(type)[sliceNumber] = time;
+        }
+
+        /// <summary>Forgets the times of count slices of the buffer from the first one on.</summary>
+        public void ClearTimes(SliceType type, ulong firstSlice, uint count)
+        {
+            SortedDictionary<ulong, ulong> times = Times(type);
+            List<ulong> stale = new List<ulong>();
+            foreach (ulong slice in times.Keys)
+            {
+                if (slice >= firstSlice && slice - firstSlice < count)
+                    stale.Add(slice);
+            }
+            foreach (ulong slice in stale)
+                times.Remove(slice);
+        }
+
+        private SortedDictionary<ulong, ulong> Times(SliceType type)
+        {
+            SortedDictionary<ulong, ulong> times;
+            if (!m_Times.TryGetValue(type, out times))
+            {
+                times = new SortedDictionary<ulong, ulong>();
+                m_Times[type] = times;
+            }
+            return times;
+        }
     }
 }

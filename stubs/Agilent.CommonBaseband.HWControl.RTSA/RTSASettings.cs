@@ -162,5 +162,33 @@ namespace Agilent.CommonBaseband.HWControl.RTSA
                 return lengths.ToArray();
             }
         }
+
+        // The display multiplier register holds at most this many display bins per dB, so the
+        // finest amplitude scale is 225 / (10 * 225) = 0.1 dB per division.
+        private const double sm_MaxDisplayMultiplier = 225.0;
+
+        // 3 dB bandwidth of the 4-term Blackman-Harris window, in bins of its length.
+        private const double sm_BlackmanHarris3dBBins = 1.90;
+
+        /// <summary>True when any engine of the measurement mask is active.</summary>
+        public bool IsMeasurementActive(MeasurementType measurement)
+        {
+            return (ActiveMeasurements & measurement) != 0;
+        }
+
+        /// <summary>The finest amplitude scale of the histogram display, in dB per division.</summary>
+        public double MinAmplitudeScale()
+        {
+            return sm_DisplayAmplitudeBins / (sm_DisplayDivisions * sm_MaxDisplayMultiplier);
+        }
+
+        /// <summary>
+        /// RBW of the current window as a multiple of the bin spacing of its length (sample rate /
+        /// window length).
+        /// </summary>
+        public double WindowRbwRatio
+        {
+            get { return sm_BlackmanHarris3dBBins; }
+        }
     }
 }

@@ -49,6 +49,11 @@
 // pipeline of 16 samples plus half the Feldspar correction filter taps at the input rate and half
 // the channel filter taps. Capture memory (MemorySizeMB) is handed out by the capture memory
 // manager.
+// The wideband real-time engine: with auto-swapping, a trigger of a waiting channel while a
+// real-time measurement is active captures the post-trigger slices at once (the swap counters of
+// the FPGA count them from the trigger on, the buffer swap and buffer full events are raised and
+// the post-trigger capture is complete); without it each hand swap counts one slice. ResetRTSA
+// clears the counters and those events.
 using System;
 using HADS.SigAcq;
 using System.Threading;
@@ -186,6 +191,7 @@ namespace Agilent.CommonBaseband.HWControl
             lock (m_CaptureMemory)
             {
                 bool rtsa = RTSA.ActiveMeasurements != Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.None;
+                bool waiting = (m_Events & (ReceiverEvents.IRQ_WaitingForExtTrigger | ReceiverEvents.IRQ_WaitingForExtTrigger2)) != 0;
                 if ((m_Events & ReceiverEvents.IRQ_WaitingForExtTrigger) != 0)
                 {
                     m_Events |= ReceiverEvents.IRQ_AdcTriggerStart | ReceiverEvents.IRQ_TriggerDetected;
@@ -198,6 +204,8 @@ namespace Agilent.CommonBaseband.HWControl
                     if (rtsa)
                         m_Events |= ReceiverEvents.RTSATriggerDetected | ReceiverEvents.RTSATriggerCHB;
                 }
+                if (rtsa && waiting)
+                    CaptureRtsaSlices();
             }
         }
 
@@ -650,8 +658,8 @@ namespace Agilent.CommonBaseband.HWControl
             }
         }
 
-        /// <summary>Stops the real-time engine; the last histogram stays readable.</summary>
-        public void StopRTSA(WaitHandle abortEvent)
+        /// <summary>Stops the real-time engine; the last histogram stays readable. True once stopped.</summary>
+        public bool StopRTSA(WaitHandle abortEvent)
         {
             if (abortEvent != null && abortEvent.WaitOne(0))
                 throw new AbortException();
@@ -660,6 +668,7 @@ namespace Agilent.CommonBaseband.HWControl
                 m_RtsaRunning = false;
             }
             Stop();
+            return true;
         }
 
         private void StartDigitalIf()
@@ -765,6 +774,91 @@ namespace Agilent.CommonBaseband.HWControl
         {
             timeToSacqRead = 0;
             driverTimeAdjust = 0;
+        }
+
+        #endregion
+
+        #region Wideband real-time engine (spectrogram and PvT buffers)
+
+        private bool m_RtsaPostTriggerComplete;
+
+        /// <summary>
+        /// Capture of a trigger, with the receiver's lock held: with auto-swapping the post-trigger
+        /// slices (one update when no count is set) are captured at once. The swap counters count
+        /// from the trigger on: the spectrogram counter while a spectrum engine (ROM or RAM) runs,
+        /// the PvT counter while the PvT engine runs.
+        /// </summary>
+        private void CaptureRtsaSlices()
+        {
+            if (!RTSA.AutoSwapping)
+                return;
+            long slices = Math.Max(1, RTSA.PostTriggerSlices);
+            Agilent.CommonBaseband.HWControl.RTSA.MeasurementType spectrum =
+                Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.Rom | Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.Ram;
+            m_RxFpga.FFTBufferSwapCounter.Count = RTSA.IsMeasurementActive(spectrum) ? slices : 0;
+            m_RxFpga.PvTBufferSwapCounter.Count =
+                RTSA.IsMeasurementActive(Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.PowerVsTime) ? slices : 0;
+            m_Events |= ReceiverEvents.BufferSwap | ReceiverEvents.BufferFullCALC;
+            m_RtsaPostTriggerComplete = true;
+        }
+
+        /// <summary>True once the slices after the last trigger have all been captured.</summary>
+        public bool RTSAPostTriggerComplete()
+        {
+            lock (m_CaptureMemory)
+            {
+                return m_RtsaPostTriggerComplete;
+            }
+        }
+
+        /// <summary>
+        /// Swaps the result buffers by hand (without auto-swapping): the histogram of the update
+        /// is handed over for reading (the main histogram through the second channel, the overflow
+        /// histogram through the first), the spectrogram counter counts the swap, and the FFT count
+        /// of the update is returned (none while the receiver is stopped). fmtOccurred tells
+        /// whether a frequency mask trigger was seen.
+        /// </summary>
+        public int SwapRTSABuffers(WaitHandle abortEvent, out bool fmtOccurred)
+        {
+            if (abortEvent != null && abortEvent.WaitOne(0))
+                throw new AbortException();
+            lock (m_CaptureMemory)
+            {
+                fmtOccurred = RTSA.IsMeasurementActive(Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.FMT)
+                    && (m_Events & ReceiverEvents.RTSATriggerDetected) != 0;
+                int ffts = m_Running ? Math.Max(1, RTSA.NumFFTsPerUpdate) : 0;
+                int frequencyBins = Math.Max(0, RTSA.FrequencyBins);
+                int amplitudeBins = Math.Max(0, RTSA.AmplitudeBins);
+                int[] histogram = new int[frequencyBins * amplitudeBins];
+                int[] overflow = new int[frequencyBins];
+                for (int f = 0; f < frequencyBins; f++)
+                {
+                    // The simulated ADC sees no signal: every FFT bin is empty.
+                    double row = Math.Floor(RTSA.DisplayOffset - double.NegativeInfinity * RTSA.DisplayMultiplier);
+                    if (row >= 0 && row < amplitudeBins)
+                        histogram[f * amplitudeBins + (int)row] += ffts;
+                    else
+                        overflow[f] += ffts;
+                }
+                m_HistogramMemory[1] = histogram;
+                m_HistogramMemory[0] = overflow;
+                if (m_Running)
+                    m_RxFpga.FFTBufferSwapCounter.Count++;
+                return ffts;
+            }
+        }
+
+        /// <summary>Resets the real-time engine: its swap counters, its trigger and buffer events.</summary>
+        public void ResetRTSA()
+        {
+            lock (m_CaptureMemory)
+            {
+                m_RxFpga.FFTBufferSwapCounter.Count = 0;
+                m_RxFpga.PvTBufferSwapCounter.Count = 0;
+                m_RtsaPostTriggerComplete = false;
+                m_Events &= ~(ReceiverEvents.BufferSwap | ReceiverEvents.BufferFullCALC | ReceiverEvents.RTSATriggerDetected
+                    | ReceiverEvents.RTSATriggerCHA | ReceiverEvents.RTSATriggerCHB);
+            }
         }
 
         #endregion

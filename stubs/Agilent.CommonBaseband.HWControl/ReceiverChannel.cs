@@ -34,7 +34,8 @@ namespace Agilent.CommonBaseband.HWControl
             Int16,
             Unknown,
             dataIQ,
-            Accumulation
+            Accumulation,
+            Packed
         }
 
         public enum DataSelection

@@ -14,6 +14,8 @@
 // fast-capture block, its data mux and its sample-select lists keep what is written; the control
 // register's force-idle fields are bits of the control word. The simulated FFT FIFO never
 // overflows (the status reads 0 for it).
+// The real-time engine's buffer swap counters (spectrogram and PvT) are 23-bit registers the
+// simulated receiver counts its slices in; the FFT control keeps what is written.
 using System;
 
 namespace Agilent.CommonBaseband.HWControl
@@ -485,6 +487,53 @@ namespace Agilent.CommonBaseband.HWControl
         public CounterRegister Meas0SampCnt
         {
             get { return m_Meas0SampCnt; }
+        }
+
+        /// <summary>
+        /// A buffer swap counter of the real-time engine: a 23-bit register that rolls over; Read
+        /// latches it into Counter.
+        /// </summary>
+        public class SwapCounterRegister
+        {
+            private const long sm_Modulus = 1L << 23;
+
+            /// <summary>Slices counted by the engine (the register holds the low 23 bits).</summary>
+            internal long Count { get; set; }
+
+            public int Counter { get; private set; }
+
+            public void Read()
+            {
+                Counter = (int)(Count % sm_Modulus);
+            }
+        }
+
+        /// <summary>The FFT (spectrum) engine's controls.</summary>
+        public class FFTControlSettings
+        {
+            /// <summary>Power-of-two shift the engine applies to each FFT trace before output.</summary>
+            public int FFTTracePreshiftFactor { get; set; }
+        }
+
+        private readonly SwapCounterRegister m_FFTBufferSwapCounter = new SwapCounterRegister();
+        private readonly SwapCounterRegister m_PvTBufferSwapCounter = new SwapCounterRegister();
+        private readonly FFTControlSettings m_FFTControl = new FFTControlSettings();
+
+        /// <summary>Spectrogram slices swapped out since the last trigger.</summary>
+        public SwapCounterRegister FFTBufferSwapCounter
+        {
+            get { return m_FFTBufferSwapCounter; }
+        }
+
+        /// <summary>PvT slices swapped out since the last trigger.</summary>
+        public SwapCounterRegister PvTBufferSwapCounter
+        {
+            get { return m_PvTBufferSwapCounter; }
+        }
+
+        public FFTControlSettings FFTControl
+        {
+            get { return m_FFTControl; }
         }
     }
 }
