@@ -13,6 +13,7 @@ using Agilent.SAPhysics.DSPSignal;
 using Agilent.SAPhysics.IQPairs;
 using Agilent.SAPhysics.RealTimeSA;
 using System.Collections.Generic;
+using static Agilent.CommonBaseband.HWControl.ReceiverChannel;
 
 namespace HADS.SigAcq
 {
@@ -806,7 +807,7 @@ namespace HADS.SigAcq
 						m_RealTimeSAResult.AutoSwapMode = true;
 					}
 
-                    ReceiverChannel.DataTypes spectrumDataType = ReceiverChannel.DataTypes.Packed;
+                    DataTypes spectrumDataType = DataTypes.Packed;
                     int bytesPerPoint;
                     int leftUnused;
                     int rightUnused;

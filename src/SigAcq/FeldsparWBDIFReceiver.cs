@@ -435,9 +435,9 @@ namespace HADS.SigAcq
 							case ResultType.SpectrumAutoMode:
 								rawBuffer = (int[])output.SpectrumSignal.Data.Buffer;
 								dataOffset = output.SpectrumSignal.Data.Offset;
-								// Each spectrum slice is 2048 ints, so slot 4's slice count sets
+								// Each spectrum slice is 2048 ints, so slot 5's slice count sets
 								// the read length.
-								targetLength = 2048 * (int)(output.SliceInfo[4].CurrentNumberOfSlices);
+								targetLength = 2048 * (int)(output.SliceInfo[5].CurrentNumberOfSlices);
 								break;
 							case ResultType.Spectrogram:
 								rawBuffer = (int[])output.SpectrogramSignal.Data.Buffer;
@@ -476,17 +476,17 @@ namespace HADS.SigAcq
 							}
 							else if (output.CurrentResult == ResultType.HistogramAutoMode)
 							{
-								bSuccess = GetRTSAHistogramData(rawBufferSegment, output.SliceInfo[0].CurrentSliceNumber, output.SliceInfo[0].CurrentNumberOfSlices, false, abortHandler);
+								bSuccess = GetRTSAHistogramData(rawBufferSegment, output.SliceInfo[1].CurrentSliceNumber, output.SliceInfo[1].CurrentNumberOfSlices, false, abortHandler);
 								output.HistogramEncoding = HistogramEncodingType.Packed;
 							}
 							else if (output.CurrentResult == ResultType.OverflowHistogramAutoMode)
 							{
-								bSuccess = GetRTSAHistogramData(rawBufferSegment, output.SliceInfo[0].CurrentSliceNumber, output.SliceInfo[0].CurrentNumberOfSlices, true, abortHandler);
+								bSuccess = GetRTSAHistogramData(rawBufferSegment, output.SliceInfo[1].CurrentSliceNumber, output.SliceInfo[1].CurrentNumberOfSlices, true, abortHandler);
 								output.HistogramEncoding = HistogramEncodingType.Packed;
 							}
 							else if (output.CurrentResult == ResultType.SpectrumAutoMode)
 							{
-								bSuccess = GetRTSASpectrogramData(rawBufferSegment, output.SliceInfo[4].CurrentSliceNumber, output.SliceInfo[4].CurrentNumberOfSlices, m_CheckForStaleRTSAData, false, abortHandler);
+								bSuccess = GetRTSASpectrogramData(rawBufferSegment, output.SliceInfo[5].CurrentSliceNumber, output.SliceInfo[5].CurrentNumberOfSlices, m_CheckForStaleRTSAData, false, abortHandler);
 							}
 							else
 							{

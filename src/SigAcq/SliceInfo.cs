@@ -8,12 +8,14 @@ namespace HADS.SigAcq
     public class SliceInfo
     {
         /// <summary>
-        /// The columns of the slice table, at the index of the result type they hold.
+        /// The columns of the slice table, at the index of the result type they hold; the histogram
+        /// and spectrum slices are counted in the columns of their auto-mode results, which the
+        /// receiver reads for both modes.
         /// </summary>
         public enum ColumnType
         {
-            Histogram = 0,
-            Spectrum = 4,
+            Histogram = 1,
+            Spectrum = 5,
             Spectrogram = 6,
             PowerVsTime = 7
         }

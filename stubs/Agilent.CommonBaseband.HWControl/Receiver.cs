@@ -637,25 +637,30 @@ namespace Agilent.CommonBaseband.HWControl
                 throw new AbortException();
             lock (m_CaptureMemory)
             {
-                int ffts = m_RtsaRunning ? Math.Max(1, Channels[0].BlocksPerCapture) : 0;
-                int frequencyBins = Math.Max(0, RTSA.FrequencyBins);
-                int amplitudeBins = Math.Max(0, RTSA.AmplitudeBins);
-                int[] histogram = new int[frequencyBins * amplitudeBins];
-                int[] overflow = new int[frequencyBins];
-                for (int f = 0; f < frequencyBins; f++)
-                {
-                    // The simulated ADC sees no signal: every FFT bin is empty.
-                    double level = double.NegativeInfinity;
-                    double row = Math.Floor(RTSA.DisplayOffset - level * RTSA.DisplayMultiplier);
-                    if (row >= 0 && row < amplitudeBins)
-                        histogram[f * amplitudeBins + (int)row] += ffts;
-                    else
-                        overflow[f] += ffts;
-                }
-                m_HistogramMemory[1] = histogram;
-                m_HistogramMemory[0] = overflow;
-                return ffts;
+                return HandOverHistogram(m_RtsaRunning ? Math.Max(1, Channels[0].BlocksPerCapture) : 0);
             }
+        }
+
+        /// <summary>Bins the given FFTs into the histogram and hands it over for reading, with the receiver's lock held.</summary>
+        private int HandOverHistogram(int ffts)
+        {
+            int frequencyBins = Math.Max(0, RTSA.FrequencyBins);
+            int amplitudeBins = Math.Max(0, RTSA.AmplitudeBins);
+            int[] histogram = new int[frequencyBins * amplitudeBins];
+            int[] overflow = new int[frequencyBins];
+            for (int f = 0; f < frequencyBins; f++)
+            {
+                // The simulated ADC sees no signal: every FFT bin is empty.
+                double level = double.NegativeInfinity;
+                double row = Math.Floor(RTSA.DisplayOffset - level * RTSA.DisplayMultiplier);
+                if (row >= 0 && row < amplitudeBins)
+                    histogram[f * amplitudeBins + (int)row] += ffts;
+                else
+                    overflow[f] += ffts;
+            }
+            m_HistogramMemory[1] = histogram;
+            m_HistogramMemory[0] = overflow;
+            return ffts;
         }
 
         /// <summary>Stops the real-time engine; the last histogram stays readable. True once stopped.</summary>
@@ -826,25 +831,9 @@ namespace Agilent.CommonBaseband.HWControl
             {
                 fmtOccurred = RTSA.IsMeasurementActive(Agilent.CommonBaseband.HWControl.RTSA.MeasurementType.FMT)
                     && (m_Events & ReceiverEvents.RTSATriggerDetected) != 0;
-                int ffts = m_Running ? Math.Max(1, RTSA.NumFFTsPerUpdate) : 0;
-                int frequencyBins = Math.Max(0, RTSA.FrequencyBins);
-                int amplitudeBins = Math.Max(0, RTSA.AmplitudeBins);
-                int[] histogram = new int[frequencyBins * amplitudeBins];
-                int[] overflow = new int[frequencyBins];
-                for (int f = 0; f < frequencyBins; f++)
-                {
-                    // The simulated ADC sees no signal: every FFT bin is empty.
-                    double row = Math.Floor(RTSA.DisplayOffset - double.NegativeInfinity * RTSA.DisplayMultiplier);
-                    if (row >= 0 && row < amplitudeBins)
-                        histogram[f * amplitudeBins + (int)row] += ffts;
-                    else
-                        overflow[f] += ffts;
-                }
-                m_HistogramMemory[1] = histogram;
-                m_HistogramMemory[0] = overflow;
                 if (m_Running)
                     m_RxFpga.FFTBufferSwapCounter.Count++;
-                return ffts;
+                return HandOverHistogram(m_Running ? Math.Max(1, RTSA.NumFFTsPerUpdate) : 0);
             }
         }
 
