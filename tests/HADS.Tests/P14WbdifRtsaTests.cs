@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using Agilent.CommonBaseband.HWControl;
+using Agilent.Physics;
+using Agilent.SAPhysics.CapturePlayback;
+using Agilent.SAPhysics.DSPSignal;
+using Agilent.SAPhysics.RealTimeSA;
+using HADS.SigAcq;
+using Xunit;
+
+namespace HADS.Tests
+{
+    /// <summary>J37 on the wideband DIF: real-time spectrum analysis by the WBDIF real-time SA generator.</summary>
+    public class P14WbdifRtsaTests
+    {
+        /// <summary>Queues PvT slices on the board's data channel, one holding a power in bin 5.</summary>
+        private static void QueueSlices(ManagedNonTransparentBridgeDeviceInfo board, int slices, int slice, int power)
+        {
+            int[] words = new int[slices * 2048];
+            words[slice * 2048 + 10] = (power & 0xF) << 28;
+            words[slice * 2048 + 11] = power >> 4;
+            sbyte[] bytes = new sbyte[words.Length * 4];
+            Buffer.BlockCopy(words, 0, bytes, 0, bytes.Length);
+            Assert.True(board.WriteToDevice(board.OpenNewChannel("data2"), bytes, bytes.Length, 0, IntPtr.Zero));
+        }
+
+        [Fact]
+        public void PvTCaptureOfATriggerIsCountedAndRead()
+        {
+            HardwareManager hwMgr = Rig.Start("j37wbgen");
+            try
+            {
+                FeldsparWBDIFRealTimeSAGenerator gen = (FeldsparWBDIFRealTimeSAGenerator)hwMgr.GetHardware("FeldsparWBDIFRealTimeSAGenerator");
+                FeldsparWBDIFReceiver rx = (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver");
+                ManagedNonTransparentBridgeDeviceInfo board = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", "0");
+                rx.ReceiverApi.DevicePort.SetDeviceInfo(board);
+                AbortHandler abort = new AbortHandler();
+                // The receiver's hardware init, skipped on simulated hardware, selects the flash input.
+                rx.ReceiverApi.ReceiverApi.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
+
+                SacqRealTimeSAConfig config = new SacqRealTimeSAConfig();
+                config.IFType = IFTypes.WBDIF;
+                config.IfBw = 40e6;
+                config.FFTWindowLength = 1024;
+                config.ActiveResults = ActiveResults.PowerVsTime;
+                config.ActiveEvents = ActiveResults.PowerVsTime;
+                config.PowerDetectorMode = DetectorMode.Average;
+                config.NumberOfSpectrogramSlicesToCapture = 4;
+                config.NumPowerVsTimeSlicesToReturn = 4;
+                SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
+                trigger.TriggerType = TriggerSource.Immediate;
+                trigger.UserUpdatesPerTrigger = trigger.UpdatesPerTrigger = 4;
+                SacqRealTimeSAResult result = new SacqRealTimeSAResult();
+                result.RawPowerVsTimeSignal = new RawSignal(4 * 2048);
+                result.PowerVsTimeSignal = new BucketSignal(4 * 1024, null);
+
+                Assert.True(gen.SupportedAcquisition(config));
+                Assert.True(gen.PreviewSetupData(config, result));
+                config.PvTSamplesPerBin = result.PvTSamplesPerBin;
+                config.NumPvTSpectrogramFFTs = result.NumPvTSpectrogramFFTs;
+                config.PvTFFTOverlap = result.PvTFFTOverlap;
+                Assert.True(gen.EarlyConfigure(config, result));
+                Assert.True(gen.NextConfigure(config, result, 0));
+                Assert.True(gen.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 0));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.WaitForAcquisitionComplete(abort, 0));
+                // The trigger captured its four post-trigger slices; the board holds them, slice 2
+                // with power 17 in bin 5.
+                QueueSlices(board, 4, 2, 17);
+                Assert.True(gen.AutoRetrieval(abort));
+                Assert.Equal(ResultType.PowerVsTime, result.CurrentResult);
+                Assert.Equal(4u, result.SliceInfo[(int)ResultType.PowerVsTime].CurrentNumberOfSlices);
+                Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+                double[] pvt = (double[])result.PowerVsTimeSignal.Data.Buffer;
+                Assert.Equal(20 * Math.Log10(17), pvt[2 * 1024 + 5] - pvt[2 * 1024 + 4], 9);
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.StopLastAcquisition(abort, 0));
+                Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+                Assert.True(gen.DoneWithHw());
+
+                // Playback of PvT slices 1 and 2 of the capture, at full-scale gain (10 dB offset).
+                RtsaCaptureInfo info = new RtsaCaptureInfo { FirstPvTSlice = 0, NumPvTSlices = 4, PvTGainCompensation = 1 << 23 };
+                info.BufferMode = RtsaCaptureInfo.CaptureBufferMode.PvT;
+                SortedList<RtsaCaptureRange, RtsaCaptureInfo> ranges = new SortedList<RtsaCaptureRange, RtsaCaptureInfo>();
+                ranges.Add(new RtsaCaptureRange(info, false), info);
+                double[] played = new double[2 * 1024];
+                CapturePlaybackSettings settings = new CapturePlaybackSettings(1, 1, 2, CapturePlaybackDataSourceEnum.LinearMemory,
+                    1.0, played, ranges, null, null, null, gen, abort);
+                CapturePlaybackResults read = new CapturePlaybackResults();
+                QueueSlices(board, 2, 1, 17);
+                gen.ReadData(settings, read);
+                Assert.Equal(2 * 2048, read.SamplesRead);
+                Assert.Equal(20 * Math.Log10(17) + 10, played[1024 + 5], 9);
+                Assert.Equal(10, played[5], 9);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+    }
+}
