@@ -25,7 +25,7 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void PvTCaptureOfATriggerIsCountedAndRead()
+        public void PvTSlicesOfEachTriggerAreCountedOnRetrievedAndPlayedBack()
         {
             HardwareManager hwMgr = Rig.Start("j37wbgen");
             try
@@ -45,7 +45,7 @@ namespace HADS.Tests
                 config.ActiveResults = ActiveResults.PowerVsTime;
                 config.ActiveEvents = ActiveResults.PowerVsTime;
                 config.PowerDetectorMode = DetectorMode.Average;
-                config.NumberOfSpectrogramSlicesToCapture = 4;
+                config.NumberOfSpectrogramSlicesToCapture = 8;
                 config.NumPowerVsTimeSlicesToReturn = 4;
                 SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
                 trigger.TriggerType = TriggerSource.Immediate;
@@ -67,8 +67,8 @@ namespace HADS.Tests
                 Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
                 Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
                 Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.WaitForAcquisitionComplete(abort, 0));
-                // The trigger captured its four post-trigger slices; the board holds them, slice 2
-                // with power 17 in bin 5.
+                // A capture of 8 slices, 4 a trigger: the first trigger captured its 4 post-trigger
+                // slices; the board holds them, slice 2 with power 17 in bin 5.
                 QueueSlices(board, 4, 2, 17);
                 Assert.True(gen.AutoRetrieval(abort));
                 Assert.Equal(ResultType.PowerVsTime, result.CurrentResult);
@@ -76,12 +76,25 @@ namespace HADS.Tests
                 Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
                 double[] pvt = (double[])result.PowerVsTimeSignal.Data.Buffer;
                 Assert.Equal(20 * Math.Log10(17), pvt[2 * 1024 + 5] - pvt[2 * 1024 + 4], 9);
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.StopLastAcquisition(abort, 0));
-                Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+
+                // The next loop rearms once the post-trigger slices are in; the slices of the new
+                // trigger are numbered on from the earlier ones.
+                config.PowerVsTimeSliceNumber = 4;
+                Assert.True(gen.NextConfigure(config, result, 1));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 1));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 1));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.WaitForAcquisitionComplete(abort, 1));
+                QueueSlices(board, 4, 1, 17);
+                Assert.True(gen.AutoRetrieval(abort));
+                Assert.Equal(4L, result.SliceInfo[(int)ResultType.PowerVsTime].CurrentSliceNumber);
+                Assert.Equal(7, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+                Assert.Equal(20 * Math.Log10(17), pvt[1024 + 5] - pvt[1024 + 4], 9);
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.StopLastAcquisition(abort, 1));
+                Assert.Equal(7, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
                 Assert.True(gen.DoneWithHw());
 
                 // Playback of PvT slices 1 and 2 of the capture, at full-scale gain (10 dB offset).
-                RtsaCaptureInfo info = new RtsaCaptureInfo { FirstPvTSlice = 0, NumPvTSlices = 4, PvTGainCompensation = 1 << 23 };
+                RtsaCaptureInfo info = new RtsaCaptureInfo { FirstPvTSlice = 0, NumPvTSlices = 8, PvTGainCompensation = 1 << 23 };
                 info.BufferMode = RtsaCaptureInfo.CaptureBufferMode.PvT;
                 SortedList<RtsaCaptureRange, RtsaCaptureInfo> ranges = new SortedList<RtsaCaptureRange, RtsaCaptureInfo>();
                 ranges.Add(new RtsaCaptureRange(info, false), info);
