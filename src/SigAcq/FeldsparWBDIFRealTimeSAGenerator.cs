@@ -13,7 +13,7 @@ using Agilent.SAPhysics.DSPSignal;
 using Agilent.SAPhysics.IQPairs;
 using Agilent.SAPhysics.RealTimeSA;
 using System.Collections.Generic;
-using Agilent.CommonBaseband.HWControl.ReceiverChannel;
+using static Agilent.CommonBaseband.HWControl.ReceiverChannel;
 
 namespace HADS.SigAcq
 {
