@@ -19,16 +19,22 @@ namespace HADS.SigAcq
 
         private readonly Dictionary<SliceType, HashSet<ulong>> m_FirstSlices = new Dictionary<SliceType, HashSet<ulong>>();
 
-        /// <summary>Records the slice as the first slice of a trace in the buffer.</summary>
+        /// <summary>
+        /// Records the slice as the first slice of a trace in the buffer. The receivers of a dual
+        /// capture record theirs from parallel reads, so the record is taken under a lock.
+        /// </summary>
         public void SetAsFirstSlice(SliceType type, ulong sliceNumber)
         {
-            HashSet<ulong> slices;
-            if (!m_FirstSlices.TryGetValue(type, out slices))
+            lock (m_FirstSlices)
             {
-                slices = new HashSet<ulong>();
-                m_FirstSlices[type] = slices;
+                HashSet<ulong> slices;
+                if (!m_FirstSlices.TryGetValue(type, out slices))
+                {
+                    slices = new HashSet<ulong>();
+                    m_FirstSlices[type] = slices;
+                }
+                slices.Add(sliceNumber);
             }
-            slices.Add(sliceNumber);
         }
 
         private readonly Dictionary<SliceType, SortedDictionary<ulong, ulong>> m_Times = new Dictionary<SliceType, SortedDictionary<ulong, ulong>>();

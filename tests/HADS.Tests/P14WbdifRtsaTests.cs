@@ -113,5 +113,96 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void DualGeneratorRetrievesPvTSlicesOfBothReceivers()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.Start("j37dual");
+            try
+            {
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                FeldsparWBDIFDualRealTimeSAGenerator gen = (FeldsparWBDIFDualRealTimeSAGenerator)hwMgr.GetHardware("WBDIFDualRealTimeSAGenerator");
+                ManagedNonTransparentBridgeDeviceInfo[] boards = new ManagedNonTransparentBridgeDeviceInfo[2];
+                FeldsparWBDIFReceiver[] rxs = new FeldsparWBDIFReceiver[2];
+                foreach (int i in new[] { 0, 1 })
+                {
+                    rxs[i] = (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver", i.ToString());
+                    boards[i] = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", i.ToString());
+                    rxs[i].ReceiverApi.DevicePort.SetDeviceInfo(boards[i]);
+                    rxs[i].ReceiverApi.ReceiverApi.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
+                }
+                Assert.True(gen.ValidHardware);
+                // The generator takes its limits from a DIF and a wideband DIF path that nothing
+                // in the hardware layer registers; the test registers them on the wideband manager.
+                DifCapabilitiesManagerFeldsparWBDIF manager = (DifCapabilitiesManagerFeldsparWBDIF)hwMgr.GetHardware("DifCapabilitiesManagerFeldsparWBDIF");
+                manager.AddSupportedRequest("WBDIF", IFTypes.DIF, DifCapabilitiesManager.BandwidthOptions.B255, "RealTimeSA");
+                manager.AddSupportedRequest("WBDIF", IFTypes.WideBandDif, DifCapabilitiesManager.BandwidthOptions.B255, "RealTimeSA");
+                AbortHandler abort = new AbortHandler();
+
+                SacqRealTimeSAConfig config = new SacqRealTimeSAConfig();
+                config.IFType = IFTypes.DIF;
+                config.IfBw = 40e6;
+                config.FFTWindowLength = 1024;
+                config.ActiveResults = ActiveResults.PowerVsTime;
+                config.ActiveEvents = ActiveResults.PowerVsTime;
+                config.PowerDetectorMode = DetectorMode.Average;
+                config.NumberOfSpectrogramSlicesToCapture = 4;
+                config.NumPowerVsTimeSlicesToReturn = 4;
+                config.AmplitudeOffset = 20;
+                config.InputImpedance = 50;
+                SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
+                trigger.TriggerType = TriggerSource.Immediate;
+                trigger.UserUpdatesPerTrigger = trigger.UpdatesPerTrigger = 4;
+                SacqRealTimeSAResult result = new SacqRealTimeSAResult();
+                result.RawPowerVsTimeSignal = new RawSignal(4 * 2048, 2);
+                result.PowerVsTimeSignal = new BucketSignal(4 * 1024, 2);
+
+                Assert.True(gen.SupportedAcquisition(config));
+                Assert.True(gen.PreviewSetupData(config, result));
+                config.PvTSamplesPerBin = result.PvTSamplesPerBin;
+                config.NumPvTSpectrogramFFTs = result.NumPvTSpectrogramFFTs;
+                config.PvTFFTOverlap = result.PvTFFTOverlap;
+                Assert.True(gen.EarlyConfigure(config, result));
+                Assert.True(gen.NextConfigure(config, result, 0));
+                Assert.True(gen.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 0));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
+                // Only the first board's receiver has a receiver trigger, which fires the software
+                // trigger; the second board's receiver is triggered by hand (the simulated boards
+                // share no trigger).
+                rxs[1].ReceiverApi.ReceiverApi.Trigger();
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.WaitForAcquisitionComplete(abort, 0));
+                QueueSlices(boards[0], 4, 2, 17);
+                QueueSlices(boards[1], 4, 1, 17);
+                Assert.True(gen.AutoRetrieval(abort));
+                Assert.Equal(ResultType.PowerVsTime, result.CurrentResult);
+                Assert.Equal(4u, result.SliceInfo[(int)ResultType.PowerVsTime].CurrentNumberOfSlices);
+                Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+                Assert.Equal(4L, gen.GetPvTSwapNumber(0));
+                Assert.Equal(4L, gen.GetPvTSwapNumber(1));
+                // Each receiver reads its slices into its own sub-buffer; the generator takes the
+                // second board as its first (low band) receiver.
+                double[] pvt = (double[])result.PowerVsTimeSignal.Data.Buffer;
+                Assert.Equal(20 * Math.Log10(17), pvt[1024 + 5] - pvt[1024 + 4], 9);
+                Assert.Equal(0, pvt[2 * 1024 + 5] - pvt[2 * 1024 + 4], 9);
+                Assert.Equal(20 * Math.Log10(17), pvt[4096 + 2 * 1024 + 5] - pvt[4096 + 2 * 1024 + 4], 9);
+                // Each receiver's start level (20 dB offset at 50 ohm: 10 dBFS) goes into its
+                // prescaler in 23 steps of 100/225 dB; receiver 0's is the result's video shift.
+                Assert.True(result.IsDualAcquisition);
+                Assert.Equal(2300 / 225.0, result.DualVideoShift[0], 9);
+                Assert.Equal(2300 / 225.0, result.DualVideoShift[1], 9);
+                Assert.Equal(result.DualVideoShift[0], result.VideoShift);
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.StopLastAcquisition(abort, 0));
+                Assert.Equal(3, result.SliceInfo[(int)ResultType.PowerVsTime].MaxSliceAvailable);
+                Assert.True(gen.DoneWithHw());
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
     }
 }
