@@ -24,6 +24,41 @@ namespace HADS.Tests
             Assert.True(board.WriteToDevice(board.OpenNewChannel("data2"), bytes, bytes.Length, 0, IntPtr.Zero));
         }
 
+        /// <summary>A request for PvT results of 4 slices per immediate trigger, capturing slicesToCapture slices.</summary>
+        private static SacqRealTimeSAConfig PvTRequest(IFTypes ifType, uint slicesToCapture)
+        {
+            SacqRealTimeSAConfig config = new SacqRealTimeSAConfig();
+            config.IFType = ifType;
+            config.IfBw = 40e6;
+            config.FFTWindowLength = 1024;
+            config.ActiveResults = ActiveResults.PowerVsTime;
+            config.ActiveEvents = ActiveResults.PowerVsTime;
+            config.PowerDetectorMode = DetectorMode.Average;
+            config.NumberOfSpectrogramSlicesToCapture = slicesToCapture;
+            config.NumPowerVsTimeSlicesToReturn = 4;
+            SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
+            trigger.TriggerType = TriggerSource.Immediate;
+            trigger.UserUpdatesPerTrigger = trigger.UpdatesPerTrigger = 4;
+            return config;
+        }
+
+        /// <summary>Takes the generator from the request through the first loop's configuration to its armed and verified trigger.</summary>
+        private static void ConfigureAndArm(SacqIQGenerator gen, SacqRealTimeSAConfig config, SacqRealTimeSAResult result, AbortHandler abort)
+        {
+            Assert.True(gen.SupportedAcquisition(config));
+            Assert.True(gen.PreviewSetupData(config, result));
+            config.PvTSamplesPerBin = result.PvTSamplesPerBin;
+            config.NumPvTSpectrogramFFTs = result.NumPvTSpectrogramFFTs;
+            config.PvTFFTOverlap = result.PvTFFTOverlap;
+            Assert.True(gen.EarlyConfigure(config, result));
+            Assert.True(gen.NextConfigure(config, result, 0));
+            Assert.True(gen.LateConfigure(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 0));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
+        }
+
         [Fact]
         public void PvTSlicesOfEachTriggerAreCountedOnRetrievedAndPlayedBack()
         {
@@ -38,34 +73,12 @@ namespace HADS.Tests
                 // The receiver's hardware init, skipped on simulated hardware, selects the flash input.
                 rx.ReceiverApi.ReceiverApi.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
 
-                SacqRealTimeSAConfig config = new SacqRealTimeSAConfig();
-                config.IFType = IFTypes.WBDIF;
-                config.IfBw = 40e6;
-                config.FFTWindowLength = 1024;
-                config.ActiveResults = ActiveResults.PowerVsTime;
-                config.ActiveEvents = ActiveResults.PowerVsTime;
-                config.PowerDetectorMode = DetectorMode.Average;
-                config.NumberOfSpectrogramSlicesToCapture = 8;
-                config.NumPowerVsTimeSlicesToReturn = 4;
-                SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
-                trigger.TriggerType = TriggerSource.Immediate;
-                trigger.UserUpdatesPerTrigger = trigger.UpdatesPerTrigger = 4;
+                SacqRealTimeSAConfig config = PvTRequest(IFTypes.WBDIF, 8);
                 SacqRealTimeSAResult result = new SacqRealTimeSAResult();
                 result.RawPowerVsTimeSignal = new RawSignal(4 * 2048);
                 result.PowerVsTimeSignal = new BucketSignal(4 * 1024, null);
 
-                Assert.True(gen.SupportedAcquisition(config));
-                Assert.True(gen.PreviewSetupData(config, result));
-                config.PvTSamplesPerBin = result.PvTSamplesPerBin;
-                config.NumPvTSpectrogramFFTs = result.NumPvTSpectrogramFFTs;
-                config.PvTFFTOverlap = result.PvTFFTOverlap;
-                Assert.True(gen.EarlyConfigure(config, result));
-                Assert.True(gen.NextConfigure(config, result, 0));
-                Assert.True(gen.LateConfigure(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 0));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
+                ConfigureAndArm(gen, config, result, abort);
                 Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.WaitForAcquisitionComplete(abort, 0));
                 // A capture of 8 slices, 4 a trigger: the first trigger captured its 4 post-trigger
                 // slices; the board holds them, slice 2 with power 17 in bin 5.
@@ -140,36 +153,14 @@ namespace HADS.Tests
                 manager.AddSupportedRequest("WBDIF", IFTypes.WideBandDif, DifCapabilitiesManager.BandwidthOptions.B255, "RealTimeSA");
                 AbortHandler abort = new AbortHandler();
 
-                SacqRealTimeSAConfig config = new SacqRealTimeSAConfig();
-                config.IFType = IFTypes.DIF;
-                config.IfBw = 40e6;
-                config.FFTWindowLength = 1024;
-                config.ActiveResults = ActiveResults.PowerVsTime;
-                config.ActiveEvents = ActiveResults.PowerVsTime;
-                config.PowerDetectorMode = DetectorMode.Average;
-                config.NumberOfSpectrogramSlicesToCapture = 4;
-                config.NumPowerVsTimeSlicesToReturn = 4;
+                SacqRealTimeSAConfig config = PvTRequest(IFTypes.DIF, 4);
                 config.AmplitudeOffset = 20;
                 config.InputImpedance = 50;
-                SacqRealTimeSATriggerConfig trigger = (SacqRealTimeSATriggerConfig)config.TriggerConfig;
-                trigger.TriggerType = TriggerSource.Immediate;
-                trigger.UserUpdatesPerTrigger = trigger.UpdatesPerTrigger = 4;
                 SacqRealTimeSAResult result = new SacqRealTimeSAResult();
                 result.RawPowerVsTimeSignal = new RawSignal(4 * 2048, 2);
                 result.PowerVsTimeSignal = new BucketSignal(4 * 1024, 2);
 
-                Assert.True(gen.SupportedAcquisition(config));
-                Assert.True(gen.PreviewSetupData(config, result));
-                config.PvTSamplesPerBin = result.PvTSamplesPerBin;
-                config.NumPvTSpectrogramFFTs = result.NumPvTSpectrogramFFTs;
-                config.PvTFFTOverlap = result.PvTFFTOverlap;
-                Assert.True(gen.EarlyConfigure(config, result));
-                Assert.True(gen.NextConfigure(config, result, 0));
-                Assert.True(gen.LateConfigure(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmNextTrigger(abort, 0));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
-                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyNextTrigger(abort, 0));
+                ConfigureAndArm(gen, config, result, abort);
                 // Only the first board's receiver has a receiver trigger, which fires the software
                 // trigger; the second board's receiver is triggered by hand (the simulated boards
                 // share no trigger).
