@@ -153,14 +153,7 @@ namespace HADS.Tests
             StringBuilder errors = new StringBuilder();
             hwMgr.AddHardware(standIns, errors);
             Assert.Equal("", errors.ToString());
-            PathModelOptions.Instance.Bind(hwMgr);
-            PathModelOptions.Instance.Init();
-            hwMgr.BindHardware();
-            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
-                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
-            hwMgr.PreInitHardware();
-            hwMgr.InitHardware();
-            return hwMgr;
+            return Rig.Start(hwMgr);
         }
 
         [Fact]

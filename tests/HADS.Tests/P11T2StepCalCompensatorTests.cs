@@ -115,13 +115,7 @@ namespace HADS.Tests
             DemodRoute route = new DemodRoute();
             hwMgr.AddHardware(new LogicalMeasHW[] { route }, errors);
             Assert.Equal("", errors.ToString());
-            PathModelOptions.Instance.Bind(hwMgr);
-            PathModelOptions.Instance.Init();
-            hwMgr.BindHardware();
-            foreach (string calFile in AlignDataFactory.Instance.GetCalFileNames())
-                AlignDataFactory.Instance.GetCalFile(calFile).DoNotify();
-            hwMgr.PreInitHardware();
-            hwMgr.InitHardware();
+            Rig.Start(hwMgr);
             try
             {
                 Dif40Calibration cal = Receiver(hwMgr);

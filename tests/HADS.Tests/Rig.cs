@@ -38,7 +38,12 @@ namespace HADS.Tests
         /// <summary>Builds, binds, publishes the calibration data and initialises, as the start does.</summary>
         public static HardwareManager Start(string model, params string[] options)
         {
-            HardwareManager hwMgr = Build(model, options);
+            return Start(Build(model, options));
+        }
+
+        /// <summary>Binds the hardware built, publishes the calibration data and initialises, as the start does.</summary>
+        public static HardwareManager Start(HardwareManager hwMgr)
+        {
             PathModelOptions.Instance.Bind(hwMgr);
             PathModelOptions.Instance.Init();
             hwMgr.BindHardware();
