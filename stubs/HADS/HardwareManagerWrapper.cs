@@ -3,6 +3,7 @@
 // <Device>:
 //   <SimulatedDevices>
 //     <Latch name="Name_0" bytes="1" elements="1" stream="false" value="0" pciId="0x0D0415AC" address="0x100" serial="16" />
+//     <Latch name="Status_0" bytes="1" follows="Name_0" />   (reads what Name_0 holds)
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
 //   </SimulatedDevices>
@@ -41,7 +42,8 @@ namespace HADS
                 {
                     case "Latch":
                         SimulatedLatch latch = new SimulatedLatch(name, Int("bytes", e, 4), Int("elements", e, 1),
-                            (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null);
+                            (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null,
+                            e.Attribute("follows") == null ? null : Followed((string)e.Attribute("follows"), Int("bytes", e, 4) * Int("elements", e, 1), latches, handles));
                         if (e.Attribute("value") != null)
                             latch.Write(0, Number((string)e.Attribute("value")));
                         if (e.Attribute("address") != null)
@@ -169,6 +171,20 @@ namespace HADS
             long handle = System.Threading.Interlocked.Increment(ref m_LastHandle);
             table.Add(handle, o);
             return new IntPtr(handle);
+        }
+
+        /// <summary>
+        /// follows="Name": the memory of latch Name, declared earlier and of the same size, which
+        /// this latch reads (a board status that follows its command at once).
+        /// </summary>
+        private static byte[] Followed(string name, int size, Dictionary<string, IntPtr> latches, Dictionary<long, object> handles)
+        {
+            IntPtr handle;
+            object o;
+            SimulatedLatch followed = latches.TryGetValue(name, out handle) && handles.TryGetValue(handle.ToInt64(), out o) ? o as SimulatedLatch : null;
+            if (followed == null || followed.Memory.Length != size)
+                throw new Exception("HardwareManagerWrapper.Build() - follows names no earlier latch of the same size: " + name);
+            return followed.Memory;
         }
 
         /// <summary>serial="8", "16", "32", "presto" or "presto64": the register type on the source serial bus.</summary>

@@ -28,12 +28,18 @@ namespace HADS
         public readonly AutoResetEvent Abort = new AutoResetEvent(false);
 
         public SimulatedLatch(string name, int width, int elements, bool stream, uint? pciId, ManagedEepromHeader header)
+            : this(name, width, elements, stream, pciId, header, null)
+        {
+        }
+
+        /// <summary>A latch on the memory of another one (a status that follows a command), or on its own with memory null.</summary>
+        public SimulatedLatch(string name, int width, int elements, bool stream, uint? pciId, ManagedEepromHeader header, byte[] memory)
         {
             Name = name;
             Width = width;
             Elements = elements;
             Stream = stream;
-            Memory = new byte[width * elements];
+            Memory = memory ?? new byte[width * elements];
             HasPciId = pciId.HasValue;
             PciId = pciId.GetValueOrDefault();
             Header = header;

@@ -1,8 +1,10 @@
 // Stand-in for the native I/O wrapper's driver session (outside HADS). It opens a device extension
-// of the simulated device by its driver path (HardwareManagerWrapper.GetDevicePathName), or by its
-// device name and suffix; the bind control names the channel that reads and writes then go to, the
-// DMA-channel control picks channel "dma<n>", and the interrupt control reads one event word from
-// channel "interrupt". The wideband IF board's completion-message control is pending with its
+// of the simulated device by its driver path (HardwareManagerWrapper.GetDevicePathName), by that path
+// without its \\.\ prefix, or by its device name and suffix; the bind control names the channel that
+// reads and writes then go to, the DMA-channel control picks channel "dma<n>", and the interrupt
+// control reads one event word from channel "interrupt", or, asked to wait for interrupt bits, is
+// pending with its event already set (a simulated board takes no time). The wideband IF board's
+// completion-message control is pending with its
 // event already set (the simulated board has finished), hands back the exit status last kept under
 // it on the device (DeviceControl in-buffer) and completes when EndIO wakes on that event. A path
 // that names no device but a local file opens that file for Read; a session can also be opened on
@@ -33,6 +35,8 @@ namespace NativeWrapper
         public IOSession(string pathName, FileAccess access, FileShare share, bool overlapped)
         {
             m_Device = HADS.HardwareManagerWrapper.FindDevice(pathName);
+            if (m_Device == null && pathName != null && !pathName.StartsWith(@"\\.\"))
+                m_Device = HADS.HardwareManagerWrapper.FindDevice(@"\\.\" + pathName);
             if (m_Device == null && pathName != null && File.Exists(pathName))
                 m_File = new FileStream(pathName, FileMode.Open, access, share);
             else if (m_Device == null)
@@ -101,6 +105,14 @@ namespace NativeWrapper
             {
                 return Begin(m_Device.GetChannel("interrupt"), new IOResult { PendingBuffer = outBuffer, PendingCount = 4 }, overlap);
             }
+            else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Interrupt_Signal && inBuffer != null && inBuffer.Value is uint)
+            {
+                // A wait for interrupt bits: the simulated board has no time to take, so the
+                // interrupt is raised as soon as it is armed.
+                IOResult signal = new IOResult();
+                ((ManualResetEvent)signal.AsyncWaitHandle).Set();
+                return Keep(signal, overlap);
+            }
             else
             {
                 result.ErrorCode = 1; // ERROR_INVALID_FUNCTION
@@ -151,13 +163,15 @@ namespace NativeWrapper
             if (result.Completed)
                 return Native.Win32ApiConstants.WaitObject_0;
             List<WaitHandle> handles = new List<WaitHandle>();
-            handles.Add(result.Channel.HasData);
+            handles.Add(result.Channel != null ? result.Channel.HasData : result.AsyncWaitHandle);
             if (waitHandles != null)
                 handles.AddRange(waitHandles);
             int which = WaitHandle.WaitAny(handles.ToArray(), timeoutMs);
             if (which == WaitHandle.WaitTimeout)
                 return Native.Win32ApiConstants.WaitTimeout;
-            if (which == 0)
+            if (which == 0 && result.Channel == null)
+                result.Completed = true;
+            else if (which == 0)
                 Complete(result);
             else
                 lock (m_Controls)

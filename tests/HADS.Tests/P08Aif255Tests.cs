@@ -12,6 +12,30 @@ namespace HADS.Tests
     public class P08Aif255Tests
     {
         [Fact]
+        public void StartModelBringsTheBoardUpToHighPowerWithThePSoCsAtAdcPowerOn()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
+                Aif255PSoCControl psoc = (Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl");
+
+                Assert.True(board.Initialized);
+                Assert.Equal(PSoCRunStates.ADC_Power_On, psoc.CurrentPSoCRunState);
+                Assert.Equal(PSoCRunStateErrorCodes.Error_Okay, psoc.PSoCRunStateErrorStatus);
+                Assert.True(((Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution")).Initialized);
+                Assert.True(((ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc")).Initialized);
+                Assert.True(((Aif255DataReceiver)hwMgr.GetHardware("Aif255DataReceiver")).Initialized);
+                Assert.Equal(1ul, hwMgr.GetLatch("Aif255DataBusControl_0").Value);          // bus from the data receiver
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void NcoSetFrequencyPhasesTheEightChannelsOfAHealthyBoard()
         {
             HardwareManager hwMgr = Rig.Start("j21");

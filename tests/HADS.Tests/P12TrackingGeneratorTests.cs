@@ -54,6 +54,17 @@ namespace HADS.Tests
             tg.InitializeFullSweep(segments);
         }
 
+        /// <summary>
+        /// Starts model j30. The tracking generator takes its cal tables' notices once per
+        /// process, on the first instance bound; a start of another model (the start's own) in
+        /// this process may have bound it first, so the link is cleared before this start binds.
+        /// </summary>
+        private static HardwareManager Start()
+        {
+            typeof(TrackingGeneratorLite).GetField("sm_DataTableEventsConnecter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            return Rig.Start("j30");
+        }
+
         private static ulong[] Elements(HardwareManager hwMgr, string latch, int count)
         {
             ulong[] values = new ulong[count];
@@ -64,7 +75,7 @@ namespace HADS.Tests
         [Fact]
         public void SweepIsSplitAtCalibrationPointsAndLoadedIntoTheController()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 TrackingGeneratorLite tg = (TrackingGeneratorLite)hwMgr.GetHardware("TrackingGenerator");
@@ -92,7 +103,7 @@ namespace HADS.Tests
         [Fact]
         public void PowerSweepIsSplitAtAttenuatorBreaksAndShortPiecesAreFolded()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 TrackingGeneratorLite tg = (TrackingGeneratorLite)hwMgr.GetHardware("TrackingGenerator");
@@ -127,7 +138,7 @@ namespace HADS.Tests
         [Fact]
         public void TemperatureRangeShiftsTheAlcAndBadLimitsLoadNothing()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 TrackingGeneratorLite tg = (TrackingGeneratorLite)hwMgr.GetHardware("TrackingGenerator");
@@ -162,7 +173,7 @@ namespace HADS.Tests
         [Fact]
         public void PllInterruptsArmTheOppositeEdge()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 // The device reports PLL lock (status bit 4) at start, so only unlock is armed.
@@ -189,7 +200,7 @@ namespace HADS.Tests
         [Fact]
         public void FindsTheInternalGeneratorAndTheNamedExternalSources()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 SourceCheck sources = (SourceCheck)hwMgr.GetHardware("SourceCheck");
@@ -228,7 +239,7 @@ namespace HADS.Tests
         [Fact]
         public void SetsAttenuatorPadsAndBridgeSwitches()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 TrackingGeneratorAmplitude amplitude = (TrackingGeneratorAmplitude)hwMgr.GetHardware("TrackingGeneratorAmplitude");
@@ -254,7 +265,7 @@ namespace HADS.Tests
         [Fact]
         public void AttenuationAboveThirtyIsHeldAtThirtyOneWithoutWritingIt()
         {
-            HardwareManager hwMgr = Rig.Start("j30");
+            HardwareManager hwMgr = Start();
             try
             {
                 TrackingGeneratorAmplitude amplitude = (TrackingGeneratorAmplitude)hwMgr.GetHardware("TrackingGeneratorAmplitude");

@@ -45,6 +45,40 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelMakesTheT2AndBasebandReceiverApisAtInitAndTheT2ReadsACapture()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
+                Assert.True(rx.ReceiverApi.ValidHardware);
+                Receiver api = rx.ReceiverApi.ReceiverApi;
+                Assert.NotNull(api);
+                Assert.Equal(2, rx.AvailableChannels);
+                Assert.Equal(ReceiverChannel.DataSelection.ADCCapture, api.Channels[0].InputDataSelect);
+
+                B2Receiver baseband = (B2Receiver)hwMgr.GetHardware("B2Receiver");
+                Receiver basebandApi = ((ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper")).ReceiverApi;
+                Assert.NotNull(basebandApi);
+                Assert.Equal(basebandApi.Channels.Length, baseband.AvailableChannels);
+                Assert.Equal(ReceiverChannel.DataSelection.Combined, basebandApi.Channels[0].InputDataSelect);
+
+                rx.PreSetupReceiver();
+                Assert.True(rx.SetupReceiver(IqConfig(IFTypes.Narrowband, 2e7, 1001, CaptureBitPackingEnum.FillWithHighQualityData)));
+                rx.Start(true);
+                SacqReceiverChannelResult result = new SacqReceiverChannelResult();
+                result.ReceiverSignal = new IQSignal(1002);
+                Assert.True(rx.GetData(0, result, new AbortHandler()));
+                Assert.Equal(1002, result.AcquiredPoints);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void T2ReceiverSetsUpTheIqChannelAndReadsItsCaptureIntoTheResult()
         {
             HardwareManager hwMgr = Rig.Start("j36t2");

@@ -48,6 +48,37 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelEnablesTheBroadbandInputOnTheBoardItsBridgeReaches()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                FeldsparWBDIFReceiver rx = Receiver(hwMgr);
+                Assert.True(rx.ValidHardware);
+                Assert.IsType<ManagedNonTransparentBridgeDeviceInfo>(rx.ReceiverApi.DevicePort.GetDeviceInfo());
+                ReceiverChannel broadband = rx.ReceiverApi.ReceiverApi.Channels[Channels.BroadBand];
+                Assert.Equal(ReceiverChannel.DataSelection.Flash, broadband.InputDataSelect);
+                Assert.Equal(ReceiverChannel.DataSelection.Disabled, rx.ReceiverApi.ReceiverApi.Channels[Channels.Fi].InputDataSelect);
+
+                SacqIQConfig config = new SacqIQConfig();
+                config.IfBw = 40e6;
+                config.AcquisitionPoints = 1001;
+                Assert.True(rx.SetupReceiver(config));
+                rx.Start(true);
+                SacqIQResult result = new SacqIQResult();
+                result.Signal = new IQSignal(1002);
+                Assert.True(rx.GetData(Channels.BroadBand, result, 2.0, new AbortHandler()));
+                Assert.Equal(1002, result.AcquiredPoints);
+                rx.Stop();
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void IqCaptureIsSetUpFromTheIfBandwidthAndReadOut()
         {
             HardwareManager hwMgr = Rig.Start("j36wb");

@@ -12,7 +12,7 @@ namespace HADS.Tests
     public class P16CaptureTests
     {
         [Fact]
-        public void MemoryControllerSetsUpFromSpdAndDmaReadsTheCapture()
+        public void MemoryControllerSetsUpFromSpd()
         {
             HardwareManager hwMgr = Rig.Start("j43");
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
@@ -28,38 +28,42 @@ namespace HADS.Tests
                 Latch(hwMgr, "ToronadoMemCtrlRTT_0") });
             Assert.Equal(1ul, Latch(hwMgr, "ToronadoMemCtrlSetupEnable_0"));
             Assert.Equal(0ul, Latch(hwMgr, "ToronadoMemCtrlInit_0"));
+        }
 
-            T2DmaDriver dma = (T2DmaDriver)hwMgr.GetHardware("ToronadoDmaDriver");
-            int[] data = new int[10];
-            ArraySegmentEx<int> buffer = new ArraySegmentEx<int>(data, 1, 8);
-            Assert.False(dma.GetData(buffer, 8, true, null));    // simulated hardware: no driver session
+        [Fact]
+        public void StartModelDmaReadsTheCaptureWordsTheDeviceHolds()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                T2DmaDriver dma = (T2DmaDriver)hwMgr.GetHardware("ToronadoDmaDriver");
+                Assert.True(dma.ValidHardware);
 
-            dma.SimulatedHardware = false;
-            dma.DriverName = "ToronadoDma_";
-            dma.Bind(hwMgr);
-            Assert.True(dma.ValidHardware);
-            dma.InitHardware();
-            Assert.Equal(new ulong[] { 7, 8442, 6, 1 }, new[] { Latch(hwMgr, "ToronadoDmaDma0Command_0"),
-                Latch(hwMgr, "ToronadoDmaDma0Control_0"), Latch(hwMgr, "ToronadoDmaDma0Type_0"), Latch(hwMgr, "ToronadoDmaDma0ScatterGather_0") });
+                CrfsSerialDeviceInfo captureMemory = new CrfsSerialDeviceInfo("ToronadoDma", "0");
+                for (uint i = 0; i < 8; i++)
+                    captureMemory.WriteRegister(4 * i, (uint)(100 + i));
+                ToronadoDmaDriver.CaptureConfig config = new ToronadoDmaDriver.CaptureConfig();
+                config.AcqType = ToronadoDmaDriver.AcqSource.IQAcq;
+                config.Channels = 2;
+                config.PostTriggerCount = 4;
+                Assert.True(dma.SetupCapture(config, true));
+                Assert.Equal(5ul, Latch(hwMgr, "ToronadoDmaDma0Type_0"));         // post-trigger packet capture
+                Assert.True(dma.CaptureEnable);
 
-            CrfsSerialDeviceInfo captureMemory = new CrfsSerialDeviceInfo("ToronadoDma", "0");
-            for (uint i = 0; i < 8; i++)
-                captureMemory.WriteRegister(4 * i, (uint)(100 + i));
-            ToronadoDmaDriver.CaptureConfig config = new ToronadoDmaDriver.CaptureConfig();
-            config.AcqType = ToronadoDmaDriver.AcqSource.IQAcq;
-            config.Channels = 2;
-            config.PostTriggerCount = 4;
-            Assert.True(dma.SetupCapture(config, true));
-            Assert.Equal(5ul, Latch(hwMgr, "ToronadoDmaDma0Type_0"));         // post-trigger packet capture
-            Assert.True(dma.CaptureEnable);
+                int[] data = new int[10];
+                ArraySegmentEx<int> buffer = new ArraySegmentEx<int>(data, 1, 8);
+                AbortHandler abort = new AbortHandler();
+                Assert.True(dma.GetData(buffer, 8, true, abort));
+                Assert.Equal(new[] { 0, 100, 101, 102, 103, 104, 105, 106, 107, 0 }, data);
 
-            AbortHandler abort = new AbortHandler();
-            Assert.True(dma.GetData(buffer, 8, true, abort));
-            Assert.Equal(new[] { 0, 100, 101, 102, 103, 104, 105, 106, 107, 0 }, data);
-
-            bool aborted = false;
-            ((EventWaitHandle)abort.getAbortEvent(ref aborted)).Set();
-            Assert.False(dma.GetData(buffer, 8, true, abort));
+                bool aborted = false;
+                ((EventWaitHandle)abort.getAbortEvent(ref aborted)).Set();
+                Assert.False(dma.GetData(buffer, 8, true, abort));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]

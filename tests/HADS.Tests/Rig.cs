@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Xml;
+using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using HADS;
 using Xunit;
@@ -13,32 +14,45 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// Builds the hardware of a test model the way the start does: Config/simulatedDevices.<model>.xml
-    /// and Config/hardware.<model>.xml, with the options given.
+    /// Builds the hardware of a model the way the start (host/Program.cs) does: a test model from
+    /// Config/ (simulatedDevices.<model>.xml, hardware.<model>.xml), or the start's own model sim
+    /// from a copy of the repository's config/.
     /// </summary>
     public static class Rig
     {
         public static readonly string ConfigPath = Path.Combine(AppContext.BaseDirectory, "Config") + Path.DirectorySeparatorChar;
 
-        /// <summary>Builds and adds the objects; bind and init are left to the caller.</summary>
+        /// <summary>The repository's config/, copied next to the tests; StartModel starts from a fresh copy of it.</summary>
+        public static readonly string StartConfigPath = Path.Combine(AppContext.BaseDirectory, "StartConfig") + Path.DirectorySeparatorChar;
+        private static string s_StartCopy;
+
+        /// <summary>Builds and adds the objects of a test model; bind and init are left to the caller.</summary>
         public static HardwareManager Build(string model, params string[] options)
         {
-            PathModelOptions.Instance.Build(ConfigPath, model, model, options, "");
-            HardwareManager hwMgr = new HardwareManager();
-            hwMgr.BuildHardware(ConfigPath, model, options, null, 0);
-            XmlDocument hardware = new XmlDocument();
-            hardware.Load(ConfigPath + "hardware." + model + ".xml");
-            LogicalMeasHW[] items = new LhwoBuilder().ConstructHardwareObjects(hardware.DocumentElement, LogicalMeasHW.GetAssembly().GetTypes());
-            StringBuilder errors = new StringBuilder();
-            hwMgr.AddHardware(items, errors);
-            Assert.Equal("", errors.ToString());
-            return hwMgr;
+            return Build(ConfigPath, model, options);
         }
 
-        /// <summary>Builds, binds, publishes the calibration data and initialises, as the start does.</summary>
+        /// <summary>Builds, binds, publishes the calibration data and initialises a test model, as the start does.</summary>
         public static HardwareManager Start(string model, params string[] options)
         {
             return Start(Build(model, options));
+        }
+
+        /// <summary>
+        /// The start's own model: config/ of the repository, model sim, built, bound, with its
+        /// calibration data published, pre-inited and inited as the start does. It runs in a fresh
+        /// copy of config/, so cal files and device state written by one test reach no other.
+        /// </summary>
+        public static HardwareManager StartModel(params string[] options)
+        {
+            if (s_StartCopy != null && Directory.Exists(s_StartCopy))
+                Directory.Delete(s_StartCopy, true);
+            string path = Path.Combine(Path.GetTempPath(), "hads-start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            s_StartCopy = path;
+            Copy(StartConfigPath, path);
+            // The start's process begins with no report.
+            HadsErrorBuilder.Instance.Clear();
+            return Start(Build(path, "sim", options));
         }
 
         /// <summary>Binds the hardware built, publishes the calibration data and initialises, as the start does.</summary>
@@ -52,6 +66,32 @@ namespace HADS.Tests
             hwMgr.PreInitHardware();
             hwMgr.InitHardware();
             return hwMgr;
+        }
+
+        private static HardwareManager Build(string path, string model, string[] options)
+        {
+            // The start is one process per model, whose first Build fixes the HADS path; here
+            // each start names its own folder.
+            PhysicsPath.Instance.Path = path;
+            PathModelOptions.Instance.Build(path, model, model, options, "");
+            HardwareManager hwMgr = new HardwareManager();
+            hwMgr.BuildHardware(path, model, options, null, 0);
+            XmlDocument hardware = new XmlDocument();
+            hardware.Load(path + "hardware." + model + ".xml");
+            LogicalMeasHW[] items = new LhwoBuilder().ConstructHardwareObjects(hardware.DocumentElement, LogicalMeasHW.GetAssembly().GetTypes());
+            StringBuilder errors = new StringBuilder();
+            hwMgr.AddHardware(items, errors);
+            Assert.Equal("", errors.ToString());
+            return hwMgr;
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
     }
 }
