@@ -97,7 +97,6 @@ namespace HADS.Tests
             try
             {
                 Aif255PSoCControl psoc = (Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl");
-                psoc.SimulatedHardware = false;
                 HadsErrorBuilder.Instance.Clear();
 
                 Assert.True(psoc.SetPSoCARunState(PSoCRunStates.All_PSoCs_Networked));
@@ -147,40 +146,20 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();
             }
         }
-        /// <summary>The start binds every object as simulated; a real board is bound again as such.</summary>
-        private static Aif255Initialization RealBoard(HardwareManager hwMgr)
-        {
-            Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
-            board.SimulatedHardware = false;
-            ((Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl")).SimulatedHardware = false;
-            board.Bind(hwMgr);
-            return board;
-        }
-
         [Fact]
-        public void BoardBringUpReachesHighPowerWithAlignedClockDelaysAndDataReceiver()
+        public void BoardBroughtUpByTheStartHasItsCompensatedClockDelaysAndAlignedDataReceiver()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j21up");
+            HardwareManager hwMgr = Rig.Start("j21up");     // the tuning curve of the reference is valid: high power
             try
             {
                 Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
-                Assert.Equal(0ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);   // no delays before analog power
-                Aif255Initialization board = RealBoard(hwMgr);
-
-                board.Initialize();   // the tuning curve of the reference is valid: high power
-
-                Assert.True(board.Initialized);
-                Assert.Equal((ulong)PSoCRunStates.ADC_Power_On, hwMgr.GetLatch("PSoCARunState_0").Value);
-                Assert.True(((Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution")).Initialized);
-                Assert.True(((ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc")).Initialized);
+                Assert.True(((Aif255Initialization)hwMgr.GetHardware("Aif255Initialization")).Initialized);
                 Assert.Equal(5ul, hwMgr.GetLatch("ManzDacFlIDither0_0").Value);          // powerup compensator
                 Assert.Equal(5ul, hwMgr.GetLatch("ManzTimingRefDelayAdj_0").Value);      // clock compensator, calibrated slots
                 Assert.Equal(70ul, hwMgr.GetLatch("ManzTimingCk2gTH1CmDel_0").Value);
                 Assert.Equal(0xFAul, hwMgr.GetLatch("ManzTimingCk3mTH2Delay0_0").Value);  // -6
                 Assert.Equal(90ul, hwMgr.GetLatch("ManzTimingCkPhaseRefDelay_0").Value);
-                Assert.True(((Aif255DataReceiver)hwMgr.GetHardware("Aif255DataReceiver")).Initialized);
-                Assert.Equal(1ul, hwMgr.GetLatch("DataBusControl_0").Value);             // bus from the data receiver
                 Assert.Equal(0ul, hwMgr.GetLatch("DataRxControl_0").Value);              // alignment done and cleared
                 Assert.Equal((ulong)Aif255IfSignalRoutes.MaxIsolationToAdc, hwMgr.GetLatch("SignalPathModeWrite_0").Value);
                 Assert.Empty(HadsErrorBuilder.Instance.Reports);
@@ -200,33 +179,27 @@ namespace HADS.Tests
             try
             {
                 Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
-                Aif255ClockDistribution clocks = (Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution");
                 HadsErrorBuilder.Instance.Clear();
+                Assert.True(board.Initialized);
 
-                // Simulated: the start's Initialize stays quiet, the explicit one reports.
-                board.Initialize();
-                Assert.Empty(HadsErrorBuilder.Instance.Reports);
-                board.Initialize(Aif255PowerStates.HighPower, Aif255ClockSources.FrequencyReference);
-                Assert.Equal(ReportEnumType.MustRestartAnalyzer, Assert.Single(HadsErrorBuilder.Instance.Reports).Key);
-
-                // A real board whose PSoCs fail stops before the clocks.
-                RealBoard(hwMgr);
-                HadsErrorBuilder.Instance.Clear();
+                // PSoCs that fail stop the bring-up before the clocks.
+                hwMgr.GetLatch("Aif255V6ClockSelection_0").Set((byte)0);
                 hwMgr.GetLatch("PSoCARunStateErrorStatus_0").Set((byte)PSoCRunStateErrorCodes.Bias_Supply_Error);
                 board.Initialize();
                 Assert.False(board.Initialized);
                 Assert.Equal((ulong)PSoCRunStates.FPGA_Networked, hwMgr.GetLatch("PSoCARunState_0").Value);
-                Assert.False(clocks.Initialized);
-                Assert.Equal(2, HadsErrorBuilder.Instance.Reports.Count);
+                Assert.Equal(0ul, hwMgr.GetLatch("Aif255V6ClockSelection_0").Value);
+                Assert.Equal(2, HadsErrorBuilder.Instance.Reports.Count);          // the PSoC's and the board's
                 Assert.Contains("failed to reach 'FPGA_Networked'", HadsErrorBuilder.Instance.Reports[1].Value);
 
-                // Without valid tuning-curve coefficients it stays at medium power: cold clock, no report.
+                // Without valid tuning-curve coefficients it stays at medium power: cold clock
+                // (external path), no report.
                 hwMgr.GetLatch("PSoCARunStateErrorStatus_0").Set((byte)PSoCRunStateErrorCodes.Error_Okay);
                 tuningCurve[1] = 0;
                 HadsErrorBuilder.Instance.Clear();
                 board.Initialize();
                 Assert.False(board.Initialized);
-                Assert.False(clocks.Initialized);
+                Assert.Equal(1ul, hwMgr.GetLatch("Aif255V6ClockSelection_0").Value);
                 Assert.Empty(HadsErrorBuilder.Instance.Reports);
             }
             finally
@@ -245,7 +218,7 @@ namespace HADS.Tests
             BasicCalFile clockCal = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcClock");
             try
             {
-                Aif255Initialization board = RealBoard(hwMgr);
+                Aif255Initialization board = (Aif255Initialization)hwMgr.GetHardware("Aif255Initialization");
                 ManzanitaClockCompensator clock = (ManzanitaClockCompensator)hwMgr.GetHardware("ManzanitaClockCompensator");
                 ManzanitaBackupStateCompensator backup = (ManzanitaBackupStateCompensator)hwMgr.GetHardware("ManzanitaBackupStateCompensator");
                 HadsErrorBuilder.Instance.Clear();

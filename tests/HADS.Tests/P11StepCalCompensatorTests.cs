@@ -15,16 +15,10 @@ namespace HADS.Tests
     /// receiver's IF calibration.</summary>
     public class P11StepCalCompensatorTests
     {
-        /// <summary>The wideband receiver makes its receiver API with a wideband IF calibration (as
-        /// FeldsparWBDIFReceiver does at Init).</summary>
+        /// <summary>The wideband IF calibration the wideband receiver gave its receiver API at Init.</summary>
         private static WbdifCalibration Receiver(HardwareManager hwMgr)
         {
-            ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
-            WbdifCalibration cal = new WbdifCalibration();
-            cal.ReverseFrequency = true;
-            wrapper.Calibrator = cal;
-            wrapper.InstantiateReceiverApi(HardwareType.Feldspar);
-            return cal;
+            return (WbdifCalibration)((ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper")).Calibrator;
         }
 
         // Magnitude of a filter's response at FFT bin k.

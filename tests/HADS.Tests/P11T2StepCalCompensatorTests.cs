@@ -27,15 +27,10 @@ namespace HADS.Tests
             public override void SetupIFSignalPath(IFPathSelection ifPath, AIFSignalRouteConfig aifConfig) { }
         }
 
-        /// <summary>The simulated device has no driver session: the T2 receiver API is made by hand
-        /// with the DIF40 calibration, as the T2 receiver makes it on hardware.</summary>
+        /// <summary>The DIF40 calibration the T2 receiver gave its receiver API at Init.</summary>
         private static Dif40Calibration Receiver(HardwareManager hwMgr)
         {
-            ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("T2ReceiverApiWrapper");
-            Dif40Calibration cal = new Dif40Calibration();
-            wrapper.Calibrator = cal;
-            wrapper.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            return cal;
+            return (Dif40Calibration)((ReceiverApiWrapper)hwMgr.GetHardware("T2ReceiverApiWrapper")).Calibrator;
         }
 
         [Fact]

@@ -24,15 +24,6 @@ namespace HADS.Tests
             return hwMgr.GetLatch(name + "_0").Value;
         }
 
-        /// <summary>The simulated device has no driver session, so the receiver API is made by hand,
-        /// as the B2 receiver makes it on hardware.</summary>
-        private static void MakeReceiverApi(HardwareManager hwMgr)
-        {
-            ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
-            api.Calibrator = new BbiqCalibration();
-            api.InstantiateReceiverApi(HardwareType.B1500);
-        }
-
         [Fact]
         public void LeavingNoInputsPowersTheReceiverAndItsCaptureCompletes()
         {
@@ -43,7 +34,6 @@ namespace HADS.Tests
                 B2Receiver receiver = (B2Receiver)hwMgr.GetHardware("B2Receiver");
                 InputConfigEnum[] differential = { InputConfigEnum.Differential, InputConfigEnum.Differential };
                 InputConfigEnum[] singleEnded = { InputConfigEnum.SingleEnded, InputConfigEnum.SingleEnded };
-                MakeReceiverApi(hwMgr);
 
                 // Init routes both inputs, 50 ohm differential: I relays 34, Q relays 264.
                 Assert.Equal(298ul, Latch(hwMgr, "BBIQRelayControl"));
@@ -94,7 +84,6 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.Start("j33");
             try
             {
-                MakeReceiverApi(hwMgr);
                 ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
                 BbiqCalibration calibration = (BbiqCalibration)api.ReceiverApi.Calibration;
                 BBIQFreqRespCompensator compensator = (BBIQFreqRespCompensator)hwMgr.GetHardware("BBIQFreqRespCompensator");
@@ -139,7 +128,6 @@ namespace HADS.Tests
             ProbeCalFile probes = (ProbeCalFile)AlignDataFactory.Instance.GetCalFile("Probes");
             try
             {
-                MakeReceiverApi(hwMgr);
                 ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
                 BbiqCalibration calibration = (BbiqCalibration)api.ReceiverApi.Calibration;
                 BBIQFreqRespCompensator compensator = (BBIQFreqRespCompensator)hwMgr.GetHardware("BBIQFreqRespCompensator");
@@ -190,8 +178,6 @@ namespace HADS.Tests
             try
             {
                 B2Receiver receiver = (B2Receiver)hwMgr.GetHardware("B2Receiver");
-                MakeReceiverApi(hwMgr);
-                receiver.InitApi();
                 SacqReceiverChannelConfig channel = new SacqReceiverChannelConfig();
                 channel.BlockSize = 1001;
 

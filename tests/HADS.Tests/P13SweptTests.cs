@@ -280,21 +280,13 @@ namespace HADS.Tests
             return spd;
         }
 
-        /// <summary>The T2 receiver with its API made by hand (no driver session), and the capture memory sized.</summary>
+        /// <summary>The capture memory sized from its SPD table and the DMA reset, as the host readies them.</summary>
         private static void ReadyTheReceiverAndMemory(HardwareManager hwMgr)
         {
-            T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
-            rx.ReceiverApi.Calibrator = new Dif40Calibration();
-            rx.ReceiverApi.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            rx.Init();
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
             memory.mel_SpdTable.Set(64, Spd());
             memory.SetupMemoryController();
-            T2DmaDriver dma = (T2DmaDriver)hwMgr.GetHardware("ToronadoDmaDriver");
-            dma.SimulatedHardware = false;
-            dma.DriverName = "ToronadoDma_";
-            dma.Bind(hwMgr);
-            dma.InitHardware();
+            ((T2DmaDriver)hwMgr.GetHardware("ToronadoDmaDriver")).InitHardware();
         }
 
         private static SacqBucketConfig Sweep(int points, DetectorMode detector)

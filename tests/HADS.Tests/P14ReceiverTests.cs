@@ -10,11 +10,10 @@ namespace HADS.Tests
     /// <summary>J36: the wideband receiver API wrapper: sample rate, channel and input filters, flatness.</summary>
     public class P14ReceiverTests
     {
+        /// <summary>The wrapper whose receiver API the wideband receiver made at Init.</summary>
         private static ReceiverApiWrapper Wrapper(HardwareManager hwMgr)
         {
-            ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
-            wrapper.InstantiateReceiverApi(HardwareType.Feldspar);
-            return wrapper;
+            return (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
         }
 
         [Fact]

@@ -31,17 +31,10 @@ namespace HADS.Tests
             return config;
         }
 
-        /// <summary>
-        /// The simulated device has no driver session, so the receiver API is made by hand, as the
-        /// T2 receiver makes it on hardware, and the receiver's Init then takes it up.
-        /// </summary>
+        /// <summary>The T2 receiver of the model; on the hardware path its Init made its receiver API.</summary>
         internal static T2Receiver Receiver(HardwareManager hwMgr)
         {
-            T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
-            rx.ReceiverApi.Calibrator = new Dif40Calibration();
-            rx.ReceiverApi.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            rx.Init();
-            return rx;
+            return (T2Receiver)hwMgr.GetHardware("T2Receiver");
         }
 
         [Fact]

@@ -20,12 +20,10 @@ namespace HADS.Tests
             return (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver");
         }
 
-        /// <summary>Hooks the board's bridge to the receiver's port, as the real board is.</summary>
+        /// <summary>The board's bridge, which the receiver API wrapper hooked to its port at Bind.</summary>
         private static ManagedNonTransparentBridgeDeviceInfo Board(FeldsparWBDIFReceiver rx)
         {
-            ManagedNonTransparentBridgeDeviceInfo board = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", "0");
-            rx.ReceiverApi.DevicePort.SetDeviceInfo(board);
-            return board;
+            return (ManagedNonTransparentBridgeDeviceInfo)rx.ReceiverApi.DevicePort.GetDeviceInfo();
         }
 
         /// <summary>Queues words on the board's data channel the receiver reads slices from.</summary>
@@ -102,8 +100,7 @@ namespace HADS.Tests
                 Assert.Equal(1002, broadband.BlockSize);                     // packed captures are even
                 Assert.Equal(821, broadband.DisplayedFrequencyBins);         // 820 bins needed, 50 of 871 off screen
 
-                // The board init routes the ADC to the broadband channel; the simulated start skips it.
-                broadband.InputDataSelect = ReceiverChannel.DataSelection.Flash;
+                Assert.Equal(ReceiverChannel.DataSelection.Flash, broadband.InputDataSelect);  // the board init's ADC route
                 rx.Start(true);
                 SacqIQResult result = new SacqIQResult();
                 result.Signal = new IQSignal(1002);
@@ -270,7 +267,6 @@ namespace HADS.Tests
                 rx.SetupReceiver(config);
                 SacqRealTimeSATriggerConfig immediate = new SacqRealTimeSATriggerConfig();
                 immediate.TriggerType = TriggerSource.Immediate;
-                api.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
                 api.Channels[0].TriggerArmRequired = false;
                 rx.Start(false);
                 Assert.False(api.PollRTSATrigger(null));

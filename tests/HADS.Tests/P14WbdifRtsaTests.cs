@@ -67,11 +67,8 @@ namespace HADS.Tests
             {
                 FeldsparWBDIFRealTimeSAGenerator gen = (FeldsparWBDIFRealTimeSAGenerator)hwMgr.GetHardware("FeldsparWBDIFRealTimeSAGenerator");
                 FeldsparWBDIFReceiver rx = (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver");
-                ManagedNonTransparentBridgeDeviceInfo board = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", "0");
-                rx.ReceiverApi.DevicePort.SetDeviceInfo(board);
+                ManagedNonTransparentBridgeDeviceInfo board = (ManagedNonTransparentBridgeDeviceInfo)rx.ReceiverApi.DevicePort.GetDeviceInfo();
                 AbortHandler abort = new AbortHandler();
-                // The receiver's hardware init, skipped on simulated hardware, selects the flash input.
-                rx.ReceiverApi.ReceiverApi.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
 
                 SacqRealTimeSAConfig config = PvTRequest(IFTypes.WBDIF, 8);
                 SacqRealTimeSAResult result = new SacqRealTimeSAResult();
@@ -141,9 +138,7 @@ namespace HADS.Tests
                 foreach (int i in new[] { 0, 1 })
                 {
                     rxs[i] = (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver", i.ToString());
-                    boards[i] = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", i.ToString());
-                    rxs[i].ReceiverApi.DevicePort.SetDeviceInfo(boards[i]);
-                    rxs[i].ReceiverApi.ReceiverApi.Channels[0].InputDataSelect = ReceiverChannel.DataSelection.Flash;
+                    boards[i] = (ManagedNonTransparentBridgeDeviceInfo)rxs[i].ReceiverApi.DevicePort.GetDeviceInfo();
                 }
                 Assert.True(gen.ValidHardware);
                 // The generator takes its limits from a DIF and a wideband DIF path that nothing

@@ -86,17 +86,12 @@ namespace HADS.Tests
         }
 
         /// <summary>
-        /// The simulated device has no driver session, so the receiver API is made as the T2
-        /// receiver makes it on hardware; the DIF10 and DIF25 path capabilities are published as the
-        /// DIF capabilities manager does, and the flatness set of each step is stored as the host
-        /// stores it.
+        /// The generator of the model, whose T2 receiver made its API at Init; the DIF10 and DIF25
+        /// path capabilities are published as the DIF capabilities manager does, and the flatness
+        /// set of each step is stored as the host stores it.
         /// </summary>
         private static SacqT2ExtListSeqGenerator Generator(HardwareManager hwMgr, int steps)
         {
-            T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
-            rx.ReceiverApi.Calibrator = new Dif40Calibration();
-            rx.ReceiverApi.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            rx.Init();
             HWCapabilitiesContainer caps = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
             Path(caps, IFTypes.DIF10Wide, 10e6, 12.5e6);
             Path(caps, IFTypes.DIF25, 25e6, 31.25e6);

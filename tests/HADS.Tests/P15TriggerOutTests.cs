@@ -112,7 +112,6 @@ namespace HADS.Tests
             {
                 TriggerOutManager mgr = (TriggerOutManager)hwMgr.GetHardware("TriggerOutManager");
                 ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
-                wrapper.InstantiateReceiverApi(HardwareType.Feldspar);                  // as the receiver does
                 ReceiverTriggerRegister out1 = wrapper.ReceiverApi.TriggerOutput[0];
                 TriggerOutConfig meas = new TriggerOutConfig();
                 meas.TriggerOutDataSetting = TriggerOutConfig.TriggerOutDataType.IQPairs;

@@ -15,14 +15,10 @@ namespace HADS.Tests
     /// </summary>
     public class P16EmcTests
     {
-        /// <summary>The receiver API is made by hand (the simulated device has no driver session) and the receiver's Init takes it up.</summary>
+        /// <summary>The receiver API the T2 receiver made at Init.</summary>
         private static Receiver ReceiverApi(HardwareManager hwMgr)
         {
-            T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
-            rx.ReceiverApi.Calibrator = new Dif40Calibration();
-            rx.ReceiverApi.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            rx.Init();
-            return rx.ReceiverApi.ReceiverApi;
+            return ((T2Receiver)hwMgr.GetHardware("T2Receiver")).ReceiverApi.ReceiverApi;
         }
 
         private static T Config<T>(T config, double rbw, params EMIDetector[] detectors) where T : SacqEMCTimeDomainConfig

@@ -24,12 +24,23 @@ namespace HADS.Tests
 
         /// <summary>The repository's config/, copied next to the tests; StartModel starts from a fresh copy of it.</summary>
         public static readonly string StartConfigPath = Path.Combine(AppContext.BaseDirectory, "StartConfig") + Path.DirectorySeparatorChar;
-        private static string s_StartCopy;
+        private static string s_Copy;
 
-        /// <summary>Builds and adds the objects of a test model; bind and init are left to the caller.</summary>
+        /// <summary>
+        /// Builds and adds the objects of a test model; bind and init are left to the caller. A
+        /// model whose device file is devices.<model>.xml runs as the start's model does, with the
+        /// registry setting SimulatedHardware off: it is built in a fresh copy of Config/ that
+        /// takes the start's registry.xml.
+        /// </summary>
         public static HardwareManager Build(string model, params string[] options)
         {
-            return Build(ConfigPath, model, options);
+            string path = ConfigPath;
+            if (File.Exists(ConfigPath + "devices." + model + ".xml"))
+            {
+                path = FreshCopy(ConfigPath);
+                File.Copy(StartConfigPath + "registry.xml", path + "registry.xml", true);
+            }
+            return Build(path, model, options);
         }
 
         /// <summary>Builds, binds, publishes the calibration data and initialises a test model, as the start does.</summary>
@@ -45,11 +56,7 @@ namespace HADS.Tests
         /// </summary>
         public static HardwareManager StartModel(params string[] options)
         {
-            if (s_StartCopy != null && Directory.Exists(s_StartCopy))
-                Directory.Delete(s_StartCopy, true);
-            string path = Path.Combine(Path.GetTempPath(), "hads-start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            s_StartCopy = path;
-            Copy(StartConfigPath, path);
+            string path = FreshCopy(StartConfigPath);
             // The start's process begins with no report.
             HadsErrorBuilder.Instance.Clear();
             return Start(Build(path, "sim", options));
@@ -83,6 +90,16 @@ namespace HADS.Tests
             hwMgr.AddHardware(items, errors);
             Assert.Equal("", errors.ToString());
             return hwMgr;
+        }
+
+        /// <summary>A copy of the folder in a new temporary folder; the copy made before is deleted.</summary>
+        private static string FreshCopy(string from)
+        {
+            if (s_Copy != null && Directory.Exists(s_Copy))
+                Directory.Delete(s_Copy, true);
+            s_Copy = Path.Combine(Path.GetTempPath(), "hads-start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Copy(from, s_Copy);
+            return s_Copy;
         }
 
         private static void Copy(string from, string to)
