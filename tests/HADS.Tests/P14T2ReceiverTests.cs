@@ -38,7 +38,7 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void StartModelMakesTheT2AndBasebandReceiverApisAtInitAndTheT2ReadsACapture()
+        public void StartModelMakesTheReceiverAndSourceApisAtInitAndTheT2ReadsACapture()
         {
             HardwareManager hwMgr = Rig.StartModel();
             try
@@ -55,6 +55,10 @@ namespace HADS.Tests
                 Assert.NotNull(basebandApi);
                 Assert.Equal(basebandApi.Channels.Length, baseband.AvailableChannels);
                 Assert.Equal(ReceiverChannel.DataSelection.Combined, basebandApi.Channels[0].InputDataSelect);
+
+                SourceApiWrapper source = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");
+                Assert.True(source.ValidHardware);
+                Assert.NotNull(source.SourceApi);
 
                 rx.PreSetupReceiver();
                 Assert.True(rx.SetupReceiver(IqConfig(IFTypes.Narrowband, 2e7, 1001, CaptureBitPackingEnum.FillWithHighQualityData)));

@@ -92,14 +92,21 @@ namespace HADS.Tests
             return hwMgr;
         }
 
-        /// <summary>A copy of the folder in a new temporary folder; the copy made before is deleted.</summary>
+        /// <summary>A copy of the folder in a new temporary folder; the copy made before is deleted, the last one at exit.</summary>
         private static string FreshCopy(string from)
         {
-            if (s_Copy != null && Directory.Exists(s_Copy))
-                Directory.Delete(s_Copy, true);
+            if (s_Copy == null)
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => DeleteCopy();
+            DeleteCopy();
             s_Copy = Path.Combine(Path.GetTempPath(), "hads-start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Copy(from, s_Copy);
             return s_Copy;
+        }
+
+        private static void DeleteCopy()
+        {
+            if (s_Copy != null && Directory.Exists(s_Copy))
+                Directory.Delete(s_Copy, true);
         }
 
         private static void Copy(string from, string to)
