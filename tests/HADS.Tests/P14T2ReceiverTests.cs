@@ -31,17 +31,48 @@ namespace HADS.Tests
             return config;
         }
 
-        /// <summary>
-        /// The simulated device has no driver session, so the receiver API is made by hand, as the
-        /// T2 receiver makes it on hardware, and the receiver's Init then takes it up.
-        /// </summary>
+        /// <summary>The T2 receiver of the model; on the hardware path its Init made its receiver API.</summary>
         internal static T2Receiver Receiver(HardwareManager hwMgr)
         {
-            T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
-            rx.ReceiverApi.Calibrator = new Dif40Calibration();
-            rx.ReceiverApi.InstantiateReceiverApi(HardwareType.DocsisInitialFixed40);
-            rx.Init();
-            return rx;
+            return (T2Receiver)hwMgr.GetHardware("T2Receiver");
+        }
+
+        [Fact]
+        public void StartModelMakesTheReceiverAndSourceApisAtInitAndTheT2ReadsACapture()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                T2Receiver rx = (T2Receiver)hwMgr.GetHardware("T2Receiver");
+                Assert.True(rx.ReceiverApi.ValidHardware);
+                Receiver api = rx.ReceiverApi.ReceiverApi;
+                Assert.NotNull(api);
+                Assert.Equal(2, rx.AvailableChannels);
+                Assert.Equal(ReceiverChannel.DataSelection.ADCCapture, api.Channels[0].InputDataSelect);
+
+                B2Receiver baseband = (B2Receiver)hwMgr.GetHardware("B2Receiver");
+                Receiver basebandApi = ((ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper")).ReceiverApi;
+                Assert.NotNull(basebandApi);
+                Assert.Equal(basebandApi.Channels.Length, baseband.AvailableChannels);
+                Assert.Equal(ReceiverChannel.DataSelection.Combined, basebandApi.Channels[0].InputDataSelect);
+
+                SourceApiWrapper source = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");
+                Assert.True(source.ValidHardware);
+                Assert.NotNull(source.SourceApi);
+
+                rx.PreSetupReceiver();
+                Assert.True(rx.SetupReceiver(IqConfig(IFTypes.Narrowband, 2e7, 1001, CaptureBitPackingEnum.FillWithHighQualityData)));
+                rx.Start(true);
+                SacqReceiverChannelResult result = new SacqReceiverChannelResult();
+                result.ReceiverSignal = new IQSignal(1002);
+                Assert.True(rx.GetData(0, result, new AbortHandler()));
+                Assert.Equal(1002, result.AcquiredPoints);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]
