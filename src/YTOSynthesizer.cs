@@ -583,6 +583,9 @@ namespace HADS {
                 loSegment.DataAcqStart.Freq = segment.StartFreq;
                 loSegment.DataAcqStop.Freq = segment.StopFreq;
                 loSegment.DataAcqSweepTime = segment.SweepTime;
+                // Apply replaces this with the segment's own time unless the segment is a tune
+                // (no data time), which keeps the defaulted time to step its FracN over.
+                loSegment.SetSweepTime(DefaultedSegmentSweepTime);
                 // The rate limits are the YTO's own (fundamental); on harmonic n the RF sweeps n times as fast.
                 loSegment.MaximumSweepRate = MaxFundamentalSweepRate(segment.LOMode) * Math.Abs(factors.LOHarmonic);
                 loSegment.GateMethod = GateMethod;
