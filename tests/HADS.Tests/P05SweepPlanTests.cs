@@ -94,6 +94,73 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelSweepPlanRunsThroughTheYtoLoAndThePreselector()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer_0");
+                Ytf ytf = (Ytf)hwMgr.GetHardware("Preselector_0");
+                // 9 to 16 GHz in 1401 buckets (5 MHz apart) and 50 ms is cut at 13.6 GHz.
+                SweepSegmentInfo[] segments = Plan(synth, 9e9, 16e9, 1401, 50e-3, LOMode.SingleLoopWide);
+                ytf.UserStartFrequency = 9e9;
+                ytf.UserStopFrequency = 16e9;
+                ytf.UserCenterFrequencyInHz = 12.5e9;
+                ytf.UserSpanInHz = 7e9;
+                ytf.PreviewFullSweep(segments);
+                synth.PostPreviewFullSweep(segments);
+                synth.InitializeFullSweep(segments);
+                ytf.InitializeFullSweep(segments);
+
+                Assert.Equal(new[] { 921, 481 }, new[] { segments[0].NBuckets, segments[1].NBuckets });
+                Assert.Equal(new[] { MixFreqBandRouteSelectEnum.UWBand1, MixFreqBandRouteSelectEnum.UWBand2 },
+                    new[] { segments[0].MixFreqBandRoute, segments[1].MixFreqBandRoute });
+                // Each data segment is followed by a transition to the next start, the last one
+                // back to the first. The data sweeps on the 2nd harmonic at 140 GHz/s, started
+                // the 140 us pre-sweep early.
+                LODataAcqSegment[] lo = synth.LOSegments;
+                Assert.Equal(new[] { SegmentType.DataAcq, SegmentType.Transition, SegmentType.DataAcq, SegmentType.Transition },
+                    Array.ConvertAll(lo, s => s.SegmentType));
+                Assert.Equal(lo[2].Start.LOFreq, lo[1].Stop.LOFreq, 0);
+                Assert.Equal(lo[0].Start.LOFreq, lo[3].Stop.LOFreq, 0);
+                Assert.Equal((9e9 - 1.4e11 * 140e-6 + 322.5e6) / 2, lo[0].Start.LOFreq, 0);
+
+                // The FracN hop RAM holds five words a segment: start, data stop and over-swept
+                // stop at the 50 MHz single-loop reference.
+                ulong[] hop = new ulong[lo.Length * Presto.WordsPerSegment];
+                hwMgr.GetLatch("PrestoHopRamLatch_0").Get(hop.Length, hop, 0);
+                foreach (int i in new[] { 0, 2 })
+                {
+                    Assert.Equal(new NFFreqInfo(50e6) { Freq = lo[i].Start.FracNFreq }.Bits, hop[i * 5 + 1]);
+                    Assert.Equal(new NFFreqInfo(50e6) { Freq = lo[i].DataAcqStop.FracNFreq }.Bits, hop[i * 5 + 3]);
+                    Assert.Equal(new NFFreqInfo(50e6) { Freq = lo[i].Stop.FracNFreq }.Bits, hop[i * 5 + 4]);
+                }
+                // The first segment is loaded directly: the pretune DAC at 90 counts per 50 MHz
+                // (YTOLOPretuneDACDefaults), the single-loop wide gain and cycle slip time (1 ms
+                // in 100 ns counts) of EP3; the LO locked.
+                Assert.Equal((ulong)(int)(lo[0].Start.LOFreq / 50e6 * 90 + 0.5), hwMgr.GetLatch("YTOPretuneOffset_0").Value);
+                Assert.Equal(51ul, hwMgr.GetLatch("YTOMainLoopGainControl_0").Value);
+                Assert.Equal(10000ul, hwMgr.GetLatch("YTOCycleSlipTimerCount_0").Value);
+                Assert.False(StatusReporter.Instance.GetLOUnlock());
+
+                // Each segment's setup sweeps the filter over it from its backed-up start.
+                for (int i = 0; i < segments.Length; i++)
+                {
+                    synth.InitNewSweep(segments[i]);
+                    ytf.SetupSweep(segments[i]);
+                    PreselectorSegment presel = (PreselectorSegment)segments[i].PreselectorSegments[0];
+                    Assert.Equal(1ul, hwMgr.GetLatch("YtfSweepEnable_0").Value);
+                    Assert.Equal(P05YigFilterTests.Count(segments[i].StartFreq - ytf.BackupFreq(presel)), hwMgr.GetLatch("YtfStartFreq_0").Value);
+                    Assert.Equal(P05YigFilterTests.Count(segments[i].StopFreq), hwMgr.GetLatch("YtfStopFreq_0").Value);
+                }
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void PreSweepWaitIsTheLongerOfLoAndPreselectorPreSweep()
         {
             SweepSegmentInfo segment = Segment(5e9, 6e9);

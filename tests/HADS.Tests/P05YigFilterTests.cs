@@ -11,7 +11,7 @@ namespace HADS.Tests
     public class P05YigFilterTests
     {
         /// <summary>Frequency register count of the microwave YIG filter: 2^18 counts over 27 GHz.</summary>
-        private static ulong Count(double freq)
+        internal static ulong Count(double freq)
         {
             return (ulong)Math.Round(freq / 2.7e10 * 262144);
         }
@@ -60,6 +60,32 @@ namespace HADS.Tests
                 Assert.Equal(1000e9, ytf.GetMaximumSweepRate(1, false, false, 15e9, true));
                 Assert.Equal(500e9, ytf.GetMaximumSweepRate(1, true, false, 15e9, true));
                 Assert.Equal(double.MaxValue, ytf.GetMaximumSweepRate(1, true, false, 15e9, false));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void StartModelPreselectorTuneParksTheFilterOffUnlessItsBandIsLocked()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                Ytf ytf = (Ytf)hwMgr.GetHardware("Preselector_0");
+                // The tune gives the YTO LO a zero-span segment with no band: band break 0, the
+                // low band, where the filter is not used and waits at its off frequency.
+                ytf.Tune(12e9);
+                Assert.Equal(0ul, hwMgr.GetLatch("YtfSweepEnable_0").Value);
+                Assert.Equal(Count(1.5e9), hwMgr.GetLatch("YtfBand0ParkFrequency_0").Value);
+                Assert.Equal(0ul, hwMgr.GetLatch("YtfFrequency_0").Value);
+
+                // With its band locked the filter holds the tuned frequency.
+                ytf.BandLock = 1;
+                ytf.Tune(12e9);
+                Assert.Equal(0ul, hwMgr.GetLatch("YtfSweepEnable_0").Value);
+                Assert.Equal(Count(12e9), hwMgr.GetLatch("YtfFrequency_0").Value);
             }
             finally
             {

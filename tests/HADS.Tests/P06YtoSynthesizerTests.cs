@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using Agilent.Physics;
+using Agilent.SAPhysics.AlignData;
+using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J16: YTO first LO (band breaks, LO segment planning, dual loop, spur avoidance).</summary>
+    /// <summary>J16: YTO first LO (band breaks, LO segment planning, dual loop, spur avoidance, tune, phase-noise licence).</summary>
     public class P06YtoSynthesizerTests
     {
         private const double IF = 322.5e6;
@@ -23,6 +25,83 @@ namespace HADS.Tests
             segment.LOMode = mode;
             synth.PreviewFullSweep(new ArrayList { segment });
             return (YTOSynthLODataAcqSegment)Assert.Single(segment.LOSegments);
+        }
+
+        /// <summary>The phase-noise capability the LO publishes and its FM coil noise bits.</summary>
+        private static string PhaseNoise(HardwareManager hwMgr, out ulong noiseBits)
+        {
+            noiseBits = hwMgr.GetLatch("YTOControlNoiseEnable_0").Value;
+            HWCapabilitiesContainer capabilities = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
+            return ((string[])capabilities.GetLOCapabilities()["Synthesizer_0"])[0];
+        }
+
+        /// <summary>An FM coil noise row of the EP1 level, as an alignment writes it.</summary>
+        private static void RequestEP1()
+        {
+            ((BasicCalFile)AlignDataFactory.Instance.GetCalFile("YTOLOFMCoilAdjust")).SetValue(1, 0, true);
+        }
+
+        [Fact]
+        public void StartModelTunesTheYtoLoAtEP3AndRunsTheOffsetLoopAndTheSrdBiasSearch()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                YTOSynthesizerRev6 synth = (YTOSynthesizerRev6)hwMgr.GetHardware("Synthesizer_0");
+                synth.Tune(5e9);
+                // One zero-span segment on the fundamental, loaded straight into the FracN and
+                // the pretune DAC (90 counts per 50 MHz, YTOLOPretuneDACDefaults).
+                YTOSynthLODataAcqSegment lo = (YTOSynthLODataAcqSegment)Assert.Single(synth.LOSegments);
+                Assert.Equal(LOSweepMode.ZeroSpan, lo.SweepMode);
+                Assert.Equal(5e9 + IF, lo.Start.LOFreq, 1);
+                Assert.Equal(new NFFreqInfo(50e6) { Freq = lo.Start.FracNFreq }.Bits, hwMgr.GetLatch("PrestoStartFreqLatch_0").Value);
+                Assert.Equal((ulong)(int)(lo.Start.LOFreq / 50e6 * 90 + 0.5), hwMgr.GetLatch("YTOPretuneOffset_0").Value);
+
+                // No EP option: EP3, both noise bits set; an EP1 row is refused.
+                ulong noiseBits;
+                Assert.Equal("YTO_EP3", PhaseNoise(hwMgr, out noiseBits));
+                Assert.Equal(3ul, noiseBits);
+                RequestEP1();
+                Assert.Equal("YTO_EP3", PhaseNoise(hwMgr, out noiseBits));
+                Assert.Equal(3ul, noiseBits);
+
+                // The offset loop locks dual loop wide; this revision keeps the SRD bias at
+                // mid-scale whatever is forced. The peak search walks 98..102 and, on a device
+                // that reads one level throughout, takes the middle of that plateau.
+                YTOSynthLODataAcqSegment offsetLoop = synth.OffsetLoopTuneAndLock(5e9, 100);
+                Assert.Equal(LOMode.DualLoopWide, offsetLoop.LOMode);
+                Assert.Equal(128ul, hwMgr.GetLatch("YTOSrdBiasDac_0").Value);
+                double volts = 0;
+                Assert.Equal(100, synth.PeakSRDBiasDAC(100, 2, ref volts));
+                Assert.Equal(102ul, hwMgr.GetLatch("YTOSrdBiasDac_0").Value);
+                synth.OffsetLoopRestore();
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Theory]
+        [InlineData("EP1", "YTO_EP1", 0ul)]
+        [InlineData("EP2", "YTO_EP2", 1ul)]
+        public void StartModelTakesThePhaseNoiseLevelItsOptionLicensesAndNoBetter(string option, string capability, ulong noiseBits)
+        {
+            HardwareManager hwMgr = Rig.StartModel(option);
+            try
+            {
+                ulong bits;
+                Assert.Equal(capability, PhaseNoise(hwMgr, out bits));
+                Assert.Equal(noiseBits, bits);
+                // An EP1 row holds under EP1 and is refused under EP2.
+                RequestEP1();
+                Assert.Equal(capability, PhaseNoise(hwMgr, out bits));
+                Assert.Equal(noiseBits, bits);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]
