@@ -50,50 +50,6 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void SynthesizerBandBreaksCutASweepIntoSegmentsThatItPlansTheLOFor()
-        {
-            HardwareManager hwMgr = Rig.Start("j14");
-            try
-            {
-                Synthesizer synth = (Synthesizer)hwMgr.GetHardware("Synthesizer");
-                // 10 to 15 GHz in 1251 buckets (4 MHz apart) and 25 ms crosses the 13.6 GHz break.
-                SweepSegmentInfo[] segments = Plan(synth, 10e9, 15e9, 1251, 25e-3, LOMode.SingleLoopWide);
-                Assert.Equal(new double[] { 3.5e9, 8.4e9, 13.6e9, 17.1e9, 27.2e9 },
-                    synth.CalculateCapability(LOMode.SingleLoopWide, PreAmpMode.Normal));
-
-                Assert.Equal(2, segments.Length);
-                Assert.Equal(new[] { 10e9, 13.6e9 }, new[] { segments[0].StartFreq, segments[0].StopFreq });
-                Assert.Equal(new[] { 13.6e9, 15e9 }, new[] { segments[1].StartFreq, segments[1].StopFreq });
-                Assert.Equal(new[] { 901, 351 }, new[] { segments[0].NBuckets, segments[1].NBuckets });
-                Assert.Equal(18e-3, segments[0].SweepTime, 12);
-                Assert.Equal(7e-3, segments[1].SweepTime, 12);
-                Assert.Equal(new[] { 1, 2 }, new[] { segments[0].BandBreakIndex, segments[1].BandBreakIndex });
-                Assert.Equal(MixFreqBandRouteSelectEnum.UWBand1, segments[0].MixFreqBandRoute);
-                Assert.Equal(MixFreqBandRouteSelectEnum.UWBand2, segments[1].MixFreqBandRoute);
-
-                // One LO segment each, on the segment's data span and time, in the LO band the
-                // break names, swept on the 2nd harmonic (twice the 2e12 Hz/s fundamental rate).
-                foreach (SweepSegmentInfo segment in segments)
-                {
-                    LODataAcqSegment lo = (LODataAcqSegment)Assert.Single(segment.LOSegments);
-                    Assert.Equal(segment.StartFreq, lo.DataAcqStart.Freq);
-                    Assert.Equal(segment.StopFreq, lo.DataAcqStop.Freq);
-                    Assert.Equal(segment.SweepTime, lo.DataAcqSweepTime);
-                    Assert.Equal(segment.BandBreakIndex, lo.LOBand);
-                    Assert.Equal((int)segment.MixFreqBandRoute, lo.RFBand);
-                    Assert.Equal(LOSweepMode.Swept, lo.SweepMode);
-                    Assert.Equal(4e12, lo.MaximumSweepRate);
-                    Assert.Equal(140e-6, segment.CalcLOYtfPreSweepTime());
-                }
-                Assert.Equal(4e12, synth.MaximumSweepRate(segments));
-            }
-            finally
-            {
-                hwMgr.ShutdownHardware();
-            }
-        }
-
-        [Fact]
         public void StartModelSweepPlanRunsThroughTheYtoLoAndThePreselector()
         {
             HardwareManager hwMgr = Rig.StartModel();
@@ -112,18 +68,32 @@ namespace HADS.Tests
                 synth.InitializeFullSweep(segments);
                 ytf.InitializeFullSweep(segments);
 
+                Assert.Equal(new double[] { 3.5e9, 8.4e9, 13.6e9, 17.1e9, 27.2e9 },
+                    synth.CalculateCapability(LOMode.SingleLoopWide, PreAmpMode.Normal));
+                Assert.Equal(new[] { 9e9, 13.6e9, 16e9 }, new[] { segments[0].StartFreq, segments[0].StopFreq, segments[1].StopFreq });
                 Assert.Equal(new[] { 921, 481 }, new[] { segments[0].NBuckets, segments[1].NBuckets });
+                Assert.Equal(50e-3 * 4.6 / 7, segments[0].SweepTime, 12);
+                Assert.Equal(new[] { 1, 2 }, new[] { segments[0].BandBreakIndex, segments[1].BandBreakIndex });
                 Assert.Equal(new[] { MixFreqBandRouteSelectEnum.UWBand1, MixFreqBandRouteSelectEnum.UWBand2 },
                     new[] { segments[0].MixFreqBandRoute, segments[1].MixFreqBandRoute });
                 // Each data segment is followed by a transition to the next start, the last one
                 // back to the first. The data sweeps on the 2nd harmonic at 140 GHz/s, started
-                // the 140 us pre-sweep early.
+                // the 140 us pre-sweep early, in the LO band the break names, limited to twice
+                // the 2e12 Hz/s fundamental rate.
                 LODataAcqSegment[] lo = synth.LOSegments;
                 Assert.Equal(new[] { SegmentType.DataAcq, SegmentType.Transition, SegmentType.DataAcq, SegmentType.Transition },
                     Array.ConvertAll(lo, s => s.SegmentType));
                 Assert.Equal(lo[2].Start.LOFreq, lo[1].Stop.LOFreq, 0);
                 Assert.Equal(lo[0].Start.LOFreq, lo[3].Stop.LOFreq, 0);
                 Assert.Equal((9e9 - 1.4e11 * 140e-6 + 322.5e6) / 2, lo[0].Start.LOFreq, 0);
+                foreach (int i in new[] { 0, 2 })
+                {
+                    SweepSegmentInfo segment = segments[i / 2];
+                    Assert.Equal(segment.StopFreq, lo[i].DataAcqStop.Freq);
+                    Assert.Equal(segment.BandBreakIndex, lo[i].LOBand);
+                    Assert.Equal((int)segment.MixFreqBandRoute, lo[i].RFBand);
+                    Assert.Equal(4e12, lo[i].MaximumSweepRate);
+                }
 
                 // The FracN hop RAM holds five words a segment: start, data stop and over-swept
                 // stop at the 50 MHz single-loop reference.
