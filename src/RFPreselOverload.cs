@@ -576,6 +576,22 @@ namespace HADS
             }
         }
 
+        /// <summary>
+        /// The entry of one alignment point. Its filter path, frequency and DAC come in three
+        /// files, in whatever order they are delivered; the first row of any of them makes the
+        /// entry (band not yet named, frequency and DAC 0) and the others fill it in.
+        /// </summary>
+        private static OverloadDACData OverloadEntry(Hashtable table, string key)
+        {
+            OverloadDACData data = (OverloadDACData)table[key];
+            if (data == null)
+            {
+                data = new OverloadDACData();
+                table[key] = data;
+            }
+            return data;
+        }
+
         private void RFPreselOverloadFilterPathRowChanged(object sender, CalFileChangedEventArgs e)
         {
             int index = e.Index;
@@ -586,21 +602,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf1OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf1OverloadHashTable[key];
-                rfpOverloadData.RfPreselFilterBand =
-                    MapPhysicsEnumToFilterBand((int)e.Value);
-            }
-            else
-            {
-                // Only filter path rows create entries, with frequency 0 and DAC 0 as
-                // placeholders. Frequency and DAC rows for a key that does not exist yet are
-                // dropped, so the filter path file must be delivered first.
-                RFPresel_BandLockEnum bandpath = MapPhysicsEnumToFilterBand((int)e.Value);
-                OverloadDACData overloadData = new OverloadDACData(bandpath, 0, 0);
-                m_Rf1OverloadHashTable[key] = overloadData;
-            }
+            OverloadEntry(m_Rf1OverloadHashTable, key).RfPreselFilterBand = MapPhysicsEnumToFilterBand((int)e.Value);
             m_Rf1OverloadDataChange = true;
 
         }
@@ -613,18 +615,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf2OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf2OverloadHashTable[key];
-                rfpOverloadData.RfPreselFilterBand =
-                    MapPhysicsEnumToFilterBand((int)e.Value);
-            }
-            else
-            {
-                RFPresel_BandLockEnum bandpath = MapPhysicsEnumToFilterBand((int)e.Value);
-                OverloadDACData overloadData = new OverloadDACData(bandpath, 0, 0);
-                m_Rf2OverloadHashTable[key] = overloadData;
-            }
+            OverloadEntry(m_Rf2OverloadHashTable, key).RfPreselFilterBand = MapPhysicsEnumToFilterBand((int)e.Value);
             m_Rf2OverloadDataChange = true;
 
         }
@@ -637,13 +628,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf1OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf1OverloadHashTable[key];
-                rfpOverloadData.Frequency = e.Value;
-
-            }
-            // The flag is set even when the row was dropped, which still forces a rebuild.
+            OverloadEntry(m_Rf1OverloadHashTable, key).Frequency = e.Value;
             m_Rf1OverloadDataChange = true;
         }
 
@@ -655,12 +640,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf2OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf2OverloadHashTable[key];
-                rfpOverloadData.Frequency = e.Value;
-
-            }
+            OverloadEntry(m_Rf2OverloadHashTable, key).Frequency = e.Value;
             m_Rf2OverloadDataChange = true;
         }
 
@@ -672,12 +652,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf1OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf1OverloadHashTable[key];
-                rfpOverloadData.OverloadDAC = e.Value;
-
-            }
+            OverloadEntry(m_Rf1OverloadHashTable, key).OverloadDAC = e.Value;
             m_Rf1OverloadDataChange = true;
         }
 
@@ -693,12 +668,7 @@ namespace HADS
                 return;
             }
             string key = (index - 1).ToString();
-            if (m_Rf2OverloadHashTable.Contains(key))
-            {
-                OverloadDACData rfpOverloadData = (OverloadDACData)m_Rf2OverloadHashTable[key];
-                rfpOverloadData.OverloadDAC = e.Value;
-
-            }
+            OverloadEntry(m_Rf2OverloadHashTable, key).OverloadDAC = e.Value;
             m_Rf2OverloadDataChange = true;
         }
 

@@ -3474,8 +3474,8 @@ namespace HADS
 			}
 			else
 			{
-				string message = String.Format("VCOSynthesizer::CheckBandBreaksAgainstOptions: BandBreak Hashtable index{0} not found.", index);
-				throw new Exception(message);
+				// No frequency option: the whole table, as CheckPSBandBreaksAgainstOptions keeps.
+				valid = index <= 20;
 			}
 
 			return valid;

@@ -134,7 +134,8 @@ namespace Agilent.SAPhysics.AlignData
         /// Adds one table per cal file to the data set, named after the file, with an Index and a
         /// Value column: the source's tables (names starting with "Src") when sourceTables is set,
         /// every other table when otherTables is set, and the DatabaseVersion and
-        /// VersionInformation tables only when versionTables is set.
+        /// VersionInformation tables only when versionTables is set. A table the data set holds
+        /// from an earlier fill is replaced.
         /// </summary>
         public void FillDataSet(AlignDataSet dataSet, bool sourceTables, bool otherTables, bool versionTables)
         {
@@ -146,8 +147,11 @@ namespace Agilent.SAPhysics.AlignData
                     continue;
                 BaseCalFile file = GetCalFile(name);
                 DataTable table = file == null ? null : file.ToDataTable();
-                if (table != null)
-                    dataSet.Tables.Add(table);
+                if (table == null)
+                    continue;
+                if (dataSet.Tables.Contains(name))
+                    dataSet.Tables.Remove(name);
+                dataSet.Tables.Add(table);
             }
         }
     }

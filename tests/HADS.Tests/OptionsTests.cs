@@ -27,6 +27,20 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelOption540RaisesMaxFreqToItsOptionMapValue()
+        {
+            HardwareManager hwMgr = Rig.StartModel("540");
+            try
+            {
+                Assert.Equal(40e9, Capabilities().MaxFreq);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void BasebandOptionAlsoLiftsTheIFBandwidthToTheB25Limit()
         {
             HardwareManager hwMgr = Rig.Start("j03", "S40");

@@ -125,13 +125,30 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelLockedConductedOverloadDacIsInterpolatedFromTheShippedFiles()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
+                presel.PreviewFullSweep(new SweepSegmentInfo[0]);
+                presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
+                presel.ConfigurePreselOverloadDACforTDS(2e6, 1e3);
+                // config/AlignData/RFPreselOverload*: 2 MHz halfway between 1 MHz (100) and 3 MHz (120).
+                Assert.Equal(110ul, hwMgr.GetLatch("RadiatedOverloadDac_0").Value);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void LockedConductedSweepPreselectsWritesTheInterpolatedOverloadDacAndReportsOverload()
         {
             HardwareManager hwMgr = Rig.Start("j13");
             RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
             RFPreselInputControl input = (RFPreselInputControl)hwMgr.GetHardware("InputControl");
-            // The DAC rows only land on entries the filter path rows made, so they are delivered again.
-            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
             try
             {
                 // Init: bypassed (input and coaxial switches open), through path.
@@ -212,7 +229,6 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.Start("j13");
             RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
             ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDac_0");
-            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
             presel.PreviewFullSweep(new SweepSegmentInfo[0]);
 
             presel.RFPreselBandLock = RFPresel_BandLockEnum.bandlock2LoConducted;
@@ -239,7 +255,6 @@ namespace HADS.Tests
             RFPreselectorRev1 presel = (RFPreselectorRev1)hwMgr.GetHardware("RFPreselector");
             ManagedLatch conducted = hwMgr.GetLatch("ConductedOverloadDacLatch12_0");
             ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDacLatch12_0");
-            AlignDataFactory.Instance.GetCalFile("RFPreselOverloadDAC").DoNotify();
             // Init bypasses the filter through the thru-path switch.
             Assert.Equal(1ul, hwMgr.GetLatch("RFPreselThruPathSwitch_0").Value);
 

@@ -44,6 +44,23 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelCrusherTakesItsBandBreaksWithoutAFrequencyOption()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                // config/AlignData/VCONarrowIFBandBreaks: with no frequency option the whole table.
+                CrusherVCOSynthesizer synth = (CrusherVCOSynthesizer)hwMgr.GetHardware("VCOSynthesizer_0030");
+                Assert.Equal(new double[] { 9e3, 3.6e9, 5.2775e9, 6.8775e9, 8.4e9, 10.8775e9, 14.3e9 },
+                    synth.CalculateCapability(LOMode.Normal, PreAmpMode.Off));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void SweptSegmentIsProgrammedIntoTheControllerAndTheFracNHopRam()
         {
             HardwareManager hwMgr = Rig.Start("j17vco", "526");

@@ -28,6 +28,29 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelBandZeroSegmentTakesTheMeasuredElectronicAttenuation()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
+                SweepSegmentInfo[] low = { Segment(MixFreqBandRouteSelectEnum.RFBand0, 0.4, 0.1) };
+                // config/AlignData: electronic attenuator path gain 5, clipping headroom 2, the
+                // 4 dB step measured at 4.2 dB, system gain offset -0.5 on that path.
+                gain.ComputeAifAttenForAllSegments(low, true, true, 4, false, false);
+                Assert.Equal(5 + 2 + (4 - 4.2) - 0.5 - 0.5, gain.GetCalculatedAifAttenForAllSegments()[0], 12);
+                // Nominal path 6.5 with its offset 0.25; the mechanical attenuator's measured 10 dB.
+                gain.ComputeAifAttenForAllSegments(low, true, false, 0, false, false);
+                Assert.Equal(6.5 + 2 - 0.5 + 0.25, gain.GetCalculatedAifAttenForAllSegments()[0], 12);
+                Assert.Equal(10.3, gain.GetMeasuredMechAttenValueInDB(10));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void SystemGainSetsTheAifAttenuatorPerBandAndGivesTheTotalPathGain()
         {
             HardwareManager hwMgr = Rig.Start("j24gain");

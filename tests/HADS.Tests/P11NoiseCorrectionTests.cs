@@ -48,13 +48,9 @@ namespace HADS.Tests
             return parms;
         }
 
-        /// <summary>The start raises the cal rows before Init makes the measured IF attenuator table;
-        /// raised again, as an edited cal file raises them, they reach it.</summary>
         private static HardwareManager Start(params string[] options)
         {
-            HardwareManager hwMgr = Rig.Start("j27", options);
-            AlignDataFactory.Instance.GetCalFile("AifAttenMeasuredAttenuation").DoNotify();
-            return hwMgr;
+            return Rig.Start("j27", options);
         }
 
         // Noise bandwidth term of a Gaussian RBW: 10 log10(1.0559 RBW).
@@ -231,9 +227,7 @@ namespace HADS.Tests
         }
             private static HardwareManager StartRfp()
         {
-            HardwareManager hwMgr = Rig.Start("j27rfp");
-            AlignDataFactory.Instance.GetCalFile("AifAttenMeasuredAttenuation").DoNotify();
-            return hwMgr;
+            return Rig.Start("j27rfp");
         }
 
         private static double Lin(double db)

@@ -34,6 +34,36 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelSourceComputesALevelFromTheShippedTablesAndKeepsThemInItsFlash()
+        {
+            HadsErrorBuilder.Instance.Clear();
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                CRFSCalibrator calibrator = LoadedCalibrator(hwMgr);
+                CRFSCalibrationResult result = calibrator.GetCalibrationResult(Request(-3, 10));
+                Assert.True(result.IsValid);
+                Assert.Equal(2905, result.ALCRefDac);
+                Assert.Equal(1500, result.ALCModBiasDac);
+
+                // The tables go to the source flash as a binary DataSet and come back from it.
+                CRFSEepromAccess eeprom = (CRFSEepromAccess)hwMgr.GetHardware("CRFSEepromAccess");
+                eeprom.WriteEepromData();
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+                IntegerCalFile biasTable = (IntegerCalFile)AlignDataFactory.Instance.GetCalFile("Src_Mod_Bias_Dac");
+                biasTable[1] = 2400;
+                eeprom.GetCalDataFromFlashToAlignDataSet();
+                Assert.Equal(2000, biasTable[1]);
+                Assert.Equal(1500, calibrator.GetCalibrationResult(Request(-3, 10)).ALCModBiasDac);
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ComputesDacCodesAndAttenuatorsForACwState()
         {
             HadsErrorBuilder.Instance.Clear();

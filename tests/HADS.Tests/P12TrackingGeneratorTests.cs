@@ -56,12 +56,20 @@ namespace HADS.Tests
 
         /// <summary>
         /// Starts model j30. The tracking generator takes its cal tables' notices once per
-        /// process, on the first instance bound; a start of another model (the start's own) in
-        /// this process may have bound it first, so the link is cleared before this start binds.
+        /// process, on the first instance bound, into tables it keeps statically; a start of
+        /// another model (the start's own) in this process may have bound it and filled them
+        /// first, so the link is cleared and the tables emptied before this start binds.
         /// </summary>
         private static HardwareManager Start()
         {
-            typeof(TrackingGeneratorLite).GetField("sm_DataTableEventsConnecter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(TrackingGeneratorLite).GetField("sm_DataTableEventsConnecter", statics).SetValue(null, null);
+            foreach (System.Reflection.FieldInfo field in typeof(TrackingGeneratorLite).GetFields(statics))
+            {
+                CalibrationDataInfo table = field.GetValue(null) as CalibrationDataInfo;
+                if (table != null)
+                    field.SetValue(null, new CalibrationDataInfo(table.NodeID, table.IsUpperLimit));
+            }
             return Rig.Start("j30");
         }
 
