@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J13: RF preselector input control (overload thresholds and status), LISN control and the conducted filter bank.</summary>
+    /// <summary>J13: RF preselector input control (overload thresholds and status), LISN control, the conducted filter bank and the radiated filter sweep (on the start's model).</summary>
     public class P04RFPreselectorTests
     {
         [Fact]
@@ -167,43 +167,50 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void AutoSweepTunesTheRadiatedFilterOverTheLOSpanAndLeavesOtherSegmentsInactive()
+        public void StartModelAutoSweepTunesTheRadiatedFilterOverTheLOSpanAndLeavesOtherSegmentsInactive()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
-            RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
-            SweepSegmentInfo segment = PreselSegment(90e6);
-            segment.BandBreakIndex = 11;
-            LODataAcqSegment lo = (LODataAcqSegment)segment.LOSegments[0];
-            lo.SegmentType = SegmentType.DataAcq;
-            lo.Start.Freq = 90e6;
-            lo.DataAcqStart.Freq = 100e6;
-            lo.DataAcqStop.Freq = 140e6;
-            lo.SweepRate = 20e9;
-            LODataAcqSegment retrace = new LODataAcqSegment(101, 322.5e6, 1, 1, default(LOMode));
-            retrace.SegmentType = SegmentType.Transition;
-            segment.LOSegments.Add(retrace);
-            SweepSegmentInfo[] sweep = { segment };
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
+                SweepSegmentInfo segment = PreselSegment(90e6);
+                segment.BandBreakIndex = 11;
+                LODataAcqSegment lo = (LODataAcqSegment)segment.LOSegments[0];
+                lo.SegmentType = SegmentType.DataAcq;
+                lo.Start.Freq = 90e6;
+                lo.DataAcqStart.Freq = 100e6;
+                lo.DataAcqStop.Freq = 140e6;
+                lo.SweepRate = 20e9;
+                LODataAcqSegment retrace = new LODataAcqSegment(101, 322.5e6, 1, 1, default(LOMode));
+                retrace.SegmentType = SegmentType.Transition;
+                segment.LOSegments.Add(retrace);
+                SweepSegmentInfo[] sweep = { segment };
 
-            presel.PreviewFullSweep(sweep);
-            RFPreselectorSegment active = (RFPreselectorSegment)segment.RFPreselectorSegments[0];
-            Assert.Equal(RFPresel_BandLockEnum.Radiated70MHz150MHz, active.Band);
-            // 10 MHz from the LO start to the acquisition start at 20 GHz/s.
-            Assert.Equal(0.5e-3, active.PreSweepTime, 12);
-            Assert.False(((RFPreselectorSegment)segment.RFPreselectorSegments[1]).RFPreselectorActive);
+                presel.PreviewFullSweep(sweep);
+                RFPreselectorSegment active = (RFPreselectorSegment)segment.RFPreselectorSegments[0];
+                Assert.Equal(RFPresel_BandLockEnum.Radiated70MHz150MHz, active.Band);
+                // 10 MHz from the LO start to the acquisition start at 20 GHz/s.
+                Assert.Equal(0.5e-3, active.PreSweepTime, 12);
+                Assert.False(((RFPreselectorSegment)segment.RFPreselectorSegments[1]).RFPreselectorActive);
 
-            presel.InitializeFullSweep(sweep);
-            Assert.Single(presel.RFPreselectorSegments);
-            // A radiated band without overload rows takes the byte maximum.
-            Assert.Equal(255, active.RFPreselOverloadDac);
+                presel.InitializeFullSweep(sweep);
+                Assert.Single(presel.RFPreselectorSegments);
+                // A radiated band without overload rows takes the byte maximum.
+                Assert.Equal(255, active.RFPreselOverloadDac);
 
-            presel.SetupSweep(segment);
-            // Widened back to the LO start: 90 MHz and 140 MHz as 16-bit fractions of 4 GHz.
-            Assert.Equal(1475ul, hwMgr.GetLatch("RadStartFrequencyLatch_0").Value);
-            Assert.Equal(2294ul, hwMgr.GetLatch("RadStopFrequencyLatch_0").Value);
-            Assert.Equal(1ul, hwMgr.GetLatch("RadSweepEnableLatch_0").Value);
-            Assert.Equal(1ul, hwMgr.GetLatch("RFPreselFilterPathSwitch_0").Value);
-            // The retrace segment comes last and bypasses the filter.
-            Assert.Equal(RFPreselector.RFPreselectorRouteSelectEnum.Bypassed, presel.RFPreselectorRoute);
+                presel.SetupSweep(segment);
+                // Widened back to the LO start: 90 MHz and 140 MHz as 16-bit fractions of 4 GHz.
+                Assert.Equal(1475ul, hwMgr.GetLatch("RadStartFrequencyLatch_0").Value);
+                Assert.Equal(2294ul, hwMgr.GetLatch("RadStopFrequencyLatch_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("RadSweepEnableLatch_0").Value);
+                Assert.Equal(1ul, hwMgr.GetLatch("RFPreselFilterPathSwitch_0").Value);
+                // The retrace segment comes last and bypasses the filter.
+                Assert.Equal(RFPreselector.RFPreselectorRouteSelectEnum.Bypassed, presel.RFPreselectorRoute);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]

@@ -119,35 +119,43 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void ExternalTriggerRunsThroughTheToronadoAndTimesOutOrIsForcedAfterTheAutoTime()
+        public void StartModelArmsTheRearExternalTriggerThroughTheT2TriggerAndTimesOutOrIsForcedAfterTheAutoTime()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
-            Receiver rx = Receiver(hwMgr);
-            ReceiverChannel chan = rx.Channels[0];
-            chan.InputDataSelect = ReceiverChannel.DataSelection.Combined;
-            FeldsparT2Trigger trig = (FeldsparT2Trigger)hwMgr.GetHardware("FeldsparT2Trigger");
-            AbortHandler abort = new AbortHandler();
-            SacqTriggerConfig cfg = new SacqTriggerConfig();
-            cfg.TriggerType = TriggerSource.TRIG_SOURCE_EXTERN_TRIG_3;
-            cfg.UseSettled = true;
-            cfg.TriggerLatencyAdjust = 1e-7;
-            cfg.RxExtTrigSelect = ReceiverExternalTrigger.ExtTrigSelect_Int_Trigger_2;
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                Assert.IsType<T2Trigger>(hwMgr.GetHardware("ToronadoTrigger"));
+                Receiver rx = ((ReceiverApiWrapper)hwMgr.GetHardware("T2ReceiverApiWrapper")).ReceiverApi;
+                ReceiverChannel chan = rx.Channels[0];
+                chan.InputDataSelect = ReceiverChannel.DataSelection.Combined;
+                FeldsparT2Trigger trig = (FeldsparT2Trigger)hwMgr.GetHardware("FeldsparT2Trigger");
+                AbortHandler abort = new AbortHandler();
+                SacqTriggerConfig cfg = new SacqTriggerConfig();
+                cfg.TriggerType = TriggerSource.TRIG_SOURCE_EXTERN_TRIG_3;
+                cfg.UseSettled = true;
+                cfg.TriggerLatencyAdjust = 1e-7;
+                cfg.RxExtTrigSelect = ReceiverExternalTrigger.ExtTrigSelect_Int_Trigger_2;
 
-            Assert.True(trig.SetupTrigger(cfg, 0, abort));
-            Assert.Equal(SacqTriggerConfig.TriggerControlRouteType.ToronadoTriggerNoSync, cfg.TriggerControlRoute);
-            Assert.Equal(ReceiverChannel.TriggerSources.External, chan.TriggerSource);
-            Assert.Equal(ReceiverExternalTrigger.ExtTrigSelect_Int_Trigger_2, rx.ExternalTriggerSelect);
-            Assert.Equal(40.0, ((IFCalibration)rx.Calibration).DelayAdjust, 9); // 100 ns at 400 MHz
-            Assert.False(chan.TriggerArmRequired);                            // the Toronado arms the path
+                Assert.True(trig.SetupTrigger(cfg, 0, abort));
+                Assert.Equal(SacqTriggerConfig.TriggerControlRouteType.ToronadoTriggerNoSync, cfg.TriggerControlRoute);
+                Assert.Equal(ReceiverChannel.TriggerSources.External, chan.TriggerSource);
+                Assert.Equal(ReceiverExternalTrigger.ExtTrigSelect_Int_Trigger_2, rx.ExternalTriggerSelect);
+                Assert.Equal(10.0, ((IFCalibration)rx.Calibration).DelayAdjust, 9); // 100 ns at 100 MHz
+                Assert.False(chan.TriggerArmRequired);                            // the Toronado arms the path
 
-            Assert.True(trig.ArmTrigger(cfg, 0, abort));
-            // No signal reaches the external input: without an auto time the wait times out.
-            Assert.Equal(SacqReturnCODE.sacqReturnTRIGGER_TIMEOUT, trig.VerifyTrigger(cfg, 0, abort));
-            // With one the channel is forced to free run and the trigger counts as auto-triggered.
-            cfg.AutoTrigger = 0.05;
-            Assert.Equal(SacqReturnCODE.sacqReturnAUTOTRIGGERED, trig.VerifyTrigger(cfg, 0, abort));
-            Assert.Equal(ReceiverChannel.TriggerSources.free_run, chan.TriggerSource);
-            trig.ShutdownTrigger(cfg);
+                Assert.True(trig.ArmTrigger(cfg, 0, abort));
+                // No signal reaches the external input: without an auto time the wait times out.
+                Assert.Equal(SacqReturnCODE.sacqReturnTRIGGER_TIMEOUT, trig.VerifyTrigger(cfg, 0, abort));
+                // With one the channel is forced to free run and the trigger counts as auto-triggered.
+                cfg.AutoTrigger = 0.05;
+                Assert.Equal(SacqReturnCODE.sacqReturnAUTOTRIGGERED, trig.VerifyTrigger(cfg, 0, abort));
+                Assert.Equal(ReceiverChannel.TriggerSources.free_run, chan.TriggerSource);
+                trig.ShutdownTrigger(cfg);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]
