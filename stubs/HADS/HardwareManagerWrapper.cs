@@ -6,6 +6,7 @@
 //     <Latch name="Status_0" bytes="1" follows="Name_0" />   (reads what Name_0 holds)
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
+//     <Content name="Name" offset="0x100" hex="0A0B" />   (bytes an EEPROM or latch declared earlier holds at power-up)
 //   </SimulatedDevices>
 // A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
 // Handles are numbered on from 1 across every Build, so IntPtr.Zero stays "not found" and a handle
@@ -55,6 +56,14 @@ namespace HADS
                     case "Eeprom":
                         eeproms.Add(name, Add(handles, new SimulatedLatch(name, 1, Int("bytes", e, 256), false, null,
                             new ManagedEepromHeader((string)e.Attribute("header") ?? "", (string)e.Attribute("hardwareId") ?? "", (string)e.Attribute("assembly") ?? ""))));
+                        break;
+                    case "Content":
+                        SimulatedLatch target = Find(name, eeproms, handles) ?? Find(name, latches, handles);
+                        byte[] content = Convert.FromHexString((string)e.Attribute("hex"));
+                        int offset = Int("offset", e, 0);
+                        if (target == null || offset + content.Length > target.Memory.Length)
+                            throw new Exception("HardwareManagerWrapper.Build() - Content names no earlier EEPROM or latch that holds its bytes: " + name);
+                        Buffer.BlockCopy(content, 0, target.Memory, offset, content.Length);
                         break;
                     case "Device":
                         devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "")));
@@ -179,12 +188,17 @@ namespace HADS
         /// </summary>
         private static byte[] Followed(string name, int size, Dictionary<string, IntPtr> latches, Dictionary<long, object> handles)
         {
-            IntPtr handle;
-            object o;
-            SimulatedLatch followed = latches.TryGetValue(name, out handle) && handles.TryGetValue(handle.ToInt64(), out o) ? o as SimulatedLatch : null;
+            SimulatedLatch followed = Find(name, latches, handles);
             if (followed == null || followed.Memory.Length != size)
                 throw new Exception("HardwareManagerWrapper.Build() - follows names no earlier latch of the same size: " + name);
             return followed.Memory;
+        }
+
+        private static SimulatedLatch Find(string name, Dictionary<string, IntPtr> table, Dictionary<long, object> handles)
+        {
+            IntPtr handle;
+            object o;
+            return name != null && table.TryGetValue(name, out handle) && handles.TryGetValue(handle.ToInt64(), out o) ? o as SimulatedLatch : null;
         }
 
         /// <summary>serial="8", "16", "32", "presto" or "presto64": the register type on the source serial bus.</summary>

@@ -11,7 +11,7 @@ namespace HADS.Tests
     /// <summary>J05: the instrument bus, the bridge channels to the wideband IF boards and their order.</summary>
     public class P02BusTests
     {
-        private static void SendToChannel(string device, string suffix, string channel, string text)
+        internal static void SendToChannel(string device, string suffix, string channel, string text)
         {
             ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo(device, suffix);
             byte[] bytes = Encoding.ASCII.GetBytes(text);

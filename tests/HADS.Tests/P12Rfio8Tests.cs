@@ -16,6 +16,43 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelCalibratorTakesTheSwitchboxLossFromTheRfio8Compensator()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                RFIO8Compensator rfio8 = (RFIO8Compensator)hwMgr.GetHardware("RFIO8Compensator");
+                CRFSCalibrator calibrator = (CRFSCalibrator)hwMgr.GetHardware("CRFSCalibrator");
+                // The unit's flash holds every data set its Init loads, as the disk copies do.
+                Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
+                BasicCalFile port0 = rfio8.GetCalData().GetCalFile(5111);
+                ((RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess")).ReadCalFile(5111, port0);
+                Assert.Equal(new[] { 3000.0, 7000.0, 1000.0 }, new[] { port0[0], port0[3], port0[240] });
+                calibrator.SetExternalSwitchboxTempCorOn(false);
+                // Port 0 at 1.5 GHz, halfway between the 1 and 2 GHz points: 4500 mdB of path
+                // with the unit's preamp off, and 343.6 mdB of cable (200 to 600 mdB over 0.1 to 4 GHz).
+                Assert.Equal((4500 + 200 + 400 * 1.4 / 3.9) / 1000, rfio8.GetRxLoss(1.5e9, (ExternalSignalInput)0, false, false, false), 9);
+
+                CWSourceSegmentInfo state = new CWSourceSegmentInfo();
+                state.RequestedSourceStep.Frequency = 1.5e9;
+                state.RequestedSourceStep.Amplitude = -10;
+                state.UseExternalSwitchBox = true;
+                state.ExternalTxOutOn = new bool[] { true, false, false, false, false, false, false, false };
+                state.ExternalTxAmpCorrection = new double[8];
+                CRFSCalibrationResult result = calibrator.GetCalibrationResult(state);
+                // The port takes the unit's normal power bias step (set 5209), and the source makes
+                // up for the 343 mdB of cable the compensator gives for it (the attenuator tables
+                // are flat).
+                Assert.Equal(8, result.ExternalTxAttenStep[0]);
+                Assert.Equal(-10 + 0.343, result.CompensatedAmplitude, 9);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void RoutesTransmitAndReceivePortsAndGivesTheirLoss()
         {
             HardwareManager hwMgr = Rig.Start("j31");

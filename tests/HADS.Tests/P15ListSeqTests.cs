@@ -144,6 +144,34 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelListGoesThroughLateConfigureWithTheFlatnessSetOfEachStep()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                // No object of the start's model publishes the T2's DIF10/DIF25 path capabilities
+                // yet, so they are published here as in the test model.
+                SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
+                Receiver api = ((T2Receiver)hwMgr.GetHardware("T2Receiver")).ReceiverApi.ReceiverApi;
+                SacqListSeqConfig list = List(Step(1e6, 2.5e6), Step(1e6, 2.5e6));
+                SacqListSeqResult result = new SacqListSeqResult();
+                result.Signal = new BucketSignal(2, null);
+                AbortHandler abort = new AbortHandler();
+
+                Assert.True(gen.SupportedAcquisition(list));
+                Assert.True(gen.EarlyConfigure(list, result));
+                Assert.True(gen.LateConfigure(abort));
+                Assert.Equal(2, api.ReadUserRegister((int)Receiver.UserRegisters.SACQ_CURRENT_LSS_SEQ_STEP));
+                Assert.True(gen.DoneWithHw());
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void ListRunsOnTheReceiverAndGivesThePowerOfEachStepResumingAfterTheStepsAlreadyRead()
         {
             HardwareManager hwMgr = Rig.Start("j40");
