@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
+using Agilent.SAPhysics.ExternalMixing;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J11: the millimetre-wave front end routes a band and reports its path delay; the low-cost route sets band, cal input, preamp and input attenuation.</summary>
+    /// <summary>J11: the millimetre-wave front end routes a band and reports its path delay; the low-cost route sets band, cal input, preamp and input attenuation; on the start's model the route sets the cal input, coupling, mechanical attenuator bypass and switched IF filter.</summary>
     public class P04FrontEndTests
     {
         [Fact]
@@ -125,6 +126,38 @@ namespace HADS.Tests
             Assert.Equal(FESignalRoute.PreampRouteSelectEnum.Preamp, route.PreampRoute);
             Assert.Equal(0ul, hwMgr.GetLatch("LOFilterSelect_0").Value);
             Assert.Equal(delays[1] + delays[3], route.SystemDelay, 15);
+        }
+
+        [Fact]
+        public void StartModelRouteWritesCalInputCouplingMechanicalBypassAndSwitchedIFFilter()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("SAFecSignalRoute");
+                FESignalRouteConfig config = new FESignalRouteConfig { SignalInput = SignalInput.Intern, DCCoupled = true, MechanicalAttenBypass = true };
+                config.IFPathSelection = new IFPathSelection(null, 750e6, new double[0]);
+                config.ExternalMixerSetup = new MixerSetup();
+                route.SetupFESignalRoute(config);
+                // Calibrator in, DC coupled, mechanical attenuator bypassed (its switch is of
+                // negative sense), the switched IF filter on its second IF path.
+                Assert.Equal(new ulong[] { 1, 0, 1, 1 }, new[] { Latch(hwMgr, "RFCalInputSwitch_0"), Latch(hwMgr, "DCSwitch_0"),
+                    Latch(hwMgr, "MechAttenBypassSwitch_0"), Latch(hwMgr, "SwIFFilterFilterSelect_0") });
+
+                route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input, ExternalMixerSetup = new MixerSetup() });
+                Assert.Equal(new ulong[] { 0, 1, 0, 0 }, new[] { Latch(hwMgr, "RFCalInputSwitch_0"), Latch(hwMgr, "DCSwitch_0"),
+                    Latch(hwMgr, "MechAttenBypassSwitch_0"), Latch(hwMgr, "SwIFFilterFilterSelect_0") });
+                Assert.True(((MechAttenBypassSwitch)hwMgr.GetHardware("MechanicalAttenuatorBypassSwitch")).MechAttenBypass);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        private static ulong Latch(HardwareManager hwMgr, string name)
+        {
+            return hwMgr.GetLatch(name).Value;
         }
 
         [Fact]

@@ -1,10 +1,12 @@
+using System;
+using System.Linq;
 using Agilent.Physics;
 using HADS;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J29: the external-mixer LO (sweep RAM, registers, level search) and its IF correction.</summary>
+    /// <summary>J29: the external-mixer LO (sweep RAM, registers, level search) and its IF correction; user amplitude corrections in the compensator chain of the start's model.</summary>
     public class P11ExternalMixerTests
     {
         private static SweepSegmentInfo X2Segment(LODataAcqSegment lo)
@@ -19,6 +21,33 @@ namespace HADS.Tests
             segment.LOSegments.Add(transition);
             segment.LOSegments.Add(lo);
             return segment;
+        }
+
+        [Fact]
+        public void StartModelCompensatorChainAddsTheUserAmplitudeCorrectionsToTheFlatness()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            Guid owner = Guid.NewGuid();
+            try
+            {
+                ExternalAmpCorManager.Instance.AddAmpCorData(owner, "Cable", "cable loss", new[] { 1e9, 2e9 }, new[] { 1.0, 3.0 });
+                ExternalAmpCorManager.Instance.AddAmpCorData(owner, "Probe", "probe", new[] { 1e9 }, new[] { 0.5 });
+                ExternalAmplitudeCorrectionCompensator comp = Assert.Single(
+                    ((CompensatorList)hwMgr.GetHardware("CompensatorList")).Compensators.OfType<ExternalAmplitudeCorrectionCompensator>());
+
+                // The magnitudes after the offset are the trace's; both tables are summed onto them.
+                double[] freq = { 0, 1.5e9, 2e9 };
+                double[] mag = { 9, 10, 20 };
+                comp.GetExtAmpCorPoints(new[] { "Cable", "Probe" }, new ArraySegment<double>(freq, 1, 2), new ArraySegment<double>(mag, 1, 2));
+                Assert.Equal(new[] { 9, 12.5, 23.5 }, mag);
+                Assert.Throws<Exception>(() => comp.GetExtAmpCorPoints(new[] { "None" }, new ArraySegment<double>(freq, 1, 2), new ArraySegment<double>(mag, 1, 2)));
+            }
+            finally
+            {
+                ExternalAmpCorManager.Instance.RemoveAmpCorData(owner, "Cable");
+                ExternalAmpCorManager.Instance.RemoveAmpCorData(owner, "Probe");
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]
