@@ -1,6 +1,7 @@
 // Stand-in for the native PSoC3 programmer (outside HADS; programming a device over JTAG is not
 // rebuilt): like XsvfHandler it shifts the hex image out through the JTAG port latch; the chain
-// position must lie inside the chain. Returns 0 on success, 3 for a bad chain position.
+// position, counted from 1, must lie inside the chain. Returns 0 on success, 3 for a bad chain
+// position.
 using HADS;
 
 namespace Agilent.Physics.RawHardware
@@ -16,7 +17,7 @@ namespace Agilent.Physics.RawHardware
 
         public int PsocJtagProgram(string sourceFile, int numChainDevices, int deviceChainPosition)
         {
-            if (deviceChainPosition < 0 || deviceChainPosition >= numChainDevices)
+            if (deviceChainPosition < 1 || deviceChainPosition > numChainDevices)
                 return 3;
             return XsvfHandler.ShiftOut(sourceFile, m_JtagPort);
         }

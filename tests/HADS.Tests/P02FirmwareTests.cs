@@ -4,11 +4,12 @@ using System.IO;
 using System.Linq;
 using Agilent.Physics;
 using HADS;
+using HADS.SigAcq;
 using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J06: board firmware and FPGA images.</summary>
+    /// <summary>J06: board firmware and FPGA images; the updaters of the boards of the start's model.</summary>
     public class P02FirmwareTests
     {
         [Fact]
@@ -30,6 +31,65 @@ namespace HADS.Tests
                 Assert.Equal(0x0102, board.ControlCodeVersion);
                 Exception e = Assert.Throws<Exception>(() => board.UpdateAssembly(image + ".missing"));
                 Assert.Equal("ILBControl.AssemblyUpdate() - Error Code: 1", e.Message);
+            }
+            finally
+            {
+                File.Delete(image);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void StartModelUpdatersProgramTheirBoardsFromAnImageFile()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            string image = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(image, new byte[] { 1, 2, 3, 4, 5, 6 });
+                byte[] port = new byte[2];
+
+                // JTAG boards of bus 0: the image goes out through the board's JTAG port.
+                foreach (string name in new[] { "T2FPGAUpdate", "ReceiverDiagnostics" })
+                {
+                    LogicalMeasHW board = hwMgr.GetHardware(name);
+                    Assert.True(board.IsProgramable());
+                    board.UpdateAssembly(image);
+                }
+                ((T2FPGAUpdate)hwMgr.GetHardware("T2FPGAUpdate")).m_JTAGPort.Get(2, port);
+                Assert.Equal(new byte[] { 5, 6 }, port);
+                ((ReceiverDiagnostics)hwMgr.GetHardware("ReceiverDiagnostics")).JTAGioPort.Get(2, port);
+                Assert.Equal(new byte[] { 5, 6 }, port);
+
+                // The AIF-25.5 FPGA is programmed once all four PSoCs report one version; the board
+                // steps down to its linear regulators first and the chain is set back to all devices.
+                Aif255PsocUpdate[] psocs = hwMgr.GetHardwareList<Aif255PsocUpdate>("Aif255PsocUpdate").ToArray();
+                Assert.Equal(new ushort[] { 0x105, 0x105, 0x105, 0x105 }, psocs.Select(p => p.ControlCodeVersion).ToArray());
+                Aif255FpgaUpdate fpga = (Aif255FpgaUpdate)hwMgr.GetHardware("Aif255FpgaUpdate");
+                Assert.True(fpga.IsProgramable());
+                fpga.UpdateAssembly(image);
+                Aif255PSoCControl psocControl = (Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl");
+                Assert.Equal(PSoCRunStates.Linear_Regulators_On, psocControl.CurrentPSoCRunState);
+                Assert.Equal(3ul, hwMgr.GetLatch("Aif255JtagChainSelect_0").Value);
+                // A PSoC takes its hex image at its chain position, then the PSoCs are reset.
+                Aif255PsocUpdate psocD = psocs.Single(p => p.m_DevicePosition == Aif255JtagUpdate.PSoCJTAGChainDevice.PSoCD);
+                Assert.Equal("hex", psocD.UpdateFormat());
+                fpga.m_JTAGPort.Set(2, new byte[2]);
+                psocD.UpdateAssembly(image);
+                fpga.m_JTAGPort.Get(2, port);
+                Assert.Equal(new byte[] { 5, 6 }, port);
+                Assert.Equal(new ulong[] { 3, 1 }, new[] { hwMgr.GetLatch("Aif255JtagChainSelect_0").Value, hwMgr.GetLatch("Aif255PSoCsReset_0").Value });
+
+                // The RFIO8 unit takes its bit file, padded to whole words, into its configuration
+                // flash at 4 MiB, then soft-reboots.
+                RFIO8FpgaUpdate rfio8 = (RFIO8FpgaUpdate)hwMgr.GetHardware("RFIO8FpgaUpdate");
+                Assert.True(rfio8.IsProgramable());
+                Assert.Equal(0x405, rfio8.ControlCodeVersion);
+                rfio8.UpdateAssembly(image);
+                byte[] flash = new byte[10];
+                ((RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess")).m_Rfio8EeFPGAConfig.Get(10, flash, 4194304);
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0, 0, 0, 0 }, flash);
+                Assert.Equal(0x442E542Eul, hwMgr.GetLatch("Rfio8SoftReboot_0").Value);
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using Agilent.CommonBaseband.DspLib;
+using Agilent.Physics;
 using Agilent.SAPhysics.AlignData;
 using Agilent.SAPhysics.AlignData.CalFiles;
 using HADS;
@@ -87,6 +88,29 @@ namespace HADS.Tests
                 arb.Disable();
                 Assert.False(arb.RomEnable);
                 Assert.Equal(SimpleArbRomType.Ramp, arb.RomControl);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
+        public void StartModelT2StepGeneratorLoadsItsSamplesAndSwitchesItsOutput()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                T2CalSignalGenerator step = (T2CalSignalGenerator)hwMgr.GetHardware("T2CalSignalGenerator");
+                Assert.Empty(HadsErrorBuilder.Instance.Reports);             // Init found all five latches
+                step.ProgramStepGenerator(3, new ushort[] { 0x100, 0x200, 0x300 });
+                UInt16[] samples = new UInt16[4];
+                Assert.True(hwMgr.GetLatch("T2CalData_0").Get(4, samples, 0));
+                Assert.Equal(new UInt16[] { 0x100, 0x200, 0x300, 0 }, samples);
+                Assert.Equal(new ulong[] { 2, 0, 0 }, new[] { hwMgr.GetLatch("T2CalMaxAddress_0").Value,
+                    hwMgr.GetLatch("T2CalProgramEnable_0").Value, hwMgr.GetLatch("T2CalOutputEnable_0").Value });
+                step.EnableStepGeneratorOutput(true);
+                Assert.Equal(1ul, hwMgr.GetLatch("T2CalOutputEnable_0").Value);
             }
             finally
             {

@@ -11,6 +11,32 @@ namespace HADS.Tests
     public class P08ClockTests
     {
         [Fact]
+        public void StartModelBasebandReceiverPowersItsClockOutputsAndLocksTheDcmAgainAfterShutdown()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                // At Init the baseband receiver powered outputs 0-1 (LVPECL) and 4-7 (LVDS), left
+                // 2-3 down, and locked the DCM on the 100 MHz reference it switched on.
+                ulong[] power = new ulong[8];
+                for (int i = 0; i < 8; i++)
+                    power[i] = hwMgr.GetLatch("BBIQClockOutput" + i + "PowerControl_0").Value;
+                Assert.Equal(new ulong[] { 8, 8, 11, 11, 2, 2, 2, 2 }, power);
+                Assert.Equal(1ul, hwMgr.GetLatch("Ref100MHzBBIQ_0").Value);
+
+                SigAcq.B2Receiver rx = (SigAcq.B2Receiver)hwMgr.GetHardware("B2Receiver");
+                rx.ShutDownHardware();
+                Assert.Equal(new ulong[] { 0, 1 }, new[] { hwMgr.GetLatch("Ref100MHzBBIQ_0").Value, hwMgr.GetLatch("BBIQClockDcmReset_0").Value });
+                rx.InitHardware();
+                Assert.Equal(new ulong[] { 1, 0 }, new[] { hwMgr.GetLatch("Ref100MHzBBIQ_0").Value, hwMgr.GetLatch("BBIQClockDcmReset_0").Value });
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void T2ClockDistributionLocksTheReferenceAndRoutesTenMHz()
         {
             HardwareManager hwMgr = Rig.Start("j19");

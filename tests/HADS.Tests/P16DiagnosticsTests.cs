@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J44: board diagnostics, thermometers and lifetime statistics.</summary>
+    /// <summary>J44: board diagnostics, thermometers, lifetime statistics and the noise source control.</summary>
     public class P16DiagnosticsTests
     {
         [Fact]
@@ -52,6 +52,31 @@ namespace HADS.Tests
             Assert.Contains("Time Of Last Characterize Preselector,0", list);
             Assert.DoesNotContain("Fixed Atten Cycles,0", list);
             Assert.Equal(14, list.Length);
+        }
+
+        [Fact]
+        public void StartModelNoiseSourceControlSwitchesTheDiodeSourceAndReportsNoSmartSource()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                ToronadoNoiseSourceControl noise = (ToronadoNoiseSourceControl)hwMgr.GetHardware("ToronadoNoiseSourceControl");
+                // The T2 ADC system is found, so the control is valid; no smart source is plugged in.
+                Assert.True(noise.ValidHardware);
+                Assert.Empty(noise.getSNSCalData());
+                Assert.Equal(0.0, noise.SNSTemperature);
+
+                noise.NoiseSourceMode = Agilent.SAPhysics.NoiseSource.NoiseSourceType.DNS;
+                noise.PowerOn = true;
+                Assert.True(noise.PowerOn);
+                Assert.Equal(1ul, hwMgr.GetLatch("NoiseSourceDNSPower_0").Value);
+                noise.PowerOn = false;
+                Assert.Equal(0ul, hwMgr.GetLatch("NoiseSourceDNSPower_0").Value);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
 
         [Fact]
