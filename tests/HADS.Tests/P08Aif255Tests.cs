@@ -27,6 +27,10 @@ namespace HADS.Tests
                 Assert.True(((ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc")).Initialized);
                 Assert.True(((Aif255DataReceiver)hwMgr.GetHardware("Aif255DataReceiver")).Initialized);
                 Assert.Equal(1ul, hwMgr.GetLatch("Aif255DataBusControl_0").Value);          // bus from the data receiver
+                // The board's IF attenuator at the route's maximum, 30 dB: the middle byte of its write.
+                byte[] atten = new byte[3];
+                Assert.True(hwMgr.GetLatch("IFAttenuationWrite_0").Get(atten));
+                Assert.Equal(new byte[] { 0, 120, 255 }, atten);
                 Assert.Empty(HadsErrorBuilder.Instance.Reports);
             }
             finally
