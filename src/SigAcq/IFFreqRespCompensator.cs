@@ -10,9 +10,11 @@ namespace HADS.SigAcq
     /// On the wideband I/Q path it also filters the I/Q the ADC words were mixed to: the mix by a
     /// quarter of the sample rate leaves the image at half the rate, and a half-band lowpass takes
     /// it off. The filter looks ahead, so it needs extra pairs after the record and delays the data
-    /// by half its length.
+    /// by half its length. It counts among the IF compensators and works in software.
     /// </summary>
-    public abstract class IFFreqRespCompensator : Compensator
+    [CompensatorType(CompensatorAttributeType.CompensatorType.IFCompensator,
+        CompensatorAttributeType.CompensatorImplementationType.SoftwareCompensation)]
+    public class IFFreqRespCompensator : Compensator
     {
         private const int sm_MinLowpassTaps = 3;
         private const int sm_MaxLowpassTaps = 255;
@@ -24,6 +26,11 @@ namespace HADS.SigAcq
 
         private readonly object m_CorrectionLock = new object();
         private bool m_FilterSignal;
+
+        /// <summary>The compensator works on the data alone and binds nothing.</summary>
+        public override void Bind(HardwareManager hwMgr)
+        {
+        }
 
         /// <summary>
         /// Holds the correction still: another thread that takes the lock waits until the holder

@@ -17,6 +17,12 @@ namespace HADS.SigAcq
         {
         }
 
+        /// <summary>A bucket generator takes the swept (SA) requests.</summary>
+        public override bool SupportedAcquisition(SacqBaseConfig config)
+        {
+            return config != null && config.SacqReqType == SacqReqTypes.SAAcq;
+        }
+
         public virtual bool LateConfigureForAnalogDemod(AbortHandler abortHandler)
         {
             return true;

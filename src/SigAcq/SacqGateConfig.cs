@@ -15,8 +15,8 @@ namespace HADS.SigAcq
     {
         public SacqGateConfig()
         {
-            // Defaults are an analog edge gate on the rising slope of the external trigger, with
-            // all times at zero and the video scale at 1.
+            // Defaults are no gating (the edge type, rising slope and external trigger wait for a
+            // gate method that uses them), with all times at zero and the video scale at 1.
             m_gateType = GateType.Edge;
             m_gateSlope = GateSlope.Rising;
             m_gateMethod = GateMethod.Analog;

@@ -2139,7 +2139,7 @@ namespace HADS.SigAcq
                     retVal += m_MasterSlaveTriggerDelayFreeNarrow;
                     break;
                 }
-                default:        //  Disarmed, RF Burst, Wideband Burst, Frame Trigger
+                default:        //  RF Burst, Wideband Burst, Frame Trigger
                 {
                     break;
                 }
@@ -2178,7 +2178,7 @@ namespace HADS.SigAcq
                     retVal += m_MasterSlaveTriggerDelayFree;
                     break;
                 }
-                default:        //  Disarmed, RF Burst, Wideband Burst, Frame Trigger
+                default:        //  RF Burst, Wideband Burst, Frame Trigger
                 {
                     break;
                 }
@@ -2216,7 +2216,7 @@ namespace HADS.SigAcq
                     retVal += m_MasterSlavePostTriggerDelayFree;
                     break;
                 }
-                default:        //  Disarmed, RF Burst, Wideband Burst, Frame Trigger
+                default:        //  RF Burst, Wideband Burst, Frame Trigger
                 {
                     break;
                 }

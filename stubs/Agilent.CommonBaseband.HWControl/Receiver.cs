@@ -12,8 +12,11 @@
 // Triggering: the receiver keeps an event register. Arming a channel (TriggerArm, or Start for a
 // channel that needs no arm command) raises the channel's waiting-for-trigger event; a channel
 // whose trigger source is free run then triggers at once and raises its trigger-start event. The
-// simulated ADC and trigger inputs see no signal, so no other source triggers. ClearEvents clears
-// bits of the register and WaitForEvent returns at once for an event it holds (the lowest of them).
+// simulated ADC and trigger inputs see no signal, so no other source triggers, but for a trigger
+// that another board of the device file sends to this board's external trigger input: at the next
+// wait for an event it triggers the waiting channels when one of them takes the external source.
+// ClearEvents clears bits of the register and WaitForEvent returns at once for an event it holds
+// (the lowest of them).
 // Start also raises each capturing channel's acquisition-done event (AcquisitionDone for the first
 // channel, AcquisitionDone2 for the second, and AcquisitionDoneInternal with the first); these are
 // one-shot: the WaitForEvent that returns one clears it. The software Trigger triggers every channel
@@ -55,6 +58,7 @@
 // the post-trigger capture is complete); without it each hand swap counts one slice. ResetRTSA
 // clears the counters and those events.
 using System;
+using System.Reflection;
 using HADS.SigAcq;
 using System.Threading;
 using Agilent.CommonBaseband.DspLib;
@@ -209,6 +213,39 @@ namespace Agilent.CommonBaseband.HWControl
             }
         }
 
+        private int m_TriggerInputsSeen;
+
+        /// <summary>
+        /// The count of triggers that reached the external trigger input of the board the driver
+        /// port has its session on (the port keeps that session to itself); 0 for another port.
+        /// </summary>
+        private int TriggerInputs()
+        {
+            FieldInfo session = typeof(HADS.DriverPort).GetField("m_Session", BindingFlags.NonPublic | BindingFlags.Instance);
+            NativeWrapper.IOSession board = (m_Port is HADS.DriverPort) ? session.GetValue(m_Port) as NativeWrapper.IOSession : null;
+            return (board == null || board.Device == null) ? 0 : board.Device.TriggerInputs;
+        }
+
+        /// <summary>
+        /// A trigger that reached the external trigger input since the channels were armed triggers
+        /// the channels that wait for it with the external source.
+        /// </summary>
+        private void TakeExternalTrigger()
+        {
+            int triggerInputs = TriggerInputs();
+            bool external = false;
+            lock (m_CaptureMemory)
+            {
+                if (triggerInputs == m_TriggerInputsSeen)
+                    return;
+                m_TriggerInputsSeen = triggerInputs;
+                foreach (ReceiverChannel channel in Channels)
+                    external |= channel.TriggerSource == ReceiverChannel.TriggerSources.External;
+            }
+            if (external)
+                Trigger();
+        }
+
         /// <summary>True once a frequency mask trigger was seen.</summary>
         public bool PollFMTTrigger(WaitHandle abortEvent)
         {
@@ -275,8 +312,10 @@ namespace Agilent.CommonBaseband.HWControl
 
         private void Arm(int channel)
         {
+            int triggerInputs = TriggerInputs();
             lock (m_CaptureMemory)
             {
+                m_TriggerInputsSeen = triggerInputs;
                 m_Events |= (channel == 0) ? ReceiverEvents.IRQ_WaitingForExtTrigger : ReceiverEvents.IRQ_WaitingForExtTrigger2;
                 if (Channels[channel].TriggerSource == ReceiverChannel.TriggerSources.free_run)
                 {
@@ -414,6 +453,7 @@ namespace Agilent.CommonBaseband.HWControl
         {
             if (abortEvent != null && abortEvent.WaitOne(0))
                 throw new AbortException();
+            TakeExternalTrigger();
             lock (m_CaptureMemory)
             {
                 ReceiverEvents held = m_Events & receiverEvent;

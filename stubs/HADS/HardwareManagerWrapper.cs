@@ -6,6 +6,7 @@
 //     <Latch name="Status_0" bytes="1" follows="Name_0" />   (reads what Name_0 holds)
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
+//     <Device name="Trigger" suffix="0" triggers="Name_0" />   (its trigger output drives the external trigger input of Name_0)
 //   </SimulatedDevices>
 // A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
 // Handles are numbered on from 1 across every Build, so IntPtr.Zero stays "not found" and a handle
@@ -35,6 +36,7 @@ namespace HADS
             Dictionary<string, IntPtr> latches = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> eeproms = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> devices = new Dictionary<string, IntPtr>();
+            Dictionary<SimulatedDevice, string> triggers = new Dictionary<SimulatedDevice, string>();
             foreach (XElement e in root.Elements())
             {
                 string name = (string)e.Attribute("name");
@@ -57,11 +59,21 @@ namespace HADS
                             new ManagedEepromHeader((string)e.Attribute("header") ?? "", (string)e.Attribute("hardwareId") ?? "", (string)e.Attribute("assembly") ?? ""))));
                         break;
                     case "Device":
-                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "")));
+                        SimulatedDevice device = new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "");
+                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, device));
+                        if (e.Attribute("triggers") != null)
+                            triggers.Add(device, (string)e.Attribute("triggers"));
                         break;
                     default:
                         throw new Exception("HardwareManagerWrapper.Build() - Unknown element in " + deviceFile + ": " + e.Name.LocalName);
                 }
+            }
+            foreach (KeyValuePair<SimulatedDevice, string> trigger in triggers)
+            {
+                IntPtr target;
+                if (!devices.TryGetValue(trigger.Value, out target))
+                    throw new Exception("HardwareManagerWrapper.Build() - Unknown device triggered in " + deviceFile + ": " + trigger.Value);
+                trigger.Key.TriggerTarget = (SimulatedDevice)handles[(long)target];
             }
             lock (m_Sync)
             {

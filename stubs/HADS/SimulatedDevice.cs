@@ -1,6 +1,8 @@
 // Part of the simulated device that stands in for the native hardware layer (outside HADS): a
 // device extension of the device file whose registers keep what is written, by address. It also
-// holds the board EEPROM behind a bridge, its named channels and the control buffers last sent.
+// holds the board EEPROM behind a bridge, its named channels and the control buffers last sent. A
+// device whose trigger output drives another board's external trigger input counts each of its
+// triggers at that board's input.
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +20,19 @@ namespace HADS
         public IntPtr DefaultChannel;
         public int AbortDelay;
         private readonly Dictionary<string, SimulatedChannel> m_Channels = new Dictionary<string, SimulatedChannel>();
+
+        /// <summary>The device whose external trigger input this device's trigger output drives, or null.</summary>
+        public SimulatedDevice TriggerTarget;
+
+        /// <summary>The count of triggers that reached this device's external trigger input.</summary>
+        public int TriggerInputs;
+
+        /// <summary>A trigger of this device: it reaches the external trigger input it drives.</summary>
+        public void Trigger()
+        {
+            if (TriggerTarget != null)
+                System.Threading.Interlocked.Increment(ref TriggerTarget.TriggerInputs);
+        }
 
         public SimulatedDevice(string name, string suffix)
         {

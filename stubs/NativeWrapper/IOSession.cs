@@ -3,7 +3,8 @@
 // without its \\.\ prefix, or by its device name and suffix; the bind control names the channel that
 // reads and writes then go to, the DMA-channel control picks channel "dma<n>", and the interrupt
 // control reads one event word from channel "interrupt", or, asked to wait for interrupt bits, is
-// pending with its event already set (a simulated board takes no time). The wideband IF board's
+// pending with its event already set (a simulated board takes no time; a board whose trigger drives
+// another's external trigger input sends it a trigger). The wideband IF board's
 // completion-message control is pending with its
 // event already set (the simulated board has finished), hands back the exit status last kept under
 // it on the device (DeviceControl in-buffer) and completes when EndIO wakes on that event. A path
@@ -31,6 +32,12 @@ namespace NativeWrapper
         private IOResult m_Pending;
         private readonly List<IOResult> m_Controls = new List<IOResult>();
         private int m_LastError;
+
+        /// <summary>The device the session is open on; null for a local file.</summary>
+        internal SimulatedDevice Device
+        {
+            get { return m_Device; }
+        }
 
         public IOSession(string pathName, FileAccess access, FileShare share, bool overlapped)
         {
@@ -108,7 +115,9 @@ namespace NativeWrapper
             else if (controlCode == Native.DeviceDriverControlCodes.Agilent_Pci_Ioctrl_Interrupt_Signal && inBuffer != null && inBuffer.Value is uint)
             {
                 // A wait for interrupt bits: the simulated board has no time to take, so the
-                // interrupt is raised as soon as it is armed.
+                // interrupt is raised as soon as it is armed, and a trigger board's trigger goes out.
+                if (m_Device != null)
+                    m_Device.Trigger();
                 IOResult signal = new IOResult();
                 ((ManualResetEvent)signal.AsyncWaitHandle).Set();
                 return Keep(signal, overlap);

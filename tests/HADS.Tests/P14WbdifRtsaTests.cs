@@ -141,11 +141,6 @@ namespace HADS.Tests
                     boards[i] = (ManagedNonTransparentBridgeDeviceInfo)rxs[i].ReceiverApi.DevicePort.GetDeviceInfo();
                 }
                 Assert.True(gen.ValidHardware);
-                // The generator takes its limits from a DIF and a wideband DIF path that nothing
-                // in the hardware layer registers; the test registers them on the wideband manager.
-                DifCapabilitiesManagerFeldsparWBDIF manager = (DifCapabilitiesManagerFeldsparWBDIF)hwMgr.GetHardware("DifCapabilitiesManagerFeldsparWBDIF");
-                manager.AddSupportedRequest("WBDIF", IFTypes.DIF, DifCapabilitiesManager.BandwidthOptions.B255, "RealTimeSA");
-                manager.AddSupportedRequest("WBDIF", IFTypes.WideBandDif, DifCapabilitiesManager.BandwidthOptions.B255, "RealTimeSA");
                 AbortHandler abort = new AbortHandler();
 
                 SacqRealTimeSAConfig config = PvTRequest(IFTypes.DIF, 4);

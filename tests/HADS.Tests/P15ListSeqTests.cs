@@ -86,27 +86,16 @@ namespace HADS.Tests
         }
 
         /// <summary>
-        /// The generator of the model, whose T2 receiver made its API at Init; the DIF10 and DIF25
-        /// path capabilities are published as the DIF capabilities manager does, and the flatness
-        /// set of each step is stored as the host stores it.
+        /// The generator of the model, whose T2 receiver made its API at Init and whose paths the
+        /// T2 DIF capabilities manager published at Init; the flatness set of each step is stored
+        /// as the host stores it.
         /// </summary>
         private static SacqT2ExtListSeqGenerator Generator(HardwareManager hwMgr, int steps)
         {
-            HWCapabilitiesContainer caps = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
-            Path(caps, IFTypes.DIF10Wide, 10e6, 12.5e6);
-            Path(caps, IFTypes.DIF25, 25e6, 31.25e6);
             FeldsparFlatnessSetCompensator flatness = (FeldsparFlatnessSetCompensator)hwMgr.GetHardware("FeldsparT2FlatnessSetCompensator");
             for (int i = 0; i < steps; i++)
                 flatness.StoreSet(i);
             return (SacqT2ExtListSeqGenerator)hwMgr.GetHardware("SacqListSeqGenerator");
-        }
-
-        private static void Path(HWCapabilitiesContainer caps, IFTypes ifType, double maxIfBw, double maxSampleRate)
-        {
-            DifCapabilitiesContainer path = caps.GetNewDifCapabilityContainer();
-            path.IFType = ifType.ToString();
-            path.MaxIFBw = maxIfBw;
-            path.MaxSampleRate = maxSampleRate;
         }
 
         /// <summary>One step: 100 I/Q points at the IF bandwidth, one power accumulation 100 us after the trigger.</summary>
@@ -229,12 +218,13 @@ namespace HADS.Tests
                 Assert.Equal(1.0 / 31.25e6, result.Acquisitions[1].PwrAccResults[0].ActualSamplePeriod, 15);
 
                 // Narrow steps stay on DIF10Wide; an arbitrary rate passes the bandwidth on, up to
-                // the path's maximum; without a bandwidth, the sample time gives it (rate / 1.25).
+                // the path's maximum (with B25 the generator registers DIF10Wide on the 25 MHz
+                // path); without a bandwidth, the sample time gives it (rate / 1.25).
                 SacqListSeqConfig narrow = List(Step(1e6, 1e6));
                 Assert.True(gen.PreviewSetupData(narrow, result));
                 Assert.Equal(IFTypes.DIF10Wide, result.ActualIFType);
                 Assert.Equal(3.3e6, gen.PreviewIfBandwidth(3.3e6, 0, IfBwTypeSELECT.ifbwGAUSSIAN, false, IFTypes.DIF10Wide, true));
-                Assert.Equal(10e6, gen.PreviewIfBandwidth(40e6, 0, IfBwTypeSELECT.ifbwGAUSSIAN, false, IFTypes.DIF10Wide, true));
+                Assert.Equal(25e6, gen.PreviewIfBandwidth(40e6, 0, IfBwTypeSELECT.ifbwGAUSSIAN, false, IFTypes.DIF10Wide, true));
                 Assert.Equal(4e6, gen.PreviewIfBandwidth(0, 2e-7, IfBwTypeSELECT.ifbwGAUSSIAN, false, IFTypes.DIF10Wide, false), 6);
             }
             finally

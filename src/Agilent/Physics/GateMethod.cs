@@ -7,7 +7,6 @@ namespace Agilent.Physics
     {
         None,
         Internal,
-        Analog,
         AutoGate,
         Backup,
         Continuous,
@@ -25,6 +24,9 @@ namespace Agilent.Physics
         Ungated,
         gateMethodEdge,
         // The gated count of the frequency counter names the edge-triggered gate this way.
-        GateMethodOn = gateMethodEdge
+        GateMethodOn = gateMethodEdge,
+        // The default of a gate configuration, which the alignments keep: no gating, which the
+        // digital IF gate sets up as GateMethodFree.
+        Analog = GateMethodFree
     }
 }

@@ -1,7 +1,8 @@
 namespace Agilent.Physics
 {
     /// <summary>
-    /// Hardware setting shared by the HADS objects; the values are the ones the code names.
+    /// Hardware setting shared by the HADS objects; the values are the ones the code names, and
+    /// names that stand for one path share its value.
     /// </summary>
     public enum IFTypes
     {
@@ -12,15 +13,12 @@ namespace Agilent.Physics
         AIF_250_WIDEBAND,
         Analysis,
         BROADBAND,
-        BasebandIQ,
-        DIF,
         DIF10,
         DIF10Wide,
         DIF25,
         DIF40,
         DIF40EMC,
         DIF_40MHZ,
-        Digital,
         EX1,
         EX4,
         Fast,
@@ -55,13 +53,23 @@ namespace Agilent.Physics
         W2,
         WBDIF,
         Wide,
-        WideBW,
-        WideBandDif,
-        Wideband,
         Wideband10Hz,
-        ifABSOLUTE_FREQ,
         // IF types the digital IF capability containers are published under.
         NarrowBandIF,
-        DIF25MHz
+        DIF25MHz,
+
+        // Names under which the code sets, matches and looks up one path. The wideband digital
+        // IF: its I/Q and real-time generators register it as BasebandIQ and WBDIF, its ADC and
+        // dual generators look it up as ifABSOLUTE_FREQ, DIF and WideBandDif, and its
+        // capabilities manager doubles it as Digital.
+        BasebandIQ = WBDIF,
+        Digital = WBDIF,
+        ifABSOLUTE_FREQ = WBDIF,
+        DIF = WBDIF,
+        WideBandDif = WBDIF,
+        // The 40 MHz path of the T2 receiver: the list sequencers set it as DIF40 or WideBW, the
+        // receiver reads it as Wideband.
+        WideBW = DIF40,
+        Wideband = DIF40
     }
 }

@@ -1,13 +1,13 @@
 namespace Agilent.Physics
 {
     /// <summary>
-    /// Hardware setting shared by the HADS objects; the values are the ones the code names.
+    /// Hardware setting shared by the HADS objects; the values are the ones the code names, and
+    /// names that stand for one source share its value.
     /// </summary>
     public enum TriggerSource
     {
         None,
         NONE,
-        OFF,
         ASG,
         AnalogIfTrig,
         ArmAndGateTrigger,
@@ -25,7 +25,6 @@ namespace Agilent.Physics
         DSYNCin,
         Deglitched,
         DigitalIfSync,
-        Disarmed,
         EXTERNAL,
         EXTERNAL_TRIGGER,
         Ext1,
@@ -48,7 +47,6 @@ namespace Agilent.Physics
         Frame,
         FrameTrigger,
         Free,
-        FreeRun,
         FreeRunFDDA,
         FrequencyMaskBasedTrigger,
         FrequencyMaskTrigger,
@@ -135,7 +133,6 @@ namespace Agilent.Physics
         TriggerIn,
         TriggerNone,
         TriggerSourceExternal,
-        TriggerSourceNatural,
         TriggerSourceNone,
         TriggerSourceRfBurst,
         TriggerUnknown,
@@ -147,8 +144,16 @@ namespace Agilent.Physics
         WIDEBAND_BURST_TRIGGER,
         WbBurst,
         channelFmtContinuous,
-        eqnTriggerSourceSlowADC,
         spectrumContinuous,
-        triggerSourceFeldsparSigAcqNow
+        triggerSourceFeldsparSigAcqNow,
+
+        // Free run, under the name each part gives it: the acquisition configs (FreeRun), the
+        // receiver trigger (None), the swept trigger (Disarmed, its internal trigger), the digital
+        // IF trigger (OFF, no source) and the IF and RBW switching-gain alignments.
+        FreeRun = None,
+        Disarmed = None,
+        OFF = None,
+        TriggerSourceNatural = None,
+        eqnTriggerSourceSlowADC = None
     }
 }
