@@ -33,7 +33,11 @@ namespace HADS
 
         public abstract SignalRouteEnums.AntiAliasFilterSelectEnum AntiAliasFilter { get; set; }
 
-        /// <summary>Selects the IF filter through the IF filter mux (mux code = enum value).</summary>
+        /// <summary>
+        /// Selects the IF filter through the IF filter mux (mux code = enum value). Each set also
+        /// puts the residual IF gain on the variable gain, so a new gain reaches its DAC when the
+        /// filter stays.
+        /// </summary>
         public SignalRouteEnums.IFFilterSelectEnum IFFilter
         {
             get { return m_IFFilter; }
@@ -48,6 +52,7 @@ namespace HADS
                     m_IFFilter = value;
                     SetAifSignalRouteState();
                 }
+                SetAifVarGainDac();
             }
         }
 

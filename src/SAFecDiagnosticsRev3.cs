@@ -12,6 +12,7 @@ namespace HADS
 	public class SAFecDiagnosticsRev3 : SAFecDiagnostics
 	{
 		private const int FAULT_DETECTIVE_FILE_NUM = 229;
+		private const UInt32 LOG_VIDEO_DIAG_MUX_SELECTION = 39;
 
 		public ManagedLatch DiagEnableLatch;
 		public ManagedLatch DiagMuxLatch;
@@ -36,6 +37,14 @@ namespace HADS
 			DiagADCChan4Latch.Bind(hwMgr);
 			DiagADCChan7Latch.Bind(hwMgr);
 			FecFaultDetLatch.Bind(hwMgr);
+		}
+
+		/// <summary>
+		/// Log video detector voltage (V) of the aux IF output, read through the diagnostic ADC.
+		/// </summary>
+		public override double FecLogVideoVolts
+		{
+			get { return ReadDiagADC(LOG_VIDEO_DIAG_MUX_SELECTION, 1.0); }
 		}
 
 		/// <summary>

@@ -227,5 +227,36 @@ namespace HADS.Tests
             Assert.Equal(-5.0, route.IFGainAdjust);
             Assert.Equal(98ul, hwMgr.GetLatch("AifVarGain_0").Value);
         }
+
+        [Fact]
+        public void StartModelPutsANewGainOnTheVarGainDacAndAlignsTheAuxIFOnTheLogVideoReading()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                // A new IF gain on the unchanged 1 MHz narrow path reaches the var-gain DAC (code
+                // 36 is the gain nearest -10 dB).
+                SAAifSignalRoute route = (SAAifSignalRoute)hwMgr.GetHardware("AifSignalRoute");
+                route.SetupIFSignalPath(null, LiteConfig(1e6, -5));
+                Assert.Equal(98ul, hwMgr.GetLatch("AifVarGain_0").Value);
+                route.SetupIFSignalPath(null, LiteConfig(1e6, -10));
+                Assert.Equal(-10.0, route.IFGainAdjust);
+                Assert.Equal(36ul, hwMgr.GetLatch("AifVarGain_0").Value);
+
+                // The aux IF alignment reads the log video detector through the front end's
+                // diagnostic ADC (mux 39): 1.22 V stays above the 1.0 V reference at every
+                // attenuation, so the search ends at the highest.
+                hwMgr.GetLatch("FecDiagAdcChan7_0").Set((ushort)1000);
+                IFMuxSignalRoute mux = (IFMuxSignalRoute)hwMgr.GetHardware("IFMuxSignalRoute");
+                Assert.Equal(1000 * 0.00122073, ((SAFecDiagnostics)hwMgr.GetHardware("SAFecDiagnostics")).FecLogVideoVolts, 9);
+                mux.IFMuxAuxIFOutAttenAlign();
+                Assert.Equal(39ul, hwMgr.GetLatch("FecDiagMux_0").Value);
+                Assert.Equal(31ul, hwMgr.GetLatch("IFMuxIFOutAtten_0").Value);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
     }
 }
