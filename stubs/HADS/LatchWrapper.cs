@@ -1,7 +1,8 @@
 // Stand-in for the native latch access (outside HADS): the shadow values of a simulated latch.
-// Scalars go to element 0; arrays go element by element, or byte for byte on a stream latch. Every
-// call on a zero or unknown handle, or past the end of the latch, returns false. A non-zero value
-// written to a latch with service requests enabled raises a request.
+// Scalars go to element 0; arrays go element by element (a byte buffer gives each element its
+// width in bytes), or byte for byte on a stream latch. Every call on a zero or unknown handle, or
+// past the end of the latch, returns false. A non-zero value written to a latch with service
+// requests enabled raises a request.
 using System;
 using Native = Agilent.Physics.RawHardware.NativeDefinitions;
 
@@ -201,6 +202,8 @@ namespace HADS
             SimulatedLatch l = HardwareManagerWrapper.Find<SimulatedLatch>(latch);
             if (l == null || count < 0 || bufferOffset + count > buffer.Length)
                 return false;
+            if (buffer is byte[] && l.Width > 1)
+                return CopyElements(l, count, buffer, bufferOffset, targetStartPos, true);
             bool ok = true;
             lock (l)
                 for (int i = 0; i < count; i++)
@@ -213,6 +216,8 @@ namespace HADS
             SimulatedLatch l = HardwareManagerWrapper.Find<SimulatedLatch>(latch);
             if (l == null || count < 0 || bufferOffset + count > buffer.Length)
                 return false;
+            if (buffer is byte[] && l.Width > 1)
+                return CopyElements(l, count, buffer, bufferOffset, targetStartPos, false);
             Type type = buffer.GetType().GetElementType();
             bool ok = true;
             lock (l)
@@ -223,6 +228,25 @@ namespace HADS
                     buffer.SetValue(type == typeof(Int32) ? (object)unchecked((Int32)(UInt32)value) : Convert.ChangeType(value & Mask(type), type), bufferOffset + i);
                 }
             return ok;
+        }
+
+        /// <summary>
+        /// A count of elements with a byte buffer: each element of the latch takes its width in
+        /// bytes of the buffer, in the order they are in memory (or gives them back).
+        /// </summary>
+        private static bool CopyElements(SimulatedLatch l, Int32 count, Array buffer, UInt32 bufferOffset, UInt32 targetStartPos, bool write)
+        {
+            long bytes = (long)count * l.Width;
+            if (bufferOffset + bytes > buffer.Length || targetStartPos + (long)count > l.Elements)
+                return false;
+            lock (l)
+            {
+                if (write)
+                    Buffer.BlockCopy(buffer, (int)bufferOffset, l.Memory, (int)(targetStartPos * l.Width), (int)bytes);
+                else
+                    Buffer.BlockCopy(l.Memory, (int)(targetStartPos * l.Width), buffer, (int)bufferOffset, (int)bytes);
+            }
+            return true;
         }
 
         private static bool WriteAll(IntPtr latch, Array buffer)

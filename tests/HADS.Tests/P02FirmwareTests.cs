@@ -132,7 +132,7 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void StoredImageIsListedInTheDirectoryAndLoadedWordByWordByteSwapped()
+        public void StoredImageIsListedInTheDirectoryAndLoadedWordByWordBigEndian()
         {
             string store = Path.Combine(Rig.ConfigPath, "FPGA");
             if (Directory.Exists(store))
@@ -156,10 +156,10 @@ namespace HADS.Tests
 
                 Assert.Equal(0, t2.loadFpgaImage(2));
                 Assert.Equal(-1, t2.loadFpgaImage(3));
-                // Each file word goes out big-endian: its last byte first.
-                uint[] words = new uint[1];
-                hwMgr.GetLatch("T2ReconfigData_0").Get(1, words, 0);
-                Assert.Equal(0x44u, words[0]);
+                // Each file word goes out big-endian, one latch element per word.
+                uint[] words = new uint[2];
+                hwMgr.GetLatch("T2ReconfigData_0").Get(2, words, 0);
+                Assert.Equal(new uint[] { 0x11223344u, 0x55667788u }, words);
                 byte enable = 1;
                 hwMgr.GetLatch("T2ReconfigEnable_0").Get(ref enable);
                 Assert.Equal(0, enable);
