@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Agilent.Physics;
 using HADS;
+using HADS.SigAcq;
 using Xunit;
 
 namespace HADS.Tests
@@ -50,6 +51,52 @@ namespace HADS.Tests
             caps.GetNewDifCapabilityContainer().IFType = IFTypes.Analysis.ToString();
             Assert.Equal("Ambiguous match for DIF capability",
                 Assert.Throws<Exception>(() => caps.GetDifCapabilitiesContainer(new DifCapabilitiesSpecifier(IFTypes.Analysis))).Message);
+        }
+
+        [Fact]
+        public void StartModelGeneratorsFindThePathsTheirManagersRegistered()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                // J35: the wideband ADC request is held to the wideband path's 255.176 MHz.
+                SacqGenerator adc = (SacqGenerator)hwMgr.GetHardware("FeldsparWBDIFAdcGenerator");
+                SacqADCConfig adcRequest = new SacqADCConfig();
+                adcRequest.IFType = IFTypes.ifABSOLUTE_FREQ;
+                adcRequest.IfBw = 255.176e6;
+                Assert.True(adc.SupportedAcquisition(adcRequest));
+                adcRequest.IfBw = 255.2e6;
+                Assert.False(adc.SupportedAcquisition(adcRequest));
+
+                // J37: the real-time request takes its RBW limit from the same path (10 MHz
+                // without RT2 or FT2).
+                SacqGenerator rtsa = (SacqGenerator)hwMgr.GetHardware("FeldsparWBDIFRealTimeSAGenerator");
+                SacqRealTimeSAConfig rtsaRequest = new SacqRealTimeSAConfig();
+                rtsaRequest.IFType = IFTypes.WBDIF;
+                Assert.True(rtsa.PreviewSetupData(rtsaRequest, new SacqRealTimeSAResult()));
+                Assert.Equal(10e6, rtsaRequest.MaxRBWSetting);
+
+                // J40: a list sequence on DIF10Wide takes the 10 MHz path the list generator
+                // registered with the T2 manager: a 20 MHz step is held to it.
+                SacqGenerator list = (SacqGenerator)hwMgr.GetHardware("SacqListSeqGenerator");
+                SacqListSeqAcqConfig step = new SacqListSeqAcqConfig();
+                step.AcquisitionPoints = 100;
+                step.IFBW = 20e6;
+                step.AcquisitionTime = 1e-3;
+                SacqListSeqConfig listRequest = new SacqListSeqConfig();
+                listRequest.IFType = IFTypes.DIF10Wide;
+                listRequest.Acquisitions = new[] { step };
+                listRequest.NumAcquisitions = 1;
+                SacqListSeqResult listResult = new SacqListSeqResult();
+                Assert.True(list.PreviewSetupData(listRequest, listResult));
+                Assert.Equal(IFTypes.DIF10Wide, listResult.ActualIFType);
+                Assert.Equal(10e6, listResult.Acquisitions[0].ActualIFBW);
+                Assert.Equal(1.0 / 12.5e6, listResult.Acquisitions[0].ActualSamplePeriod, 15);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
         }
     }
 }

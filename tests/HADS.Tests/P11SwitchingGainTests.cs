@@ -12,10 +12,10 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J28: the RBW and IF-BW switching-gain alignments. The acquisition generators and the gain
-    /// compensator of a full model are not in this build, so the test adds stand-ins for them: a
-    /// generator whose calibrator level depends on the bandwidth it is configured for, and a gain
-    /// compensator with a fixed reference-path delta.
+    /// J28: the RBW and IF-BW switching-gain alignments. The start's model measures through its
+    /// own T2 bucket and I/Q generators; the rule tests on model j28 add stand-ins: a generator
+    /// whose calibrator level depends on the bandwidth it is configured for, and a gain compensator
+    /// with a fixed reference-path delta.
     /// </summary>
     public class P11SwitchingGainTests
     {
@@ -238,6 +238,75 @@ namespace HADS.Tests
                 generator.SpreadInDB = 0.0;
                 Assert.Equal(20.0 * Math.Log10(2.0), alignment.getGainError(null), 9);
                 Assert.True(generator.Acquisitions > tries);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        /// <summary>A free-running, ungated sweep of eight buckets at the RBW; the digital IF's net
+        /// gain (dB) it was set up with.</summary>
+        private static double Sweep(HardwareManager hwMgr, SacqGenerator generator, double rbw, AbortHandler abort)
+        {
+            SacqBucketConfig config = new SacqBucketConfig();
+            config.IfBw = rbw;
+            config.IfBwType = IfBwTypeSELECT.ifbwGAUSSIAN;
+            config.VideoBandwidth = rbw;
+            config.DetectionMode = DetectorMode.Positive;
+            config.NumDetectors = 1;
+            config.AcquisitionPoints = 8;
+            config.BucketLengthCount = 300;
+            config.SweepLength = 2400;
+            config.SweepRate = 1.0e9;
+            config.SweepTime = 2400 / 30.0e6;
+            config.SegSweeptime = config.SweepTime;
+            SacqBucketResult result = new SacqBucketResult();
+            result.Signals[0] = new BucketSignal(8, null);
+            Assert.True(generator.SupportedAcquisition(config));
+            Assert.True(generator.EarlyConfigure(config, result));
+            Assert.True(generator.LateConfigure(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.SetupTrigger(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.ArmTrigger(abort));
+            Assert.Equal(SacqReturnCODE.sacqReturnOK, generator.VerifyTrigger(abort));
+            Assert.True(generator.AutoRetrieval(abort));
+            Assert.True(generator.DoneWithHw());
+            return ((ToronadoDigitalIf)hwMgr.GetHardware("ToronadoDigitalIf")).IQNetGainInDecibels;
+        }
+
+        [Fact]
+        public void StartModelAlignmentsMeasureThroughItsBucketAndIQGenerators()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                AbortHandler abort = new AbortHandler();
+
+                // J34/J28: the T2 bucket generator takes and runs swept requests; the RBW alignment
+                // measures the reference and the user's 1 MHz RBW through it. The simulated path
+                // carries no signal, so the delta is the digital IF's gain change between them.
+                SacqGenerator buckets = (SacqGenerator)hwMgr.GetHardware("SacqBucketGenerator");
+                Assert.False(buckets.SupportedAcquisition(new SacqIQConfig()));
+                double referenceGain = Sweep(hwMgr, buckets, ToronadoDigitalIf.ReferenceIFBWInHz, abort);
+                double userGain = Sweep(hwMgr, buckets, 1e6, abort);
+                Assert.NotEqual(referenceGain, userGain);
+                ResBwSwitchingGain rbw = (ResBwSwitchingGain)hwMgr.GetHardware("ResBwSwitchingGain");
+                Assert.Equal(referenceGain - userGain, rbw.getGainError(abort), 9);
+
+                // J28: the IF-BW alignment measures through the T2 I/Q generator, which the Toronado
+                // trigger triggers; both bandwidths read the noise floor, so the delta is 0 dB, and
+                // the user's acquisition is configured back.
+                SacqGenerator iq = (SacqGenerator)hwMgr.GetHardware("SacqIQGenerator");
+                SacqIQConfig user = new SacqIQConfig();
+                user.IFType = IFTypes.DIF10;
+                user.IfBw = 1e6;
+                user.AcquisitionPoints = 100;
+                SacqIQResult userResult = new SacqIQResult();
+                userResult.Signal = new IQSignal(100, null);
+                Assert.True(iq.EarlyConfigure(user, userResult));
+                IfBwSwitchingGain ifbw = (IfBwSwitchingGain)hwMgr.GetHardware("IfBwSwitchingGain");
+                Assert.Equal(0.0, ifbw.getGainError(abort));
+                Assert.Same(user, iq.CurrentConfig);
             }
             finally
             {
