@@ -6,6 +6,8 @@
 //     <Latch name="Status_0" bytes="1" follows="Name_0" />   (reads what Name_0 holds)
 //     <Eeprom name="Name" bytes="118" header="..." hardwareId="..." assembly="..." />
 //     <Device name="Name" suffix="0" />
+//     <Device name="Trigger" suffix="0" triggers="Name_0" bypass="Latch_0" />   (its trigger output drives the external trigger
+//       input of Name_0; while latch Latch_0 holds other than 0 the output carries the raw trigger input instead)
 //     <Content name="Name" offset="0x100" hex="0A0B" />   (bytes an EEPROM or latch declared earlier holds at power-up)
 //   </SimulatedDevices>
 // A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
@@ -36,6 +38,8 @@ namespace HADS
             Dictionary<string, IntPtr> latches = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> eeproms = new Dictionary<string, IntPtr>();
             Dictionary<string, IntPtr> devices = new Dictionary<string, IntPtr>();
+            Dictionary<SimulatedDevice, string> triggers = new Dictionary<SimulatedDevice, string>();
+            Dictionary<SimulatedDevice, string> bypasses = new Dictionary<SimulatedDevice, string>();
             foreach (XElement e in root.Elements())
             {
                 string name = (string)e.Attribute("name");
@@ -66,11 +70,29 @@ namespace HADS
                         Buffer.BlockCopy(content, 0, target.Memory, offset, content.Length);
                         break;
                     case "Device":
-                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "")));
+                        SimulatedDevice device = new SimulatedDevice(name, (string)e.Attribute("suffix") ?? "");
+                        devices.Add(DeviceKey(name, (string)e.Attribute("suffix")), Add(handles, device));
+                        if (e.Attribute("triggers") != null)
+                            triggers.Add(device, (string)e.Attribute("triggers"));
+                        if (e.Attribute("bypass") != null)
+                            bypasses.Add(device, (string)e.Attribute("bypass"));
                         break;
                     default:
                         throw new Exception("HardwareManagerWrapper.Build() - Unknown element in " + deviceFile + ": " + e.Name.LocalName);
                 }
+            }
+            foreach (KeyValuePair<SimulatedDevice, string> trigger in triggers)
+            {
+                IntPtr target;
+                if (!devices.TryGetValue(trigger.Value, out target))
+                    throw new Exception("HardwareManagerWrapper.Build() - Unknown device triggered in " + deviceFile + ": " + trigger.Value);
+                trigger.Key.TriggerTarget = (SimulatedDevice)handles[(long)target];
+            }
+            foreach (KeyValuePair<SimulatedDevice, string> bypass in bypasses)
+            {
+                bypass.Key.TriggerBypass = Find(bypass.Value, latches, handles);
+                if (bypass.Key.TriggerBypass == null)
+                    throw new Exception("HardwareManagerWrapper.Build() - Unknown bypass latch in " + deviceFile + ": " + bypass.Value);
             }
             lock (m_Sync)
             {

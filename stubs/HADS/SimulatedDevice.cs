@@ -1,6 +1,9 @@
 // Part of the simulated device that stands in for the native hardware layer (outside HADS): a
 // device extension of the device file whose registers keep what is written, by address. It also
-// holds the board EEPROM behind a bridge, its named channels and the control buffers last sent.
+// holds the board EEPROM behind a bridge, its named channels and the control buffers last sent. A
+// device whose trigger output drives another board's external trigger input counts each of its
+// triggers at that board's input, unless its bypass latch is set: then the output carries the raw
+// trigger input in place of the device's own trigger, and the simulated inputs see no signal.
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +21,31 @@ namespace HADS
         public IntPtr DefaultChannel;
         public int AbortDelay;
         private readonly Dictionary<string, SimulatedChannel> m_Channels = new Dictionary<string, SimulatedChannel>();
+
+        /// <summary>The device whose external trigger input this device's trigger output drives, or null.</summary>
+        public SimulatedDevice TriggerTarget;
+
+        /// <summary>
+        /// The latch that, holding other than 0, puts the raw trigger input on the trigger output in
+        /// place of this device's own trigger; null when the output always carries the device's trigger.
+        /// </summary>
+        public SimulatedLatch TriggerBypass;
+
+        /// <summary>The count of triggers that reached this device's external trigger input.</summary>
+        public int TriggerInputs;
+
+        /// <summary>
+        /// A trigger of this device: it reaches the external trigger input it drives, unless the
+        /// bypass latch is set (the raw input it then passes on sees no signal).
+        /// </summary>
+        public void Trigger()
+        {
+            ulong bypass = 0;
+            if (TriggerBypass != null)
+                TriggerBypass.Read(0, out bypass);
+            if (TriggerTarget != null && bypass == 0)
+                System.Threading.Interlocked.Increment(ref TriggerTarget.TriggerInputs);
+        }
 
         public SimulatedDevice(string name, string suffix)
         {
