@@ -12,6 +12,10 @@
 // A device extension opens as the driver path \\.\Name_suffix (GetDevicePathName).
 // Handles are numbered on from 1 across every Build, so IntPtr.Zero stays "not found" and a handle
 // kept from an earlier build finds nothing instead of another latch.
+// <Shell device="Name_suffix" readDimm="A.1.1.1" dimm="Spd_0" imageFlash="Flash_0" /> gives a device
+// declared earlier its board shell (SimulatedShell): the version of its readDimm tool and the
+// EEPROMs, declared earlier, of its DIMM's SPD and of its FPGA image flash; each attribute but
+// device may be left out.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,6 +47,16 @@ namespace HADS
                 string name = (string)e.Attribute("name");
                 switch (e.Name.LocalName)
                 {
+                    case "Shell":
+                        IntPtr board;
+                        if (!devices.TryGetValue((string)e.Attribute("device") ?? "", out board))
+                            throw new Exception("HardwareManagerWrapper.Build() - Shell names no earlier device: " + (string)e.Attribute("device"));
+                        SimulatedLatch dimm = Find((string)e.Attribute("dimm"), eeproms, handles);
+                        SimulatedLatch imageFlash = Find((string)e.Attribute("imageFlash"), eeproms, handles);
+                        if ((dimm == null && e.Attribute("dimm") != null) || (imageFlash == null && e.Attribute("imageFlash") != null))
+                            throw new Exception("HardwareManagerWrapper.Build() - Shell names no earlier EEPROM: " + e);
+                        new SimulatedShell((SimulatedDevice)handles[(long)board], (string)e.Attribute("readDimm"), dimm, imageFlash);
+                        break;
                     case "Latch":
                         SimulatedLatch latch = new SimulatedLatch(name, Int("bytes", e, 4), Int("elements", e, 1),
                             (bool?)e.Attribute("stream") ?? false, e.Attribute("pciId") == null ? (uint?)null : (uint)Number((string)e.Attribute("pciId")), null,

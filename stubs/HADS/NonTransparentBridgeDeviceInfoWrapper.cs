@@ -1,8 +1,9 @@
 // Stand-in for the native PCIe non-transparent-bridge access (outside HADS): a device extension of
 // the simulated device (<Device name=".." suffix=".."/> in the device file). Registers and the board
-// EEPROM keep what is written; channels are byte queues that give back what was written to them,
-// and data channel n is the queue "data<n>" (WriteData fills data channel 0). Calls on a zero or
-// unknown device return false, zero or null.
+// EEPROM keep what is written; channels are byte queues that give back what was written to them
+// (but the board shell of a <Shell> answers, see SimulatedShell), and data channel n is the queue
+// "data<n>" (WriteData fills data channel 0). Calls on a zero or unknown device return false, zero
+// or null.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -210,13 +211,16 @@ namespace HADS
             return true;
         }
 
-        /// <summary>The message goes onto the channel as four bytes, low byte first.</summary>
+        /// <summary>
+        /// The message goes onto the channel as four bytes, low byte first; on a channel a board shell
+        /// reads, it ends the input of the command running there.
+        /// </summary>
         public static bool WriteIOBToDevice(IntPtr device, IntPtr channel, uint message, int timeOut)
         {
             SimulatedChannel c = Channel(device, channel);
             if (c == null)
                 return false;
-            c.Write(BitConverter.GetBytes(message), 0, 4);
+            c.Message(message);
             return true;
         }
 

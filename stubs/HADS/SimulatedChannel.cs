@@ -1,6 +1,7 @@
 // Part of the simulated device that stands in for the native hardware layer (outside HADS): a named
 // channel of a device extension (bridge channel, board shell, RPC or data channel) as a byte queue:
-// what is written is kept and read back in order. No board program answers on it.
+// what is written is kept and read back in order, unless a board shell (SimulatedShell) reads the
+// channel: then what the host writes goes to the shell, and the host reads what the shell puts there.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -26,7 +27,31 @@ namespace HADS
             get { lock (m_Bytes) return m_Bytes.Count; }
         }
 
+        /// <summary>The board shell that reads what the host writes to this channel, or null.</summary>
+        public SimulatedShell Shell;
+
+        /// <summary>The host writes: to the shell that reads the channel, else kept to be read back.</summary>
         public void Write(byte[] buffer, int offset, int count)
+        {
+            SimulatedShell shell = Shell;
+            if (shell != null)
+                shell.Receive(this, buffer, offset, count);
+            else
+                Put(buffer, offset, count);
+        }
+
+        /// <summary>The host's message (four bytes, low byte first, where no shell reads the channel).</summary>
+        public void Message(uint message)
+        {
+            SimulatedShell shell = Shell;
+            if (shell != null)
+                shell.Message(this, message);
+            else
+                Put(BitConverter.GetBytes(message), 0, 4);
+        }
+
+        /// <summary>Bytes for the host to read.</summary>
+        public void Put(byte[] buffer, int offset, int count)
         {
             lock (m_Bytes)
             {

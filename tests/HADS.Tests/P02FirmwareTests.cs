@@ -90,6 +90,16 @@ namespace HADS.Tests
                 ((RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess")).m_Rfio8EeFPGAConfig.Get(10, flash, 4194304);
                 Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0, 0, 0, 0 }, flash);
                 Assert.Equal(0x442E542Eul, hwMgr.GetLatch("Rfio8SoftReboot_0").Value);
+
+                // The wideband IF board's shell copies the bit file to the board, then flashes it.
+                FeldsparWBDIFFpgaUpdate wbdif = (FeldsparWBDIFFpgaUpdate)hwMgr.GetHardware("FeldsparWBDIFFpgaUpdate");
+                Assert.True(wbdif.IsProgramable());
+                wbdif.UpdateAssembly(image);
+                ManagedEepromLatch imageFlash = new ManagedEepromLatch("WBDIFFpgaFlash_0");
+                imageFlash.Bind(hwMgr);
+                byte[] programmed = new byte[8];
+                imageFlash.Get(8, programmed);
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0, 0 }, programmed);
             }
             finally
             {

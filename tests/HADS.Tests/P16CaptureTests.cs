@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Threading;
 using Agilent.Common.MemoryManager;
 using Agilent.Physics;
@@ -37,28 +36,16 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.StartModel();
             try
             {
-                FeldsparWBDIFReceiver rx = (FeldsparWBDIFReceiver)hwMgr.GetHardware("FeldsparWBDIFReceiver");
-                // The board's shell answers the readDimm version and SPD queries on channels of
-                // its own, with status 0.
-                P02BusTests.SendToChannel("WBDIF", "0", "hostShell-control", "dimm-v\ndimm-r\n");
-                P02BusTests.SendToChannel("WBDIF", "0", "dimm-v", "readDimm version A.1.1.1\n");
-                byte[] spd = Spd(1, 0x80);
-                StringBuilder lines = new StringBuilder();
-                for (int i = 0; i < spd.Length; i++)
-                    lines.AppendFormat("{0} {1:x2}\n", i, spd[i]);
-                P02BusTests.SendToChannel("WBDIF", "0", "dimm-r", lines.ToString());
-                P02BusTests.SetExitStatus("WBDIF", "0", 0);
-
-                rx.ReInitHardware();
                 // The board's own tuning: CAS latency 5, the on-die terminations and the start-up
-                // count; the timings come from the SPD at 5 ns clocks.
+                // count; the timings come from the DIMM's SPD, read through the board's readDimm
+                // tool, at 5 ns clocks (tRAS 45 ns, tRC 60 ns, tRFC 127 ns).
                 Assert.Equal(new ulong[] { 5, 1, 2, 1, 2, 60000, 1, 1 }, new[] {
                     Latch(hwMgr, "WBDIFMemCtrlCASlat_0"), Latch(hwMgr, "WBDIFMemCtrlOdtRdCs0_0"), Latch(hwMgr, "WBDIFMemCtrlOdtRdCs1_0"),
                     Latch(hwMgr, "WBDIFMemCtrlOdtWrCs0_0"), Latch(hwMgr, "WBDIFMemCtrlOdtWrCs1_0"), Latch(hwMgr, "WBDIFMemCtrlStartup_0"),
                     Latch(hwMgr, "WBDIFMemCtrlTwoT_0"), Latch(hwMgr, "WBDIFMemCtrlTwoTSelCycle_0") });
-                Assert.Equal(new ulong[] { 28, 1 }, new[] { Latch(hwMgr, "WBDIFMemCtrltXSNR_0"), Latch(hwMgr, "WBDIFMemCtrlSetupEnable_0") });
-                Assert.Equal("open /flash/opt/feldspar/bin/readDimm -a 82 -v\nopen /flash/opt/feldspar/bin/readDimm -a 82 -r\n",
-                    P02BusTests.Queued("WBDIF", "0", "hostShell-control"));
+                Assert.Equal(new ulong[] { 9, 12, 26, 28, 1 }, new[] { Latch(hwMgr, "WBDIFMemCtrltRAS_0"), Latch(hwMgr, "WBDIFMemCtrltRC_0"),
+                    Latch(hwMgr, "WBDIFMemCtrltRFC_0"), Latch(hwMgr, "WBDIFMemCtrltXSNR_0"), Latch(hwMgr, "WBDIFMemCtrlSetupEnable_0") });
+                Assert.Equal(2048ul, ((FeldsparWBDIFMemoryController)hwMgr.GetHardware("FeldsparWBDIFMemoryController")).AvailableMemoryInMegaBytes);
             }
             finally
             {
