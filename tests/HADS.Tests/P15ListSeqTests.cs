@@ -138,8 +138,7 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.StartModel();
             try
             {
-                // No object of the start's model publishes the T2's DIF10/DIF25 path capabilities
-                // yet, so they are published here as in the test model.
+                // The T2 capabilities manager publishes the DIF10/DIF25 paths the generator registered.
                 SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
                 Receiver api = ((T2Receiver)hwMgr.GetHardware("T2Receiver")).ReceiverApi.ReceiverApi;
                 SacqListSeqConfig list = List(Step(1e6, 2.5e6), Step(1e6, 2.5e6));
