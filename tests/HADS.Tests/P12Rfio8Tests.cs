@@ -170,31 +170,9 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void StartModelRxFrequencyIndexGoesToItsEepromAndBack()
+        public void StartModelRxFrequencyIndexGoesToItsEepromAndBackAndACorruptCopyIsRefused()
         {
             HardwareManager hwMgr = Rig.StartModel();
-            try
-            {
-                RFIO8EepromAccess eeprom = (RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess");
-                BasicCalFile written = new BasicCalFile();
-                for (int i = 0; i < 240; i++)
-                    written.SetValue(i, 1000 * i, false);
-
-                eeprom.WriteCalFile(5110, written);
-                BasicCalFile read = new BasicCalFile();
-                eeprom.ReadCalFile(5110, read);
-                Assert.Equal(Enumerable.Range(0, 240).Select(i => 1000.0 * i), read.Indices.Select(i => read.GetValue(i)));
-            }
-            finally
-            {
-                hwMgr.ShutdownHardware();
-            }
-        }
-
-        [Fact]
-        public void CalFileGoesToEepromAndBackAndACorruptCopyIsRefused()
-        {
-            HardwareManager hwMgr = Rig.Start("j31");
             try
             {
                 RFIO8EepromAccess eeprom = (RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess");
