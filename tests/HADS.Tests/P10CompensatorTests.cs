@@ -43,6 +43,8 @@ namespace HADS.Tests
                 gain.ComputeAifAttenForAllSegments(low, true, false, 0, false, false);
                 Assert.Equal(6.5 + 2 - 0.5 + 0.25, gain.GetCalculatedAifAttenForAllSegments()[0], 12);
                 Assert.Equal(10.3, gain.GetMeasuredMechAttenValueInDB(10));
+                // The 40 MHz IF attenuator's table keys row n to the setting 4 + (n - 1) * 0.5 dB.
+                Assert.Equal(10.5, gain.GetMeasuredDif40AifAttenValueInDB(10.5));
             }
             finally
             {
