@@ -13,12 +13,10 @@ namespace HADS.Tests
         // A power of two keeps the delay arithmetic exact.
         private const double Rate = 1 << 21;
 
-        private static Receiver Receiver(HardwareManager hwMgr)
+        // The receiver API the receiver made at Init: the wideband board's (400 MHz ADC clock) or the T2's.
+        private static Receiver Receiver(HardwareManager hwMgr, string wrapper = "FeldsparWBDIFReceiverApiWrapper")
         {
-            ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("T2ReceiverApiWrapper");
-            wrapper.Calibrator = new IFCalibration();
-            wrapper.InstantiateReceiverApi(HardwareType.Feldspar);
-            return wrapper.ReceiverApi;
+            return ((ReceiverApiWrapper)hwMgr.GetHardware(wrapper)).ReceiverApi;
         }
 
         [Fact]
@@ -204,7 +202,7 @@ namespace HADS.Tests
         public void T2TriggerPicksTheRoutePerSourceAndPredictsTheCalibratedDelay()
         {
             HardwareManager hwMgr = Rig.Start("j38");
-            Receiver rx = Receiver(hwMgr);
+            Receiver rx = Receiver(hwMgr, "T2ReceiverApiWrapper");
             FeldsparT2Trigger trig = (FeldsparT2Trigger)hwMgr.GetHardware("FeldsparT2Trigger");
             AbortHandler abort = new AbortHandler();
 
