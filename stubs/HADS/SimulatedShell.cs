@@ -6,8 +6,9 @@
 // channel's name and a newline on the control channel, runs the command with the reply channel as its
 // input and output and, when the command ends, posts its exit status as the board's completion
 // message (kept on the device under the completion-message control code, which the driver session
-// hands back). Other lines are no requests and are dropped. It runs only the board tools HADS calls
-// (ADDR names the board's one DIMM):
+// hands back). Other lines are no requests and are dropped. A command line splits as a shell splits
+// it: a double-quoted argument is one argument, with \\, \", \$ and \` unescaped. It runs only the
+// board tools HADS calls (ADDR names the board's one DIMM):
 //   readDimm -a ADDR -v      the tool's version (readDimm="A.major.minor.release")
 //   readDimm -a ADDR -r      one "index hexbyte" line per byte of the DIMM's SPD EEPROM (dimm="...")
 //   readDimm -a ADDR         the module size from the SPD's rank count and rank density ("2048MB")
@@ -15,11 +16,18 @@
 //                            (the host's message on that channel) as the board file FILE
 //   progImageFlash -b FILE   programs the board file FILE into the FPGA image flash (the EEPROM
 //                            imageFlash="..."), from its first byte
-//   date -s TIME             takes the time (the board's clock is not simulated)
+//   progImageFlash -b FILE -n N [-N NAME]
+//                            installs the board file FILE as image N under NAME, dated by the board's clock
+//   progImageFlash -L        a header line, then "N: DESIGN\tPART\tBUILD DATE\tNAME\tINSTALL DATE" per
+//                            installed image (design, part and build date empty: no bit file is read)
+//   receiverControl -c       the number of the image loaded (0 before any)
+//   receiverControl -p N     loads image N; a slot that holds no image fails and the image loaded stays
+//   date -s Y.M.D-H:M        sets the board's clock (until then it is the host's time)
 // A tool the board lacks prints "sh: NAME: not found" with status 127; a call a tool does not take
 // prints the tool's error with status 1.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -39,6 +47,11 @@ namespace HADS
         /// <summary>The running dd of each channel: the file it writes and the input so far.</summary>
         private readonly Dictionary<SimulatedChannel, KeyValuePair<string, MemoryStream>> m_Copies = new Dictionary<SimulatedChannel, KeyValuePair<string, MemoryStream>>();
         private int m_Opened;
+        /// <summary>The installed images by number: their name, install date and file.</summary>
+        private readonly SortedDictionary<uint, Tuple<string, DateTime, byte[]>> m_Images = new SortedDictionary<uint, Tuple<string, DateTime, byte[]>>();
+        private uint m_LoadedImage;
+        /// <summary>The board's clock less the host's, set by date -s.</summary>
+        private TimeSpan m_ClockOffset;
 
         /// <summary>The shell of the device; a null version, DIMM or flash means the board lacks that tool or part.</summary>
         public SimulatedShell(SimulatedDevice device, string readDimmVersion, SimulatedLatch dimm, SimulatedLatch imageFlash)
@@ -98,7 +111,7 @@ namespace HADS
         {
             string name = "hostShell-" + (++m_Opened);
             SimulatedChannel reply = m_Device.GetChannel(name);
-            string[] args = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] args = Split(command);
             string tool = args.Length == 0 ? "" : args[0].Substring(args[0].LastIndexOf('/') + 1);
             if (tool == "dd" && args.Length == 2 && args[1].StartsWith("of="))
             {
@@ -114,8 +127,10 @@ namespace HADS
                 status = ReadDimm(args, output);
             else if (tool == "progImageFlash" && m_ImageFlash != null)
                 status = ProgImageFlash(args, output);
+            else if (tool == "receiverControl" && m_ImageFlash != null)
+                status = ReceiverControl(args, output);
             else if (tool == "date")
-                status = args.Length == 3 && args[1] == "-s" ? 0 : Error(output, "date: usage: date -s TIME");
+                status = Date(args, output);
             else if (tool == "dd")
                 status = Error(output, "dd: usage: dd of=FILE");
             else
@@ -156,16 +171,87 @@ namespace HADS
             return 0;
         }
 
+        /// <summary>Splits a command line at blanks; a double-quoted part is one argument with \\, \", \$ and \` unescaped.</summary>
+        private static string[] Split(string command)
+        {
+            List<string> args = new List<string>();
+            StringBuilder arg = new StringBuilder();
+            bool inArg = false, quoted = false;
+            for (int i = 0; i < command.Length; i++)
+            {
+                char c = command[i];
+                if (quoted && c == '\\' && i + 1 < command.Length && "\\\"$`".IndexOf(command[i + 1]) >= 0)
+                    arg.Append(command[++i]);
+                else if (c == '"')
+                    quoted = !quoted;
+                else if (c == ' ' && !quoted)
+                {
+                    if (inArg)
+                        args.Add(arg.ToString());
+                    arg.Clear();
+                    inArg = false;
+                    continue;
+                }
+                else
+                    arg.Append(c);
+                inArg = true;
+            }
+            if (inArg)
+                args.Add(arg.ToString());
+            return args.ToArray();
+        }
+
         private int ProgImageFlash(string[] args, StringBuilder output)
         {
             byte[] image;
-            if (args.Length != 3 || args[1] != "-b")
-                return Error(output, "progImageFlash: usage: progImageFlash -b FILE");
+            uint number = 0;
+            if (args.Length == 2 && args[1] == "-L")
+            {
+                output.Append("Image: Design\tPart\tBuild date\tName\tInstall date\n");
+                foreach (KeyValuePair<uint, Tuple<string, DateTime, byte[]>> installed in m_Images)
+                    output.AppendFormat("{0}: \t\t\t{1}\t{2:yyyy-MM-dd HH:mm}\n", installed.Key, installed.Value.Item1, installed.Value.Item2);
+                return 0;
+            }
+            bool numbered = (args.Length == 5 || (args.Length == 7 && args[5] == "-N")) && args[3] == "-n" && uint.TryParse(args[4], out number);
+            if ((args.Length != 3 && !numbered) || args[1] != "-b")
+                return Error(output, "progImageFlash: usage: progImageFlash -b FILE [-n N [-N NAME]] | -L");
             if (!m_Files.TryGetValue(args[2], out image))
                 return Error(output, "progImageFlash: " + args[2] + ": No such file or directory");
+            if (numbered)
+            {
+                m_Images[number] = Tuple.Create(args.Length == 7 ? args[6] : "", DateTime.Now + m_ClockOffset, image);
+                return 0;
+            }
             if (image.Length > m_ImageFlash.Memory.Length)
                 return Error(output, "progImageFlash: " + args[2] + " does not fit the image flash");
             Buffer.BlockCopy(image, 0, m_ImageFlash.Memory, 0, image.Length);
+            return 0;
+        }
+
+        private int ReceiverControl(string[] args, StringBuilder output)
+        {
+            uint number;
+            if (args.Length == 2 && args[1] == "-c")
+            {
+                output.Append(m_LoadedImage).Append('\n');
+                return 0;
+            }
+            if (args.Length != 3 || args[1] != "-p" || !uint.TryParse(args[2], out number))
+                return Error(output, "receiverControl: usage: receiverControl -c | -p N");
+            if (!m_Images.ContainsKey(number))
+                return Error(output, "receiverControl: no image " + number);
+            m_LoadedImage = number;
+            return 0;
+        }
+
+        private int Date(string[] args, StringBuilder output)
+        {
+            DateTime time;
+            if (args.Length != 3 || args[1] != "-s")
+                return Error(output, "date: usage: date -s Y.M.D-H:M");
+            if (!DateTime.TryParseExact(args[2], "yyyy.M.d-H:m", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                return Error(output, "date: invalid date '" + args[2] + "'");
+            m_ClockOffset = time - DateTime.Now;
             return 0;
         }
 

@@ -109,25 +109,30 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void WidebandIfImageIsCopiedThenFlashedUnderItsQuotedName()
+        public void StartModelWidebandIfBoardInstallsListsAndLoadsNumberedImages()
         {
-            HardwareManager hwMgr = P02BusTests.StartWithShell("j06");
+            HardwareManager hwMgr = Rig.StartModel();
             string image = Path.GetTempFileName();
             try
             {
                 File.WriteAllBytes(image, new byte[] { 0xAA, 0x55, 0x99 });
-                FeldsparWBDIFFpgaUpdate board = (FeldsparWBDIFFpgaUpdate)hwMgr.GetHardware("FeldsparWBDIFFpgaUpdate", "0");
-                // The shell names one reply channel for the copy and one for the flash command.
-                SendToShell("dd-1\nflash-1\n");
+                FeldsparWBDIFFpgaUpdate board = (FeldsparWBDIFFpgaUpdate)hwMgr.GetHardware("FeldsparWBDIFFpgaUpdate");
+                FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil");
+                // The name is quoted and escaped for the board's shell and comes back as given.
+                board.UpdateAssembly(image, 4, "Lab \"B\" `x` $HOME\\");
+                board.UpdateAssembly(image, 2, "Factory");
 
-                Assert.True(board.IsProgramable());
-                board.UpdateAssembly(image, 3, "Rev \"B\" $x");
+                Hashtable[] images = util.getInstalledFpgaImages().Cast<Hashtable>().ToArray();
+                Assert.Equal(new[] { "2", "4" }, images.Select(h => (string)h["ImageNumber"]).ToArray());
+                Assert.Equal(new[] { "Factory", "Lab \"B\" `x` $HOME\\" }, images.Select(h => (string)h["ImageName"]).ToArray());
+                // Installed on the board's clock, which Init set to the host's time.
+                Assert.InRange(DateTime.Parse((string)images[0]["InstallDate"]), DateTime.Now.AddMinutes(-2), DateTime.Now);
 
-                Assert.Equal("open dd of=/tmp/fpga.bit\n" +
-                    "open /flash/opt/feldspar/bin/progImageFlash -b /tmp/fpga.bit -n 3 -N \"Rev \\\"B\\\" \\$x\"\n",
-                    P02BusTests.Queued("WBDIF", "0", "hostShell-control"));
-                // Without a receiver API the revision is empty, which reports 0.
-                Assert.Equal(0, board.ControlCodeVersion);
+                Assert.Equal(0, util.loadFpgaImage(4));
+                Assert.Equal(4u, util.getCurrentFpgaImage());
+                // An empty slot fails and the loaded image stays.
+                Assert.NotEqual(0, util.loadFpgaImage(7));
+                Assert.Equal(4u, util.getCurrentFpgaImage());
             }
             finally
             {
