@@ -47,8 +47,8 @@ namespace HADS
         /// <summary>The running dd of each channel: the file it writes and the input so far.</summary>
         private readonly Dictionary<SimulatedChannel, KeyValuePair<string, MemoryStream>> m_Copies = new Dictionary<SimulatedChannel, KeyValuePair<string, MemoryStream>>();
         private int m_Opened;
-        /// <summary>The installed images by number: their name, install date and file.</summary>
-        private readonly SortedDictionary<uint, Tuple<string, DateTime, byte[]>> m_Images = new SortedDictionary<uint, Tuple<string, DateTime, byte[]>>();
+        /// <summary>The installed images by number: their name and install date.</summary>
+        private readonly SortedDictionary<uint, KeyValuePair<string, DateTime>> m_Images = new SortedDictionary<uint, KeyValuePair<string, DateTime>>();
         private uint m_LoadedImage;
         /// <summary>The board's clock less the host's, set by date -s.</summary>
         private TimeSpan m_ClockOffset;
@@ -208,8 +208,8 @@ namespace HADS
             if (args.Length == 2 && args[1] == "-L")
             {
                 output.Append("Image: Design\tPart\tBuild date\tName\tInstall date\n");
-                foreach (KeyValuePair<uint, Tuple<string, DateTime, byte[]>> installed in m_Images)
-                    output.AppendFormat("{0}: \t\t\t{1}\t{2:yyyy-MM-dd HH:mm}\n", installed.Key, installed.Value.Item1, installed.Value.Item2);
+                foreach (KeyValuePair<uint, KeyValuePair<string, DateTime>> installed in m_Images)
+                    output.AppendFormat("{0}: \t\t\t{1}\t{2:yyyy-MM-dd HH:mm}\n", installed.Key, installed.Value.Key, installed.Value.Value);
                 return 0;
             }
             bool numbered = (args.Length == 5 || (args.Length == 7 && args[5] == "-N")) && args[3] == "-n" && uint.TryParse(args[4], out number);
@@ -219,7 +219,7 @@ namespace HADS
                 return Error(output, "progImageFlash: " + args[2] + ": No such file or directory");
             if (numbered)
             {
-                m_Images[number] = Tuple.Create(args.Length == 7 ? args[6] : "", DateTime.Now + m_ClockOffset, image);
+                m_Images[number] = new KeyValuePair<string, DateTime>(args.Length == 7 ? args[6] : "", DateTime.Now + m_ClockOffset);
                 return 0;
             }
             if (image.Length > m_ImageFlash.Memory.Length)
