@@ -129,20 +129,20 @@ namespace HADS
                 double phase = freq * Math.Pow(2.0, PHASE_BITS) / CLOCK_FREQ;
 
                 // Eight channels each step one clock, so the shared accumulator advances 8 times
-                // the per-clock phase. The cast to uint truncates, and a value of 2^32 or more
-                // does not fit.
-                ml_PhaseIncrement.Set((uint)(phase * 8.0));
+                // the per-clock phase. The value truncates and wraps modulo 2^32 to fit the
+                // accumulator.
+                ml_PhaseIncrement.Set(WrapPhase(phase * 8.0));
 
                 ml_Channel0Offset.Set(0u);
                 // Channel n starts at n times the per-clock phase. In the 300 MHz example, channel
                 // 1 starts at 2^29 and channel 7 at 7*2^29.
-                ml_Channel1Offset.Set((uint)(phase));
-                ml_Channel2Offset.Set((uint)(phase * 2.0));
-                ml_Channel3Offset.Set((uint)(phase * 3.0));
-                ml_Channel4Offset.Set((uint)(phase * 4.0));
-                ml_Channel5Offset.Set((uint)(phase * 5.0));
-                ml_Channel6Offset.Set((uint)(phase * 6.0));
-                ml_Channel7Offset.Set((uint)(phase * 7.0));
+                ml_Channel1Offset.Set(WrapPhase(phase));
+                ml_Channel2Offset.Set(WrapPhase(phase * 2.0));
+                ml_Channel3Offset.Set(WrapPhase(phase * 3.0));
+                ml_Channel4Offset.Set(WrapPhase(phase * 4.0));
+                ml_Channel5Offset.Set(WrapPhase(phase * 5.0));
+                ml_Channel6Offset.Set(WrapPhase(phase * 6.0));
+                ml_Channel7Offset.Set(WrapPhase(phase * 7.0));
 
                 // Load is written before Reset, after all the offsets, so the new values take
                 // effect together.
@@ -160,6 +160,11 @@ namespace HADS
         public void Restart()
         {
             ml_Reset.Set(1);
+        }
+
+        private static uint WrapPhase(double value)
+        {
+            return unchecked((uint)(long)(value % Math.Pow(2.0, PHASE_BITS)));
         }
     }
 }
