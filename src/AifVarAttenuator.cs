@@ -142,9 +142,9 @@ namespace HADS
             {
                 valueInDB = HwMaxValueInDB;
             }
-            else if(valueInDB < MinValueInDB)
+            else if(valueInDB < HwMinValueInDB)
             {
-                valueInDB = MinValueInDB;
+                valueInDB = HwMinValueInDB;
             }
             
             
