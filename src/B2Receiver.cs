@@ -423,9 +423,8 @@ namespace HADS
                 {
                     if (m_ReceiverApi.ReceiverApi != null)
                     {
-                        // The config must have at least one entry per hardware channel. Later
-                        // entries are still written by index, so a config longer than the channel
-                        // count would index beyond Channels and m_EnabledChannels.
+                        // The config must have at least one entry per hardware channel. Entries
+                        // beyond the channel count are ignored.
                         if (AvailableChannels <= config.ReceiverChannelConfigArray.Length) //we can only set for the channels that exist
                         {
                             // The overrange events are cleared before the new setup so an overload
@@ -439,7 +438,7 @@ namespace HADS
                             m_ReceiverApi.ReceiverApi.Configuration = Receiver.Configurations.DigitizerAndIqSystem;
                             m_ReceiverApi.ReceiverApi.DigitalInput = Receiver.DigitalInputs.All;
 
-                            for (int i = 0; i < config.ReceiverChannelConfigArray.Length; ++i)
+                            for (int i = 0; i < AvailableChannels; ++i)
                             {
                                 SetupReceiverInput(config.ReceiverChannelConfigArray[i].ChannelDataInput, i);
 
