@@ -42,8 +42,8 @@ namespace HADS
     // step calibration control values
     private int m_defaultAlignmentNumberOfAverages;
     /// <summary>
-    /// The per-gain counts stay 0 until the cal file raises StepCalibrationConstantRowChanged for
-    /// rows 2 to 5, so a 50 ohm path aligned before that would request 0 averages.
+    /// The per-gain counts keep the constructor default until the cal file raises
+    /// StepCalibrationConstantRowChanged for rows 2 to 5.
     /// </summary>
     private int m_numberOfAveragesGain1;
     private int m_numberOfAveragesGain2;
@@ -67,6 +67,10 @@ namespace HADS
         typeof(BBIQInputEnum));
 
       m_defaultAlignmentNumberOfAverages = 20000;
+      m_numberOfAveragesGain1 = m_defaultAlignmentNumberOfAverages;
+      m_numberOfAveragesGain2 = m_defaultAlignmentNumberOfAverages;
+      m_numberOfAveragesGain4 = m_defaultAlignmentNumberOfAverages;
+      m_numberOfAveragesGain8 = m_defaultAlignmentNumberOfAverages;
       m_numberOfAveragesProbes = 20000;
       m_AlignmentErrorVerification = true;
     }
@@ -132,8 +136,7 @@ namespace HADS
     #region			Methods
     public override void Bind(HardwareManager hwMgr)
     {
-      // A missing cal file leaves the per-gain counts at 0 and the other counts at their
-      // constructor defaults of 20000.
+      // A missing cal file leaves all counts at their constructor defaults of 20000.
       BasicCalFile cf =
           AlignDataFactory.Instance.GetCalFile(
               "BBIQ_StepCalibrationConstant")
