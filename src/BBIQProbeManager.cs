@@ -1027,7 +1027,8 @@ namespace HADS
                 }
                 catch
                 {
-                    // ignore exceptions, raise only to calling user.
+                    // raise only to calling user.
+                    throw;
                 }
 			}
 		}
@@ -1142,7 +1143,8 @@ namespace HADS
                 }
                 catch
                 {
-                    // ignore the exceptions, raise only to calling user
+                    // raise only to calling user
+                    throw;
                 }
 			}
 		}
