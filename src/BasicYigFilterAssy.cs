@@ -162,7 +162,7 @@ namespace HADS
                 {
                     for (int n = 1; n <= 512; n++)
                     {
-                        if (tableDrift.Count > n)
+                        if (tableDrift.Count >= n)
                         {
                             // The address latch is set before the data latch, so each data word
                             // lands at address n - 1.
