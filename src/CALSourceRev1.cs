@@ -290,7 +290,7 @@ namespace HADS
                 // F0 << 12 equals (F0 << 15) >> 3, the same position GetPllRegisterData gives
                 // after the caller's shift.
                 R1 = F0 << 12;
-                R0 = 0x06000000u | ((F1 >> 13) | (N & 0xFFF000));
+                R0 = 0x06000000u | ((F1 >> 13) | (N << 12));
             }
         }
 
