@@ -33,6 +33,8 @@ namespace HADS
 
         public static int OneDimensionInterpolate(float  x, int y, int rowLength, int[] data)
         {
+            if (x >= rowLength - 1) { return data[y * rowLength + rowLength - 1]; }
+
             float lowValue = data[y * rowLength + (int)Math.Floor(x)];
             float highValue = data[y * rowLength + (int)Math.Ceiling(x)];
 

@@ -730,7 +730,7 @@ namespace HADS
         // The row is the floor of the lookup index and the column is the frequency index rounded
         // to the nearest calibration point, so there is no interpolation here, unlike ALCRefDac.
         int at12AttenIndex = AT12_Tops_Atten[(int)(Math.Floor(ALCLookupIndex) * m_NumFreqCalPoints +
-                                                     Math.Round(targetIndex, MidpointRounding.AwayFromZero))];
+                                                     Math.Min(Math.Round(targetIndex, MidpointRounding.AwayFromZero), m_NumFreqCalPoints - 1))];
         //!CrfsMonolith,!CrfsSPlusLowPSupport
 
         if (Math.Floor(freq / 1e3) < 375e3) //!CrfsMonolith,!CrfsSPlusLowPSupport
@@ -764,7 +764,7 @@ namespace HADS
         //           so add steps equal to at3DeltaIndex to get number of 'steps' between 500 ps values
         //
         int dacIndex = AT3_Atten[(int)(Math.Floor(ALCLookupIndex) * m_NumFreqCalPoints +
-                                      Math.Round(targetIndex, MidpointRounding.AwayFromZero))];
+                                      Math.Min(Math.Round(targetIndex, MidpointRounding.AwayFromZero), m_NumFreqCalPoints - 1))];
         // Adds the quarter-dB steps on top of the whole-dB table code. Only the top end is
         // clamped. A negative table value is passed through as it is.
         dacIndex += at3DeltaIndex;
@@ -857,12 +857,14 @@ namespace HADS
     /// <summary>
     /// Bilinear interpolation over a row-major table with rowLength entries per row. x is the
     /// fractional column (frequency index) and y the fractional row. Both x and y must be
-    /// non-negative, and Ceiling(y) * rowLength + Ceiling(x) must stay inside data, or the lookup
-    /// throws. Example: x = 2.5, y = 3.25 with corner values fl3 = 100, fl1 = 200, fl4 = 300, fl2 =
-    /// 400. Then fl7 = 125, fl8 = 325, fl9 = 225, and the result is 225.
+    /// non-negative. An x past the last column reads the last column. Ceiling(y) * rowLength must
+    /// stay inside data, or the lookup throws. Example: x = 2.5, y = 3.25 with corner values fl3 =
+    /// 100, fl1 = 200, fl4 = 300, fl2 = 400. Then fl7 = 125, fl8 = 325, fl9 = 225, and the result is
+    /// 225.
     /// </summary>
     private static int TwoDimensionInterpolate(float x, float y, int rowLength, int[] data)
     {
+      if (x > rowLength - 1) { x = rowLength - 1; }
       float fl1 = data[(int)(Math.Ceiling(y) * rowLength + Math.Floor(x))];
       float fl2 = data[(int)(Math.Ceiling(y) * rowLength + Math.Ceiling(x))];
       float fl3 = data[(int)(Math.Floor(y) * rowLength + Math.Floor(x))];
