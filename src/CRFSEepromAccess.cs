@@ -120,6 +120,7 @@ namespace HADS
             {
                 m_CRFSInterruptMonitor.BlockInterruptThread();
                 GetDataSetFromFlash();
+                if (m_DataSet == null) return;
             }
             finally
             {
@@ -149,6 +150,7 @@ namespace HADS
             {
                 m_CRFSInterruptMonitor.BlockInterruptThread();
                 GetDataSetFromFlash();
+                if (m_DataSet == null) return;
             }
             finally
             {
