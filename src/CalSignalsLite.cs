@@ -507,8 +507,8 @@ namespace HADS
         void CalibratorLevel22Pt5MHzRowChanged(object sender, CalFileChangedEventArgs e)
         {
             int idx = e.Index;
-            // The value is truncated to int before use, so the amplitude target from row 2 also
-            // loses its fraction. For example, 45.7 becomes 45.
+            // The value is truncated to int for the drive level. The amplitude target from row 2
+            // reads e.Value directly and keeps its fraction.
             int value = (int)e.Value;
 
             switch(idx)
@@ -517,7 +517,7 @@ namespace HADS
                     Cal22pt5CombDriveLevel = value;
                     break;
                 case 2: // amplitude level target
-                    Cal22Pt5MHzAmplitudeTarget = value;
+                    Cal22Pt5MHzAmplitudeTarget = e.Value;
                     break;
             }
         }

@@ -308,7 +308,7 @@ namespace HADS
                     }
                     break;
                 case 2: // amplitude level target
-                    Cal22Pt5MHzAmplitudeTarget = value;
+                    Cal22Pt5MHzAmplitudeTarget = e.Value;
                     break;
             }
         }
