@@ -65,7 +65,7 @@ namespace HADS
             BiasBoardSelect = 1; // Tune
 
             // Without the specs, m_heaterMaxCoilCurrent stays 0. Max coil power then becomes 0,
-            // and the power ratios divide by zero.
+            // and the heater power registers and the slope register are not written.
             if (m_FecSpecification != null)
             {
                 m_heaterMaxCoilCurrent = m_FecSpecification.MaxPreselectorCurrent;
@@ -82,7 +82,7 @@ namespace HADS
 
         private void InitializeHeaterPower()
         {
-            if (YtfHeaterOnPowerRatio != null && YtfHeaterOnPowerRatio.Bound == true)
+            if (YtfHeaterOnPowerRatio != null && YtfHeaterOnPowerRatio.Bound == true && m_maxCoilPowerInWatts > 0.0)
             {
                 // The ratio is scaled to 16 bits. For example, 2 W on-power with 8 W max gives
                 // 0.25 x 65536 = 16384.
@@ -90,13 +90,13 @@ namespace HADS
                 YtfHeaterOnPowerRatio.Set(regValue);
             }
 
-            if (YtfHeaterTargetPower != null && YtfHeaterTargetPower.Bound == true)
+            if (YtfHeaterTargetPower != null && YtfHeaterTargetPower.Bound == true && m_maxCoilPowerInWatts > 0.0)
             {
                 uint regValue = (uint)Math.Round((m_heaterCoilTotalTargetPower / m_maxCoilPowerInWatts) * Math.Pow(2.0, 16.0));
                 YtfHeaterTargetPower.Set(regValue);
             }
 
-            if (YtfHeaterTempCoefficient != null && YtfHeaterTempCoefficient.Bound == true)
+            if (YtfHeaterTempCoefficient != null && YtfHeaterTempCoefficient.Bound == true && m_maxCoilPowerInWatts > 0.0)
             {
                 // The temperature term is evaluated at T = 32, and the result is truncated rather
                 // than rounded.
@@ -251,7 +251,10 @@ namespace HADS
                     // 82) and given 27 fraction bits. Truncation to Int16 wraps if the result
                     // falls outside -32768..32767.
                     ls = (Int16)(-1.0 * value * 5.4e10 / 5e10 / (m_heaterMaxCoilCurrent * 1000.0) / 82.0 * Math.Pow(2.0, 27));
-                    YtfTempCompSlope.Set((int)ls);
+                    if (m_heaterMaxCoilCurrent > 0.0)
+                    {
+                        YtfTempCompSlope.Set((int)ls);
+                    }
                     m_ytfTempCompSlopeInMHzPerDegC = value;
                 }
             }
