@@ -249,8 +249,14 @@ namespace HADS
 		private void ManzanitaPowerupItemChanged(object sender, CalFileChangedEventArgs e)
 		{
 			CalFileIndex index = (CalFileIndex)e.Index;
-			// Every cal value is converted to uint, including the gear. The gear is cast back to
-			// the enum below.
+			// The LatOffset entries have no hardware target here and may be negative, so they are
+			// skipped before conversion.
+			if (index == CalFileIndex.LatOffsetFine || index == CalFileIndex.LatOffsetCoarse)
+			{
+				return;
+			}
+			// Every other cal value is converted to uint, including the gear. The gear is cast back
+			// to the enum below.
 			uint val = Convert.ToUInt32(e.Value);
 			int i;
 
