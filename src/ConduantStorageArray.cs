@@ -114,7 +114,8 @@ namespace HADS
         public override List<Capture> GetCaptures()
         {
             List<Capture> caps = new List<Capture>();
-            Setup(null);
+            if (!m_Opened)
+                Setup(null);
             if (ValidHardware)
             {
                 uint size = m_Channel.XLRGetUserDirLength(XlrDeviceHandle);
