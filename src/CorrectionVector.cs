@@ -2,6 +2,7 @@ namespace HADS
 {
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -494,9 +495,9 @@ public class CorrectionVector
         for (int i = 0; i < m_Frequency.Count; i++)
         {
             // Each point is written as frequency, a tab, amplitude and CRLF, in list order. For
-            // example 1000 and 0.5 become "1000\t0.5\r\n". Values use the current culture's
+            // example 1000 and 0.5 become "1000\t0.5\r\n". Values use the invariant culture's
             // default number format.
-            sb.Append(String.Format("{0}\t{1}\r\n", m_Frequency[i], m_Amplitude[i]));
+            sb.Append(String.Format(CultureInfo.InvariantCulture, "{0}\t{1}\r\n", m_Frequency[i], m_Amplitude[i]));
         }
 
         return sb.ToString();
@@ -1507,7 +1508,7 @@ public class CorrectionVector
             }
         }
 
-        return tComp;
+        return found ? tComp : null;
     }
 
     #endregion
