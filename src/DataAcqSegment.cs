@@ -227,7 +227,7 @@ namespace HADS
 
                     // The gate is set up from the offset start/stop above, and the gate time uses
                     // the gate span at the same rate.
-                    SetupTG(Math.Abs(m_TGStop - m_TGStart) / m_SweepRate, true);
+                    SetupTG(Math.Abs(m_Stop.Freq - m_Start.Freq) / m_SweepRate, true);
                     m_SweepTime = Math.Abs(m_Stop.Freq - m_Start.Freq) / m_SweepRate;
                     // Must run last: it reads the final Start/Stop FracN values and SweepTime set
                     // just above.
