@@ -234,7 +234,6 @@ namespace HADS
 				if (m_Doubler)
 				{
 					extendedIfContainer.MaxIFBw *= 2;
-					extendedIfContainer.MaxSampleRate *= 2;
 				}
 			}
 
@@ -251,7 +250,6 @@ namespace HADS
 				if (m_Doubler)
 				{
 					extendedIfContainer.MaxIFBw *= 2;
-					extendedIfContainer.MaxSampleRate *= 2;
 				}
 			}
 		}
