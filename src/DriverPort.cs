@@ -612,9 +612,12 @@ namespace HADS
                         m_port.Mutex.ReleaseMutex();
                         break;
 
-                    // An event-overlap context neither clears its abort handler nor releases the
-                    // mutex here.
+                    // An event-overlap context clears its abort handler and overlap info and
+                    // releases the mutex here.
                     case ContextType.setEventOverlap:
+                        m_port.SetAbortHandler(null);
+                        m_port.SetEventOverlapInfo(null);
+                        m_port.Mutex.ReleaseMutex();
                         break;
                         
                     case ContextType.setAbortHandler:
