@@ -52,6 +52,7 @@ namespace HADS
     {
       m_sync = true;
 
+      InitValueMap(0, 0);
       InitValueMap(2, 0);
       InitValueMap(4, (int)(AttenLatchBitsValue.EnableLowEatt2Bits));
       InitValueMap(6, (int)(AttenLatchBitsValue.EnableLowEatt4Bits));
