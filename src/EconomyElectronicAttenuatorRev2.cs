@@ -41,6 +41,7 @@ namespace HADS
     {
       m_sync = true;
 
+      InitValueMap(0, 0);
       InitValueMap(2, 0);
       InitValueMap(4, (int)(AttenLatchBitsValue.EnableLowEatt2Bits));
       InitValueMap(6, (int)(AttenLatchBitsValue.EnableLowEatt4Bits));
@@ -211,7 +212,11 @@ namespace HADS
       else
       {
         int tmp = (int)Math.Floor(arg / m_StepValueInDB);
-        latchValue = m_ValueMap[m_StepValueInDB * tmp];
+        // 10, 12 and 14 dB have no key of their own and round down to the 8 dB key.
+        while (!m_ValueMap.TryGetValue(m_StepValueInDB * tmp, out latchValue))
+        {
+          tmp--;
+        }
       }
 
       return latchValue;
