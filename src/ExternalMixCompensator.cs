@@ -252,7 +252,7 @@ namespace HADS
 				case Agilent.Physics.IFTypes.IF_0_75_GHZ:
 					if (m_WBIF255Present)
 					{
-						m_IF_Cor = m_ExtMixIFCalCorrections[7];
+						m_IF_Cor = m_ExtMixIFCalCorrections[9];
 						xn = WIDE_BAND_IF_FREQ;
 					}
 					else
