@@ -217,6 +217,7 @@ namespace HADS
             }
             if (hasHighBand)
             {
+                limit = Math.Min(limit, this.m_OLHiBandNominal);
                 if (preamp.Contains(true))
                 {
                     limit = Math.Min(limit, this.m_OLHiBandPreamp);
