@@ -82,7 +82,7 @@ namespace HADS
             m_loopInterval = NORMSLEEP;
             // A Thread can be started only once; a second Start throws.
             m_OLMonitorThread.Start();
-            while (!m_OLMonitorThread.IsAlive) ;
+            while ((m_OLMonitorThread.ThreadState & ThreadState.Unstarted) != 0) ;
         }
 
 
@@ -127,8 +127,10 @@ namespace HADS
                     // nonzero, so allow up to 1000 ms for that first.
                     if (!m_OLMonitorThread.Join(1000))
                     {
-                        // Setting cancel signals the handle exposed as AbortHandle, then the
-                        // thread is waited on without a time limit.
+                        // AbortRequest is set so Run leaves its loop, and setting cancel signals
+                        // the handle exposed as AbortHandle; then the thread is waited on without
+                        // a time limit.
+                        m_AbortRequest = true;
                         cancel.Set();
                         m_OLMonitorThread.Join();
                     }
