@@ -146,6 +146,10 @@ namespace HADS
                                         newHwObjects.Add(c);
                                     }
                                 }
+                                else
+                                {
+                                    newHwObjects.Add(c);
+                                }
                             }
                             replaceList.AddRange(newHwObjects);
                             processed.Add(hardwareName);
