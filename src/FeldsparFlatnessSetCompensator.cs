@@ -74,10 +74,13 @@ namespace HADS
 				if ( set == null )
 				{
 					set = m_ReceiverApi.CurrentReceiverFlatnessSet.Clone() as ReceiverFlatnessSet;
-					// Insert shifts later entries up one place rather than replacing them. It
+					// An existing empty slot is replaced in place; otherwise Insert adds the set. It
 					// throws when step is greater than Count, so steps must be stored without
 					// gaps.
-					m_set.Insert( step, set );
+					if ( step < m_set.Count )
+						m_set[step] = set;
+					else
+						m_set.Insert( step, set );
 				}
 				else
 				{
