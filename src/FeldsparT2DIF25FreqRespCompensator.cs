@@ -270,7 +270,7 @@ namespace HADS
         public override double GetFilterStartFrequency(int state)
         {
             // The DIF is centered on 2.5MHz, so we just need half the bandwidth
-            return 2.5e6 + (state < dif10PathOffset ? -12.5e6 : -5.0e6);
+            return 2.5e6 + ((state % noStepGainOffset) < dif10PathOffset ? -12.5e6 : -5.0e6);
         }
 
         /// <summary>
@@ -280,9 +280,9 @@ namespace HADS
         /// <returns>frequency for stop of state in Hz</returns>
         public override double GetFilterStopFrequency(int state)
         {
-            // Below dif10PathOffset the span is 2.5 MHz ± 12.5 MHz, which is -10 to 15 MHz.
+            // For DIF25 states the span is 2.5 MHz ± 12.5 MHz, which is -10 to 15 MHz.
             // Otherwise it is ± 5 MHz, which is -2.5 to 7.5 MHz.
-            return 2.5e6 + (state < dif10PathOffset ? 12.5e6 : 5.0e6);
+            return 2.5e6 + ((state % noStepGainOffset) < dif10PathOffset ? 12.5e6 : 5.0e6);
         }
 
         /// <summary>
