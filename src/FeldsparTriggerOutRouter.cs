@@ -72,11 +72,9 @@ namespace HADS
                                         case TriggerSource.DSYNCin:
                                         case TriggerSource.BPSYNCin:
                                             {
-                                                // The line is claimed under the ToronadoTrigger
-                                                // hardware name, not m_requestID1. The release in
-                                                // the disable path uses m_requestID1, so it does not
-                                                // free this line.
-                                                m_scctTrigOut1 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_ToronadoTrigger.Name);
+                                                // The line is claimed under m_requestID1, the same
+                                                // ID the disable path uses to release it.
+                                                m_scctTrigOut1 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID1);
                                                 // Both a line and a gate must be granted. If either
                                                 // fails, the break leaves the mux unchanged, and
                                                 // whichever resource was granted stays claimed.
@@ -187,9 +185,9 @@ namespace HADS
                                         case TriggerSource.DSYNCin:
                                         case TriggerSource.BPSYNCin:
                                             {
-                                                // As on output 1, this line is claimed under the
-                                                // ToronadoTrigger name rather than m_requestID2.
-                                                m_scctTrigOut2 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_ToronadoTrigger.Name);
+                                                // As on output 1, this line is claimed under
+                                                // m_requestID2.
+                                                m_scctTrigOut2 = m_SharedTrigMgr.RequestSharedCardCageTriggerLine(m_requestID2);
                                                 m_gateTrigOut2 = m_SharedTrigMgr.RequestExtTrigOutGate(m_requestID2);
                                                 if ((m_scctTrigOut2 == SharedCardCageTrigger.UNKNOWN) ||
                                                      (m_gateTrigOut2 == Agilent.Physics.ExtTrigOutGate.UNKNOWN))
