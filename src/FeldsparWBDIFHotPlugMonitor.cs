@@ -114,13 +114,33 @@ namespace HADS
             if (parent != null)
             {
 
-                int numBytes = parent.m_Stream.EndRead(result);
-                parent.ParseBuffer(numBytes);
+                try
+                {
+                    int numBytes = parent.m_Stream.EndRead(result);
+                    if (numBytes == 0)
+                    {
+                        // End of stream, nothing more to read.
+                        return;
+                    }
 
-                parent.FireNotify();
+                    try
+                    {
+                        parent.ParseBuffer(numBytes);
 
-                // Start monitoring again.
-                parent.m_Stream.BeginRead(parent.m_Buffer, 0, 1024, new AsyncCallback(ProcessNotification), parent);
+                        parent.FireNotify();
+                    }
+                    catch (IndexOutOfRangeException)
+                    {
+                        // Event did not have the expected layout; skip it.
+                    }
+
+                    // Start monitoring again.
+                    parent.m_Stream.BeginRead(parent.m_Buffer, 0, 1024, new AsyncCallback(ProcessNotification), parent);
+                }
+                catch (Exception)
+                {
+                    // The channel can no longer be read; monitoring ends here.
+                }
             }
         }
 
@@ -136,16 +156,15 @@ namespace HADS
 
             string str = ascii.GetString(m_Buffer, 0, numBytes);
 
-            // Splitting on both space and colon yields empty entries between separators. The fixed
-            // indices rely on that exact layout, so a differently shaped event shifts every field
-            // or throws.
-            string[] parts = str.Split(" :".ToCharArray());
-            m_Action = parts[2];
-            m_SubsystemVendor = parts[3];
-            m_SubsystemDevice = parts[4];
-            m_Class = parts[5];
-            m_Vendor = parts[6];
-            m_Device = parts[7];
+            // Fields are separated by colons; surrounding spaces are trimmed. An event with too
+            // few fields throws.
+            string[] parts = str.Split(':');
+            m_Action = parts[1].Trim();
+            m_Vendor = parts[2].Trim();
+            m_Device = parts[3].Trim();
+            m_Class = parts[4].Trim();
+            m_SubsystemVendor = parts[5].Trim();
+            m_SubsystemDevice = parts[6].Trim();
         }
     }
 
