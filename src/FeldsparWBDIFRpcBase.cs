@@ -180,11 +180,17 @@ namespace HADS
             // The response should arrive in the same order as the requests
             ArgumentType type;
             uint size;
-            ReadArgHeader(out type, out size);	// The data should be in the order of the xmlfile
-            //    This order is the same as the Functional/OneWay order placed in the Test.x file by PhysicsServices
-            retVal = m_Reader.ReadInt32();
-            // Unlike the other Result overload, an exception from the read leaves the lock held.
-            Monitor.Exit(m_Lock);
+            try
+            {
+                ReadArgHeader(out type, out size);	// The data should be in the order of the xmlfile
+                //    This order is the same as the Functional/OneWay order placed in the Test.x file by PhysicsServices
+                retVal = m_Reader.ReadInt32();
+            }
+            finally
+            {
+                // Like the other Result overload, the lock is released even if the read throws.
+                Monitor.Exit(m_Lock);
+            }
 
             // The reply is a header plus one big-endian 32-bit value.
             return IPAddress.NetworkToHostOrder(retVal);
