@@ -62,7 +62,7 @@ namespace HADS
                 }
 
                 /* some hadses don't have any dif option, this modification makes LHWO backwards compatibility */
-                if (firstElement == false)
+                if (firstElement == false && customConstructionInfoList.Count > 0)
                 {
                     Agilent.Physics.CustomConstructionInfo info;
                     info = customConstructionInfoList[customConstructionInfoList.Count - 1];
