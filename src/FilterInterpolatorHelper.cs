@@ -135,6 +135,7 @@ namespace HADS
             // Calculate the desired start and end bins        
             int startBin = (int)Math.Ceiling((fs - f0) / delf);
             int endBin = (int)Math.Floor((fe - f0) / delf);
+            if (endBin == src.Points) endBin = src.Points - 1;
 
             // Copy the bins of interest into the frequency array and set size
             int newSize = endBin - startBin + 1;
