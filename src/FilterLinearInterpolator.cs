@@ -218,9 +218,8 @@ namespace HADS
                 int numStates = m_inputZones.Count;
                 for (int inIndex = 0; inIndex < numStates; inIndex++)
                 {
-                    // An input offset equal to zoneSize is still accepted, while an output needs
-                    // an offset strictly less than zoneSize.
-                    if (m_inputOffsets[inIndex] <= zoneSize)
+                    // Both inputs and outputs need an offset strictly less than zoneSize.
+                    if (m_inputOffsets[inIndex] < zoneSize)
                     {
                         inputStates.Add(m_inputZones[inIndex] * zoneSize + m_inputOffsets[inIndex]);
                     }
@@ -347,9 +346,13 @@ namespace HADS
 
             // now calc the Y for each state and solve for interp coeffs
             m_maxError = 0;
-            for (int outIndex = 0; outIndex < m_outputStates.Count; outIndex++)
+            for (int outIndex = 0; outIndex < m_outputOffsets.Count; outIndex++)
             {
-                int outputState = m_outputStates[outIndex];
+                if (m_outputOffsets[outIndex] >= m_zoneSize)
+                {
+                    continue;
+                }
+                int outputState = m_zoneSize * m_outputZones[outIndex] + m_outputOffsets[outIndex];
                 DspVector vo = FilterInterpolatorHelper.GetFrequencyVector(stepCalFilterTable[outputState].Coefficients, Fs, m_bw, m_fc);
                 for (int i = 0; i < 2 * rows; i++)
                 {
@@ -401,9 +404,16 @@ namespace HADS
             if (m_worseErrorState >= 0 && m_inputStates.Count > 0 && m_outputStates.Count > 0)
             {
                 Complex[] newCoeffs = new Complex[stepCalFilterTable[m_worseErrorState].Coefficients.Length];
-                // IndexOf uses the current outputs, which come from in-zone entries only; this
-                // matches the table rows only when every output offset fits in the zone.
-                int outIndex = m_outputStates.IndexOf(m_worseErrorState);
+                // The table rows follow the raw zone and offset lists, as in Interpolate and
+                // CreateCoeffs, so the row is looked up there.
+                int outIndex = -1;
+                for (int i = 0; i < m_outputOffsets.Count && outIndex < 0; i++)
+                {
+                    if (m_outputOffsets[i] < m_zoneSize && m_zoneSize * m_outputZones[i] + m_outputOffsets[i] == m_worseErrorState)
+                    {
+                        outIndex = i;
+                    }
+                }
                 Evaluate(stepCalFilterTable, outIndex, newCoeffs);
 
                 DspVector vo = FilterInterpolatorHelper.GetFrequencyVector(stepCalFilterTable[m_worseErrorState].Coefficients, Fs, m_bw, m_fc);
