@@ -216,10 +216,11 @@ namespace HADS
         public static void ClearFlatnessPiecesHT()
         {
 
-            // Resets loaded entries in place rather than removing them, because the table may be
-            // enumerated while this runs.
+            // Collects loaded entries first, then replaces each one with an unloaded key and a 0
+            // value once the enumeration is done.
             IDictionaryEnumerator enumerator;
             FlatnessParameters tempFlatParams;
+            List<FlatnessParameters> cachedKeys = new List<FlatnessParameters>();
 
             if (m_CurCacheSize > 0)
             {
@@ -232,11 +233,15 @@ namespace HADS
                     tempFlatParams = de.Key as FlatnessParameters;
                     if (tempFlatParams.Cache == true)
                     {
-                        // This only changes the local DictionaryEntry copy, so the table value
-                        // itself stays as it was.
-                        de.Value = 0;
-                        tempFlatParams.Cache = false;
+                        cachedKeys.Add(tempFlatParams);
                     }
+                }
+                foreach (FlatnessParameters cachedKey in cachedKeys)
+                {
+                    m_FlatnessDataHT.Remove(cachedKey);
+                    FlatnessParameters resetParams = new FlatnessParameters(cachedKey);
+                    resetParams.Cache = false;
+                    m_FlatnessDataHT[resetParams] = 0;
                 }
                 m_CurCacheSize = 0;
             }
@@ -261,7 +266,7 @@ namespace HADS
             {
                 keepGoing = true;
                 endLoc = 0;
-                while (keepGoing)
+                while (keepGoing && tempVector.Count >= 4)
                 {
                     startF = System.Convert.ToDouble(tempVector[endLoc]);
                     stopF = System.Convert.ToDouble(tempVector[endLoc + 2]);
@@ -300,7 +305,7 @@ namespace HADS
             if (RefVector.Count >= 4 && (tempVector.Count % 2) == 0)
             {
                 keepGoing = true;
-                while (keepGoing)
+                while (keepGoing && RefVector.Count >= 4)
                 {
                     badVectorLen = RefVector.Count - 2;
                     stopF = System.Convert.ToDouble(RefVector[badVectorLen]);
