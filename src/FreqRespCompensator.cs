@@ -378,7 +378,7 @@ namespace HADS
 
             // Row 0 of each slope table holds a DateTime entry, not band data. It is stored under
             // the "DateTime" key so it cannot collide with a band-path key.
-            List<int> indices = cf.Indices;
+            List<int> indices = (cf != null) ? cf.Indices : new List<int>();
             string key;
             for (int m = 0; m < indices.Count; m++)
             {
@@ -1082,7 +1082,7 @@ namespace HADS
             }
 
             theFlatness.CreateFlatnessCorrection();
-            if (bands.Count == 1)
+            if (bands.Count == 1 && corrKey != null)
             {
                 // The cache is emptied once it reaches MaxNumFlatnessVecton (100) entries, and the
                 // new vector is then added.
