@@ -1277,18 +1277,17 @@ namespace HADS
             // bracket it when it lies inside the range.
             int index = FindIndex(Freq, FreqOffset, FreqSize, point);
 
-            // This compares against FreqSize, not FreqOffset+FreqSize, so a non-zero offset puts
-            // the past-the-end index at FreqOffset+FreqSize and it falls through to interpolation
-            // instead.
-            if (index == FreqSize)
+            // The past-the-end index of the slice is FreqOffset+FreqSize; amplitude indices are
+            // mapped through AmpOffset.
+            if (index == FreqOffset + FreqSize)
             {
                 // Use the last element
-                newAmp = Amp[index - 1];
+                newAmp = Amp[AmpOffset + index - FreqOffset - 1];
             }
             else if (index == FreqOffset)
             {
                 // Use the first element
-                newAmp = Amp[index];
+                newAmp = Amp[AmpOffset];
             }
             else 
             {
@@ -1297,7 +1296,7 @@ namespace HADS
                 if (FreqSize >= 2 && AmpSize >= 2)
                 {
                     // Interpolate the amplitude at the point
-                    newAmp = LinearInterpolate(Amp[index - 1], Amp[index], FindRatio(Freq, index, point));
+                    newAmp = LinearInterpolate(Amp[AmpOffset + index - FreqOffset - 1], Amp[AmpOffset + index - FreqOffset], FindRatio(Freq, index, point));
                 }
                 else
                 {
