@@ -475,7 +475,7 @@ namespace HADS
 
             int oldLatchValue = GetLatchValue();
 
-            // A value between map entries maps to latch 0, because TryGetValue writes 0 on a miss.
+            // A value between map entries maps to the latch setting of the nearest map entry.
             int newLatchValue = GetLatchMapping(valueInDB);
 
             // Don't set the latch for nothing...
@@ -607,7 +607,18 @@ namespace HADS
             }    
             else
             {
-                m_ValueMap.TryGetValue(valueInDB, out latchValue);
+                if (!m_ValueMap.TryGetValue(valueInDB, out latchValue))
+                {
+                    double nearestDistance = Double.MaxValue;
+                    foreach (KeyValuePair<double,int> kvp in m_ValueMap)
+                    {
+                        if (Math.Abs(kvp.Key - valueInDB) < nearestDistance)
+                        {
+                            nearestDistance = Math.Abs(kvp.Key - valueInDB);
+                            latchValue = kvp.Value;
+                        }
+                    }
+                }
             }
 
             return latchValue;
