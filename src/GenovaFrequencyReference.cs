@@ -1611,8 +1611,8 @@ namespace HADS
 			gainToRealize /= 4.44;
 			gainToRealize /= 1.305;
 			gainToRealize = 20 * Math.Log10(gainToRealize);
-			// The gain settings are 1..7, and the index returned by the range search maps to
-			// setting index + 1. Index 1 is never returned, so setting 2 is never chosen.
+			// The gain settings are 1..7, and table row ii (1..6) returned by the range search
+			// holds the gain of setting ii, so setting 7 is never chosen.
 			int[] intGainList = new int[7];
 			for (int i = 0; i < intGainList.Length; i++)
 				intGainList[i] = i + 1;
@@ -1623,12 +1623,12 @@ namespace HADS
 			if (lowRangeBestRatio.Ratio < highRangeBestRatio.Ratio)
 			{
 				Ref100MHZPllGainRange = 0;
-				Ref100MHZPllGain = intGainList[lowRangeBestRatio.Index];
+				Ref100MHZPllGain = intGainList[lowRangeBestRatio.Index - 1];
 			} 
 			else 
 			{				
 				Ref100MHZPllGainRange = 1;
-				Ref100MHZPllGain = intGainList[highRangeBestRatio.Index];
+				Ref100MHZPllGain = intGainList[highRangeBestRatio.Index - 1];
 			}
 		}
 
@@ -1795,11 +1795,11 @@ namespace HADS
 			double minDifDelta = 0;
 			for (int ii = 1; ii < m_rangeZeroValues.Length; ii++) 
 			{
-				// Table entry 0 is skipped. The first entry compared (ii = 1) is recorded as index
-				// 0, and later matches store their own ii.
+				// Table entry 0 is skipped. Every match, including the first entry compared
+				// (ii = 1), stores its own ii.
 				if (ii == 1) 
 				{
-					ratioIndex.Index = 0;
+					ratioIndex.Index = ii;
 					ratioIndex.Ratio = Math.Abs(gainValue - m_rangeZeroValues[ii]);
 				} 
 				else 
@@ -1826,7 +1826,7 @@ namespace HADS
 			{
 				if (ii == 1) 
 				{
-					ratioIndex.Index = 0;
+					ratioIndex.Index = ii;
 					ratioIndex.Ratio = Math.Abs(gainValue - m_rangeOneValues[ii]);
 				} 
 				else 
