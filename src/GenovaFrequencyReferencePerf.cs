@@ -755,7 +755,7 @@ namespace HADS
                     }
                     else
                     {
-                        Ref100MHZPllMode0Latch.Set(0);
+                        Ref100MHZPllMode2Latch.Set(0);
                     }
                 }
             }
@@ -1584,6 +1584,7 @@ namespace HADS
                 Calculate100MHZPllGainSetting(m_PhaseDetFreq, false);
 
                 Ref100MHZPLLAmpMode = saveAmpMode;
+                Calculate100MHZPllGainSetting(m_PhaseDetFreq, false);
                 Ref100MHZPLLUnlockSrc = saveRef100MHZPLLUnlockSrc;
 
                 WaitFor100MHzPLLUnlockStatus();
