@@ -526,7 +526,7 @@ namespace HADS
 				m_NeedPllGainCalc = false;
 
 				//Turn off unlock status reporting
-				GenovaFrequencyReference.Vcxo100MHzPLLMode tempStatus = m_Ref100MHZPLLAmpMode;
+				GenovaFrequencyReference.Vcxo100MHzPLLMode tempStatus = Ref100MHZPLLAmpMode;
 				// The caller's loop mode and unlock-source setting are saved here because they are
 				// forced below while switching and restored once the VCXO has settled.
 				bool tempUnlockSrc = Ref100MHZPLLUnlockSrc;
@@ -563,6 +563,7 @@ namespace HADS
 				Calculate100MHZPllGainSetting(m_PhaseDetFreq, false);
 				// Return the unlock indicator status
 				Ref100MHZPLLAmpMode = tempStatus;
+				Calculate100MHZPllGainSetting(m_PhaseDetFreq, false);
 				Ref100MHZPLLUnlockSrc = tempUnlockSrc;
 				// Make sure the Ref 100 MHz VCXO is locked before enabling interrupts
 				WaitFor100MHzPLLUnlockStatus();

@@ -112,11 +112,11 @@ namespace HADS.Tests
                 Assert.True(reference.TuningCurveCoefficientsValid);
                 Assert.Equal(33500ul, hwMgr.GetLatch("Ref10MHZTuneDac_0").Value);
                 // Internal path, no divider, divide-by-6 PLL; loop gain from the tuning curve
-                // (slope 150 + 4 * 12 V at the read tune voltage, extra-wide loop).
+                // (slope 150 + 4 * 12 V at the read tune voltage, narrow loop).
                 Assert.Equal(2ul, hwMgr.GetLatch("RefTimebaseRfPath_0").Value);
                 Assert.Equal(0ul, hwMgr.GetLatch("RefDividerPathEnable_0").Value);
                 Assert.Equal(1ul, hwMgr.GetLatch("RefPllDiv6Mode_0").Value);
-                Assert.Equal(34ul, hwMgr.GetLatch("RefVcxo100MHzPLLLoopGainAlign_0").Value);
+                Assert.Equal(5ul, hwMgr.GetLatch("RefVcxo100MHzPLLLoopGainAlign_0").Value);
                 // Armed for the opposite edges: VCXO unlock, external reference found, valid.
                 Assert.Equal(0x08001003ul, hwMgr.GetLatch("RefInterruptsEnable_0").Value);
 
