@@ -548,8 +548,8 @@ namespace HADS
             LogicalMeasHW hardware;
             hardware = hwMgr.GetHardware("RFIORF");
             // The "as" cast leaves m_RFIORF null if the manager has no RFIORF or returns another
-            // type. Reset, the sequencing methods and SetRfioPath all dereference it, so they then
-            // throw NullReferenceException.
+            // type. Reset and the sequencing methods dereference it, so they then throw
+            // NullReferenceException.
             m_RFIORF = hardware as RFIORF;
         }
 
@@ -736,7 +736,8 @@ namespace HADS
         // ******************** LogicalRFIOControl::SetRfioPath *************************
         private void SetRfioPath(uint RfioSetting)
         {
-            m_RFIORF.RfioHopRamEnableMask = 0x00;
+            if (m_RFIORF != null)
+                m_RFIORF.RfioHopRamEnableMask = 0x00;
             RfioSwitchCtrl = ComputeRfioSetting(RfioSetting);
         }
 
