@@ -1083,11 +1083,13 @@ namespace HADS
 			IEnumerator e = m_TrigCapabilities.GetEnumerator();
 			while(e.MoveNext()) 
 			{ 
-				// If no trigger name matches, the loop ends with retVal holding the last element
-				// rather than null. It is null only when the list is empty.
-				retVal = (TriggerCapabilitiesContainer)e.Current;
-				if (String.Equals(retVal.GetTriggerName() , name))
+				// If no trigger name matches, retVal stays null.
+				TriggerCapabilitiesContainer curr = (TriggerCapabilitiesContainer)e.Current;
+				if (String.Equals(curr.GetTriggerName() , name))
+				{
+					retVal = curr;
 					break;
+				}
 			}
 			return retVal;
 		}
