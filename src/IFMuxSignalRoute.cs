@@ -271,9 +271,9 @@ namespace HADS
                 m_AuxIFOutAttenErr = (value - truncatedValue); // assigns the remainder to the CalFactor.
                 if (value < lowestPossibleValue)
                 {
-                    // Below the minimum, value minus floor is negative, so the sign is flipped to
-                    // keep the reported error positive.
-                    m_AuxIFOutAttenErr *= -1;
+                    // Below the minimum, value minus the minimum is negative, which keeps the
+                    // same sign convention as the floor case.
+                    m_AuxIFOutAttenErr = (value - lowestPossibleValue);
                 }
             }
         }

@@ -145,10 +145,10 @@ namespace HADS.Tests
             Assert.Equal(10ul, atten.Value);
             Assert.Equal(0.25, mux.GetAuxIFOutAttenErr(), 12);
 
-            // Below the attenuator's 0 dB the error stays positive.
+            // Below the attenuator's 0 dB the error is the value minus the minimum, negative.
             mux.AuxIFOutAtten = -2.5;
             Assert.Equal(0ul, atten.Value);
-            Assert.Equal(2.5, mux.GetAuxIFOutAttenErr(), 12);
+            Assert.Equal(-2.5, mux.GetAuxIFOutAttenErr(), 12);
 
             // 322.5 MHz + 200 MHz lies above the 450 MHz VCO: clamped to code 900.
             mux.ArbAuxIFOutFreq = 200e6;
