@@ -54,7 +54,7 @@ namespace HADS
         #region Construction
         public ILBControl()
         {
-            // The thread is created once here, and a .NET thread can be started only once.
+            // A .NET thread can be started only once, so Init creates a fresh one for each start.
             m_Thread = new Thread(new ThreadStart(QueueOnInterrupt));
         }
         #endregion
@@ -72,6 +72,7 @@ namespace HADS
             // The state check keeps Init from starting the thread a second time.
             if (m_Thread != null && m_State != ThreadState.Running)
             {
+                m_Thread = new Thread(new ThreadStart(QueueOnInterrupt));
                 m_Thread.Name = "SRQnInterrupt" + this.Suffix;
                 m_Thread.Priority = ThreadPriority.Normal;
                 // A fixed culture keeps number formatting on the interrupt thread the same on
