@@ -334,9 +334,12 @@ namespace HADS
         private object CreateAndPopulateClass(XElement memberXml, Type type)
         {
             String name = memberXml.Name.ToString();
-            // A null result from a failed construction still goes to PopulateObjectFromXml, where
-            // GetType would throw.
+            // A null result from a failed construction is returned without being populated.
             object memberValue = InstantiateUsingDefConstructor(type, name);
+            if (memberValue == null)
+            {
+                return null;
+            }
 
             // if the free node has children (subElements) then recurse
             this.PopulateObjectFromXml(memberValue, memberXml, name);
