@@ -526,10 +526,11 @@ namespace HADS
             // The byte is widened to UInt64 for the comparison with the 64-bit shadow.
             if (value != m_shadow)
             {
-                // The shadow is updated before the native write, so a failed write still records
-                // the value; a retry with the same value is then skipped.
-                m_shadow = value;
+                // The shadow is updated only after a successful native write, so a retry with the
+                // same value after a failure is forwarded again.
                 bRet = base.Set(value);
+                if (bRet)
+                    m_shadow = value;
             }
                 
             return bRet;
@@ -543,8 +544,9 @@ namespace HADS
             bool bRet = true;
             if (value != m_shadow)
             {
-                m_shadow = value;
                 bRet = base.Set(value);
+                if (bRet)
+                    m_shadow = value;
             }
             
             return bRet;
@@ -558,8 +560,9 @@ namespace HADS
             bool bRet = true;
             if (value != m_shadow)
             {
-                m_shadow = value;
                 bRet = base.Set(value);
+                if (bRet)
+                    m_shadow = value;
             }
             
             return bRet;
@@ -592,8 +595,9 @@ namespace HADS
             bool bRet = true;
             if (value != m_shadow)
             {
-                m_shadow = value;
                 bRet = base.Set(value);
+                if (bRet)
+                    m_shadow = value;
             }
             
             return bRet;
