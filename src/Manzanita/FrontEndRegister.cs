@@ -18,6 +18,7 @@ namespace HADS.Manzanita
 		/// </summary>
 		public override void Bind(HardwareManager hwMgr)
 		{
+			base.Bind(hwMgr);
 			LatchHelperHardwareManager	lhhwm = new LatchHelperHardwareManager(hwMgr, this);
 
 			m_chargeCompAdj.Bind(lhhwm);
