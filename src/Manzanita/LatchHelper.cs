@@ -469,7 +469,7 @@ namespace HADS.Manzanita
 
                 // Convert from m_bits bit 2's complement
                 // (binary xor is its own inverse)
-                int negator = Max + 1;
+                int negator = 1 << (Bits - 1);
                 ret = (ret ^ negator) - negator;
                 return ret;
             }
