@@ -94,8 +94,9 @@ namespace HADS
                m_CurrentValueInDB = value;
                transitionFlag = (int)(value);
                // the value 20 is copied from python code        
-               if (((lastValue >= 20) && (transitionFlag < 20)) ||
-                   ((lastValue < 20) && (transitionFlag >= 20)))
+               // Latch codes 0-30 hold totals of 20 dB and above; codes 32-51 hold lower totals.
+               if (((lastValue <= 30) && (transitionFlag < 20)) ||
+                   ((lastValue > 30) && (transitionFlag >= 20)))
                {
                        // This throws if Bind did not find HardwareStatistics.
                        m_hardwareStatistics.IncrementFixedAtten();
@@ -134,8 +135,9 @@ namespace HADS
                 // below 20.
                 transitionFlag = (int)(value);
                 // the value 20 is copied from python code        
-                if (((lastValue >= 20) && (transitionFlag < 20)) ||
-                    ((lastValue < 20) && (transitionFlag >= 20)))
+                // Latch codes 0-30 hold totals of 20 dB and above; codes 32-51 hold lower totals.
+                if (((lastValue <= 30) && (transitionFlag < 20)) ||
+                    ((lastValue > 30) && (transitionFlag >= 20)))
                 {
                     m_hardwareStatistics.IncrementFixedAtten();
                 }
