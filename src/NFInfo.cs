@@ -463,9 +463,9 @@ namespace HADS
 				}
 				if((0UL != (NegativeSign & result)))
 				{
-					// If the masked part reaches the sign bit, the whole result saturates to all
-					// ones before any negation.
-					result = MaxULVal;
+					// If the masked part reaches the sign bit, the whole result saturates to the
+					// largest positive value before any negation.
+					result = MaxIncBitVal;
 				}
 				else
 				{
@@ -591,7 +591,7 @@ namespace HADS
 						// clamps to MinCompBitVal.
 						decprod = 1;
 					}
-					if((NFCompInfo.MinCompBitVal > decprod) || (0 <= decprod))
+					if((NFCompInfo.MinCompBitVal > decprod) || (0 < decprod))
 					{
 						decprod = NFCompInfo.MinCompBitVal;
 					}
