@@ -518,7 +518,7 @@ namespace HADS
                                 false
                                 );
                     }
-                    else if (i == 0)
+                    else
                     {
                         // the mixer gain for tertiary zone is based on narrow IF, but the gain linearization is done using 70MHz,
                         // need to get the system gain for 70 MHz here
@@ -971,12 +971,19 @@ namespace HADS
     public class NoiseCorrectionCompensatorEconomy : NoiseCorrectionCompensator
     {
         /// <summary>
-        /// Does not call base.Bind, so the gain and frequency response compensators and the other
-        /// calibration handlers are not hooked up here.
+        /// Calls base.Bind, then removes the standard mixing band break handler so that only the
+        /// economy break table sets the stop frequencies.
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
-            BasicCalFile calFile = AlignDataFactory.Instance.GetCalFile("DoubleVCOMixingBandBreaks") as BasicCalFile;
+            base.Bind(hwMgr);
+            BasicCalFile calFile = AlignDataFactory.Instance.GetCalFile("MixingBandBreaks") as BasicCalFile;
+            if (calFile != null)
+            {
+                calFile.ItemChanged -= MixingBandBreaksRowChanged;
+            }
+
+            calFile = AlignDataFactory.Instance.GetCalFile("DoubleVCOMixingBandBreaks") as BasicCalFile;
             if (calFile != null)
             {
                 calFile.ItemChanged += DoubleVCOMixingBandBreaksRowChanged;

@@ -284,12 +284,7 @@ namespace HADS
                             systemGain_dB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preSelected, preampOn, eAttenState
                                                                             , lowBandSwitchOff, IFTypes.ResBwIndependent, false);
                         }
-                        // We use the for loop to start the bucket index at startIdx, which may not be 0.
-                        // So there is no way to figure out whether or not this is the first point.
-                        // In the software IF path, this compensator is supposed to be called only once
-                        // so the system gain will remain as 0.0 if this compensator didn't go through
-                        // this block.
-                        else if (i == 0)
+                        else
                         {
                             systemGain_dB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preSelected, preampOn, eAttenState
                                                                             , lowBandSwitchOff, IFTypes.ResBwIndependent, false);
