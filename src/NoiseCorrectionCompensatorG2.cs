@@ -25,7 +25,7 @@ namespace HADS
         static protected bool m_PreselBypassExist = false;
         /// <summary>
         /// This is null when the alignment info cal file is missing. Bind then skips the event
-        /// subscription, but Init still indexes into it.
+        /// subscription, and Init skips the alignment-complete check.
         /// </summary>
         protected BasicCalFile AlignmentInfo;
         // Alignment obtained noise model parameters
@@ -90,7 +90,7 @@ namespace HADS
             }
             // This is an exact floating-point comparison. The event handler is looser and treats
             // any value of 1.0 or more as aligned.
-            if (AlignmentInfo[(int)NoiseModelAlg_Item.Alignment_Complete] == 1.0)
+            if (AlignmentInfo != null && AlignmentInfo[(int)NoiseModelAlg_Item.Alignment_Complete] == 1.0)
             {
                 m_Aligned = true;
                 LoadNoiseModelParameters();
