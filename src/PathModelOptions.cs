@@ -148,7 +148,7 @@ namespace HADS
                 // Options are applied in array order; the max-style branches only ever raise a
                 // limit, so for them order does not matter, but the later branches assign directly
                 // and the last matching option wins.
-                for (int i = 0; i < m_Options.Length; i++)
+                for (int i = 0; hwcap != null && i < m_Options.Length; i++)
                 {
                     // Options without an entry in the table are ignored rather than rejected.
                     if (m_OptionKeys.ContainsKey(m_Options[i].ToString()))
@@ -264,7 +264,10 @@ namespace HADS
                 }
                 // Writes the adjusted row back so the new limits take effect for later readers of
                 // the calibration file.
-                file.SetRow(hwcap);
+                if (hwcap != null)
+                {
+                    file.SetRow(hwcap);
+                }
             }
         }
 
