@@ -60,13 +60,13 @@ namespace HADS
 			SetMask(m_Rfio8Portswitches4567, port4567, 0x011111);
 		}
 		/// <summary>
-		/// Leaves only the low-power common bit set in both groups, matching what EnableTxPorts
+		/// Sets the low-power common bit and every port bit in both groups, matching what EnableTxPorts
 		/// writes with lowPowerPathOn and every port off.
 		/// </summary>
 		public override void DisableAllTxPorts()
 		{
-      SetMask(m_Rfio8Portswitches0123, 0x010000, 0x011111);
-      SetMask(m_Rfio8Portswitches4567, 0x010000, 0x011111);
+      SetMask(m_Rfio8Portswitches0123, 0x011111, 0x011111);
+      SetMask(m_Rfio8Portswitches4567, 0x011111, 0x011111);
 		}
 
 		public override void DoOrderedInit()
