@@ -1371,7 +1371,7 @@ namespace HADS
             {
                 for (int iFreq = indexMin; iFreq < indexMax; ++iFreq)
                 {
-                    DumpTxPortDeltasAtIndex(reportBuilder, iPort, iFreq, 0, NUM_TX_ATTEN_STEP, mindelta, maxdelta);
+                    DumpTxPortDeltasAtIndex(reportBuilder, iPort, iFreq, 0, NUM_TX_ATTEN_STEP - 1, mindelta, maxdelta);
                 }
 
             }
