@@ -112,7 +112,7 @@ namespace HADS
             // calculation, so the base always works with the latest value from the gain offset
             // table.
             RfPreselSecondInputOffset = m_RfSecondGainOffset;
-            base.CalculateDANL(parms, bucketList, 0);
+            base.CalculateDANL(parms, bucketList, startIdx);
         }
 
         private void RFPreselBypassRf2InputNoiseDensityRowChanged(object sender, CalFileChangedEventArgs e)
