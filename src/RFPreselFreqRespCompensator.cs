@@ -1188,10 +1188,11 @@ namespace HADS
         /// <param name="e">FlatnessCalFileChangedEventArgs</param>
         private void RFFlatnessValuesRowChanged(object sender, FlatnessCalFileChangedEventArgs e)
         {
-            // Only the flag is set here. The reload happens in the next GetRFFlatnessCorrection on
-            // a preselected non-electronic path.
+            // The flag is set and the cached corrections are dropped here. The reload happens in
+            // the next GetRFFlatnessCorrection on a preselected non-electronic path.
             if (m_getInputThruFlatness == false)
                 m_getInputThruFlatness = true;
+            m_RFPreselFlatnessCorrectionsHT.Clear();
 
         }
 
