@@ -562,8 +562,8 @@ namespace HADS
                     m_rfpreselInputControlRev1.RadiatedOverloadThreshold = curRFPreselSegment.RFPreselOverloadDac;
                     m_radiatedFilterControlRev1.SetupSweep(segment);
                     m_rfpreselInputControlRev1.ResetHardwareOverload();
-                    // The R-band switch is on for bands whose name contains "1G" or "3G7".
-                    RFPreselRBandState = ((curRFPreselSegment.Band.ToString().Contains("1G")) || (curRFPreselSegment.Band.ToString().Contains("3G7")));
+                    // The R-band switch is on for bands whose name contains "1G", "2G" or "3G7".
+                    RFPreselRBandState = ((curRFPreselSegment.Band.ToString().Contains("1G")) || (curRFPreselSegment.Band.ToString().Contains("2G")) || (curRFPreselSegment.Band.ToString().Contains("3G7")));
                 }
                 else if ((m_conductedFilterControlRev1 != null) && 
                          curRFPreselSegment.RFPreselectorActive && 
