@@ -193,8 +193,7 @@ namespace HADS
             {
                 routeSetting = RFECal;
             }
-            else if (preampRoute == FESignalRoute.PreampRouteSelectEnum.Preamp ||
-                preampRoute == FESignalRoute.PreampRouteSelectEnum.PreampBypass)
+            else if (preampRoute == FESignalRoute.PreampRouteSelectEnum.Preamp)
             {
                 routeSetting = RFPreamp;
             }
@@ -228,7 +227,7 @@ namespace HADS
 			// The stored attenuation is reapplied only when the attenuator route is the one
 			// actually chosen, that is when neither ECal nor a preamp route took priority.
 			if ((m_ECalRoute != FESignalRoute.ECalRouteSelectEnum.ECal) && 
-                (m_PreampRoute != FESignalRoute.PreampRouteSelectEnum.Preamp && m_PreampRoute != FESignalRoute.PreampRouteSelectEnum.PreampBypass) && 
+                (m_PreampRoute != FESignalRoute.PreampRouteSelectEnum.Preamp) && 
                 (m_ElecAttenRoute == FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten) )
 			{
 				m_ElecAtten.CurrentValueInDB = m_ElecAttenValueInDB;
