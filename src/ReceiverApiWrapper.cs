@@ -67,6 +67,7 @@ namespace HADS
         protected double[] m_ShiftedArray;
         protected double m_FlatnessFilterGain;
         protected Boolean m_correctionFilterStale = true;
+        protected Boolean[] m_channelFlatnessStale = new Boolean[0];
         protected double m_flatBandwidth;
         protected Boolean m_shapeWindow = false;
         protected double m_FlatnessVideoShift = 0;
@@ -670,7 +671,7 @@ namespace HADS
             // Only channels 0 and 1 are handled; any other value is ignored.
             if (channel < 2)
             {
-                this.ReceiverApi.Channels[channel].InputFilter.Shape = Filter.FilterShapes.GAUSSIAN;
+                this.ReceiverApi.Channels[channel].InputFilter.Shape = Filter.FilterShapes.BYPASS;
                 foreach (ReceiverInputFilter inp in m_InputFilters)
                     inp.SetStale((UInt32)channel, true);
             }
@@ -696,7 +697,14 @@ namespace HADS
             UInt32 channel = (UInt32)sChannel;
             // Also recomputes when the caller switches between the normal and the extended window,
             // even if no correction data changed.
-            if (CorrectionFilterStale || m_WindowExtended != extendWindow)
+            if (m_correctionFilterStale)
+            {
+                m_channelFlatnessStale = new Boolean[m_FlatnessSet.FlatnessData.Length];
+                for (int i1 = 0; i1 < m_channelFlatnessStale.Length; ++i1)
+                    m_channelFlatnessStale[i1] = true;
+            }
+            Boolean channelStale = sChannel < m_channelFlatnessStale.Length && m_channelFlatnessStale[sChannel];
+            if (channelStale || m_WindowExtended != extendWindow)
             {
                 if (ComputeFlatness(sChannel, extendWindow))
                 {
@@ -740,6 +748,8 @@ namespace HADS
             }
             // Cleared even when no correction could be computed, so an empty set is not retried
             // until data or the window choice changes.
+            if (sChannel < m_channelFlatnessStale.Length)
+                m_channelFlatnessStale[sChannel] = false;
             m_correctionFilterStale = false;
             return true;
         }
