@@ -42,7 +42,7 @@ namespace HADS
 
                 foreach (double[] re in m_PhaseData[i])
                 {
-                    resultCopy.m_PhaseData[i].Add(re);
+                    resultCopy.m_PhaseData[i].Add((double[])re.Clone());
                 }
             }
 
@@ -58,7 +58,7 @@ namespace HADS
         {
             for (int i = 0; i < 2; ++i)
             {
-                if (m_FlatnessData[i].Count == copy.m_FlatnessData[i].Count)
+                if (m_FlatnessData[i].Count == copy.m_FlatnessData[i].Count && SameLengths(m_FlatnessData[i], copy.m_FlatnessData[i]))
                 {
                     List<double[]>.Enumerator stepCorrectionEnumStart = m_FlatnessData[i].GetEnumerator();
                     List<double[]>.Enumerator stepCorrectionEnumCopy = copy.m_FlatnessData[i].GetEnumerator();
@@ -82,7 +82,7 @@ namespace HADS
                     {
                         {
                             {
-                                if (m_PhaseData[i].Count == copy.m_PhaseData[i].Count)
+                                if (m_PhaseData[i].Count == copy.m_PhaseData[i].Count && SameLengths(m_PhaseData[i], copy.m_PhaseData[i]))
                                 {
                                     List<double[]>.Enumerator stepCorrectionEnumStart = m_PhaseData[i].GetEnumerator();
                                     List<double[]>.Enumerator stepCorrectionEnumCopy = copy.m_PhaseData[i].GetEnumerator();
@@ -106,6 +106,18 @@ namespace HADS
                     }
                 }
             }
+        }
+
+        private static bool SameLengths(List<double[]> a, List<double[]> b)
+        {
+            for (int k = 0; k < a.Count; ++k)
+            {
+                if (a[k].Length != b[k].Length)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public void Set(ReceiverFlatnessSet newSet)
