@@ -683,7 +683,7 @@ namespace HADS
 
             // Row 0 is stored under "DateTime". Every other row is stored under a band and path
             // key, which GetSystemGainTemperatureSlope looks up.
-            List<int> indices = basicCalFile.Indices;
+            List<int> indices = basicCalFile != null ? basicCalFile.Indices : new List<int>();
             for (int i = 0; i < indices.Count; i++)
             {
                 string key;
@@ -701,7 +701,7 @@ namespace HADS
                     // Only every fourth row starting at 1 (1, 5, 9 … 41) is also copied into
                     // m_tcOffsetBxNorm, at (index - 1) / 4. For example, row 9 goes to slot 2 and
                     // row 41 to slot 10, the last of the 11 slots.
-                    if (((index - 1) % 4) == 0 && (index < 100))
+                    if (((index - 1) % 4) == 0 && (index <= 44))
                     {
                         m_tcOffsetBxNorm[((index - 1) / 4)] = sysGainTempSlopePerPath;
                     }
@@ -717,7 +717,7 @@ namespace HADS
                     basicCalFile.ItemChanged += SystemGainTemperatureSlopePAARowChanged;
                 }
 
-                indices = basicCalFile.Indices;
+                indices = basicCalFile != null ? basicCalFile.Indices : new List<int>();
                 for (int i = 0; i < indices.Count; i++)
                 {
                     string key;
@@ -732,7 +732,7 @@ namespace HADS
                     {
                         key = BandPathHashKey.BuildBandPathHashKey(index);
 
-                        if (((index - 1) % 4) == 0 && (index < 100))
+                        if (((index - 1) % 4) == 0 && (index <= 44))
                         {
                             m_tcOffsetBxNormPAA[((index - 1) / 4)] = sysGainTempSlopePerPath;
                         }
