@@ -22,11 +22,11 @@ namespace HADS
         public override void Bind(HardwareManager hwMgr)
         {
             base.Bind(hwMgr);
+            m_FECapabilitiesContainer = (FECapabilitiesContainer)hwMgr.GetHardware("FECapabilitiesContainer");
             m_GainScheduler = hwMgr.GetHardware("GainScheduler") as GainScheduler;
             if (m_GainScheduler == null)
             {
-                // Without a GainScheduler nothing else is bound. The auto-gain lists stay null,
-                // and Init will throw because m_FECapabilitiesContainer is null.
+                // Without a GainScheduler the auto-gain lists are not bound and stay null.
                 return;
             }
             BasicCalFile autoFEGainMeasuredGainCalFile = AlignDataFactory.Instance.GetCalFile(
@@ -44,14 +44,12 @@ namespace HADS
                     LowBandAutoFrontEndSystemGainRowChanged);
             }
             // One slot per scheduler step, e.g. a 0 to 30 dB range in 2 dB steps gives 16 slots.
-            // These are capacities only; the lists fill as cal rows arrive.
+            // The low-band lists are sized up front; the measured-gain list fills as cal rows arrive.
             int numValues = (int)
                 ((m_GainScheduler.MaxValueInDB - m_GainScheduler.MinValueInDB) / m_GainScheduler.StepValueInDB) + 1;
             m_measuredAutoGainValueInDB_extC = new List<double>(numValues);
-            m_lowBandAutoFrontEndSystemGain = new List<double>(numValues);
-            m_MBIF_lowBandAutoFrontEndSystemGain = new List<double>(numValues);
-
-            m_FECapabilitiesContainer = (FECapabilitiesContainer)hwMgr.GetHardware("FECapabilitiesContainer");
+            m_lowBandAutoFrontEndSystemGain = new List<double>(new double[numValues]);
+            m_MBIF_lowBandAutoFrontEndSystemGain = new List<double>(new double[numValues]);
         }
 
         public void Init()
@@ -79,8 +77,7 @@ namespace HADS
 
         public virtual double LowBandAutoFrontEndSystemGainInDB(IFTypes ifType, double gainValue)
         {
-            // Rounds toward zero to a step index. It throws if that row has not been loaded from
-            // the cal file.
+            // Rounds toward zero to a step index. A row not yet loaded from the cal file reads 0.
             int index = (int)((gainValue - m_GainScheduler.MinValueInDB) / m_GainScheduler.StepValueInDB);
             switch (ifType)
             {
@@ -173,8 +170,7 @@ namespace HADS
             MixFreqBandRouteSelectEnum currFreqBand = MixFreqBandRouteSelectEnum.InvalidBand;
             double totalFlatnessComp = 0.0;
             double systemGain = 0.0, clippingHeadroom = 0.0;
-            // Declared outside the loop, so a value from an earlier auto-gain band carries over
-            // into later bands without auto gain.
+            // Declared outside the loop and reset for each band.
             double autoGainMeasuredGain = 0.0;
 
             double maxAifAttenValue, minAifAttenValue, referenceAifAtten;
@@ -215,6 +211,7 @@ namespace HADS
                     if (CompensationState)
                     {
                         totalFlatnessComp = 0.0;
+                        autoGainMeasuredGain = 0.0;
                         if (flatnessCorrections)
                         {
                             totalFlatnessComp = currSegment.MinFlatnessLoss;
