@@ -154,7 +154,11 @@ namespace HADS
 
                             double flatnessCorectioninDB = 0.0;
                             //First Compute Flatness Compensation that comes along with the instument hence has to be carried over
-                            if ((m_freqRespComp.FlatnessCorrections == true) && (m_freqRespComp.TemperatureCorrections == true))
+                            if (m_freqRespComp == null)
+                            {
+                                flatnessCorectioninDB = 0.0;
+                            }
+                            else if ((m_freqRespComp.FlatnessCorrections == true) && (m_freqRespComp.TemperatureCorrections == true))
                             {
                                 flatnessCorectioninDB = segInfo.MinFlatnessLoss + segInfo.FlatnessTempComp;
                             }

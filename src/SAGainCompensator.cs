@@ -1644,7 +1644,9 @@ namespace HADS
                     if (CompensationState)
                     {
 
-                        if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                        if (m_freqRespComp == null)
+                            flatnessLoss = 0.0;
+                        else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss + segment.FlatnessTempComp;
                         else if (m_freqRespComp.FlatnessCorrections && !m_freqRespComp.TemperatureCorrections)
                             flatnessLoss = segment.MinFlatnessLoss;

@@ -154,11 +154,15 @@ namespace HADS
                             double systemGain = 0.0, clippingHeadroom = 0.0;
                             double paaValue = 0.0;
 
-                            if (m_freqRespComp.PAACorrections)
+                            if (m_freqRespComp != null && m_freqRespComp.PAACorrections)
                             {
                                 paaValue = currSegment.FlatnessPAAComp;
                             }
-                            if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
+                            if (m_freqRespComp == null)
+                            {
+                                totalFlatnessComp = 0.0;
+                            }
+                            else if (m_freqRespComp.FlatnessCorrections && m_freqRespComp.TemperatureCorrections)
                             {
                                 totalFlatnessComp = currSegment.MinFlatnessLoss + currSegment.FlatnessTempComp +
                                     paaValue;

@@ -130,7 +130,7 @@ namespace HADS
             // segment are left at 0.
             double[] previewArray = new double[26];
             ComputeAifAttenForAllSegments(segments, preselector, eAtten, eAttenValue, lowNoisePath, false, ifType,
-                m_freqRespComp.FlatnessCorrections, m_freqRespComp.TemperatureCorrections, previewArray);
+                m_freqRespComp != null && m_freqRespComp.FlatnessCorrections, m_freqRespComp != null && m_freqRespComp.TemperatureCorrections, previewArray);
            
             return previewArray;
         }
@@ -154,7 +154,7 @@ namespace HADS
                 m_calculatedAifAttenValueInDBPerPath[index] = 0;   // initialize to zero
             }
             ComputeAifAttenForAllSegments(segments, preselector, eAtten, eAttenValue, lowBandSwitchOff, true,
-                m_IFType, m_freqRespComp.FlatnessCorrections, m_freqRespComp.TemperatureCorrections,
+                m_IFType, m_freqRespComp != null && m_freqRespComp.FlatnessCorrections, m_freqRespComp != null && m_freqRespComp.TemperatureCorrections,
                 m_calculatedAifAttenValueInDBPerPath);
         }
 

@@ -277,7 +277,11 @@ namespace HADS
 
                             double flatnessCorectioninDB = 0.0;
                             //First Compute Flatness Compensation that comes along with the instument hence has to be carried over
-                            if ((m_freqRespComp.FlatnessCorrections == true) && (m_freqRespComp.TemperatureCorrections == true))
+                            if (m_freqRespComp == null)
+                            {
+                                flatnessCorectioninDB = 0.0;
+                            }
+                            else if ((m_freqRespComp.FlatnessCorrections == true) && (m_freqRespComp.TemperatureCorrections == true))
                             {
                                 // The same sum as in SetupSweep. Each flag includes its own term
                                 // on its own.
