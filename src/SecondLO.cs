@@ -463,10 +463,12 @@ namespace HADS
             switch (diagMuxSelection)
             {
                 case DiagMuxMult600LatchValue:
+                    DiagADCChan0Latch.Get(ref adcData);
                     DiagADCChan0Latch.Get(ref adcData); // Due to a delay in gathering the diagnostic detectors, we want to take an extra ADC reading
                     // to ensure that the values captured are corresponding to the correct diagnostic measurement.
                     break;
                 default:
+                    DiagADCChan1Latch.Get(ref adcData);
                     DiagADCChan1Latch.Get(ref adcData); // Due to a delay in gathering the diagnostic detectors, we want to take an extra ADC reading
                     // to ensure that the values captured are corresponding to the correct diagnostic measurement.
                     break;
