@@ -108,8 +108,8 @@ namespace HADS
         protected override void Calculate4800MHZPllGainSetting()
         {
             double gainValue;
-            // Only entries 0..14 are filled (values 1..15). FindBestRatio returns 1..15, so index
-            // 15 would give 0.
+            // Only entries 0..14 are filled (values 1..15). FindBestRatio returns 1..15, so the
+            // lookup subtracts 1.
             int[] gainSetting = new int[16];
             RatioIndex ratioIndex;
 
@@ -133,7 +133,7 @@ namespace HADS
             }
 
             ratioIndex = FindBestRatio(gainValue);
-            PLLGainDriveLevel = gainSetting[ratioIndex.Index];
+            PLLGainDriveLevel = gainSetting[ratioIndex.Index - 1];
         }
         #endregion Calculate Gain for PLL
 
