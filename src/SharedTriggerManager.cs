@@ -45,7 +45,7 @@ namespace HADS
         {
             SharedCardCageTrigger retVal = SharedCardCageTrigger.UNKNOWN;
 
-            if ((m_Trig1UserName == "") || (m_Trig1UserName == userName))
+            if (((m_Trig1UserName == "") && (m_Trig2UserName != userName)) || (m_Trig1UserName == userName))
             {
                 retVal = SharedCardCageTrigger.TRIG_1;
                 m_Trig1UserName = userName;
@@ -119,7 +119,7 @@ namespace HADS
         {
             ExtTrigOutGate retVal = ExtTrigOutGate.UNKNOWN;
 
-            if ((m_GateArmUserName == "") || (m_GateArmUserName == userName))
+            if (((m_GateArmUserName == "") && (m_GateTrigUserName != userName)) || (m_GateArmUserName == userName))
             {
                 retVal = ExtTrigOutGate.GATE_ARM;
                 m_GateArmUserName = userName;
