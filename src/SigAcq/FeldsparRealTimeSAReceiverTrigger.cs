@@ -47,7 +47,7 @@ namespace HADS.SigAcq
 
 			if( trigConfig.TriggerType == TriggerSource.PvTMagnitude )
             {
-                m_ReceiverApi.ReceiverApi.Channels[0].TriggerSource = ReceiverChannel.TriggerSources.FMTMagnitudeTrigger;
+                m_ReceiverApi.ReceiverApi.Channels[chanIdx].TriggerSource = ReceiverChannel.TriggerSources.FMTMagnitudeTrigger;
 				m_ReceiverApi.ReceiverApi.RTSA.PvTMagnitudeTrigger = true;
 			}
 			else
