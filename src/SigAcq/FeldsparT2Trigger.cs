@@ -79,10 +79,12 @@ namespace HADS.SigAcq
                         trigConfig.TriggerType = TriggerSource.TRIG_SOURCE_HRDW_SGTrig;
                         break;
 		            case TriggerSource.TRIG_SOURCE_HARDWARE_CAL_STATE:
-                        // This swaps the type to HRDW_SGTrig and does not restore it, so the
-                        // caller's config is left changed.
+                        // This swaps the type to HRDW_SGTrig for this call only and then restores
+                        // it, so the caller's config keeps the source it asked for.
+                        trigConfig.TriggerControlRoute = SacqTriggerConfig.TriggerControlRouteType.FeldsparReceiver;
                         trigConfig.TriggerType = TriggerSource.TRIG_SOURCE_HRDW_SGTrig;
 				        m_RxTrig.SetupInternalTrigger(trigConfig, rxChan, abortHandle);
+                        trigConfig.TriggerType = TriggerSource.TRIG_SOURCE_HARDWARE_CAL_STATE;
 				        break;
 
                     case TriggerSource.TRIG_SOURCE_EXTERN_TRIG_1:
