@@ -259,9 +259,9 @@ namespace HADS.SigAcq
                     // Selecting the active buffer before each read sends receiver i into buffer i
                     // + 1.
                     iub.ActiveBuffer = (uint)(i + 1); // HADES index is 1-based
-                    // Each pass overwrites the overload flag, so only the last receiver's value
-                    // reaches PostAcquire.
-                    m_Result.ADCOverRange = m_FeldsparWBDIFReceiver[i].GetADCData(m_Result, abortHandler);
+                    // Each pass combines its overload flag with the earlier ones, so an overload
+                    // on any receiver reaches PostAcquire.
+                    m_Result.ADCOverRange = m_FeldsparWBDIFReceiver[i].GetADCData(m_Result, abortHandler) || (i > 0 && m_Result.ADCOverRange);
                     // The sample-count offset of each receiver is logged to compare their
                     // alignment; offsetArray holds two entries, matching the two receivers
                     // ValidHardware requires.
@@ -318,7 +318,7 @@ namespace HADS.SigAcq
             // let overload detector know if we are overloaded
             if (m_OverloadDetector != null)
             {
-                // Reports the overload flag left by the last receiver read.
+                // Reports the overload flag combined over all receiver reads.
                 m_OverloadDetector.ReportAdcOverloadStatus(m_Result.ADCOverRange);
             }
 
