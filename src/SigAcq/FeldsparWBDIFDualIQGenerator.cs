@@ -568,9 +568,10 @@ namespace HADS.SigAcq
                     }
                     using (ParallelAbortHandler parallelAbortHandler = new ParallelAbortHandler(abortHandler))
                     {
-                        // The two workers both write this shared flag. The result reflects
-                        // whichever receiver finishes last, not both.
-                        status = m_FeldsparWBDIFReceiver[i].GetData(0, IQResult, m_RxGainCompensation[i], parallelAbortHandler);
+                        // The two workers both write this shared flag. Each worker only clears
+                        // it, so a failure on either receiver is kept.
+                        if (!m_FeldsparWBDIFReceiver[i].GetData(0, IQResult, m_RxGainCompensation[i], parallelAbortHandler))
+                            status = false;
                     }
                     m_TrigOutRouter[i].MeasuringStopped();
                     sampleOffsets[i] = (long)m_FeldsparWBDIFReceiver[i].ReceiverApi.ReceiverApi.RxFpga.Meas0SampCnt.Read();
