@@ -307,9 +307,13 @@ namespace HADS.SigAcq
                     for (i = 0; i < m_FeldsparWBDIFReceiver.Count; i++)
                         {
                         // Let in-flight spectrogram slices finish arriving before RTSA is shut
-                        // down and the receiver stopped.
+                        // down and the receivers stopped.
                         m_FeldsparWBDIFReceiver[i].WaitForRTSASpectrogramIO(1000); // 1000 allows redirected slices to arrive.
-                        ShutdownRTSA(abortHandler.getAbortEvent(ref aborted));
+                        }
+                    ShutdownRTSA(abortHandler.getAbortEvent(ref aborted));
+
+                    for (i = 0; i < m_FeldsparWBDIFReceiver.Count; i++)
+                        {
                         m_FeldsparWBDIFReceiver[i].Stop();
                         m_FeldsparWBDIFReceiver[i].CleanUpAcquisition();
 
@@ -723,9 +727,12 @@ namespace HADS.SigAcq
                                 histogramDataBuffer.ThreadBuffer = i + 1;
                                 using (ParallelAbortHandler PARALLEL_abort_handler = new ParallelAbortHandler(abortHandler))
                                     {
-                                    // status is written from parallel bodies, so the value that
-                                    // remains comes from whichever receiver finishes last.
-                                    status = m_FeldsparWBDIFReceiver[i].GetData(1, m_RealTimeSAResult.HistogramSignal.NumberOfPoints, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler);
+                                    // status is only cleared from parallel bodies, so any
+                                    // receiver's failure remains.
+                                    if (!m_FeldsparWBDIFReceiver[i].GetData(1, m_RealTimeSAResult.HistogramSignal.NumberOfPoints, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler))
+                                        {
+                                        status = false;
+                                        }
                                     }
                                 });
                             }
@@ -756,7 +763,10 @@ namespace HADS.SigAcq
                                 overflowHistogramDataBuffer.ThreadBuffer = i + 1;
                                     using (ParallelAbortHandler PARALLEL_abort_handler = new ParallelAbortHandler(abortHandler))
                                     {
-                                    status = m_FeldsparWBDIFReceiver[i].GetData(0, m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler);
+                                    if (!m_FeldsparWBDIFReceiver[i].GetData(0, m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler))
+                                        {
+                                        status = false;
+                                        }
                                     }
                                 });
                             }
@@ -839,7 +849,10 @@ namespace HADS.SigAcq
                                     using (ParallelAbortHandler PARALLEL_abort_handler = new ParallelAbortHandler(abortHandler))
                                         {
                                         // Each receiver supplies 2048 points of spectrum data.
-                                        status = m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler);
+                                        if (!m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler))
+                                            {
+                                            status = false;
+                                            }
                                         }
                                     });
                                 }
@@ -882,7 +895,10 @@ namespace HADS.SigAcq
                                     spectrogramDataBuffer.ThreadBuffer = i + 1;
                                     using (ParallelAbortHandler PARALLEL_abort_handler = new ParallelAbortHandler(abortHandler))
                                         {
-                                        status = m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler);
+                                        if (!m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler))
+                                            {
+                                            status = false;
+                                            }
                                         }
                                     });
                                 }
@@ -927,7 +943,10 @@ namespace HADS.SigAcq
                                 pvtData.ThreadBuffer = i + 1;
                                 using (ParallelAbortHandler PARALLEL_abort_handler = new ParallelAbortHandler(abortHandler))
                                     {
-                                    status = m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler);
+                                    if (!m_FeldsparWBDIFReceiver[i].GetData(1, 2048, m_RealTimeSAResult, m_RxGainCompensation[i], PARALLEL_abort_handler))
+                                        {
+                                        status = false;
+                                        }
                                     }
                                 });
                             }
@@ -1376,7 +1395,7 @@ namespace HADS.SigAcq
             // Limit custom sample time first to the base limit
             st = base.LimitSampleTime(st);
 
-            double ifBW = rx.OverSampleRatio / st;
+            double ifBW = 1 / (rx.OverSampleRatio * st);
 
             if (ifBW > capabilities.MaxRealTimeIFBw)
                 {
