@@ -119,8 +119,11 @@ namespace HADS.SigAcq
                             if (j < lines.Length)
                             {
                                 string[] lineParts = lines[j].Split(" ".ToCharArray());
-                                tempByte = Convert.ToByte(lineParts[1], 16);
-                                bytes[j] = tempByte;
+                                if (lineParts.Length > 1)
+                                {
+                                    tempByte = Convert.ToByte(lineParts[1], 16);
+                                    bytes[j] = tempByte;
+                                }
                             }
                         }
                     }
