@@ -1329,8 +1329,8 @@ namespace HADS.SigAcq
 			double adjustedST = base.LimitSampleTime(st, extendFlatness);
 
 			// if implied analysis bw is greater than the max an spectrogram acq can handle, force the sample time adjustment
-			double currentRTAnalysisBw = (m_FeldsparWBDIFReceiver.OverSampleRatio / adjustedST);
-			// The analysis bandwidth is OverSampleRatio / sample time. When it exceeds the
+			double currentRTAnalysisBw = 1.0 / (adjustedST * m_FeldsparWBDIFReceiver.OverSampleRatio);
+			// The analysis bandwidth is 1 / (sample time × OverSampleRatio). When it exceeds the
 			// real-time limit, the sample time is lengthened to bring it back within that limit.
 			if (currentRTAnalysisBw > caps.MaxRealTimeIFBw)
 			{
