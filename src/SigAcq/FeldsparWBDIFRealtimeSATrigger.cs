@@ -20,7 +20,6 @@ namespace HADS.SigAcq
                 switch (trigConfig.TriggerType)
                 {
                     case Physics.TriggerSource.Toronado1Trigger1:
-                        break;
                     case Physics.TriggerSource.Toronado1Trigger2:
                     // These sources all share the synced ToronadoTrigger route here.
                     case Physics.TriggerSource.FrontPanelExternalTrigInput:

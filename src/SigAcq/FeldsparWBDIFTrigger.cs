@@ -28,9 +28,7 @@ namespace HADS.SigAcq
             {
                 switch (trigConfig.TriggerType)
                 {
-                    // Nothing is configured for this source, and success stays true.
                     case Agilent.Physics.TriggerSource.Toronado1Trigger1:
-                        break;
                     case Agilent.Physics.TriggerSource.Toronado1Trigger2:
                         trigConfig.TriggerControlRoute = SacqTriggerConfig.TriggerControlRouteType.ToronadoTrigger;
                         m_RxTrig.SetupExternalTrigger(trigConfig, rxChan, abortHandle);
