@@ -505,6 +505,8 @@ namespace HADS.SigAcq
                     
                     // Restore reference IF BW settling time to what it was before.
                     HadsHardwareSettling.Instance.RBWSettlingTimeSec = oldSettlintTime; 
+                    m_AifSignalRoute.AifDitherMode = old_dither;
+                    m_AifSignalRoute.AifSignalRoute = old_route;
                     m_AifSignalRoute.StepGain = oldStepGain;
                     m_AifSignalRoute.IFInputRoute = oldIFRoute;
                     m_AifSignalRoute.IFCalSignalLevel = oldIFCalSignalLevel;
