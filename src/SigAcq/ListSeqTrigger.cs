@@ -105,6 +105,7 @@ namespace HADS.SigAcq
             if (m_IsWBBurstTrig)
             {
                 m_SharedTrigMgr.ReleaseSharedCardCageTriggerLine(this.Name, m_WBBurstTrigLine);
+                m_IsWBBurstTrig = false;
             }
             return true;
         }
