@@ -353,13 +353,14 @@ namespace HADS.SigAcq
 
             // A checksum, CAS byte and bank byte that are all zero are taken as a blank table.
             // Setup then returns with 256 MB and writes no latches. m_MaxSamplesAllowedByMemory is
-            // not updated on this path, so it keeps its earlier value, which is 0 on a first call.
+            // computed from that 256 MB on this path.
             if (spdData[SpdChecksumByte] == 0 &&
                 spdData[CASLatencyByte] == 0 &&
                 spdData[BankBitsByte] == 0)
             {
                 // Empty SPD table. Enter 256 MB
                 m_SdRamSizeInMegaBytes = 256;
+                m_MaxSamplesAllowedByMemory = (AvailableMemoryInMegaBytes / 16) * OneMegaByte;
                 return;
             }
 
@@ -605,7 +606,10 @@ namespace HADS.SigAcq
         ///<returns>Sets whether or not VTT supply termination power is to be used</returns>
         protected virtual void Set_VTTEnable(byte[] spdData)
         {
-            ml_MemCtrl_VTTEnable.Set(VTTEnableSpec);
+            if (ml_MemCtrl_VTTEnable != null)
+            {
+                ml_MemCtrl_VTTEnable.Set(VTTEnableSpec);
+            }
         }
 
         ///<summary>Retrieve the value to be used for the Refresh timing parameter</summary>
