@@ -571,7 +571,9 @@ namespace HADS.SigAcq
         protected bool needFirSegCheck;
 
         private double currentMachAtt;
+        private double currentElecAtt;
         private double currentAifVarAtt;
+        private FESignalRoute.ElecAttenRouteSelectEnum currentElecAttRoute;
 
         private double m_SystemTemperature;
         private Hashtable m_SavedKeys;
@@ -873,6 +875,7 @@ namespace HADS.SigAcq
                     // IsFirstAcquisition and the user trigger delay are set before EarlyConfigure
                     // so the next acquisition starts from scratch.
                     HadsHardwareSettling.Instance.RBWSettlingTimeSec = rbwSettlingTime;
+                    DisablePAAAlignment();
                     RecallCurrentState();
                     config.IsFirstAcquisition = true;
                     config.TriggerDelaySec = config.UserTriggerDelay;
@@ -909,6 +912,8 @@ namespace HADS.SigAcq
             currentRfinput = m_RFCalInputSwitch.SwitchPosition;
             currentSegIndex = m_LOFilterOnFrontEnd.CurrentSegIndex;
             currentMachAtt = m_SAFecSignalRoute.MechAttenValueInDB;
+            currentElecAttRoute = m_UWFrontEnd.ElecAttenRoute;
+            currentElecAtt = m_SAFecSignalRoute.ElecAttenValueInDB;
             currentAifVarAtt = m_AifVarAttenuator.CurrentValueInDB;
 
             m_Synth.SaveSynthesizerState();
@@ -928,6 +933,8 @@ namespace HADS.SigAcq
             m_RFCalInputSwitch.SwitchPosition = currentRfinput;
             m_LOFilterOnFrontEnd.RouteLOFilter(currentSegIndex);
             m_SAFecSignalRoute.MechAttenValueInDB = currentMachAtt;
+            m_UWFrontEnd.ElecAttenRoute = currentElecAttRoute;
+            m_SAFecSignalRoute.ElecAttenValueInDB = currentElecAtt;
             m_AifVarAttenuator.CurrentValueInDB = currentAifVarAtt;
 
             m_Synth.RecallSynthesizerState();
