@@ -315,7 +315,8 @@ namespace HADS.SigAcq
                     // The switch and the sweep trigger are reset even when the locks above were
                     // not released. On a locked latch these writes may have no effect.
                     m_TrigInterpMainCounterEnable.SwitchPosition = BasicSwitch.PositionEnum.Opened;
-                    m_ToronadoTrigger.ml_SweepTrigToIntSwp.Set(0);
+                    if (m_ToronadoTrigger.ml_SweepTrigToIntSwp != null)
+                        m_ToronadoTrigger.ml_SweepTrigToIntSwp.Set(0);
                     ml_PulseStretchLength.Lock = false;
                     ml_PulseStretchMode.Lock = false;
                     ml_PulseStretchMode.Set(0);
