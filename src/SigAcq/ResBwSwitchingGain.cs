@@ -353,6 +353,8 @@ namespace HADS.SigAcq
                 {
                     // restore align state
                     HadsHardwareSettling.Instance.RBWSettlingTimeSec = currentDelay;
+                    m_AifSignalRoute.AifDitherMode = Dither;
+                    m_AifSignalRoute.AifSignalRoute = Route;
                     m_AifSignalRoute.StepGain = step;
                     m_AifSignalRoute.IFInputRoute = inputRoute;
                     m_AifSignalRoute.IFCalSignalLevel = calLevel;
