@@ -116,7 +116,7 @@ namespace HADS.SigAcq
                 else
                 {
                     //No range covers this slice, so it's empty and needs to be padding.
-                    m_Current = new RtsaCaptureSection(m_NextStart, ++m_NextStart, m_Start + m_NextStart, null);
+                    m_Current = new RtsaCaptureSection(m_NextStart, ++m_NextStart, m_Start + m_NextStart - 1, null);
                     return true;
                 }
             }
