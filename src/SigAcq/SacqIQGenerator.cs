@@ -15,10 +15,13 @@ namespace HADS.SigAcq
         public string CalFileName;
         public int CalFileIndex;
         /// <summary>
-        /// This is static, so the cached factor is shared by every IQ generator instance, not kept
-        /// per file. Double.MinValue is the "nothing written yet" mark.
+        /// This is static, so the cached factor is shared by every IQ generator instance, together
+        /// with the cal file name and index it was written to. Double.MinValue is the "nothing
+        /// written yet" mark.
         /// </summary>
         protected static Double m_ScalingFactor;
+        private static string m_CachedCalFileName;
+        private static int m_CachedCalFileIndex;
 
         public SacqIQGenerator()
         {
@@ -65,14 +68,17 @@ namespace HADS.SigAcq
         protected virtual void SetCalFileDatum(double datum)
         {
             // The write is skipped when no cal file is named, or when the datum equals the last
-            // value written. Repeated calls with the same factor therefore cause no disk writes.
-            if ((CalFileName != null) && (m_ScalingFactor != datum))
+            // value written to the same cal file name and index. Repeated calls with the same factor
+            // for the same target therefore cause no disk writes.
+            if ((CalFileName != null) && ((m_ScalingFactor != datum) || (m_CachedCalFileName != CalFileName) || (m_CachedCalFileIndex != CalFileIndex)))
             {
                 BasicCalFile calFile = AlignDataFactory.Instance.GetCalFile(CalFileName) as BasicCalFile;
                 calFile.SetValue(CalFileIndex, datum, true); // true indicates this data will be written todisk
                 // The cache is updated only after SetValue returns. If the write throws, the next
                 // call tries again.
                 m_ScalingFactor = datum;
+                m_CachedCalFileName = CalFileName;
+                m_CachedCalFileIndex = CalFileIndex;
             }
         }
     }
