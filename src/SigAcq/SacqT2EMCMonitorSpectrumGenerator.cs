@@ -188,10 +188,10 @@ public class SacqT2EMCMonitorSpectrumGenerator : SacqT2IQGenerator
                 qpdindex = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.CISPRCompensationQPDIndex;
                 rmsindex = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.CISPRCompensationRMSAvgIndex;
                 emiindex = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.CISPRCompensationEMIAvgIndex;
-                // Only the first Length - 1 entries are compensated, so the last meter and bar
-                // slot is never touched here. The qpd, rms and emi indices are used as positions
-                // in the same arrays, which is why each one is checked against 0..3 before use.
-                for (int detidx = 0; detidx < m_EMCMonitorSpectrumResult.MeterReadings.Length - 1; detidx++)
+                // Every meter and bar slot is considered for compensation here. The qpd, rms and emi
+                // indices are used as positions in the same arrays, which is why each one is checked
+                // against 0..3 before use.
+                for (int detidx = 0; detidx < m_EMCMonitorSpectrumResult.MeterReadings.Length; detidx++)
                 {
                     compNeeded = false;
                     compNeeded = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.GetDetectorPeakCompensation(detidx);

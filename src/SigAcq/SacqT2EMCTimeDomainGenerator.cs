@@ -434,10 +434,9 @@ namespace HADS.SigAcq
                             bufferSignalForComp = (double[])m_EMCTimeDomainResult.Signals[QPDIndex].Data.Buffer;
                             offsetSignalForComp = m_EMCTimeDomainResult.Signals[QPDIndex].Data.Offset;
                         }
-                        // The last signal is never compensated. Every other detector is
-                        // compensated only when GetDetectorPeakCompensation reports it for that
-                        // index.
-                        for (int detectorIdx = 0; detectorIdx < m_EMCTimeDomainResult.Signals.Length - 1; detectorIdx++)
+                        // Every detector is compensated only when GetDetectorPeakCompensation
+                        // reports it for that index.
+                        for (int detectorIdx = 0; detectorIdx < m_EMCTimeDomainResult.Signals.Length; detectorIdx++)
                         {
                             compAvailable = false;
                             compAvailable = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.GetDetectorPeakCompensation(detectorIdx);
