@@ -208,9 +208,9 @@ namespace HADS.SigAcq
                 }
 
                 // make sure the raw data buffer is the right size to receive raw data buffer from FPGA
-                int minLength = m_EMCTimeDomainConfig.NumDetectors * m_EMCTimeDomainConfig.FFTSize / 2;
+                int minLength = SacqEMCTimeDomainConfig.MaxNumDetectors * m_EMCTimeDomainConfig.FFTSize / 2;
 
-                if (m_CachedRawData.Data.Length < minLength)
+                if (m_CachedRawData.NumberOfPoints < minLength)
                 {
                     m_CachedRawData.Resize(minLength);
                 }
