@@ -61,7 +61,7 @@ namespace HADS.SigAcq
             m_Result.ActualIFType = ComputeIFType(m_Config);
             // Starts at m_nextResultAcqIndex so acquisitions already filled incrementally by
             // FillAcqResult are not overwritten.
-            for (int iAcq = m_nextResultAcqIndex; iAcq < m_Config.NumAcquisitions; ++iAcq)
+            for (int iAcq = m_nextResultAcqIndex; iAcq < Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length); ++iAcq)
             {
                 m_Result.Acquisitions[iAcq].PreviewOnly = false;
                 m_Result.Acquisitions[iAcq].AcquiredPoints = m_Config.Acquisitions[iAcq].AcquisitionPoints;
@@ -79,7 +79,7 @@ namespace HADS.SigAcq
             }
 
             // get power accumulation part first
-            if (!GetPowerAccResult(m_nextResultAcqIndex, m_Config.NumAcquisitions - 1, abortHandler))
+            if (!GetPowerAccResult(m_nextResultAcqIndex, Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length) - 1, abortHandler))
             {
                 return false;
             }

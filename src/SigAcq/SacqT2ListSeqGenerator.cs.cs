@@ -592,7 +592,7 @@ namespace HADS.SigAcq
             this.m_Result.ActualIFType = ComputeIFType(this.m_Config);
 
             # region Preview Missing Data
-            for (Int32 i = 0; i < this.m_Config.NumAcquisitions; i++)
+            for (Int32 i = 0; i < Math.Min(this.m_Config.NumAcquisitions, this.m_Config.Acquisitions.Length); i++)
             {
                 this.m_Result.Acquisitions[i].PreviewOnly = false;
                 this.m_Result.Acquisitions[i].AcquiredPoints = this.m_Config.Acquisitions[i].AcquisitionPoints;
