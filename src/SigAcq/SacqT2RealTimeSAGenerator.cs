@@ -74,9 +74,9 @@ namespace HADS.SigAcq
                 this.m_T2Receiver.ReceiverApi.ReceiverApi.RxFpga.Command.Write(10);
                 this.SetupTrigger(abortHandler);
                 this.ArmTrigger(abortHandler);
-                // The result of this re-verification is dropped; only the first pass can return a
+                // The result of this re-verification is returned, so any pass can return a
                 // failure code.
-                this.VerifyTrigger(abortHandler);
+                sacqReturnOK = this.VerifyTrigger(abortHandler);
             }
             return sacqReturnOK;
         }
@@ -113,10 +113,10 @@ namespace HADS.SigAcq
                     // GetData reads, which take the handler again.
                     abortHandler.releaseAbortEvent();
                 }
-                // Channel 1 carries the main histogram and channel 0 the overflow histogram. Only
-                // the second call's status survives in flag.
+                // Channel 1 carries the main histogram and channel 0 the overflow histogram. flag
+                // succeeds when both calls succeed.
                 flag = this.m_T2Receiver.GetData(1, this.m_RealTimeSAResult.HistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, false, this.m_RxGainCompensation, abortHandler);
-                flag = this.m_T2Receiver.GetData(0, this.m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, true, this.m_RxGainCompensation, abortHandler);
+                flag = this.m_T2Receiver.GetData(0, this.m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, true, this.m_RxGainCompensation, abortHandler) && flag;
                 this.IQResult.ReceiverGainCompensation = this.m_RxGainCompensation;
                 // Status must be read fresh before FFTFifoOverflow is sampled, or a stale latched
                 // value would be reported.
