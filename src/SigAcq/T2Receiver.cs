@@ -568,7 +568,7 @@ namespace HADS.SigAcq
 					}
 
 					//Set/Reset the settings for each channel
-					for (int i=0;i<config.ReceiverChannelConfigArray.Length; i++)
+					for (int i=0;i<AvailableChannels; i++)
 					{
 						m_ReceiverApi.ReceiverApi.Channels[i].ContinuousMode	= false;
 						m_ReceiverApi.ReceiverApi.Channels[i].TriggerSource		= ReceiverChannel.TriggerSources.None;
