@@ -222,7 +222,7 @@ namespace HADS.SigAcq
                         }
                         if (acquisition.TriggerConfig.TriggerType == TriggerSource.SAVideoNeg)
                         {
-                            tconfigA.TriggerType = TriggerSource.Deglitched;
+                            tconfigB.TriggerType = TriggerSource.Deglitched;
                         }
                         this.SetupReceiverTriggerForList(tconfigA, 0, abortHandler);
                         this.SetupReceiverTriggerForList(tconfigB, 1, abortHandler);
@@ -592,7 +592,7 @@ namespace HADS.SigAcq
                     pwrConfig2.HoldoffCount = currGapCount;
                     pwrConfig2.GapCount = 0;
                     double currGapInSecs2 = (double)currGapCount / inputSampleRate;
-                    pwrResult2.ActualDelay = pwrResult1.ActualDelay + currGapInSecs2;
+                    pwrResult2.ActualDelay = lastTriggerTime + currGapInSecs2;
                     lastTriggerTime = pwrResult2.ActualDelay;
                     // Totals for the finished run are stored on its first accumulation, which
                     // SetPowerMeasRegisters reads.
