@@ -1113,7 +1113,7 @@ namespace HADS.SigAcq
             }
 
             // These lookups use 'as', so a missing or mistyped component leaves the field null.
-            // SetDecimation calls the demod control without a null check.
+            // SetDecimation skips the demod control update when the field is null.
             m_ToronadoAnalogDemod = hwmgr.GetHardware("ToronadoAnalogDemodControl") as ToronadoAnalogDemodControl;
             m_ToronadoDmaDriver = hwmgr.GetHardware("ToronadoDmaDriver") as ToronadoDmaDriver;
             m_ToronadoMemoryController = hwmgr.GetHardware("ToronadoMemoryController") as ToronadoMemoryController;
@@ -1438,7 +1438,8 @@ namespace HADS.SigAcq
                 this.InterpScale = (uint)Math.Ceiling(2.0 * Math.Log((fine+1), 2.0));
                 
                 //Update the demodulator decimation
-                m_ToronadoAnalogDemod.UpdateDemodDecimation();
+                if (m_ToronadoAnalogDemod != null)
+                    m_ToronadoAnalogDemod.UpdateDemodDecimation();
 
                 this.ClearInterpolator();	// due to last settling time of bandwidth clearing
 	        }
@@ -2017,9 +2018,10 @@ namespace HADS.SigAcq
                             ,m_VbwInfo[i].filters
                             ,m_VbwInfo[i].avgType
                             );
+                        if (i + 1 < sm_AvailableVbws)
                         this.SetVideoBandwidth(
                             m_VbwInfo[i].vbw
-                            , 1
+                            , i + 1
                             , m_VbwInfo[i].filters
                             , m_VbwInfo[i].avgType
                             );
