@@ -1162,6 +1162,7 @@ namespace HADS.SigAcq
                                     /* Don't invert */
                                     m_ToronadoTrigger.ml_FrameSyncInvert.Set(0);	// Added to fix build 337, who neglected to update T2 
                                     m_ToronadoTrigger.SetFrameSyncGlitchMasks(gate.FrameGlitchMaskLow, gate.FrameGlitchMaskHigh);
+                                    m_FrameSyncEnabled = true;
                                     break;
 
                                 case PeriodTrigSyncSource.FRAME_SYNC_IF:
@@ -1477,6 +1478,7 @@ namespace HADS.SigAcq
                     m_WBBurstTrigger.ResetRFBurstTriggerDac();
                     m_WBBurstTrigger.RelBctTriggerEnable = false;
                     m_IFMuxSignalRoute.IFMuxRFBurstTrigOut = IFMuxRFBurstTrigOut.DISABLED;
+                    m_SharedTrigMgr.ReleaseSharedCardCageTriggerLine(this.Name, m_WBBurstTrigLine);
                 }
                 m_IsWBBurstTrig = false;
             }
