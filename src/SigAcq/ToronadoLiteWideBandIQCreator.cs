@@ -54,7 +54,8 @@ namespace HADS.SigAcq
 			// Runs after the base class has filled the result, so the correction applies to the
 			// final decimated I/Q.
 			bool returnVal = base.AutoRetrieval(abortHandler);
-			if (m_FrontEnd != null)
+			if (returnVal && m_FrontEnd != null &&
+				m_AdcResult.AcquiredPoints >= m_IQConfig.AcquisitionPoints * m_IQResult.ActualVideoDecimation)
 			{
 				MixFreqBandRouteSelectEnum mixRoute = m_FrontEnd.MixFreqBandRoute;
 				// These mixer bands flip the spectrum, so Q is negated again to correct for it.

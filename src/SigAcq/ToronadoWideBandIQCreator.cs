@@ -39,7 +39,7 @@ namespace HADS.SigAcq
 		protected SacqIQConfig m_IQConfig;
 		private SacqADCConfig m_AdcConfig;
 		private SacqADCResult m_FreshResult;
-		private SacqADCResult m_AdcResult;
+		protected SacqADCResult m_AdcResult;
 		private SacqAdcGenerator m_adcGenerator;
 		private IFFreqRespCompensator m_flatnessCompensator;
 		private SystemDelayCompensator m_SystemDelayCompensator;
