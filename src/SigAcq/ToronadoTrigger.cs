@@ -1290,9 +1290,8 @@ namespace HADS.SigAcq
                         ml_FrameSyncInvert.Set(0);
                         double triggerOffsetTemp = trigger.FrameTrigOffset;
                         double periodTemp = trigger.FramePeriod;
-                        // The fraction is a 0..65535 count, so the 0.5 test is true for any
-                        // nonzero fraction and rounds up.
-                        int clocksTemp = iFrameTrigger + ((0.5 <= sFrameFrations) ? 1 : 0);//Round off the fractional part
+                        // The fraction is a 0..65535 count, so half a clock is 0x8000.
+                        int clocksTemp = iFrameTrigger + ((0x8000 <= sFrameFrations) ? 1 : 0);//Round off the fractional part
                         SetFrameTriggerOffset(triggerOffsetTemp, periodTemp, clocksTemp);
 
                         break;
@@ -1737,6 +1736,10 @@ namespace HADS.SigAcq
         public SacqReturnCODE VerifyTrigValid(AbortHandler abortHandler)
         {
             SacqReturnCODE retVal = SacqReturnCODE.sacqReturnOK;
+            if (null == m_ToronadoIOSession)
+            {
+                return retVal;
+            }
             bool abortTriggered = false;
             try
             {
@@ -2659,7 +2662,7 @@ namespace HADS.SigAcq
             
             long val;
             // account for the number of pre-trigger samples
-            UInt32 addr = (UInt32)((Int64)(m_PreTriggerCount / bucketLengthValue) * m_ToronadoDigitalIf.ChannelsUsed * 4);
+            UInt32 addr = (UInt32)((Int64)(m_PreTriggerCount / (bucketLengthValue + 1)) * m_ToronadoDigitalIf.ChannelsUsed * 4);
  
             UInt32 endValue = 0;
             ml_Cb0End.Get(ref endValue);
