@@ -596,7 +596,7 @@ namespace HADS.SigAcq
 		/// <returns>The VideoWideRatio value to be programmed into hardware.</returns>
 		private int PreviewVideoDecRate(double ifbw, bool ifWideMax)
 		{
-			const double wideBWThreshold = sm_WideBandIFBWThresholdInHz;
+			const double wideBWThreshold = sm_MediumBandIFBWThresholdInHz;
 
             // The wideband path doubles video decimation, giving an ADC rate of 1 with video ratio
             // 2.
