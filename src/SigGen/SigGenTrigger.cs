@@ -362,7 +362,7 @@ namespace HADS.SigGen
 				        bool timeUp = false;
                         DelayTimer delayTimer = new DelayTimer();
                         // The wait for FreeTrigAccept is bounded by DelayTimer, so the loop stops
-                        // after the delay even if the state never appears. The second Stop runs
+                        // after the delay even if the state never appears. The Start runs
                         // either way.
                         delayTimer.SetDelay(2);
 				        do 
@@ -372,7 +372,7 @@ namespace HADS.SigGen
 				        } while ((int)((int) status & ((int)SourceState.FreeTrigAccept))==0
                                   && (!timeUp));
 
-                        m_SourceApi.Command(SourceCommand.Stop);
+                        m_SourceApi.TxFpga.Command.Write((int)Source.SourceCmd.Start);
 
 			        }
 		        }
