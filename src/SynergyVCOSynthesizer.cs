@@ -1189,10 +1189,11 @@ namespace HADS
                 m_SweptRFResiRespFreqInBand0, m_SweptRFResiRespFreqInBand1, m_SweptRFResiRespFreqInBand2,
                 m_SweptRFResiRespFreqInBand3, m_SweptRFResiRespFreqInBand4, m_SweptRFResiRespFreqInBand5,
                 m_SweptRFResiRespFreqInBand6, m_SweptRFResiRespFreqInBand7, m_SweptRFResiRespFreqInBand8 });
-            // Alterable residuals are appended to the fixed table before the per-band lists are
-            // filled, so both sets are sorted together.
-            MergeAlterableResiduals(sm_SweptResidualsFreqHt, sm_AlterableSweptResidualsFreqHt);
-            AddFrequenciesAndSort(sweptBands, sm_SweptResidualsFreqHt);
+            // Alterable residuals are appended to a copy of the fixed table before the per-band
+            // lists are filled, so both sets are sorted together.
+            Hashtable sweptResidualsHt = (Hashtable)sm_SweptResidualsFreqHt.Clone();
+            MergeAlterableResiduals(sweptResidualsHt, sm_AlterableSweptResidualsFreqHt);
+            AddFrequenciesAndSort(sweptBands, sweptResidualsHt);
             // 2.98e9 is removed from band 3 only, after sorting, so it never moves the second LO
             // there.
             if (m_SweptRFResiRespFreqInBand3.Contains(2.98e9))
@@ -1205,8 +1206,9 @@ namespace HADS
                 m_FftRFResiRespFreqInBand0, m_FftRFResiRespFreqInBand1, m_FftRFResiRespFreqInBand2,
                 m_FftRFResiRespFreqInBand3, m_FftRFResiRespFreqInBand4, m_FftRFResiRespFreqInBand5,
                 m_FftRFResiRespFreqInBand6, m_FftRFResiRespFreqInBand7, m_FftRFResiRespFreqInBand8 });
-            MergeAlterableResiduals(sm_FftResidualsFreqHt, sm_AlterableFftResidualsFreqHt);
-            AddFrequenciesAndSort(fftBands, sm_FftResidualsFreqHt);
+            Hashtable fftResidualsHt = (Hashtable)sm_FftResidualsFreqHt.Clone();
+            MergeAlterableResiduals(fftResidualsHt, sm_AlterableFftResidualsFreqHt);
+            AddFrequenciesAndSort(fftBands, fftResidualsHt);
             if (m_FftRFResiRespFreqInBand3.Contains(2.98e9))
             {
                 m_FftRFResiRespFreqInBand3.Remove(2.98e9);
