@@ -171,10 +171,10 @@ namespace HADS
                 {
                     num += this.m_ToronadoTrigger.GetSystemDelay(trigger);
                 }
-                if (this.m_ToronadoDigitalIf != null)
+                if ((this.m_ToronadoDigitalIf != null) && (this.m_AifSignalRoute != null))
                 {
-                    // m_AifSignalRoute is dereferenced here without the null check used further
-                    // down.
+                    // m_AifSignalRoute is dereferenced here, so it is null-checked with the
+                    // digital IF part.
                     num += this.m_ToronadoDigitalIf.PreviewPrefilterCompensationDelay(this.m_AifSignalRoute.PrefilterBandWidthInHz, this.m_AifSignalRoute.Prefilter, this.m_ToronadoDigitalIf.IQDecRate);
                 }
                 if (this.m_FESignalRoute != null)
