@@ -115,6 +115,7 @@ namespace HADS
             byte[]       dataArray = null;
             FileStream   fpgaImage = null;
             BinaryReader br        = null;
+            int          result    = 0;
 
             // The imageNumber < 0 test can never be true because the value is unsigned. Only
             // values 0 to 5 get past this check.
@@ -122,8 +123,8 @@ namespace HADS
             {
                 return -1;
             }
-            // This method does not call LoadDirectoryInfo itself. It fails until a list or store
-            // call has loaded the directory.
+            // The directory is loaded here if no list or store call has loaded it yet.
+            LoadDirectoryInfo();
             if ((m_FpgaInfo == null) || !m_FpgaInfo[imageNumber].SlotUsed)
             {
                 return -1;					// empty slot
@@ -168,6 +169,8 @@ namespace HADS
             }
             catch
             {
+                insertError(ReportEnumType.Failure, "Failed to load FPGA image");
+                result = -1;
             }
             finally
             {
@@ -181,10 +184,10 @@ namespace HADS
                 }
             }
             // Reconfiguration is disabled on every path once the slot is valid, even after a read
-            // or write failure. Failures are swallowed, and 0 is returned.
+            // or write failure. Failures are reported, and -1 is returned.
             m_ReconfigEnable.Set(0);
 
-            return(0);
+            return(result);
         }
 
         public void StoreImage(string fileName, int slotNumber, string imageName)
@@ -201,9 +204,6 @@ namespace HADS
 
             if (m_FpgaInfo != null)
             {
-                m_FpgaInfo[slotNumber].ImageName = imageName;
-                m_FpgaInfo[slotNumber].SlotUsed  = true;
-
                 // An existing internal file name is kept, so restoring into a slot overwrites that
                 // slot's old file.
                 if (m_FpgaInfo[slotNumber].InternalFileName == null)
@@ -219,6 +219,8 @@ namespace HADS
                 try
                 {
                     System.IO.File.Copy(fileName, reconfigFileName, true);
+                    m_FpgaInfo[slotNumber].ImageName = imageName;
+                    m_FpgaInfo[slotNumber].SlotUsed  = true;
                     m_FpgaInfo[slotNumber].InstallDate = System.DateTime.Now.ToString("f");
                 }
                 catch
@@ -226,8 +228,8 @@ namespace HADS
                     insertError(ReportEnumType.Failure, "Failed to copy file to internal storage");
                 }
             }
-            // The directory is saved even when the copy fails. In that case the slot is still
-            // marked used and keeps its old install date.
+            // The directory is saved even when the copy fails. In that case the slot keeps its
+            // old name, used flag and install date.
             StoreDirectoryInfo();
         }
 
