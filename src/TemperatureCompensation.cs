@@ -54,6 +54,7 @@ namespace HADS
             this.m_PreselectedTemperatureCompensation = presel;
             this.m_PreampTemperatureCompensation = preamp;
             this.m_LowNoiseTemperatureCompensation = lowNoise;
+            this.m_UseHighBandCalibrator = true;
             this.AlignedHighBand = false;
             string productFamily = PathModelOptions.Instance.ProductFamily;
             // CXA and CXI always use a 50 MHz reference frequency. Other families use 50 MHz only
