@@ -548,9 +548,8 @@ namespace HADS
                                                    m_toronadoDigitalIF.IQNetGainInDecibels);
             double magicUnitOffFS_in_db = voltsOffFS_in_dB - m_SignalStrength - OVERRANGE_200_PCT_IN_DB;
             double numberOfCountsOffFS_in_db = magicUnitOffFS_in_db / DB_PER_PREVBWOFFSET_COUNT;
-            // A negative count wraps to a large uint through the cast, because the dB value is not
-            // bounded first.
-            uint offset = (uint)numberOfCountsOffFS_in_db;
+            // A negative count is held at zero before the cast to uint.
+            uint offset = (uint)Math.Max(0.0, numberOfCountsOffFS_in_db);
             m_toronadoDigitalIF.PreVbwMuxOffset1 = offset;
         }
 
@@ -786,9 +785,9 @@ namespace HADS
 
                 uint currDecimation = m_toronadoDigitalIF.DecRatio;
 
-                // log2 is truncated and then reduced by one. If the log is below 1, the uint wraps
-                // to a large value.
-                uint freqLockBandWidth = (uint)Math.Log(30e6 / (Math.PI * lowpassCutOff * currDecimation), 2) - 1;
+                // log2 is truncated and then reduced by one. If the log is below 1, the result is
+                // held at zero.
+                uint freqLockBandWidth = (uint)Math.Max(0.0, Math.Truncate(Math.Log(30e6 / (Math.PI * lowpassCutOff * currDecimation), 2)) - 1);
 
                 m_toronadoDigitalIF.SetVideoBandwidth(tau, 1, 1, VBWAverageType.Path, true);
 
