@@ -353,7 +353,7 @@ namespace HADS
                     {
                         // AM ping pong
                         // Configure for interrupt when current buffer is filled
-                        ml_IntBuckets.Set(totalCaptureSize);
+                        ml_IntBuckets.Set(totalCaptureSize / SizeOfPoint(config.AcqType));
                     }
                     else
                     {
@@ -740,6 +740,17 @@ namespace HADS
 
                         return false;
                     }
+                    else
+                    {
+                        // Get rid of pending wait on driver signal for completion since we're done capturing
+                        if ((m_TrackingDMA == true) || (m_SoftwareGateControl == true) || (m_TGState == true) || (m_RFPreselStepMode == true))
+                        {
+                            m_ToronadoIOSession.CancelIO();
+                        }
+
+                        // Capture buffer process has completed
+                        success = true;
+                    }
                 }
                 finally
                 {
@@ -790,8 +801,8 @@ namespace HADS
 
                 // Round requiredSize to a multiple of 64 bytes
                 uint roundedUpBytes;
-                // requiredSize is rounded to a multiple of 64 bytes. For example, 100 bytes
-                // becomes 128 if the helper rounds up, or 64 if it rounds to nearest.
+                // requiredSize is rounded up to a multiple of 64 bytes. For example, 100 bytes
+                // becomes 128.
                 roundedUpBytes = MathFunctions.RoundToNearestMultiple(requiredSize, 0x40);
 
                 if (roundedUpBytes > maxSize)

@@ -126,7 +126,7 @@ namespace HADS.Tests
             config = Config(2, 0, 4, 0);
             config.ContinuousCapture = true;
             dma.SetupCapture(config, false);
-            Assert.Equal(new ulong[] { 0, 1, 1, 32, 134217728 }, new[] { Latch(hwMgr, "ToronadoDmaDma0Type_0"), Latch(hwMgr, "ToronadoDmaContinuousCapture_0"),
+            Assert.Equal(new ulong[] { 0, 1, 1, 8, 134217728 }, new[] { Latch(hwMgr, "ToronadoDmaDma0Type_0"), Latch(hwMgr, "ToronadoDmaContinuousCapture_0"),
                 Latch(hwMgr, "ToronadoDmaDma0TrkUseBufAdr_0"), Latch(hwMgr, "ToronadoDmaIntBuckets_0"), Latch(hwMgr, "ToronadoDmaCb0End_0") });
             Assert.False(dma.PreTriggerEnabled);
 
