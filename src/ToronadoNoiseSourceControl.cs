@@ -393,7 +393,7 @@ namespace HADS
                 }
                 else
                 {
-                    if (m_SNSpowerDown || !m_SNSConnected)
+                    if (!m_SNSpowerDown || !m_SNSConnected)
                     {
                         return; // power off, nothing to settle on
                     }
