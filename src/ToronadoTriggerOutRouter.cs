@@ -295,7 +295,10 @@ namespace HADS
                 case Agilent.Physics.TriggerOutType.S2wIntervalTrig:
                     mux = TrigOutputMux.CountSweep;
                     break;
-                // Arm, Disabled and any unlisted type fall through to SweepTrigInput; the enable
+                case Agilent.Physics.TriggerOutType.Arm:
+                    mux = TrigOutputMux.SweepArm;
+                    break;
+                // Disabled and any unlisted type fall through to SweepTrigInput; the enable
                 // map decides whether that output is actually driven.
                 default:
                     mux = TrigOutputMux.SweepTrigInput;
