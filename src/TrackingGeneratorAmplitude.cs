@@ -13,7 +13,7 @@ namespace HADS
 
 		public TrackingGeneratorAmplitude()
 		{
-			// Starts at 31, the upper limit. Because 31 is never written to hardware, setting 31
+			// Starts at 31, the upper limit. Because the stored value already equals 31, setting 31
 			// first does nothing.
 			m_AttValue = 31;
 		}
@@ -50,7 +50,7 @@ namespace HADS
 					//
 					//	THE ATTEN PAD VALUES WILL HAVE BITS (VALUES OF 1, 2, & 4),
 					//	THESE BITS ARE COMBINED TOGETHER TO GET THE INDIVIDUAL ATT PAD BYTE VAL:
-					if (value < 31)
+					if (value <= 31)
 					{
 						tmpAttenuation = (Byte)value;
 						// The value is split into binary weights 16, 8, 4, 2 and 1, each driving

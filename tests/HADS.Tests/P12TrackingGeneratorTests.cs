@@ -271,7 +271,7 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void AttenuationAboveThirtyIsHeldAtThirtyOneWithoutWritingIt()
+        public void AttenuationAboveThirtyIsHeldAtThirtyOneWithAllPadsOn()
         {
             HardwareManager hwMgr = Start();
             try
@@ -284,9 +284,9 @@ namespace HADS.Tests
                 amplitude.AttValue = 30;
                 Assert.Equal(0x78ul, hwMgr.GetLatch("TgAttControlAll_0").Value);
 
-                amplitude.AttValue = 45;                    // clamped to 31, which is not written
+                amplitude.AttValue = 45;                    // clamped to 31, all pads on
                 Assert.Equal(31u, amplitude.AttValue);
-                Assert.Equal(0x78ul, hwMgr.GetLatch("TgAttControlAll_0").Value);
+                Assert.Equal(0xF8ul, hwMgr.GetLatch("TgAttControlAll_0").Value);
             }
             finally
             {
