@@ -705,12 +705,11 @@ namespace HADS
                                         {
                                             // Same bracketing as for swept pieces, but without
                                             // synthetic points. If the first table point already
-                                            // lies above the start, the point before index 0 is
-                                            // read.
+                                            // lies above the start, that first point is used.
                                             if ((!hasTemptIP) && (!findBlankSegment) && (upperInflectionPoints[inflectionPointLoop].Frequency >= temptSegment.InternalTGFrequencyStart))
                                             {
                                                 hasTemptIP = true;
-                                                if (upperInflectionPoints[inflectionPointLoop].Frequency > temptSegment.InternalTGFrequencyStart)
+                                                if ((inflectionPointLoop > 0) && (upperInflectionPoints[inflectionPointLoop].Frequency > temptSegment.InternalTGFrequencyStart))
                                                 {
                                                     temptSegment.UpperLimitCalData.Add(upperInflectionPoints[inflectionPointLoop - 1]);
                                                     temptSegment.LowerLimitCalData.Add(lowerInflectionPoints[inflectionPointLoop - 1]);
@@ -845,7 +844,7 @@ namespace HADS
                                 }
                             }
                         }
-                        else
+                        else if (i1 > 0)
                         {
                             //To adjust end of segment
                             RebuildTGSegment(array[i1 - 1], array[i1]);
