@@ -43,13 +43,14 @@ namespace HADS
         }//Bind()
 
         /// <summary>
-        /// Only the WBDIF router is looked up again here; the other three keep the references they
-        /// got in Bind.
+        /// Only the WBDIF and T2 routers are looked up again here; the other two keep the references
+        /// they got in Bind.
         /// </summary>
         public override bool ReBind(HardwareManager hardwareManager)
         {
             //WBDIF and T2 are FeldsparTriggerOutRouter hardware
             WBDIFTriggerOutRouter = hardwareManager.GetHardware("FeldsparWBDIFTriggerOutRouter") as TriggerOutRouter;
+            T2TriggerOutRouter = hardwareManager.GetHardware("FeldsparT2TriggerOutRouter") as TriggerOutRouter;
             return base.ReBind(hardwareManager);
         }//ReBind()
         
