@@ -1902,7 +1902,7 @@ namespace HADS
         {
             const double MidLOBandFreq = 5.2E9;
             const double UpperLOBandFreq = 7.5E9;
-            double[] regionEdges = { InitialStartFreq, MidLOBandFreq };
+            double[] regionEdges = { InitialStartFreq, MidLOBandFreq, UpperLOBandFreq };
             ArrayList transitionList = new ArrayList();
 
             Func<double, int> regionOf = freq => (freq < InitialStartFreq) ? 0
@@ -1922,9 +1922,10 @@ namespace HADS
             {
                 transitionList.Add(CalcTransitionSegment(loSegment, nextLoSegment, false));
             }
-            else if (toRegion != 3)
+            else
             {
                 double nextStartFreq = nextLoSegment.Start.LOFreq;
+                double loStopFreq = loSegment.Stop.LOFreq;
                 int region = fromRegion;
                 // This walks one region edge per pass, up or down. Going from 6 GHz to 3 GHz gives
                 // the transitions 6 to 5.2 GHz, 5.2 to 4 GHz and 4 to 3 GHz, in that order.
@@ -1932,8 +1933,7 @@ namespace HADS
                 {
                     double edge = (toRegion > region) ? regionEdges[region] : regionEdges[region - 1];
                     // The two caller segments are edited in place so that CalcTransitionSegment
-                    // sees the edge as its endpoint. The next segment's start is restored below,
-                    // but loSegment.Stop.LOFreq keeps the last edge written here.
+                    // sees the edge as its endpoint. Both edited values are restored below.
                     nextLoSegment.Start.LOFreq = edge;
                     transitionList.Add(CalcTransitionSegment(loSegment, nextLoSegment, false));
                     loSegment.Stop.LOFreq = edge;
@@ -1943,6 +1943,7 @@ namespace HADS
                 // segment would begin at a region edge.
                 nextLoSegment.Start.LOFreq = nextStartFreq;
                 transitionList.Add(CalcTransitionSegment(loSegment, nextLoSegment, false));
+                loSegment.Stop.LOFreq = loStopFreq;
             }
             return (LODataAcqSegment[])transitionList.ToArray(typeof(LODataAcqSegment));
         }
