@@ -44,6 +44,7 @@ namespace HADS {
                      * 
                      * Shutdown any default line.
                      */
+                    m_WBDIFReceiverTrig1OutStateMachineSignal = false;
                     ShutdownRxTrigOut(m_scctTrigOut1);
                     base.Trigger1Out = value;
                 }
@@ -126,6 +127,7 @@ namespace HADS {
                 }//else()
                 else
                 {
+                    m_WBDIFReceiverTrig1OutStateMachineSignal = false;
                     ShutdownRxTrigOut(m_scctTrigOut1);
                     base.Trigger1Out = value;
                 }
@@ -152,6 +154,7 @@ namespace HADS {
                      * 
                     * Shutdown any existing line.
                      */
+                    m_WBDIFReceiverTrig2OutStateMachineSignal = false;
                     ShutdownRxTrigOut(m_scctTrigOut2);
                     base.Trigger2Out = value;
                 }
@@ -223,6 +226,7 @@ namespace HADS {
                 }//else()
                 else
                 {
+                    m_WBDIFReceiverTrig2OutStateMachineSignal = false;
                     ShutdownRxTrigOut(m_scctTrigOut2);
                     base.Trigger2Out = value;
                 }
