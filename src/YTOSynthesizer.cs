@@ -179,7 +179,7 @@ namespace HADS {
                 }
                 dbtable = AlignDataFactory.Instance.GetCalFile("LO_DLoopDualUltraWideIFBandBreaks") as BasicCalFile;
                 if (null != dbtable) {
-                    dbtable.ItemChanged += sm_DualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(UltraWideBandBreaksRowChanged);
+                    dbtable.ItemChanged += sm_DualUltraWideIFBandBreaks = new BasicCalFile.ItemChangedEventHandler(DualUltraWideBandBreaksRowChanged);
                 }
 
                 // LO frequencies for the LO band breaks(not supported)
@@ -1239,9 +1239,12 @@ namespace HADS {
             BandBreaksRowChanged(sm_UltraWideBandBreaksHt, e,
                 "LO_DLoopUltraWideIFBandBreaks", false,
                 LONullingSupported ? -1 : 0);
-
-            // One handler serves both the ultra-wide and dual-ultra-wide cal files. Every row
-            // therefore lands in both hashtables, whichever file raised the event.
+        }
+        void DualUltraWideBandBreaksRowChanged(Object sender,
+                CalFileChangedEventArgs e)
+        {
+            // Each of the ultra-wide and dual-ultra-wide cal files has its own handler and
+            // hashtable.
             BandBreaksRowChanged(sm_DualUltraWideBandBreaksHt, e,
                 "LO_DLoopDualUltraWideIFBandBreaks", false,
                 LONullingSupported ? -1 : 0);
