@@ -2754,7 +2754,7 @@ namespace HADS
                 {
                     if (null != m_VCOPretuneDACDef)
                     {
-                        (AlignDataFactory.Instance.GetCalFile("YTOLOPretuneDACDefaults") as BasicCalFile).ItemChanged -= m_VCOPretuneDACDef;
+                        (AlignDataFactory.Instance.GetCalFile("YTOLOVCOPretuneDACDefaults") as BasicCalFile).ItemChanged -= m_VCOPretuneDACDef;
                         m_VCOPretuneDACDef = null;
                     }
 
