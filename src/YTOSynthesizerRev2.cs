@@ -328,7 +328,8 @@ namespace HADS
         {
             BasicCalFile fmcoilFile;
             fmcoilFile = AlignDataFactory.Instance.GetCalFile("YTOLOFMCoilAdjust") as BasicCalFile;
-            fmcoilFile.SetValue((int)P2Consts.FMcoilDataIndex, noiseLevel, true);
+            if (null != fmcoilFile)
+                fmcoilFile.SetValue((int)P2Consts.FMcoilDataIndex, noiseLevel, true);
         }
 
         #endregion
