@@ -1409,6 +1409,7 @@ namespace HADS
                 if ((m_CurrentDelayCoefficients[coefficientIndex] != src[coefficientIndex]) &&
                     (latch != null) && (latch.Bound == true))
                 {
+                    m_CurrentDelayCoefficients[coefficientIndex] = src[coefficientIndex];
                     latch.Set(src[coefficientIndex]);
                 }
             }
