@@ -43,11 +43,12 @@ namespace HADS.Manzanita
         /// <summary>
         /// Binds every latch field to one LatchHelperHardwareManager built for this register, so
         /// all of them resolve against this register. Each field must already be assigned, because
-        /// a null field throws here. Unlike the calibration and chop filter registers, this Bind
-        /// does not call base.Bind first.
+        /// a null field throws here. Like the calibration and chop filter registers, this Bind
+        /// calls base.Bind first.
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             // One shared adapter is created per Bind call and is owned by this register, so
             // calling Bind again replaces the binding with a fresh adapter.
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);

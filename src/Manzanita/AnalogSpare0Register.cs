@@ -40,6 +40,7 @@ namespace HADS.Manzanita
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             // The Undefined field is a read-only helper, but it is still bound so that it can read
             // back through the same adapter as the writable fields.

@@ -66,6 +66,7 @@ namespace HADS.Manzanita
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             m_undefined.Bind(latchHelperHardwareManager);
             m_nBiasBusControl.Bind(latchHelperHardwareManager);

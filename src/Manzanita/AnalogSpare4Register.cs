@@ -33,10 +33,11 @@ namespace HADS.Manzanita
 
         /// <summary>
         /// Binds the seven latch fields of this register to one shared adapter. A null field
-        /// throws, and this method does not call base.Bind.
+        /// throws.
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             m_undefined.Bind(latchHelperHardwareManager);
             m_freezeDivider.Bind(latchHelperHardwareManager);

@@ -92,6 +92,7 @@ namespace HADS.Manzanita
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             // RefDelayAdj, SyncDisable and PhaseMonDisable are all unsigned helpers, even the two
             // whose names describe disables, so they take numeric values rather than on/off

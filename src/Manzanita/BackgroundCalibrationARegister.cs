@@ -67,6 +67,7 @@ namespace HADS.Manzanita
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             // The IntMax fields are bound first, then the AddSub, Mu and Lat groups, following the
             // declaration order. Each field binds independently, so the order is only for

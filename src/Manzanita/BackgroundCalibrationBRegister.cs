@@ -33,6 +33,7 @@ namespace HADS.Manzanita
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager latchHelperHardwareManager = new LatchHelperHardwareManager(hwMgr, this);
             // Each array helper is expected to bind its own elements, so one call covers every
             // stage.

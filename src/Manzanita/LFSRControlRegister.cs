@@ -19,10 +19,11 @@ namespace HADS.Manzanita
 
         /// <summary>
         /// The helpers must be assigned through the setters before Bind, because none are created
-        /// here. Unlike the Rev2 register, this Bind does not call the base Bind.
+        /// here.
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager lh = new LatchHelperHardwareManager(hwMgr, this);
             m_seedLFSR.Bind(lh);
             m_ditherFlipEn.Bind(lh);

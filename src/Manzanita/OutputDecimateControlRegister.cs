@@ -11,6 +11,7 @@ namespace HADS.Manzanita
 
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);
             m_dataRateMuxSel0.Bind(lhHwMgr);

@@ -15,12 +15,13 @@ namespace HADS.Manzanita
         private ReadOnlyBigLatchHelper m_corrAccumChop;
 
         /// <summary>
-        /// Binds the helpers through a manager scoped to this register. This override does not call
-        /// base.Bind. The FloatLatchHelper is rebuilt on every Bind from the two helpers it wraps,
+        /// Binds the helpers through a manager scoped to this register, after base.Bind. The
+        /// FloatLatchHelper is rebuilt on every Bind from the two helpers it wraps,
         /// so a reference taken before a re-bind still points at the old instance.
         /// </summary>
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);
             m_gainScale.Bind(lhHwMgr);

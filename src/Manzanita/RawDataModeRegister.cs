@@ -9,6 +9,7 @@ namespace HADS.Manzanita
 
         public override void Bind(HardwareManager hwMgr)
         {
+            base.Bind(hwMgr);
             LatchHelperHardwareManager lhHwMgr =
                 new LatchHelperHardwareManager(hwMgr, this);
             m_rawDataEn.Bind(lhHwMgr);
