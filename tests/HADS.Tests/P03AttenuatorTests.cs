@@ -57,6 +57,7 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.Start("j08");
             Gain atten = (Gain)hwMgr.GetHardware("EconElecAttenuator");
             HadsHardwareSettling.Instance.WaitForSettling(false, false);
+            Assert.Equal(0.0, atten.CurrentValueInDB);                    // Init: 0 dB, both latches 0
 
             atten.CurrentValueInDB = 9;                                    // rounds down to 8 dB: the 2 and 4 dB bits
 
@@ -78,6 +79,29 @@ namespace HADS.Tests
             atten.CurrentValueInDB = 4;
             hwMgr.GetLatch("EconElecAttLow_0").Lock = false;
             Assert.Equal(16.0, atten.CurrentValueInDB);
+
+            atten.CurrentValueInDB = 12;                                   // 12 dB has no key: rounds down to 8 dB
+            Assert.Equal(6ul, hwMgr.GetLatch("EconElecAttLow_0").Value);
+            Assert.Equal(0ul, hwMgr.GetLatch("EconElecAtt16_0").Value);
+            Assert.Equal(8.0, atten.CurrentValueInDB);
+            atten.CurrentValueInDB = 1;                                    // rounds down to 0 dB
+            Assert.Equal(0ul, hwMgr.GetLatch("EconElecAttLow_0").Value);
+            Assert.Equal(0.0, atten.CurrentValueInDB);
+            HadsHardwareSettling.Instance.WaitForSettling(false, false);
+        }
+
+        [Fact]
+        public void EconomyElectronicAttenuatorRev1ReadsZeroAfterInitAndRoundsOneDecibelDownToZero()
+        {
+            HardwareManager hwMgr = Rig.Start("j08");
+            Gain atten = (Gain)hwMgr.GetHardware("EconElecAttenuatorRev1");
+            Assert.Equal(0.0, atten.CurrentValueInDB);                    // Init: 0 dB, latch 0
+
+            atten.CurrentValueInDB = 6;
+            Assert.Equal(4ul, hwMgr.GetLatch("EconElecAttRev1_0").Value);
+            atten.CurrentValueInDB = 1;
+            Assert.Equal(0ul, hwMgr.GetLatch("EconElecAttRev1_0").Value);
+            Assert.Equal(0.0, atten.CurrentValueInDB);
         }
 
         [Fact]

@@ -155,6 +155,28 @@ namespace HADS.Tests
             }
         }
 
+        [Fact]
+        public void StartModelFrontEndBypassesThePreampOnTheAttenuatorRoute()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                mmWaveSAFrontEnd fe = (mmWaveSAFrontEnd)hwMgr.GetHardware("mmWaveFrontEnd");
+                fe.MixFreqBandRoute = MixFreqBandRouteSelectEnum.RFBand0;
+                fe.ElecAttenRoute = FESignalRoute.ElecAttenRouteSelectEnum.ElecAtten;
+                fe.PreampRoute = FESignalRoute.PreampRouteSelectEnum.Preamp;
+                Assert.Equal(0x2500ul, Latch(hwMgr, "mmWaveFeSwitchControl_0") & 0xFF00);
+
+                // Preamp off: the electronic attenuator pattern, without the preamp bit 8.
+                fe.PreampRoute = FESignalRoute.PreampRouteSelectEnum.PreampBypass;
+                Assert.Equal(0x2400ul, Latch(hwMgr, "mmWaveFeSwitchControl_0") & 0xFF00);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
         private static ulong Latch(HardwareManager hwMgr, string name)
         {
             return hwMgr.GetLatch(name).Value;

@@ -280,6 +280,14 @@ namespace HADS.Tests
             yig.LoadDriftRam(partial, partial);
             Assert.Equal(2ul, driftAddress.Value);
             Assert.Equal((ulong)(36 | (8 << 12)), driftData.Value);
+
+            // A full table, keys 1-512, is loaded up to its last word, key 512 at address 511.
+            BasicCalFile full = new BasicCalFile();
+            for (int n = 1; n <= 512; n++)
+                full.SetValue(n, n == 512 ? 1.5 : 3.0, false);
+            yig.LoadDriftRam(full, full);
+            Assert.Equal(511ul, driftAddress.Value);
+            Assert.Equal((ulong)(24 | (24 << 12)), driftData.Value);
         }
 
         [Fact]

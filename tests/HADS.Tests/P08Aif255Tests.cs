@@ -61,6 +61,12 @@ namespace HADS.Tests
                 Assert.Equal(1ul, hwMgr.GetLatch("NCOLoad_0").Value);
                 Assert.Equal(1ul, hwMgr.GetLatch("NCOReset_0").Value);
                 Assert.Equal(150e6, nco.CurrentFrequency);
+
+                // 300 MHz is 1/8 turn per clock: eight channels step a whole turn, which wraps to 0.
+                Assert.True(nco.SetFrequency(300e6));
+                Assert.Equal(0ul, hwMgr.GetLatch("NCOPhaseIncrement_0").Value);
+                Assert.Equal(1ul << 29, hwMgr.GetLatch("NCOChannel1Offset_0").Value);
+                Assert.Equal(7ul << 29, hwMgr.GetLatch("NCOChannel7Offset_0").Value);
             }
             finally
             {
