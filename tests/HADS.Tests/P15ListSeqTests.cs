@@ -222,6 +222,34 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void ListCountingMoreStepsThanItGivesRetrievesTheStepsGiven()
+        {
+            HardwareManager hwMgr = Rig.Start("j40");
+            try
+            {
+                SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
+                SacqListSeqConfig list = List(Step(1e6, 2.5e6), Step(1e6, 2.5e6));
+                list.NumAcquisitions = 3;
+                SacqListSeqResult result = new SacqListSeqResult();
+                result.Signal = new BucketSignal(2, null);
+                AbortHandler abort = new AbortHandler();
+
+                Assert.True(gen.EarlyConfigure(list, result));
+                Assert.True(gen.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
+                Assert.True(gen.AutoRetrieval(abort));
+                Assert.Equal(2, result.Acquisitions.Length);
+                Assert.Equal(double.NegativeInfinity, result.Signal.DefaultData[1]);
+                Assert.True(gen.DoneWithHw());
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void RequestRulesPickTheIfPathAndTheBandwidths()
         {
             HardwareManager hwMgr = Rig.Start("j40", "B25");

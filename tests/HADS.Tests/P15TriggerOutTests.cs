@@ -87,6 +87,8 @@ namespace HADS.Tests
                 mgr.ReleaseSharedCardCageTriggerLine("B", SharedCardCageTrigger.TRIG_1);
                 Assert.Equal(SharedCardCageTrigger.UNKNOWN, mgr.RequestSharedCardCageTriggerLine("C"));
                 mgr.ReleaseSharedCardCageTriggerLine("A", SharedCardCageTrigger.TRIG_1);
+                // Asking again after another line was freed keeps the line already held.
+                Assert.Equal(SharedCardCageTrigger.TRIG_2, mgr.RequestSharedCardCageTriggerLine("B"));
                 Assert.Equal(SharedCardCageTrigger.TRIG_1, mgr.RequestSharedCardCageTriggerLine("C"));
 
                 Assert.Equal(ExtTrigOutGate.GATE_ARM, mgr.RequestExtTrigOutGate("A"));
@@ -94,12 +96,16 @@ namespace HADS.Tests
                 Assert.Equal(ExtTrigOutGate.UNKNOWN, mgr.RequestExtTrigOutGate("C"));
                 mgr.ReleaseExtTrigOutGate("A", ExtTrigOutGate.GATE_TRIG);
                 Assert.Equal(ExtTrigOutGate.UNKNOWN, mgr.RequestExtTrigOutGate("C"));
+                mgr.ReleaseExtTrigOutGate("A", ExtTrigOutGate.GATE_ARM);
+                Assert.Equal(ExtTrigOutGate.GATE_TRIG, mgr.RequestExtTrigOutGate("B"));
             }
             finally
             {
+                mgr.ReleaseSharedCardCageTriggerLine("B", SharedCardCageTrigger.TRIG_1);
                 mgr.ReleaseSharedCardCageTriggerLine("B", SharedCardCageTrigger.TRIG_2);
                 mgr.ReleaseSharedCardCageTriggerLine("C", SharedCardCageTrigger.TRIG_1);
                 mgr.ReleaseExtTrigOutGate("A", ExtTrigOutGate.GATE_ARM);
+                mgr.ReleaseExtTrigOutGate("B", ExtTrigOutGate.GATE_ARM);
                 mgr.ReleaseExtTrigOutGate("B", ExtTrigOutGate.GATE_TRIG);
             }
         }

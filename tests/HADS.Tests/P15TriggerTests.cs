@@ -200,6 +200,42 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void GateFrameSyncedToTheWidebandBurstEnablesFrameSyncAndAnotherSourceFreesItsCardCageLine()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            ToronadoGate gate = (ToronadoGate)hwMgr.GetHardware("ToronadoGate");
+            SharedTriggerManager lines = SharedTriggerManager.Instance;
+            try
+            {
+                // A frame gate synced to the wideband RF burst takes a card-cage line and turns frame sync on.
+                SacqGateConfig frame = new SacqGateConfig();
+                frame.GateMethod = GateMethod.gateMethodEdge;
+                frame.GateSource = GateSource.GateSourceFrame;
+                frame.FrameSyncMode = PeriodTrigSyncSource.FRAME_SYNC_WBRFBURST;
+                frame.FramePeriod = 1e-3;
+                frame.GateDuration = 1e-4;
+                Assert.True(gate.SetupGate(frame));
+                Assert.True(gate.EnableGate(frame, new AbortHandler()));
+                Assert.Equal(1ul, Latch(hwMgr, "GateFrameSyncEnable"));
+                Assert.NotEqual(SharedCardCageTrigger.UNKNOWN, lines.GetSCCTByUserName(gate.Name));
+
+                // Gating from the timer instead hands the card-cage line back.
+                SacqGateConfig timer = new SacqGateConfig();
+                timer.GateMethod = GateMethod.gateMethodEdge;
+                timer.GateSource = GateSource.GateSourceTimer;
+                timer.GateDuration = 1e-4;
+                Assert.True(gate.SetupGate(timer));
+                Assert.Equal(SharedCardCageTrigger.UNKNOWN, lines.GetSCCTByUserName(gate.Name));
+            }
+            finally
+            {
+                lines.ReleaseSharedCardCageTriggerLine(gate.Name, SharedCardCageTrigger.TRIG_1);
+                lines.ReleaseSharedCardCageTriggerLine(gate.Name, SharedCardCageTrigger.TRIG_2);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void SystemDelayCompensatorSumsTheTriggerAndPathDelaysOfEachIFType()
         {
             HardwareManager hwMgr = Rig.Start("j38");
