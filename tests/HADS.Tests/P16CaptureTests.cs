@@ -16,6 +16,10 @@ namespace HADS.Tests
         {
             HardwareManager hwMgr = Rig.Start("j43");
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
+            memory.mel_SpdTable.Set(64, new byte[64]);          // a blank SPD table is taken as 256 MB
+            memory.SetupMemoryController();
+            Assert.Equal(256u, memory.SDRAMSize);
+            Assert.Equal(16.0 * 1048576, memory.MaxSamplesAllowedByMemory);
             memory.mel_SpdTable.Set(64, Spd(1, 0x80));
             memory.SetupMemoryController();
             memory.InitMemCtrl();

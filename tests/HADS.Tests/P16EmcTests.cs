@@ -95,6 +95,22 @@ namespace HADS.Tests
 
                 Assert.True(gen.DoneWithHw());
                 Assert.Equal(EMCState.TDG_IDLE, api.EMC.EMCCurrentState);
+
+                // One detector at a 4096-point FFT: the receiver still sends every detector slot
+                // of each sample, and the whole trace is read.
+                config = Config(new SacqEMCTimeDomainConfig(), 9e3, EMIDetector.Average);
+                config.FFTSize = 4096;
+                config.RFCompensationGetter = (rfToIf, ifResp) => new double[4096];
+                result = new SacqEMCTimeDomainResult(4096);
+                Assert.True(gen.EarlyConfigure(config, result));
+                Assert.True(gen.LateConfigure(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.SetupTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.ArmTrigger(abort));
+                Assert.Equal(SacqReturnCODE.sacqReturnOK, gen.VerifyTrigger(abort));
+                Assert.True(gen.AutoRetrieval(abort));
+                Assert.Equal(4096, result.AcquiredPoints);
+                Assert.Equal(NoiseFloor(9e3), result.Signals[0].DefaultData[4095], 9);
+                Assert.True(gen.DoneWithHw());
             }
             finally
             {

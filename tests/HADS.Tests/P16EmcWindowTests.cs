@@ -39,6 +39,10 @@ namespace HADS.Tests
             Assert.Equal(0.0, (double)estimate.Invoke(gaussian, args));
             Assert.Equal(0.0, (double)args[5]);
 
+            // The wide windows on the 16384-tap block scale array fall 3.01 dB at half their RBW too.
+            foreach (int rbw in new[] { 500, 750 })
+                Assert.Equal(-3.01, ((IEmcFftWindow)Create(gaussianType, 16384, rbw)).ComputeFreqResponse_dB(rbw / 2.0), 2);
+
             Exception e = Assert.Throws<TargetInvocationException>(() => Create(gaussianType, 1024, 12));
             Assert.IsType<ArgumentOutOfRangeException>(e.InnerException);
 
