@@ -36,6 +36,7 @@ namespace HADS.Tests
             Assert.Equal(ResolutionStatus.OK, seg.ResolutionStatus);
             Assert.True(seg.ActualSweepTime > seg.SweepTime);
             Assert.Equal(seg.Start.Freq, seg.TGStart);
+            Assert.Equal(10.02e-3, seg.TGSweepTime, 12);                   // the gate spans the whole sweep
 
             // A stepped gate with the tracking generator on steps once per bucket instead.
             DoubleVCOLiteSynthLODataAcqSegment gated = new DoubleVCOLiteSynthLODataAcqSegment(101, IF, 1, 2, LOMode.Swept);

@@ -195,5 +195,22 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();
             }
         }
+
+        [Fact]
+        public void CalSourceVcoFrequencyPutsTheIntegerDividerWhereTheFullSynthesizerSetupDoes()
+        {
+            // No test model holds the CAL source board; its divider words are kept by the object.
+            CALSourceRev1 source = new CALSourceRev1();
+            source.PLLDivider0Latch = new ManagedLatch("PLLDivider0_0");
+            source.PLLDivider1Latch = new ManagedLatch("PLLDivider1_0");
+            source.PLLDivider2Latch = new ManagedLatch("PLLDivider2_0");
+            // R2 as the 4 GHz of Init leaves it: 100 MHz reference over R = 6.
+            source.R2 = source.GetPllRegisterData(0, 4e9).R2 >> 3;
+
+            // 10.1 GHz: N = 151 in the bits from 12 up, as the full setup writes after its shift.
+            source.VCOFrequency = 10.1e9;
+            Assert.Equal(source.GetPllRegisterData(0, 10.1e9).R0 >> 3, source.R0);
+            Assert.Equal(151u, (source.R0 >> 12) & 0xFFF);
+        }
     }
 }

@@ -69,6 +69,10 @@ namespace HADS.Tests
                 // detector sensitivity.
                 comp.SetupOverloadThreshold(high, new List<bool> { true }, 0, -1, false, true);
                 Assert.Equal(unchecked((uint)-22), (uint)hwMgr.GetLatch("ExtUsbPreampOverloadDetector").Value);
+                // High band alone, nothing else in the path: the high band nominal 0 plus 6 dB
+                // mechanical attenuation.
+                comp.SetupOverloadThreshold(high, new List<bool> { false }, 6, -1, false, false);
+                Assert.Equal(6u, (uint)hwMgr.GetLatch("ExtUsbPreampOverloadDetector").Value);
             }
             finally
             {

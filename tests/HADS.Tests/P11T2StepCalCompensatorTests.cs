@@ -86,6 +86,11 @@ namespace HADS.Tests
                 // Step gain off adds 2N to the state and its 10 dB to the headroom.
                 Assert.Equal(12.0, comp.SetupHardwareFromState(10));
                 Assert.Equal(10, comp.GetStateFromHardware());
+                // Its path keeps its span: DIF25 is 2.5 MHz +-12.5 MHz, DIF10 (state 14) +-5 MHz.
+                Assert.Equal(-10e6, comp.GetFilterStartFrequency(10));
+                Assert.Equal(15e6, comp.GetFilterStopFrequency(10));
+                Assert.Equal(-2.5e6, comp.GetFilterStartFrequency(14));
+                Assert.Equal(7.5e6, comp.GetFilterStopFrequency(14));
 
                 // A route that is neither demod path has no state: the correction is switched off.
                 route.AntiAliasFilter = AifSignalRouteEnums.AntiAliasFilterSelectEnum.AAFilterNarrow;

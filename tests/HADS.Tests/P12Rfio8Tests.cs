@@ -76,6 +76,12 @@ namespace HADS.Tests
                 Assert.Equal(4ul, Latch(hwMgr, "Rfio8RcvLedsAll_0"));
                 Assert.Equal(1ul, Latch(hwMgr, "Rfio8RxPreamp_0"));
 
+                // All transmit ports off: the low-power bit and every port's off bit are set, the
+                // receive bits stay.
+                control.SetupTxAllOff();
+                Assert.Equal(0x013B33ul, Latch(hwMgr, "Rfio8PortSwitches0123_0"));
+                Assert.Equal(0x013333ul, Latch(hwMgr, "Rfio8PortSwitches4567_0"));
+
                 RFIO8CalData cal = ((RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess")).GetCalData();
                 double index = cal.GetRxFreqTargetIndex(1500000);
                 Assert.Equal(1.5, index, 9);

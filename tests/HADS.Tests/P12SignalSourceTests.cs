@@ -87,6 +87,11 @@ namespace HADS.Tests
                 Assert.Equal(new[] { 116, 155, 16, -16 }, new[] { result.VBLODac, result.QuadDac, result.iqIOffset, result.iqQOffset });
                 Assert.Equal(new[] { 72, 63 }, new[] { result.iqIGain, result.iqQGain });
                 Assert.Empty(HadsErrorBuilder.Instance.Reports);
+
+                // Above the last table point (3 GHz) the row's last entry is taken, not the next row's first.
+                CWSourceSegmentInfo above = Request(-3, 10);
+                above.RequestedSourceStep.Frequency = 3.2e9;
+                Assert.Equal(6004, LoadedCalibrator(hwMgr).GetCalibrationResult(above).ALCTempCompDac);
             }
             finally
             {
