@@ -25,7 +25,7 @@ namespace HADS
         static protected bool m_PreselBypassExist = false;
         /// <summary>
         /// This is null when the alignment info cal file is missing. Bind then skips the event
-        /// subscription, but Init still indexes into it.
+        /// subscription, and Init skips the alignment-complete check.
         /// </summary>
         protected BasicCalFile AlignmentInfo;
         // Alignment obtained noise model parameters
@@ -90,7 +90,7 @@ namespace HADS
             }
             // This is an exact floating-point comparison. The event handler is looser and treats
             // any value of 1.0 or more as aligned.
-            if (AlignmentInfo[(int)NoiseModelAlg_Item.Alignment_Complete] == 1.0)
+            if (AlignmentInfo != null && AlignmentInfo[(int)NoiseModelAlg_Item.Alignment_Complete] == 1.0)
             {
                 m_Aligned = true;
                 LoadNoiseModelParameters();
@@ -284,12 +284,7 @@ namespace HADS
                             systemGain_dB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preSelected, preampOn, eAttenState
                                                                             , lowBandSwitchOff, IFTypes.ResBwIndependent, false);
                         }
-                        // We use the for loop to start the bucket index at startIdx, which may not be 0.
-                        // So there is no way to figure out whether or not this is the first point.
-                        // In the software IF path, this compensator is supposed to be called only once
-                        // so the system gain will remain as 0.0 if this compensator didn't go through
-                        // this block.
-                        else if (i == 0)
+                        else
                         {
                             systemGain_dB = m_GainComp.GetSystemGainInDBPerPath(currentBand, preSelected, preampOn, eAttenState
                                                                             , lowBandSwitchOff, IFTypes.ResBwIndependent, false);

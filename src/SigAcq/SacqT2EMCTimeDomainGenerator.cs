@@ -208,9 +208,9 @@ namespace HADS.SigAcq
                 }
 
                 // make sure the raw data buffer is the right size to receive raw data buffer from FPGA
-                int minLength = m_EMCTimeDomainConfig.NumDetectors * m_EMCTimeDomainConfig.FFTSize / 2;
+                int minLength = SacqEMCTimeDomainConfig.MaxNumDetectors * m_EMCTimeDomainConfig.FFTSize / 2;
 
-                if (m_CachedRawData.Data.Length < minLength)
+                if (m_CachedRawData.NumberOfPoints < minLength)
                 {
                     m_CachedRawData.Resize(minLength);
                 }
@@ -434,10 +434,9 @@ namespace HADS.SigAcq
                             bufferSignalForComp = (double[])m_EMCTimeDomainResult.Signals[QPDIndex].Data.Buffer;
                             offsetSignalForComp = m_EMCTimeDomainResult.Signals[QPDIndex].Data.Offset;
                         }
-                        // The last signal is never compensated. Every other detector is
-                        // compensated only when GetDetectorPeakCompensation reports it for that
-                        // index.
-                        for (int detectorIdx = 0; detectorIdx < m_EMCTimeDomainResult.Signals.Length - 1; detectorIdx++)
+                        // Every detector is compensated only when GetDetectorPeakCompensation
+                        // reports it for that index.
+                        for (int detectorIdx = 0; detectorIdx < m_EMCTimeDomainResult.Signals.Length; detectorIdx++)
                         {
                             compAvailable = false;
                             compAvailable = m_T2Receiver.ReceiverApi.ReceiverApi.EMC.GetDetectorPeakCompensation(detectorIdx);

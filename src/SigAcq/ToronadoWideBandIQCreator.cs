@@ -39,7 +39,7 @@ namespace HADS.SigAcq
 		protected SacqIQConfig m_IQConfig;
 		private SacqADCConfig m_AdcConfig;
 		private SacqADCResult m_FreshResult;
-		private SacqADCResult m_AdcResult;
+		protected SacqADCResult m_AdcResult;
 		private SacqAdcGenerator m_adcGenerator;
 		private IFFreqRespCompensator m_flatnessCompensator;
 		private SystemDelayCompensator m_SystemDelayCompensator;
@@ -596,7 +596,7 @@ namespace HADS.SigAcq
 		/// <returns>The VideoWideRatio value to be programmed into hardware.</returns>
 		private int PreviewVideoDecRate(double ifbw, bool ifWideMax)
 		{
-			const double wideBWThreshold = sm_WideBandIFBWThresholdInHz;
+			const double wideBWThreshold = sm_MediumBandIFBWThresholdInHz;
 
             // The wideband path doubles video decimation, giving an ADC rate of 1 with video ratio
             // 2.

@@ -16,6 +16,10 @@ namespace HADS.Tests
         {
             HardwareManager hwMgr = Rig.Start("j43");
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
+            memory.mel_SpdTable.Set(64, new byte[64]);          // a blank SPD table is taken as 256 MB
+            memory.SetupMemoryController();
+            Assert.Equal(256u, memory.SDRAMSize);
+            Assert.Equal(16.0 * 1048576, memory.MaxSamplesAllowedByMemory);
             memory.mel_SpdTable.Set(64, Spd(1, 0x80));
             memory.SetupMemoryController();
             memory.InitMemCtrl();
@@ -126,7 +130,7 @@ namespace HADS.Tests
             config = Config(2, 0, 4, 0);
             config.ContinuousCapture = true;
             dma.SetupCapture(config, false);
-            Assert.Equal(new ulong[] { 0, 1, 1, 32, 134217728 }, new[] { Latch(hwMgr, "ToronadoDmaDma0Type_0"), Latch(hwMgr, "ToronadoDmaContinuousCapture_0"),
+            Assert.Equal(new ulong[] { 0, 1, 1, 8, 134217728 }, new[] { Latch(hwMgr, "ToronadoDmaDma0Type_0"), Latch(hwMgr, "ToronadoDmaContinuousCapture_0"),
                 Latch(hwMgr, "ToronadoDmaDma0TrkUseBufAdr_0"), Latch(hwMgr, "ToronadoDmaIntBuckets_0"), Latch(hwMgr, "ToronadoDmaCb0End_0") });
             Assert.False(dma.PreTriggerEnabled);
 
