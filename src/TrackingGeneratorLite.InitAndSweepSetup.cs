@@ -32,18 +32,18 @@ namespace HADS
             UInt16 interruptRequests = 0;
             // Pending interrupts are cleared before the register is read, so only sources still
             // asserted afterwards are enabled.
-            InterruptClear = 6;
+            InterruptClear = TGInterrupts.PLLStatus;
             interruptRegister = InterruptRegister;
-            // Status bit 4 enables request bit 2, and status bit 2 enables request bit 4. The bits
-            // are crossed on purpose; keep this mapping.
-            if ((interruptRegister & 4) != 0)
+            // A pending lock enables the unlock request, and a pending unlock enables the lock
+            // request. The bits are crossed on purpose; keep this mapping.
+            if ((interruptRegister & TGInterrupts.PLLLock) != 0)
             {
-                interruptRequests |= 2;
+                interruptRequests |= TGInterrupts.PLLUnlock;
             }
 
-            if ((interruptRegister & 2) != 0)
+            if ((interruptRegister & TGInterrupts.PLLUnlock) != 0)
             {
-                interruptRequests |= 4;
+                interruptRequests |= TGInterrupts.PLLLock;
             }
 
             // The mask is ORed, so interrupts that are already enabled stay enabled.
