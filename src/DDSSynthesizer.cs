@@ -1280,7 +1280,7 @@ namespace HADS
 		protected override int SetPriority(int index, int priority)
 		{
 			int retVal = priority;
-			if ((BandLock != -1) && (!ExternalMixingEnabled))
+			if ((BandLock != BandLockState.NotBandLocked) && (!ExternalMixingEnabled))
 			{
 				// If the band lock is in effect, then these priorities need to be set such
 				// that adjacent bands work and extend into the stop by SSM_CLK.
@@ -1313,7 +1313,7 @@ namespace HADS
 			// breakpoint (I had to deal with BandLock not being -1 above so we're guaranteed not to 
 			// adjust the end of the last breakpoint).
 			double retVal = 0.0;
-			if ((BandLock != -1) && (!ExternalMixingEnabled))
+			if ((BandLock != BandLockState.NotBandLocked) && (!ExternalMixingEnabled))
 			{
 				// The locked band's last entry is stretched by SSM_CLK past its stop, except for
 				// the highest band.
@@ -1333,7 +1333,7 @@ namespace HADS
 		protected override double BandLockAdjustStartHz(int index)
 		{
 			double retVal = 0.0;
-			if ((BandLock != -1) && (!ExternalMixingEnabled))
+			if ((BandLock != BandLockState.NotBandLocked) && (!ExternalMixingEnabled))
 			{
 				if (BandLock == 0)
 				{

@@ -309,7 +309,7 @@ namespace HADS
             int returnBand = 0;
             // BandLock == -1 means no lock, so the harmonic band comes from the index ranges
             // below. Any other value forces the locked band.
-            if (BandLock == -1)
+            if (BandLock == BandLockState.NotBandLocked)
             {
                 if (bandBreakIndex < 0)
                 {
@@ -568,7 +568,7 @@ namespace HADS
         protected override int SetPriority(int index, int priority)
         {
             int returnPriority = priority;
-            if (BandLock != -1)
+            if (BandLock != BandLockState.NotBandLocked)
             {
                 // The locked band starts after this index. A priority that points at the index is
                 // pushed one higher, into the locked band. Example: BandLock 1 and index 3 with
@@ -618,7 +618,7 @@ namespace HADS
         protected override double BandLockAdjustStopHz(int index)
         {
             double returnFreqHz = 0.0;
-            if (BandLock != -1)
+            if (BandLock != BandLockState.NotBandLocked)
             {
                 if ((BandLock == 0 && index == 3)
           || (BandLock == 1 && index == 7)
@@ -646,7 +646,7 @@ namespace HADS
         protected override double BandLockAdjustStartHz(int index)
         {
             double returnFreqHz = 0.0;
-            if (BandLock != -1)
+            if (BandLock != BandLockState.NotBandLocked)
             {
                 if ((BandLock == 1 && index == 4)
           || (BandLock == 2 && index == 8)

@@ -474,7 +474,7 @@ namespace HADS
 					// for them.
 					if (RFPreselBandLock == RFPresel_BandLockEnum.NotAssigned)
 					{
-						if ((loSegment.RFBand == 0 && BandLock == 0) || ((BandLock == -1) && (segment.MixFreqBandRoute == HGCommonData.MixFreqBandRouteValue.BAND0)))
+						if ((loSegment.RFBand == 0 && BandLock == 0) || ((BandLock == BandLockState.NotBandLocked) && (segment.MixFreqBandRoute == HGCommonData.MixFreqBandRouteValue.BAND0)))
 						{
 							if (loSegment.SegmentType == HGCommonData.SegmentTypeValue.MIA)
 							{

@@ -93,7 +93,7 @@ namespace HADS
                     if ((TGParams.InternalTGState == true) && (TGParams.InternalTGRFOn == true))
                     {
                         // A band lock of -1 means no lock, and the segment's own band is used.
-                        if (InternalTGBandLock != -1)
+                        if (InternalTGBandLock != BandLockState.NotBandLocked)
                         {
                             FrequencyBand = (TrackingGeneratorEnums.FrequencyBandEnum)InternalTGBandLock;
                         }

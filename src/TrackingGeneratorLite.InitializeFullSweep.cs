@@ -670,7 +670,7 @@ namespace HADS
                                 // A band lock other than -1 overrides the band of each piece after
                                 // Apply, so the calibration data is still chosen by the natural
                                 // band.
-                                if (InternalTGBandLock != -1)
+                                if (InternalTGBandLock != BandLockState.NotBandLocked)
                                 {
                                     temptSegment.InternalTGFrequencyBand = (FrequencyBandEnum)InternalTGBandLock;
                                 }
@@ -777,7 +777,7 @@ namespace HADS
                             temptSegment.InternalTGLastSegment = true;
                             temptSegment.InternalTGSegmentCounter = 1;
                             temptSegment.InternalTGSegmentClockTotal = temptSegment.InternalTGClockTotal;
-                            if (InternalTGBandLock != -1)
+                            if (InternalTGBandLock != BandLockState.NotBandLocked)
                             {
                                 temptSegment.InternalTGFrequencyBand = (FrequencyBandEnum)InternalTGBandLock;
                             }
@@ -807,7 +807,7 @@ namespace HADS
                         InternalTGRFOn = array[i1].InternalTGRFOn;
                         if (array[i1].InternalTGState && array[i1].InternalTGRFOn)
                         {
-                            if (InternalTGBandLock != -1)
+                            if (InternalTGBandLock != BandLockState.NotBandLocked)
                             {
                                 FrequencyBand = (FrequencyBandEnum)InternalTGBandLock;
                             }
