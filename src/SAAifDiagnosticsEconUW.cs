@@ -399,16 +399,16 @@ namespace HADS
                         tempInt16.UInt16Field = bctGainCurveDataStruct.CurveKg1;
                         // The value is reinterpreted as signed before swapping and dividing, so a
                         // stored 0xFF85 (-123) reads back as -1.23 rather than 655.33.
-                        double d = IPAddress.NetworkToHostOrder(tempInt16.Int16Field) / 100.0;
-                        file.SetValue(i, d, false);
+                        double curveKg1 = IPAddress.NetworkToHostOrder(tempInt16.Int16Field) / 100.0;
+                        file.SetValue(i, curveKg1, false);
                         break;
                     case BCT_GAIN_CURVE_KG2_INDEX:
-                        double dd = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.CurveKg2) / 1000.0;
-                        file.SetValue(i, dd, false);
+                        double curveKg2 = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.CurveKg2) / 1000.0;
+                        file.SetValue(i, curveKg2, false);
                         break;
                     case BCT_GAIN_CURVE_KG3_INDEX:
-                        double ddd = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.CurveKg3) / 10000.0;
-                        file.SetValue(i, ddd, false);
+                        double curveKg3 = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.CurveKg3) / 10000.0;
+                        file.SetValue(i, curveKg3, false);
                         break;
                     case BCT_GAIN_OFFSET_DAC_INDEX:
                         // the file must be ascii compatible. CSE framework can't tell the difference between - and +                            
@@ -416,13 +416,13 @@ namespace HADS
                             // The value is reinterpreted as signed, so a negative DAC count
                             // written earlier reads back negative.
                             tempInt16.UInt16Field = (ushort)bctGainCurveDataStruct.DacVal;
-                            double dddd = IPAddress.NetworkToHostOrder(tempInt16.Int16Field);
-                            file.SetValue(i, dddd, false);
+                            double offsetDac = IPAddress.NetworkToHostOrder(tempInt16.Int16Field);
+                            file.SetValue(i, offsetDac, false);
                         }
                         break;
                     case BCT_GAIN_OFFSET_ERROR_INDEX:
-                        double ddddd = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.GainOffsetErr) / 10000.0;
-                        file.SetValue(i, ddddd, false);
+                        double gainOffsetError = IPAddress.NetworkToHostOrder(bctGainCurveDataStruct.GainOffsetErr) / 10000.0;
+                        file.SetValue(i, gainOffsetError, false);
                         break;
                     default:
                         Msg = string.Format("SAAifDiagnosticsEconUW.ReadBCTGainCurveData() - {0}; Database table overflow", file.FileName);
