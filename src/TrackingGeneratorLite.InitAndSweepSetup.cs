@@ -70,10 +70,10 @@ namespace HADS
                 AttenuatorBreakInfo tmpBreak = (AttenuatorBreakInfo)m_AttenuatorBreaksHt[i.ToString()];
                 if (i == 0)
                 {
-                    AttenuatorBreaks.Add((double)tmpBreak.Start);
+                    AttenuatorBreaks.Add(tmpBreak.Start);
                 }
 
-                AttenuatorBreaks.Add((double)tmpBreak.Stop);
+                AttenuatorBreaks.Add(tmpBreak.Stop);
             }
 
             double[] breaksArray = (double[])AttenuatorBreaks.ToArray(typeof(double));

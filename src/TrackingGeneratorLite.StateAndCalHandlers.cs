@@ -34,7 +34,7 @@ namespace HADS
             public const ushort SRQEnable = 1;
             public const ushort PLLUnlock = 2;
             public const ushort PLLLock = 4;
-            public const ushort PLLStatus = (ushort)(PLLLock | PLLUnlock);
+            public const ushort PLLStatus = PLLLock | PLLUnlock;
         }
 
         /// <summary>
