@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J23: ADC dither, the ADC board's noise-source interrupts and overload reporting.</summary>
+    /// <summary>ADC dither, the ADC board's noise-source interrupts and overload reporting.</summary>
     public class AdcTests
     {
         [Fact]

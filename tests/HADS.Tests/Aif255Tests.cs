@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J21: AIF-25.5 board bring-up: PSoC run states, NCO mixers, ADC power detector.</summary>
+    /// <summary>AIF-25.5 board bring-up: PSoC run states, NCO mixers, ADC power detector.</summary>
     public class Aif255Tests
     {
         [Fact]

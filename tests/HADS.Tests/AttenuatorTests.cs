@@ -3,7 +3,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J08: input attenuation, mechanical, electronic and their variants.</summary>
+    /// <summary>Input attenuation, mechanical, electronic and their variants.</summary>
     public class AttenuatorTests
     {
         [Fact]

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J33: baseband I/Q input routing, gains, and the B2 receiver's setup, capture and
+    /// <summary>Baseband I/Q input routing, gains, and the B2 receiver's setup, capture and
     /// overload reporting.</summary>
     public class BasebandTests
     {

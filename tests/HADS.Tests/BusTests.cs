@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J05: the instrument bus, the bridge channels to the wideband IF boards and their order.</summary>
+    /// <summary>The instrument bus, the bridge channels to the wideband IF boards and their order.</summary>
     public class BusTests
     {
         internal static void SendToChannel(string device, string suffix, string channel, string text)

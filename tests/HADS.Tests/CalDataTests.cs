@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J07: calibration data stored in and restored from board EEPROM blocks.</summary>
+    /// <summary>Calibration data stored in and restored from board EEPROM blocks.</summary>
     public class CalDataTests
     {
         private const int MixerBiasFileNum = 200;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J20: internal calibration signals.</summary>
+    /// <summary>Internal calibration signals.</summary>
     public class CalSignalTests
     {
         [Fact]

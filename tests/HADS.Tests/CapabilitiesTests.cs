@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J03: the capability containers the host and the other objects query.</summary>
+    /// <summary>The capability containers the host and the other objects query.</summary>
     public class CapabilitiesTests
     {
         [Fact]
@@ -59,7 +59,7 @@ namespace HADS.Tests
             HardwareManager hwMgr = Rig.StartModel();
             try
             {
-                // J35: the wideband ADC request is held to the wideband path's 255.176 MHz.
+                // The wideband ADC request is held to the wideband path's 255.176 MHz.
                 SacqGenerator adc = (SacqGenerator)hwMgr.GetHardware("FeldsparWBDIFAdcGenerator");
                 SacqADCConfig adcRequest = new SacqADCConfig();
                 adcRequest.IFType = IFTypes.ifABSOLUTE_FREQ;
@@ -68,7 +68,7 @@ namespace HADS.Tests
                 adcRequest.IfBw = 255.2e6;
                 Assert.False(adc.SupportedAcquisition(adcRequest));
 
-                // J37: the real-time request takes its RBW limit from the same path (10 MHz
+                // The real-time request takes its RBW limit from the same path (10 MHz
                 // without RT2 or FT2).
                 SacqGenerator rtsa = (SacqGenerator)hwMgr.GetHardware("FeldsparWBDIFRealTimeSAGenerator");
                 SacqRealTimeSAConfig rtsaRequest = new SacqRealTimeSAConfig();
@@ -76,7 +76,7 @@ namespace HADS.Tests
                 Assert.True(rtsa.PreviewSetupData(rtsaRequest, new SacqRealTimeSAResult()));
                 Assert.Equal(10e6, rtsaRequest.MaxRBWSetting);
 
-                // J40: a list sequence on DIF10Wide takes the 10 MHz path the list generator
+                // A list sequence on DIF10Wide takes the 10 MHz path the list generator
                 // registered with the T2 manager: a 20 MHz step is held to it.
                 SacqGenerator list = (SacqGenerator)hwMgr.GetHardware("SacqListSeqGenerator");
                 SacqListSeqAcqConfig step = new SacqListSeqAcqConfig();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J43: capture memory controller and DMA of the acquisition data.</summary>
+    /// <summary>Capture memory controller and DMA of the acquisition data.</summary>
     public class CaptureMemoryTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J26: the chirp-cal IF correction of the wideband digital IF, one filter per IF attenuator step.</summary>
+    /// <summary>The chirp-cal IF correction of the wideband digital IF, one filter per IF attenuator step.</summary>
     public class ChirpCompensatorTests
     {
         private static Complex[] Flat(double gain, int bins)

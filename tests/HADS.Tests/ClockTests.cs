@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J19: frequency reference and clock distribution.</summary>
+    /// <summary>Frequency reference and clock distribution.</summary>
     public class ClockTests
     {
         [Fact]

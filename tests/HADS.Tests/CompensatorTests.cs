@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J24: the list of compensators and their on/off state, the temperature corrections and
+    /// <summary>The list of compensators and their on/off state, the temperature corrections and
     /// the system gain compensator (AIF attenuation per band, path gains).</summary>
     public class CompensatorTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J17: the DDS first LO plans its sweep from the X-band tables of Config/AlignData (band 0 is
+    /// The DDS first LO plans its sweep from the X-band tables of Config/AlignData (band 0 is
     /// the LO-nulling row, merged away), and its main-coil ADC reads the loop integrator; the Rev2
     /// board (Config/hardware.j17dds.xml) programs the DDS sweep state machine.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J44: board diagnostics, thermometers, lifetime statistics and the noise source control.</summary>
+    /// <summary>Board diagnostics, thermometers, lifetime statistics and the noise source control.</summary>
     public class DiagnosticsTests
     {
         [Fact]

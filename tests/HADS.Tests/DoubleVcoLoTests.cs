@@ -7,7 +7,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J17: the double-VCO lite first LO (Config/hardware.j17dvco.xml): its bands mix up through
+    /// The double-VCO lite first LO (Config/hardware.j17dvco.xml): its bands mix up through
     /// the 3.625 GHz second LO, it picks the VCO and loop gain of each segment, moves the second LO
     /// off the LO spurs, and programs the LO controller and the FracN.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J41: EMC time-domain scans and monitor spectrum on the T2 receiver's DIF40 path, driven
+    /// EMC time-domain scans and monitor spectrum on the T2 receiver's DIF40 path, driven
     /// through the generator steps as the host drives an acquisition. The simulated ADC sees no
     /// signal, so every detector reads the thermal noise floor of the RBW.
     /// </summary>

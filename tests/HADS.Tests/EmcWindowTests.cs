@@ -8,7 +8,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J41, as far as it is in the build: the FFT windows the EMC generators weight the receiver
+    /// The EMC part, as far as it is in the build: the FFT windows the EMC generators weight the receiver
     /// data with (internal classes, reached by name).
     /// </summary>
     public class EmcWindowTests

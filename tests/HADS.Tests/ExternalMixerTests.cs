@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J29: the external-mixer LO (sweep RAM, registers, level search) and its IF correction; user amplitude corrections in the compensator chain of the start's model.</summary>
+    /// <summary>The external-mixer LO (sweep RAM, registers, level search) and its IF correction; user amplitude corrections in the compensator chain of the start's model.</summary>
     public class ExternalMixerTests
     {
         private static SweepSegmentInfo X2Segment(LODataAcqSegment lo)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J29: the external USB preamp, its temperature corrections and its overload monitor.</summary>
+    /// <summary>The external USB preamp, its temperature corrections and its overload monitor.</summary>
     public class ExternalUsbPreampTests
     {
         private static bool WaitFor(bool state)

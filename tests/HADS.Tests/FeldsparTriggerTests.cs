@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J38: the Feldspar receiver triggers: receiver channel set-up, arming, verifying, delays.</summary>
+    /// <summary>The Feldspar receiver triggers: receiver channel set-up, arming, verifying, delays.</summary>
     public class FeldsparTriggerTests
     {
         // A power of two keeps the delay arithmetic exact.

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J26: the IF correction-filter model that derives unmeasured attenuator states from measured ones.</summary>
+    /// <summary>The IF correction-filter model that derives unmeasured attenuator states from measured ones.</summary>
     public class FilterInterpolatorTests
     {
         // The model (IFFilterInterpolatorModel): one zone of 4 states, one linear interpolator

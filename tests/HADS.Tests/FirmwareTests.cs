@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J06: board firmware and FPGA images; the updaters of the boards of the start's model.</summary>
+    /// <summary>Board firmware and FPGA images; the updaters of the boards of the start's model.</summary>
     public class FirmwareTests
     {
         [Fact]

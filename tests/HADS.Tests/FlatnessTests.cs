@@ -10,7 +10,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J25: RF flatness corrections read from the RFFlatness cal file, the flatness pieces of
+    /// <summary>RF flatness corrections read from the RFFlatness cal file, the flatness pieces of
     /// the paths, the PAA deltas and the auto front-end gain schedule.</summary>
     public class FlatnessTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J11: the millimetre-wave front end routes a band and reports its path delay; the low-cost route sets band, cal input, preamp and input attenuation; on the start's model the route sets the cal input, coupling, mechanical attenuator bypass and switched IF filter.</summary>
+    /// <summary>The millimetre-wave front end routes a band and reports its path delay; the low-cost route sets band, cal input, preamp and input attenuation; on the start's model the route sets the cal input, coupling, mechanical attenuator bypass and switched IF filter.</summary>
     public class FrontEndTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J01: the hardware model built from a device file and a hardware file.</summary>
+    /// <summary>The hardware model built from a device file and a hardware file.</summary>
     public class HardwareModelTests
     {
         [Fact]

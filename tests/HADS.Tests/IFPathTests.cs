@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J12: IF attenuation set through the Gain API reaches the attenuator latches; the lite IF route picks filters and gains.</summary>
+    /// <summary>IF attenuation set through the Gain API reaches the attenuator latches; the lite IF route picks filters and gains.</summary>
     public class IFPathTests
     {
         [Fact]

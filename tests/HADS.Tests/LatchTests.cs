@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J02: latch values set through bound managed latches.</summary>
+    /// <summary>Latch values set through bound managed latches.</summary>
     public class LatchTests
     {
         [Fact]

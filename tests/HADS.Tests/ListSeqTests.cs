@@ -10,7 +10,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J40: the list-sequencer (fast power) generator on the T2 receiver, from the request through
+    /// The list-sequencer (fast power) generator on the T2 receiver, from the request through
     /// the receiver set-up and trigger to the power of each step; the list trigger's mapping of the
     /// external sources onto the receiver's trigger inputs; and the channel-filter weights the list
     /// sequencer sums its FFT bins with.

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J22: the Manzanita register map and image API.</summary>
+    /// <summary>The Manzanita register map and image API.</summary>
     public class ManzanitaTests
     {
         private static byte[] LatchBytes(HardwareManager hwMgr, string name, int count)

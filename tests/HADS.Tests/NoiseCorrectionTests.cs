@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J27: the noise floor (DANL) per data bucket from the alignment noise model.</summary>
+    /// <summary>The noise floor (DANL) per data bucket from the alignment noise model.</summary>
     public class NoiseCorrectionTests
     {
         private static DataBucket Bucket(double freq, MixFreqBandRouteSelectEnum band, double flatness)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J03: installed options, licences and capabilities.</summary>
+    /// <summary>Installed options, licences and capabilities.</summary>
     public class OptionsTests
     {
         private static HwCapabilitiesCalFile.HwCapabilitiesRow Capabilities()

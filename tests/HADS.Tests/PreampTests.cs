@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J09: RF and microwave preamps.</summary>
+    /// <summary>RF and microwave preamps.</summary>
     public class PreampTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J25 with an RF preselector: the preselector's flatness compensator reads the RFFlatness rows
+    /// RF flatness with an RF preselector: the preselector's flatness compensator reads the RFFlatness rows
     /// of the filter path each band is locked to, adds the preselector temperature terms, the
     /// radiated-band (R-band) factors and, above range 0, the compensator's range 1 correction.
     /// </summary>

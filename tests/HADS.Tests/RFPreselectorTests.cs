@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J13: RF preselector input control (overload thresholds and status), LISN control, the conducted filter bank and the radiated filter sweep (on the start's model).</summary>
+    /// <summary>RF preselector input control (overload thresholds and status), LISN control, the conducted filter bank and the radiated filter sweep (on the start's model).</summary>
     public class RFPreselectorTests
     {
         [Fact]

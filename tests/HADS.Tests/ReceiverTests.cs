@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J36: the wideband receiver API wrapper: sample rate, channel and input filters, flatness.</summary>
+    /// <summary>The wideband receiver API wrapper: sample rate, channel and input filters, flatness.</summary>
     public class ReceiverTests
     {
         /// <summary>The wrapper whose receiver API the wideband receiver made at Init.</summary>

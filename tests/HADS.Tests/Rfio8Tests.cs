@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J31: the RFIO8 unit's port switches, attenuators, LEDs, power detector and cal data.</summary>
+    /// <summary>The RFIO8 unit's port switches, attenuators, LEDs, power detector and cal data.</summary>
     public class Rfio8Tests
     {
         private static ulong Latch(HardwareManager hwMgr, string name)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J37: the capture-section bookkeeping that maps real-time slices onto captures.</summary>
+    /// <summary>The capture-section bookkeeping that maps real-time slices onto captures.</summary>
     public class RtsaTests
     {
         private static List<RtsaCaptureSection> Sections(RtsaCaptureSectionIterator it)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J18: second LO (reference board pots and PLL gain, PLL controller and its lock).</summary>
+    /// <summary>Second LO (reference board pots and PLL gain, PLL controller and its lock).</summary>
     public class SecondLOTests
     {
         private const int PotsAdjustFile = 622;

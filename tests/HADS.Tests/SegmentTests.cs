@@ -6,7 +6,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J17: the LO segments of the double-VCO and Synergy first LOs, which work out the FracN
+    /// The LO segments of the double-VCO and Synergy first LOs, which work out the FracN
     /// sweep and the over-sweep around the data. Their synthesizers wait for the capabilities
     /// container, so these drive the segments themselves.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J04: settling and instrument status.</summary>
+    /// <summary>Settling and instrument status.</summary>
     public class SettlingTests
     {
         [Fact]

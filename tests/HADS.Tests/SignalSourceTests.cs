@@ -10,7 +10,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J32: the source calibrator's result for a requested state from the Src_* tables, the source
+    /// The source calibrator's result for a requested state from the Src_* tables, the source
     /// flash copy of those tables, and the signal generator's trigger routing.
     /// </summary>
     public class SignalSourceTests

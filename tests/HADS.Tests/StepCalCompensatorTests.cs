@@ -10,7 +10,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J26: the step-cal IF correction of the wideband digital IF: the adjustment model from
+    /// <summary>The step-cal IF correction of the wideband digital IF: the adjustment model from
     /// two zoomed steps, one measured correction filter per IF attenuator step, installed on the
     /// receiver's IF calibration.</summary>
     public class StepCalCompensatorTests

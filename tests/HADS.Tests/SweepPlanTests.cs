@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J15: the sweep segments that the swept hardware shares, planned through the synthesizer.</summary>
+    /// <summary>The sweep segments that the swept hardware shares, planned through the synthesizer.</summary>
     public class SweepPlanTests
     {
         /// <summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J34: the swept digital IF (RBW decimation, the analog demodulator it drives, the
+    /// <summary>The swept digital IF (RBW decimation, the analog demodulator it drives, the
     /// chirp filter path), its input filter taps, hardware overload masking, the T2 swept bucket
     /// acquisition and the frequency counters.</summary>
     public class SweptTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J10: switches, muxes and DACs driven by name.</summary>
+    /// <summary>Switches, muxes and DACs driven by name.</summary>
     public class SwitchMuxDacTests
     {
         [Fact]

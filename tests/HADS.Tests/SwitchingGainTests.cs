@@ -12,7 +12,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J28: the RBW and IF-BW switching-gain alignments. The start's model measures through its
+    /// The RBW and IF-BW switching-gain alignments. The start's model measures through its
     /// own T2 bucket and I/Q generators; the rule tests on model j28 add stand-ins: a generator
     /// whose calibrator level depends on the bandwidth it is configured for, and a gain compensator
     /// with a fixed reference-path delta.
@@ -282,7 +282,7 @@ namespace HADS.Tests
             {
                 AbortHandler abort = new AbortHandler();
 
-                // J34/J28: the T2 bucket generator takes and runs swept requests; the RBW alignment
+                // The T2 bucket generator takes and runs swept requests; the RBW alignment
                 // measures the reference and the user's 1 MHz RBW through it. The simulated path
                 // carries no signal, so the delta is the digital IF's gain change between them.
                 SacqGenerator buckets = (SacqGenerator)hwMgr.GetHardware("SacqBucketGenerator");
@@ -293,7 +293,7 @@ namespace HADS.Tests
                 ResBwSwitchingGain rbw = (ResBwSwitchingGain)hwMgr.GetHardware("ResBwSwitchingGain");
                 Assert.Equal(referenceGain - userGain, rbw.getGainError(abort), 9);
 
-                // J28: the IF-BW alignment measures through the T2 I/Q generator, which the Toronado
+                // The IF-BW alignment measures through the T2 I/Q generator, which the Toronado
                 // trigger triggers; both bandwidths read the noise floor, so the delta is 0 dB, and
                 // the user's acquisition is configured back.
                 SacqGenerator iq = (SacqGenerator)hwMgr.GetHardware("SacqIQGenerator");

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J36 on the T2 path: the T2 receiver's set-up of its channels and the read-out of their data.</summary>
+    /// <summary>The T2 receiver's set-up of its channels and the read-out of their data.</summary>
     public class T2ReceiverTests
     {
         private static SacqReceiverConfig IqConfig(IFTypes ifType, double sampleRate, int points, CaptureBitPackingEnum packing)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J37 on the T2 path: real-time spectrum analysis by the T2 real-time SA generator.</summary>
+    /// <summary>Real-time spectrum analysis by the T2 real-time SA generator.</summary>
     public class T2RtsaTests
     {
         private static SacqRealTimeSAConfig Config(IFTypes ifType)

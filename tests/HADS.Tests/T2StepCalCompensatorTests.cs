@@ -9,7 +9,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J26 on the T2 receiver: the step-cal IF correction of the DIF25 compensator, whose
+    /// <summary>On the T2 receiver: the step-cal IF correction of the DIF25 compensator, whose
     /// states are IF attenuator step x DIF25/DIF10 path x step gain on/off, measured through the T2
     /// receiver's DIF40 calibration and installed on it for the state the IF route and gains are in.</summary>
     public class T2StepCalCompensatorTests

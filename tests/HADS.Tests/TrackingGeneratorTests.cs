@@ -8,7 +8,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J30: the tracking generator's sweep (pieces calibrated from the amplitude-limit tables and
+    /// The tracking generator's sweep (pieces calibrated from the amplitude-limit tables and
     /// loaded into its controller), output attenuator and bridge switches, and the source finder.
     /// </summary>
     public class TrackingGeneratorTests

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J39: trigger-out connectors, shared card-cage lines and gates, digital bus out.</summary>
+    /// <summary>Trigger-out connectors, shared card-cage lines and gates, digital bus out.</summary>
     public class TriggerOutTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J38: the DIF trigger muxes, levels and modes an acquisition trigger sets up.</summary>
+    /// <summary>The DIF trigger muxes, levels and modes an acquisition trigger sets up.</summary>
     public class TriggerTests
     {
         [Fact]

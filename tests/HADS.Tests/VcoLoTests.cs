@@ -7,7 +7,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// J17: the Crusher VCO first LO (Config/hardware.j17vco.xml) plans a sweep on its band
+    /// The Crusher VCO first LO (Config/hardware.j17vco.xml) plans a sweep on its band
     /// breaks, puts its transitions in front, and programs the LO controller and the Presto FracN.
     /// </summary>
     public class VcoLoTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J36/J37: the wideband DIF receiver: I/Q capture set-up and read-out, RTSA set-up and slice read-out.</summary>
+    /// <summary>The wideband DIF receiver: I/Q capture set-up and read-out, RTSA set-up and slice read-out.</summary>
     public class WbdifReceiverTests
     {
         private const double FullScale = 1 << 23;

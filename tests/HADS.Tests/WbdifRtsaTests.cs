@@ -10,7 +10,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J37 on the wideband DIF: real-time spectrum analysis by the WBDIF real-time SA generator.</summary>
+    /// <summary>Real-time spectrum analysis by the WBDIF real-time SA generator.</summary>
     public class WbdifRtsaTests
     {
         /// <summary>Queues PvT slices on the board's data channel, one holding a power in bin 5.</summary>

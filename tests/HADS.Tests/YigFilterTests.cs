@@ -7,7 +7,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J14: the YIG preselector, the filter assemblies it programs and its flatness correction.</summary>
+    /// <summary>The YIG preselector, the filter assemblies it programs and its flatness correction.</summary>
     public class YigFilterTests
     {
         /// <summary>Frequency register count of the microwave YIG filter: 2^18 counts over 27 GHz.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HADS.Tests
 {
-    /// <summary>J16: YTO first LO (band breaks, LO segment planning, dual loop, spur avoidance, tune, phase-noise licence).</summary>
+    /// <summary>YTO first LO (band breaks, LO segment planning, dual loop, spur avoidance, tune, phase-noise licence).</summary>
     public class YtoSynthesizerTests
     {
         private const double IF = 322.5e6;
