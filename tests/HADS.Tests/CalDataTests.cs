@@ -92,7 +92,7 @@ namespace HADS.Tests
             Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 1, 8 }, out values));
             Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 0, 1, 2, 3, 4, 5, 6, 7, 7 }, out values));
             Assert.NotNull(values);
-            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02NoSuchTable", new[] { 0 }, out values));
+            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("NoSuchTable", new[] { 0 }, out values));
             Assert.Null(values);
         }
 

@@ -85,7 +85,7 @@ namespace HADS.Tests
         public void LoadedAdjustmentShapesTheFiltersAndOnlyChangedFiltersAreRewritten()
         {
             HardwareManager hwMgr = Rig.Start("j26step");
-            string dir = Path.Combine(Path.GetTempPath(), "P11StepCal" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "StepCal" + Guid.NewGuid().ToString("N"));
             string cwd = Environment.CurrentDirectory;
             try
             {
