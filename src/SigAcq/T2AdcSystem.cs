@@ -54,24 +54,24 @@ namespace HADS.SigAcq
         {
             get
             {
-                byte num = 0;
+                byte ditherState = 0;
                 if (this.ml_DitherState != null && this.ml_DitherState.Bound)
                 {
-                    this.ml_DitherState.Get(ref num);
+                    this.ml_DitherState.Get(ref ditherState);
                 }
-                return num != 0;
+                return ditherState != 0;
             }
             set
             {
                 if (this.ml_DitherState != null && this.ml_DitherState.Bound)
                 {
-                    byte num = 0;
+                    byte ditherState = 0;
                     // Reading before writing skips the bus write when the state already matches.
-                    byte num2 = value ? (byte)1 : (byte)0;
-                    this.ml_DitherState.Get(ref num);
-                    if (num != num2)
+                    byte newState = value ? (byte)1 : (byte)0;
+                    this.ml_DitherState.Get(ref ditherState);
+                    if (ditherState != newState)
                     {
-                        this.ml_DitherState.Set(num2);
+                        this.ml_DitherState.Set(newState);
                     }
                 }
             }
@@ -83,20 +83,20 @@ namespace HADS.SigAcq
             {
                 // When the latch is unbound, int.MaxValue is returned so callers can tell no
                 // reading was made.
-                int num = int.MaxValue;
+                int gainDac = int.MaxValue;
                 if (this.ml_DitherGainDAC != null && this.ml_DitherGainDAC.Bound)
                 {
-                    this.ml_DitherGainDAC.Get(ref num);
+                    this.ml_DitherGainDAC.Get(ref gainDac);
                 }
-                return num;
+                return gainDac;
             }
             set
             {
                 if (this.ml_DitherGainDAC != null && this.ml_DitherGainDAC.Bound)
                 {
-                    int num = 0;
-                    this.ml_DitherGainDAC.Get(ref num);
-                    if (num != value)
+                    int gainDac = 0;
+                    this.ml_DitherGainDAC.Get(ref gainDac);
+                    if (gainDac != value)
                     {
                         this.ml_DitherGainDAC.Set(value);
                     }
@@ -180,14 +180,14 @@ namespace HADS.SigAcq
         {
             if (this.m_SRQnMask != 0)
             {
-                ushort num = 0;
-                this.InterruptsStatusLatch.Get(ref num);
+                ushort status = 0;
+                this.InterruptsStatusLatch.Get(ref status);
                 // Bit 0 is the summary bit that ArmInterrupts always enables. Interrupts are
                 // disabled before handling so the debounce loop is not re-entered.
-                if ((num & 1) != 0)
+                if ((status & 1) != 0)
                 {
                     this.InterruptsEnableLatch.Set((ushort)0);
-                    this.HandleSRQ(num);
+                    this.HandleSRQ(status);
                 }
             }
         }
@@ -201,10 +201,10 @@ namespace HADS.SigAcq
             DelayTimer timer = new DelayTimer(0.5);
             do
             {
-                bool flag = this.SNSisConnected();
-                if (this.m_PrevConnState != flag)
+                bool connected = this.SNSisConnected();
+                if (this.m_PrevConnState != connected)
                 {
-                    this.m_PrevConnState = flag;
+                    this.m_PrevConnState = connected;
                     timer.SetDelay(0.5);
                 }
             }
@@ -214,9 +214,9 @@ namespace HADS.SigAcq
 
         public bool SNSisConnected()
         {
-            ushort num = 0;
-            this.RealTimeStatusLatch.Get(ref num);
-            return ((num & 1) != 0);
+            ushort realTimeStatus = 0;
+            this.RealTimeStatusLatch.Get(ref realTimeStatus);
+            return ((realTimeStatus & 1) != 0);
         }
 
         public static double UndecimatedSampleClockRate
@@ -231,12 +231,12 @@ namespace HADS.SigAcq
         {
             get
             {
-                ushort num = 0;
+                ushort version = 0;
                 if (this.ml_ILBctrlVersion.Bound)
                 {
-                    this.ml_ILBctrlVersion.Get(ref num);
+                    this.ml_ILBctrlVersion.Get(ref version);
                 }
-                return num;
+                return version;
             }
         }
 
@@ -246,9 +246,9 @@ namespace HADS.SigAcq
             {
                 if (this.ml_Dif40Adc2Gain != null && this.ml_Dif40Adc2Gain.Bound)
                 {
-                    int num = 0;
-                    this.ml_Dif40Adc2Gain.Get(ref num);
-                    if (num != value)
+                    int gain = 0;
+                    this.ml_Dif40Adc2Gain.Get(ref gain);
+                    if (gain != value)
                     {
                         this.ml_Dif40Adc2Gain.Set(value);
                     }
