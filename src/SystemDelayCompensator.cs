@@ -94,8 +94,7 @@ namespace HADS
         public double GetFMTTriggerDelayCompensation(double sampleTime)
         {
             // The result is negated: slope 2.0, offset 0.5 and sampleTime 1.0 give -2.5.
-            double num = -1.0 * (this.m_FMTTriggerDelayCompensationSlope * sampleTime + this.m_FMTTriggerDelayCompensationOffset);
-            return num;
+            return -1.0 * (this.m_FMTTriggerDelayCompensationSlope * sampleTime + this.m_FMTTriggerDelayCompensationOffset);
         }
 
         /// <summary>
@@ -146,8 +145,7 @@ namespace HADS
         /// </summary>
         public double GetSyncRef10SystemDelay(IFTypes ifType, TriggerSource trigger, double sampleTime)
         {
-            double num = 0.0;
-            return num;
+            return 0.0;
         }
 
         /// <summary>

@@ -151,8 +151,7 @@ namespace HADS
         public virtual double CalculateTemperatureOffsetCompensationPAA(double currentTemp)
         {
             double num = 0.0;
-            PathModelOptions instance = PathModelOptions.Instance;
-            if (instance.IsOption("PAA"))
+            if (PathModelOptions.Instance.IsOption("PAA"))
             {
                 double num2 = currentTemp - this.SlopeRefTemp;
                 double num3 = num2 * this.SystemGainTempSlopePAA;
@@ -183,8 +182,7 @@ namespace HADS
         {
             double num = freq - this.m_refFreq;
             double num2 = 0.0;
-            PathModelOptions instance = PathModelOptions.Instance;
-            if (instance.IsOption("PAA"))
+            if (PathModelOptions.Instance.IsOption("PAA"))
             {
                 num /= 1000000000.0;
                 double num3 = currentTemp - this.m_slopeRefTemp;
