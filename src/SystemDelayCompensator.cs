@@ -103,41 +103,41 @@ namespace HADS
         /// </summary>
         public double GetIQTriggerLatency(IFTypes ifType, TriggerSource trigger)
         {
-            double num2;
+            double latency;
             if ((trigger == TriggerSource.TriggerSourceExternal) || (trigger == TriggerSource.TriggerSourceNone))
             {
-                num2 = 0.0;
+                latency = 0.0;
             }
             else
             {
-                double num = this.GetSystemDelay(ifType);
+                double delay = this.GetSystemDelay(ifType);
                 if (this.m_ToronadoTrigger != null)
                 {
-                    num += this.m_ToronadoTrigger.GetSystemDelay(trigger);
+                    delay += this.m_ToronadoTrigger.GetSystemDelay(trigger);
                 }
                 if (this.m_FESignalRoute != null)
                 {
-                    num += this.m_FESignalRoute.SystemDelay;
+                    delay += this.m_FESignalRoute.SystemDelay;
                     // Preselector delay counts only off RFBand0, where the front end routes
                     // through the preselector.
                     if ((this.m_Preselector != null) && (this.m_FESignalRoute.MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0))
                     {
-                        num += this.m_Preselector.SystemDelay;
+                        delay += this.m_Preselector.SystemDelay;
                     }
                 }
                 // The IF10MHz and Video IF types skip the analog IF route delay, RF burst
                 // included.
                 if (!(((ifType == IFTypes.IF10MHz) || (ifType == IFTypes.Video)) || (this.m_AifSignalRoute == null)))
                 {
-                    num += this.m_AifSignalRoute.SystemDelay;
+                    delay += this.m_AifSignalRoute.SystemDelay;
                     if (trigger == TriggerSource.TriggerSourceRfBurst)
                     {
-                        num += this.m_AifSignalRoute.RFBurstDelay;
+                        delay += this.m_AifSignalRoute.RFBurstDelay;
                     }
                 }
-                num2 = num;
+                latency = delay;
             }
-            return num2;
+            return latency;
         }
 
         /// <summary>
@@ -154,45 +154,45 @@ namespace HADS
         /// </summary>
         public double GetSystemDelay(TriggerSource trigger)
         {
-            double num = 0.0;
+            double delay = 0.0;
             if (trigger == TriggerSource.TriggerSourceExternal)
             {
                 if (this.m_ToronadoTrigger != null)
                 {
-                    num += this.m_ToronadoTrigger.GetSystemDelay(trigger);
+                    delay += this.m_ToronadoTrigger.GetSystemDelay(trigger);
                 }
             }
             else
             {
-                num += this.m_SystemDelay[0];
+                delay += this.m_SystemDelay[0];
                 if (this.m_ToronadoTrigger != null)
                 {
-                    num += this.m_ToronadoTrigger.GetSystemDelay(trigger);
+                    delay += this.m_ToronadoTrigger.GetSystemDelay(trigger);
                 }
                 if ((this.m_ToronadoDigitalIf != null) && (this.m_AifSignalRoute != null))
                 {
                     // m_AifSignalRoute is dereferenced here, so it is null-checked with the
                     // digital IF part.
-                    num += this.m_ToronadoDigitalIf.PreviewPrefilterCompensationDelay(this.m_AifSignalRoute.PrefilterBandWidthInHz, this.m_AifSignalRoute.Prefilter, this.m_ToronadoDigitalIf.IQDecRate);
+                    delay += this.m_ToronadoDigitalIf.PreviewPrefilterCompensationDelay(this.m_AifSignalRoute.PrefilterBandWidthInHz, this.m_AifSignalRoute.Prefilter, this.m_ToronadoDigitalIf.IQDecRate);
                 }
                 if (this.m_FESignalRoute != null)
                 {
-                    num += this.m_FESignalRoute.SystemDelay;
+                    delay += this.m_FESignalRoute.SystemDelay;
                     if ((this.m_Preselector != null) && (this.m_FESignalRoute.MixFreqBandRoute != MixFreqBandRouteSelectEnum.RFBand0))
                     {
-                        num += this.m_Preselector.SystemDelay;
+                        delay += this.m_Preselector.SystemDelay;
                     }
                 }
                 if (this.m_AifSignalRoute != null)
                 {
-                    num += this.m_AifSignalRoute.SystemDelay;
+                    delay += this.m_AifSignalRoute.SystemDelay;
                     if (trigger == TriggerSource.TriggerSourceRfBurst)
                     {
-                        num += this.m_AifSignalRoute.RFBurstDelay;
+                        delay += this.m_AifSignalRoute.RFBurstDelay;
                     }
                 }
             }
-            return num;
+            return delay;
         }
 
         /// <summary>
@@ -256,27 +256,27 @@ namespace HADS
         /// </summary>
         private double GetSystemDelay(IFTypes ifType)
         {
-            int num;
-            double num2 = 0.0;
+            int slot;
+            double delay = 0.0;
             switch (ifType)
             {
                 case IFTypes.IF10MHz:
-                    num = 2;
+                    slot = 2;
                     break;
 
                 case IFTypes.Video:
-                    num = 1;
+                    slot = 1;
                     break;
 
                 default:
-                    num = 0;
+                    slot = 0;
                     break;
             }
-            if (num < this.m_SystemDelay.Length)
+            if (slot < this.m_SystemDelay.Length)
             {
-                num2 = this.m_SystemDelay[num];
+                delay = this.m_SystemDelay[slot];
             }
-            return num2;
+            return delay;
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace HADS
         /// </summary>
         public virtual double CalculateTemperatureOffsetCompensation(double currentTemp)
         {
-            double num = 0.0;
+            double offset = 0.0;
             string productFamily = PathModelOptions.Instance.ProductFamily;
             if (!this.m_IsCxa)
             {
@@ -87,27 +87,27 @@ namespace HADS
                     switch (this.OffsetCompensation)
                     {
                         case 1:
-                            num = (currentTemp - this.SlopeRefTemp) * this.SystemGainTempSlope;
+                            offset = (currentTemp - this.SlopeRefTemp) * this.SystemGainTempSlope;
                             break;
 
                         case 2:
-                            num = ((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempAtTimeOfCalibratorAdjust) * this.DriftOfCalibrator);
+                            offset = ((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempAtTimeOfCalibratorAdjust) * this.DriftOfCalibrator);
                             break;
 
                         case 3:
-                            num = (((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempAtTimeOfCalibratorAdjust) * this.DriftOfCalibrator)) + ((this.SystemGainTemp - this.SlopeRefTemp) * (this.SystemGainTempSlope - this.RefSystemGainTempSlope));
+                            offset = (((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempAtTimeOfCalibratorAdjust) * this.DriftOfCalibrator)) + ((this.SystemGainTemp - this.SlopeRefTemp) * (this.SystemGainTempSlope - this.RefSystemGainTempSlope));
                             break;
 
                         case 4:
-                            num = ((currentTemp - this.SystemGainTemp) * this.RefSystemGainTempSlope) + ((this.SystemGainTemp - this.TempFlatBxNorm) * this.TempOffsetB1Norm);
+                            offset = ((currentTemp - this.SystemGainTemp) * this.RefSystemGainTempSlope) + ((this.SystemGainTemp - this.TempFlatBxNorm) * this.TempOffsetB1Norm);
                             break;
 
                         case 5:
-                            num = ((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempFlatBxNorm) * ((this.TempOffsetBxNorm + this.SystemGainTempSlope) - this.RefSystemGainTempSlope));
+                            offset = ((currentTemp - this.SystemGainTemp) * this.SystemGainTempSlope) + ((this.SystemGainTemp - this.TempFlatBxNorm) * ((this.TempOffsetBxNorm + this.SystemGainTempSlope) - this.RefSystemGainTempSlope));
                             break;
 
                         default:
-                            num = 0.0;
+                            offset = 0.0;
                             break;
                     }
                 }
@@ -115,32 +115,32 @@ namespace HADS
                 {
                     // Low band and UWBand1 use only the reference-slope term. The other bands add
                     // a differential slope term.
-                    num = currentTemp - this.RefSystemGainTemp;
-                    num *= this.RefSystemGainTempSlope;
+                    offset = currentTemp - this.RefSystemGainTemp;
+                    offset *= this.RefSystemGainTempSlope;
                     if ((this.Band != MixFreqBandRouteSelectEnum.UWBand1) && (this.Band != MixFreqBandRouteSelectEnum.RFBand0))
                     {
                         if (!this.m_UseHighBandCalibrator)
                         {
                             // Without the high band calibrator, the reference term is dropped and
                             // only the differential slope term remains.
-                            num = 0.0;
+                            offset = 0.0;
                         }
-                        num += (currentTemp - this.SlopeRefTemp) * (this.SystemGainTempSlope - this.RefSystemGainTempSlope);
+                        offset += (currentTemp - this.SlopeRefTemp) * (this.SystemGainTempSlope - this.RefSystemGainTempSlope);
                     }
                 }
             }
             else
             {
-                num = currentTemp - this.RefSystemGainTemp;
-                num *= this.RefSystemGainTempSlope;
+                offset = currentTemp - this.RefSystemGainTemp;
+                offset *= this.RefSystemGainTempSlope;
                 if (this.Band != MixFreqBandRouteSelectEnum.RFBand0)
                 {
                     // For CXA outside RFBand0, the value is replaced rather than added to. It
                     // becomes the band slope term minus a fixed reference-offset term.
-                    num = ((currentTemp - this.SlopeRefTemp) * this.SystemGainTempSlope) - ((this.RefSystemGainTemp - this.RefSlopeRefTemp) * this.RefSystemGainTempSlope);
+                    offset = ((currentTemp - this.SlopeRefTemp) * this.SystemGainTempSlope) - ((this.RefSystemGainTemp - this.RefSlopeRefTemp) * this.RefSystemGainTempSlope);
                 }
             }
-            return num;
+            return offset;
         }
 
         /// <summary>
@@ -150,16 +150,16 @@ namespace HADS
         /// </summary>
         public virtual double CalculateTemperatureOffsetCompensationPAA(double currentTemp)
         {
-            double num = 0.0;
+            double offset = 0.0;
             if (PathModelOptions.Instance.IsOption("PAA"))
             {
-                double num2 = currentTemp - this.SlopeRefTemp;
-                double num3 = num2 * this.SystemGainTempSlopePAA;
-                num2 = currentTemp - this.RefSystemGainTemp;
-                double num4 = num2 * this.SystemGainTempSlope;
-                num = num3 + num4;
+                double tempDelta = currentTemp - this.SlopeRefTemp;
+                double paaTerm = tempDelta * this.SystemGainTempSlopePAA;
+                tempDelta = currentTemp - this.RefSystemGainTemp;
+                double systemTerm = tempDelta * this.SystemGainTempSlope;
+                offset = paaTerm + systemTerm;
             }
-            return num;
+            return offset;
         }
 
         /// <summary>
@@ -168,10 +168,10 @@ namespace HADS
         /// </summary>
         public double CalculateTemperatureSlopeCompensation(double currentTemp, double freq)
         {
-            double num = freq - this.m_refFreq;
-            double num2 = currentTemp - this.m_slopeRefTemp;
-            num /= 1000000000.0;
-            return ((num2 * num) * this.m_slopeCorrTemp);
+            double freqOffset = freq - this.m_refFreq;
+            double tempDelta = currentTemp - this.m_slopeRefTemp;
+            freqOffset /= 1000000000.0;
+            return ((tempDelta * freqOffset) * this.m_slopeCorrTemp);
         }
 
         /// <summary>
@@ -180,18 +180,18 @@ namespace HADS
         /// </summary>
         public double CalculateTemperatureSlopeCompensationPAA(double currentTemp, double freq)
         {
-            double num = freq - this.m_refFreq;
-            double num2 = 0.0;
+            double freqOffset = freq - this.m_refFreq;
+            double compensation = 0.0;
             if (PathModelOptions.Instance.IsOption("PAA"))
             {
-                num /= 1000000000.0;
-                double num3 = currentTemp - this.m_slopeRefTemp;
-                double num4 = (num3 * num) * this.m_slopeCorrTempPAA;
-                num3 = currentTemp - this.RefSystemGainTemp;
-                double num5 = (num3 * num) * this.m_slopeCorrTemp;
-                num2 = num4 + num5;
+                freqOffset /= 1000000000.0;
+                double tempDelta = currentTemp - this.m_slopeRefTemp;
+                double paaTerm = (tempDelta * freqOffset) * this.m_slopeCorrTempPAA;
+                tempDelta = currentTemp - this.RefSystemGainTemp;
+                double systemTerm = (tempDelta * freqOffset) * this.m_slopeCorrTemp;
+                compensation = paaTerm + systemTerm;
             }
-            return num2;
+            return compensation;
         }
 
         public double DriftOfCalibrator
