@@ -996,14 +996,14 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
+            double value = e.Value;
             if (index == 0)
             {
-                m_TempAtTimeOfCalX1Path = num;
+                m_TempAtTimeOfCalX1Path = value;
             }
             else
             {
-                m_ExtMixLoX1CalValues[index] = (int)num;
+                m_ExtMixLoX1CalValues[index] = (int)value;
             }
         }
 
@@ -1014,14 +1014,14 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
+            double value = e.Value;
             if (index == 0)
             {
-                m_TempAtTimeOfCalX2Path = num;
+                m_TempAtTimeOfCalX2Path = value;
             }
             else
             {
-                m_ExtMixLoX2CalValues[index] = (int)num;
+                m_ExtMixLoX2CalValues[index] = (int)value;
             }
         }
 
@@ -1036,8 +1036,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoMode[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoMode[index] = (int)value;
             if (index == 1 && m_ExtMixLoMode[1] != (int)m_ExtMixLoState)
             {
                 m_ExtMixLoState = (ExtMixLoStateEnum)m_ExtMixLoMode[1];
@@ -1054,8 +1054,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX1USBCalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX1USBCalValues[index] = (int)value;
         }
 
         private void ExtMix2XPathUSBRowChanged(object sender, CalFileChangedEventArgs e)
@@ -1065,8 +1065,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX2USBCalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX2USBCalValues[index] = (int)value;
         }
 
         private void ExtMix1XPathUSBBand2RowChanged(object sender, CalFileChangedEventArgs e)
@@ -1076,8 +1076,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX1USBBand2CalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX1USBBand2CalValues[index] = (int)value;
         }
 
         private void ExtMix2XPathUSBBand2RowChanged(object sender, CalFileChangedEventArgs e)
@@ -1087,8 +1087,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX2USBBand2CalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX2USBBand2CalValues[index] = (int)value;
         }
 
 
@@ -1103,32 +1103,32 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
+            double value = e.Value;
             switch (index)
             {
                 case 1:
-                    m_ACoefficientX1Path = num;
+                    m_ACoefficientX1Path = value;
                     break;
                 case 2:
-                    m_BCoefficientX1Path = num;
+                    m_BCoefficientX1Path = value;
                     break;
                 case 3:
-                    m_CCoefficientX1Path = num;
+                    m_CCoefficientX1Path = value;
                     break;
                 case 4:
-                    m_DCoefficientX1Path = num;
+                    m_DCoefficientX1Path = value;
                     break;
                 case 5:
-                    m_ACoefficientX2Path = num;
+                    m_ACoefficientX2Path = value;
                     break;
                 case 6:
-                    m_BCoefficientX2Path = num;
+                    m_BCoefficientX2Path = value;
                     break;
                 case 7:
-                    m_CCoefficientX2Path = num;
+                    m_CCoefficientX2Path = value;
                     break;
                 case 8:
-                    m_DCoefficientX2Path = num;
+                    m_DCoefficientX2Path = value;
                     break;
             }
         }
@@ -1139,10 +1139,10 @@ namespace HADS
         private void SystemTemperatureRowChanged(object sender, CalFileChangedEventArgs e)
         {
             int index = e.Index;
-            double num = e.Value;
+            double value = e.Value;
             if (index == 1)
             {
-                m_CurrentSystemTemp = num;
+                m_CurrentSystemTemp = value;
             }
         }
 
@@ -1153,14 +1153,14 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
+            double value = e.Value;
             if (index == 0)
             {
-                m_TempAtTimeOfCalX2APath = num;
+                m_TempAtTimeOfCalX2APath = value;
             }
             else
             {
-                m_ExtMixLoX2ACalValues[index] = (int)num;
+                m_ExtMixLoX2ACalValues[index] = (int)value;
             }
         }
 
@@ -1171,14 +1171,14 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
+            double value = e.Value;
             if (index == 0)
             {
-                m_TempAtTimeOfCalX2BPath = num;
+                m_TempAtTimeOfCalX2BPath = value;
             }
             else
             {
-                m_ExtMixLoX2BCalValues[index] = (int)num;
+                m_ExtMixLoX2BCalValues[index] = (int)value;
             }
         }
 
@@ -1189,8 +1189,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX2AUSBCalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX2AUSBCalValues[index] = (int)value;
         }
 
         private void ExtMix2XBPathUSBRowChanged(object sender, CalFileChangedEventArgs e)
@@ -1200,8 +1200,8 @@ namespace HADS
             {
                 return;
             }
-            double num = e.Value;
-            m_ExtMixLoX2BUSBCalValues[index] = (int)num;
+            double value = e.Value;
+            m_ExtMixLoX2BUSBCalValues[index] = (int)value;
         }
 
         /// <summary>
