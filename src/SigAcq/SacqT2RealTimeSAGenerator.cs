@@ -87,7 +87,7 @@ namespace HADS.SigAcq
         /// </summary>
         public override bool AutoRetrieval(AbortHandler abortHandler)
         {
-            bool flag = true;
+            bool succeeded = true;
             bool resetEvent = false;
             if (((this.IQConfig != null) && (this.IQResult != null)) && (this.m_T2Receiver != null))
             {
@@ -99,13 +99,13 @@ namespace HADS.SigAcq
                     this.m_WhichFFTBuffer = (this.m_WhichFFTBuffer + 1) % 2;
                     // The swap returns the FFT count gathered into the histogram just handed over,
                     // and that count is stored as HistogramFFTCounts.
-                    int num = this.m_T2Receiver.ReceiverApi.ReceiverApi.SwapRTSABuffers2(this.m_WhichFFTBuffer, abortHandler.getAbortEvent(ref resetEvent));
-                    int num2 = 0;
-                    ReceiverChannel.DataTypes unknown = ReceiverChannel.DataTypes.Unknown;
-                    int num3 = 0;
-                    int num4 = 0;
-                    this.m_T2Receiver.ReceiverApi.ReceiverApi.Channels[0].GetDataInfo(out num2, out unknown, out num3, out num4);
-                    this.m_RealTimeSAResult.HistogramFFTCounts = num;
+                    int fftCount = this.m_T2Receiver.ReceiverApi.ReceiverApi.SwapRTSABuffers2(this.m_WhichFFTBuffer, abortHandler.getAbortEvent(ref resetEvent));
+                    int blockCount = 0;
+                    ReceiverChannel.DataTypes dataType = ReceiverChannel.DataTypes.Unknown;
+                    int blockSize = 0;
+                    int blocksPerCapture = 0;
+                    this.m_T2Receiver.ReceiverApi.ReceiverApi.Channels[0].GetDataInfo(out blockCount, out dataType, out blockSize, out blocksPerCapture);
+                    this.m_RealTimeSAResult.HistogramFFTCounts = fftCount;
                 }
                 finally
                 {
@@ -113,10 +113,10 @@ namespace HADS.SigAcq
                     // GetData reads, which take the handler again.
                     abortHandler.releaseAbortEvent();
                 }
-                // Channel 1 carries the main histogram and channel 0 the overflow histogram. flag
-                // succeeds when both calls succeed.
-                flag = this.m_T2Receiver.GetData(1, this.m_RealTimeSAResult.HistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, false, this.m_RxGainCompensation, abortHandler);
-                flag = this.m_T2Receiver.GetData(0, this.m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, true, this.m_RxGainCompensation, abortHandler) && flag;
+                // Channel 1 carries the main histogram and channel 0 the overflow histogram. succeeded
+                // is true only when both calls succeed.
+                succeeded = this.m_T2Receiver.GetData(1, this.m_RealTimeSAResult.HistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, false, this.m_RxGainCompensation, abortHandler);
+                succeeded = this.m_T2Receiver.GetData(0, this.m_RealTimeSAResult.OverflowHistogramSignal.NumberOfPoints, this.m_RealTimeSAResult, true, this.m_RxGainCompensation, abortHandler) && succeeded;
                 this.IQResult.ReceiverGainCompensation = this.m_RxGainCompensation;
                 // Status must be read fresh before FFTFifoOverflow is sampled, or a stale latched
                 // value would be reported.
@@ -130,7 +130,7 @@ namespace HADS.SigAcq
                 this.IQResult.TriggerDelayRemainderInSecs = 0.0;
                 this.IQResult.TriggerInterpTimeInSecs = 0.0;
             }
-            return flag;
+            return succeeded;
         }
 
         public override bool DoneWithHw()
@@ -165,15 +165,15 @@ namespace HADS.SigAcq
             // Starts a new acquisition on buffer 0 so the alternation in AutoRetrieval begins from
             // a known state.
             this.m_WhichFFTBuffer = 0;
-            bool flag = true;
+            bool succeeded = true;
             SacqReceiverConfig config = this.PrepareReceiver(iqConfig);
             if ((config != null) && (this.m_T2Receiver != null))
             {
                 // The real-time receiver is set up without synching up.
                 config.SynchUpReceiver = false;
-                flag = this.m_T2Receiver.SetupReceiver(config, this.m_RealTimeSAConfig);
+                succeeded = this.m_T2Receiver.SetupReceiver(config, this.m_RealTimeSAConfig);
                 iqResult.BitPacking32Bits = this.m_T2Receiver.BitPacking32Bits(config, 0);
-                return flag;
+                return succeeded;
             }
             return false;
         }
