@@ -43,7 +43,7 @@ namespace HADS
 
         public override bool Apply(double freq, bool preamp, MixFreqBandRouteSelectEnum band, ArraySegment<double> freqPoints)
         {
-            bool flag = false;
+            bool applied = false;
             if (this.m_CompensationState)
             {
                 // Stale tables are reloaded on first use, so the lookup always sees current data.
@@ -58,47 +58,47 @@ namespace HADS
                         // enhancement is enabled.
                         if (this.EnhanceP1Path && preamp)
                         {
-                            flag = this.GenerateCompensation(freq, freqPoints, this.correctionValueP1);
+                            applied = this.GenerateCompensation(freq, freqPoints, this.correctionValueP1);
                         }
                         else
                         {
-                            flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[0]);
+                            applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[0]);
                         }
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand1:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[1]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[1]);
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand2:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[2]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[2]);
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand3:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[3]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[3]);
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand4:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[4]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[4]);
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand5:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[5]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[5]);
                         break;
 
                     case MixFreqBandRouteSelectEnum.UWBand6:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[6]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[6]);
                         break;
 
                     // Both external mixer bands share the table at index 7. Bands not listed
                     // return false without any correction.
                     case MixFreqBandRouteSelectEnum.ExMxBandX1:
                     case MixFreqBandRouteSelectEnum.ExMxBandX2:
-                        flag = this.GenerateCompensation(freq, freqPoints, this.correctionValues[7]);
+                        applied = this.GenerateCompensation(freq, freqPoints, this.correctionValues[7]);
                         break;
                 }
             }
-            return flag;
+            return applied;
         }
 
         /// <summary>
