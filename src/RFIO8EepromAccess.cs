@@ -812,10 +812,10 @@ namespace HADS
             Monitor.Enter(m_SyncObject);
             try
             {
-                byte[] array2 = new byte[ar.Count];
+                byte[] buffer = new byte[ar.Count];
                 ManagedEepromLatch latch = (ManagedEepromLatch)m_eeLatches[num];
-                latch.Get(ar.Count, array2, offset);
-                Array.Copy(array2, 0, ar.Array, ar.Offset, ar.Count);
+                latch.Get(ar.Count, buffer, offset);
+                Array.Copy(buffer, 0, ar.Array, ar.Offset, ar.Count);
             }
             finally
             {
@@ -828,12 +828,12 @@ namespace HADS
             Monitor.Enter(m_SyncObject);
             try
             {
-                byte[] array2 = new byte[ar.Count];
+                byte[] buffer = new byte[ar.Count];
 
-                Array.Copy(ar.Array, ar.Offset, array2, 0, ar.Count);
+                Array.Copy(ar.Array, ar.Offset, buffer, 0, ar.Count);
 
                 ManagedEepromLatch latch = (ManagedEepromLatch)m_eeLatches[num];
-                latch.Set(ar.Count, array2, offset);
+                latch.Set(ar.Count, buffer, offset);
             }
             finally
             {
@@ -856,8 +856,8 @@ namespace HADS
             {
                 // k walks the read-back buffer from 0 while index walks the source segment from
                 // its own offset. The method returns false on the first mismatch.
-                bool flag = ar.Array[index] == tmpReadBack[k++];
-                if (!flag)
+                bool matches = ar.Array[index] == tmpReadBack[k++];
+                if (!matches)
                 {
                     return false;
                 }
