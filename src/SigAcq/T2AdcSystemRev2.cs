@@ -11,9 +11,9 @@ namespace HADS.SigAcq
             // interrupts are armed.
             if (this.ControlCodeVersion >= 0x47)
             {
-                ushort num = 0;
-                this.InterruptsStatusLatch.Get(ref num);
-                this.ArmInterrupts(num);
+                ushort status = 0;
+                this.InterruptsStatusLatch.Get(ref status);
+                this.ArmInterrupts(status);
             }
         }
     }
