@@ -90,7 +90,7 @@ namespace HADS.SigAcq
 
         public override double PreviewDitherLevelFractionInDB(ADCDitherMode mode)
         {
-            double num = 0.0;
+            double fractionInDB = 0.0;
             switch (mode)
             {
                 case ADCDitherMode.Low:
@@ -99,7 +99,7 @@ namespace HADS.SigAcq
                 case ADCDitherMode.High:
                     return this.m_DitherLevelHighFullScaleFractionInDB;
             }
-            return num;
+            return fractionInDB;
         }
 
         public override ADCDitherMode PreviewDitherMode(ADCDitherMode mode)
