@@ -9,8 +9,8 @@ namespace HADS
         /// </summary>
         protected override double GetPreampGain()
         {
-            double num = 0.0;
-            return (num + this.m_UWPreampGain.CurrentValueInDB);
+            double preampGain = 0.0;
+            return (preampGain + this.m_UWPreampGain.CurrentValueInDB);
         }
     }
 }
