@@ -61,13 +61,13 @@ namespace HADS
             m_HardwareElements.TryGetValue(result[0], out element);
             if (element != null)
             {
-                foreach (KeyValuePair<string, T> obj in element)
+                foreach (KeyValuePair<string, T> kvp in element)
                 {
-                    if (string.Equals(obj.Key, result[1]))
+                    if (string.Equals(kvp.Key, result[1]))
                     {
                         // Safe despite modifying the list in the loop because it breaks
                         // immediately.
-                        element.Remove(obj);
+                        element.Remove(kvp);
                         m_NumberOfEntries--;
                         removed = true;
                         break;
@@ -190,9 +190,9 @@ namespace HADS
             m_HardwareElements.TryGetValue(result[0], out element);
             if (element != null)
             {
-                foreach (KeyValuePair<string, T> obj in element)
+                foreach (KeyValuePair<string, T> kvp in element)
                 {
-                    if (result[1].Equals(obj.Key))
+                    if (result[1].Equals(kvp.Key))
                     {
                         contains = true;
                         break;
