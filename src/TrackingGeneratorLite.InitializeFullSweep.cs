@@ -16,14 +16,14 @@ namespace HADS
         public virtual void InitializeFullSweep(SweepSegmentInfo[] segments)
         {
             bool isFirstSegment = true;
-            InternalTGSegment[] array;
-            ArrayList arrayLists = new ArrayList();
-            ArrayList arrayLists1 = new ArrayList();
+            InternalTGSegment[] pieces;
+            ArrayList pieceList = new ArrayList();
+            ArrayList loSegments = new ArrayList();
             CalibrationDataInfo tGCalDataOfUpperLimit = new CalibrationDataInfo();
             CalibrationDataInfo tGCalDataOfLowerLimit = new CalibrationDataInfo();
             
-            arrayLists1.Clear();
-            arrayLists.Clear();
+            loSegments.Clear();
+            pieceList.Clear();
             try
             {
                 // First pass. Every LO segment is applied before any generator segment is split,
@@ -35,7 +35,7 @@ namespace HADS
                     {
                         LODataAcqSegment lOSegment = (LODataAcqSegment)segmentInfo.LOSegments[j];
                         lOSegment.Apply();
-                        arrayLists1.Add(lOSegment);
+                        loSegments.Add(lOSegment);
                         // Only frequency-swept LO segments feed the generator segment, and always
                         // the first one in the list. If a sweep segment has several swept LO
                         // segments, each later one is applied over the earlier one.
@@ -46,7 +46,7 @@ namespace HADS
                         }
                     }
                 }
-                // Second pass. Each generator segment becomes one or more pieces in arrayLists,
+                // Second pass. Each generator segment becomes one or more pieces in pieceList,
                 // kept in sweep order, and each piece carries its own slice of the calibration
                 // limits.
                 for (int k = 0; k < segments.Length; k++)
@@ -675,7 +675,7 @@ namespace HADS
                                     temptSegment.InternalTGFrequencyBand = (FrequencyBandEnum)InternalTGBandLock;
                                 }
 
-                                arrayLists.Add(temptSegment);
+                                pieceList.Add(temptSegment);
                             }
 
                         }
@@ -786,17 +786,17 @@ namespace HADS
                             // after Apply. Here this is the same object.
                             internalTGSegment.InternalTGALCStart = temptSegment.InternalTGALCStart;
 
-                            arrayLists.Add(temptSegment);
+                            pieceList.Add(temptSegment);
                         }
                         
                     }
                 }
                 // Third pass. It works over the flattened list of pieces from all segments, in
                 // order.
-                array = (InternalTGSegment[])arrayLists.ToArray(typeof(InternalTGSegment));
+                pieces = (InternalTGSegment[])pieceList.ToArray(typeof(InternalTGSegment));
 
                 int i1;
-                for (i1 = 0; i1 < array.Length; i1++)
+                for (i1 = 0; i1 < pieces.Length; i1++)
                 {
                     // The first piece sets the RF state, and also band, attenuator and ALC level
                     // when the generator and RF are both on. The band lock takes priority over the
@@ -804,8 +804,8 @@ namespace HADS
                     if (isFirstSegment)
                     {
                         isFirstSegment = false;
-                        InternalTGRFOn = array[i1].InternalTGRFOn;
-                        if (array[i1].InternalTGState && array[i1].InternalTGRFOn)
+                        InternalTGRFOn = pieces[i1].InternalTGRFOn;
+                        if (pieces[i1].InternalTGState && pieces[i1].InternalTGRFOn)
                         {
                             if (InternalTGBandLock != BandLockState.NotBandLocked)
                             {
@@ -813,33 +813,33 @@ namespace HADS
                             }
                             else
                             {
-                                FrequencyBand = array[i1].InternalTGFrequencyBand;
+                                FrequencyBand = pieces[i1].InternalTGFrequencyBand;
                             }
 
-                            AttenuatorValue = array[i1].InternalTGAttenuator;
-                            ALCLevelDacValue = array[i1].InternalTGALCStart;
+                            AttenuatorValue = pieces[i1].InternalTGAttenuator;
+                            ALCLevelDacValue = pieces[i1].InternalTGALCStart;
                         }
 
                     }
 
                     // A piece with a non-zero time but fewer than 50 clocks is folded into a
                     // neighbour. A zero sweep time is exempt.
-                    if (((array[i1].InternalTGSweepTime != 0) && (array[i1].InternalTGClockTotal < 50)))
+                    if (((pieces[i1].InternalTGSweepTime != 0) && (pieces[i1].InternalTGClockTotal < 50)))
                     {
                         // A short piece that is not last is merged forward into the next piece.
                         // The counter of the group then drops by one, and that counter sits on the
                         // next piece marked last.
-                        if (!array[i1].InternalTGLastSegment)
+                        if (!pieces[i1].InternalTGLastSegment)
                         {
                             //To adjust end of segment
-                            RebuildTGSegment(array[i1], array[i1 + 1]);
+                            RebuildTGSegment(pieces[i1], pieces[i1 + 1]);
 
                             //To adjust segment counter
-                            for (int j1 = i1 + 1; j1 < array.Length; j1++)
+                            for (int j1 = i1 + 1; j1 < pieces.Length; j1++)
                             {
-                                if (array[j1].InternalTGLastSegment)
+                                if (pieces[j1].InternalTGLastSegment)
                                 {
-                                    array[j1].InternalTGSegmentCounter--;
+                                    pieces[j1].InternalTGSegmentCounter--;
                                     break;
                                 }
                             }
@@ -847,17 +847,17 @@ namespace HADS
                         else if (i1 > 0)
                         {
                             //To adjust end of segment
-                            RebuildTGSegment(array[i1 - 1], array[i1]);
+                            RebuildTGSegment(pieces[i1 - 1], pieces[i1]);
 
-                            array[i1].InternalTGSegmentCounter--;
-                            array[i1 - 1].InternalTGClockTotal = 0;
+                            pieces[i1].InternalTGSegmentCounter--;
+                            pieces[i1 - 1].InternalTGClockTotal = 0;
                         }
                     }
                 }
 
                 // The controller receives every piece, including those whose clock total was set
                 // to 0 by merging.
-                ProgramTGController(array);
+                ProgramTGController(pieces);
             }
             catch (System.Exception)
             {
