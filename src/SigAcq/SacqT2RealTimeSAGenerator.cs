@@ -47,8 +47,7 @@ namespace HADS.SigAcq
 
         public override bool LateConfigure(AbortHandler abortHandler)
         {
-            bool flag = base.LateConfigure(abortHandler);
-            return flag;
+            return base.LateConfigure(abortHandler);
         }
 
         /// <summary>
