@@ -14,7 +14,7 @@ namespace HADS.Tests
         [Fact]
         public void DitherModeSetsTheDacLevelFromTheDitherLevelRowsAndTheModeLatch()
         {
-            HardwareManager hwMgr = Rig.Start("j23");
+            HardwareManager hwMgr = Rig.Start("t2adc");
             try
             {
                 T2AdcDither dither = (T2AdcDither)hwMgr.GetHardware("AdcDither");
@@ -45,7 +45,7 @@ namespace HADS.Tests
         [Fact]
         public void NoiseSourceInterruptIsArmedForTheNextChangeFromFirmware0x47()
         {
-            HardwareManager hwMgr = Rig.Start("j23");
+            HardwareManager hwMgr = Rig.Start("t2adc");
             try
             {
                 T2AdcSystem adc = (T2AdcSystem)hwMgr.GetHardware("T2AdcSystem");
@@ -77,7 +77,7 @@ namespace HADS.Tests
         [Fact]
         public void OverloadIsReportedWhenItStartsAndClearedWhenItEnds()
         {
-            HardwareManager hwMgr = Rig.Start("j23");
+            HardwareManager hwMgr = Rig.Start("t2adc");
             try
             {
                 OverloadDetector detector = (OverloadDetector)hwMgr.GetHardware("OverloadDetector");

@@ -42,7 +42,7 @@ namespace HADS.Tests
         [Fact]
         public void NcoSetFrequencyPhasesTheEightChannelsOfAHealthyBoard()
         {
-            HardwareManager hwMgr = Rig.Start("j21");
+            HardwareManager hwMgr = Rig.Start("aif255");
             try
             {
                 Aif255PSoCControl psoc = (Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl");
@@ -77,7 +77,7 @@ namespace HADS.Tests
         [Fact]
         public void NcoWritesNothingBeforeInitAndSkipsARepeatedFrequency()
         {
-            HardwareManager hwMgr = Rig.Build("j21");
+            HardwareManager hwMgr = Rig.Build("aif255");
             try
             {
                 Aif255NCOControl nco = (Aif255NCOControl)hwMgr.GetHardware("Aif255NCOControl", "0");
@@ -103,7 +103,7 @@ namespace HADS.Tests
         [Fact]
         public void PSoCRunStateChangeStopsAtAPSoCErrorAndSkipsTheCurrentState()
         {
-            HardwareManager hwMgr = Rig.Start("j21");
+            HardwareManager hwMgr = Rig.Start("aif255");
             try
             {
                 Aif255PSoCControl psoc = (Aif255PSoCControl)hwMgr.GetHardware("Aif255PSoCControl");
@@ -131,7 +131,7 @@ namespace HADS.Tests
         [Fact]
         public void AdcPowerDetectorKeepsTheSizeOffsetAndSignExtendsItsResult()
         {
-            HardwareManager hwMgr = Rig.Start("j21");
+            HardwareManager hwMgr = Rig.Start("aif255");
             try
             {
                 Aif255AdcPowerDetector detector = (Aif255AdcPowerDetector)hwMgr.GetHardware("Aif255AdcPowerDetector");
@@ -160,7 +160,7 @@ namespace HADS.Tests
         public void BoardBroughtUpByTheStartHasItsCompensatedClockDelaysAndAlignedDataReceiver()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j21up");     // the tuning curve of the reference is valid: high power
+            HardwareManager hwMgr = Rig.Start("aif255bringup");     // the tuning curve of the reference is valid: high power
             try
             {
                 Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);
@@ -184,7 +184,7 @@ namespace HADS.Tests
         [Fact]
         public void BringUpStopsAtTheFirstFailedStepWithAMustRestartReport()
         {
-            HardwareManager hwMgr = Rig.Start("j21up");
+            HardwareManager hwMgr = Rig.Start("aif255bringup");
             BasicCalFile tuningCurve = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RefPlusTuningCurveCoefficients");
             try
             {
@@ -223,7 +223,7 @@ namespace HADS.Tests
         [Fact]
         public void ClockDelaysFollowTheCompensationStateAndBypassRunsTheAdcFromItsEepromImage()
         {
-            HardwareManager hwMgr = Rig.Start("j21up");
+            HardwareManager hwMgr = Rig.Start("aif255bringup");
             BasicCalFile bypass = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255ADCBypassAlignments");
             BasicCalFile clockCal = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcClock");
             try

@@ -9,7 +9,7 @@ namespace HADS.Tests
         [Fact]
         public void MechAttenuatorWritesSectionPatternCountsSectionsAndQueuesSettling()
         {
-            HardwareManager hwMgr = Rig.Start("j08");
+            HardwareManager hwMgr = Rig.Start("atten");
             Gain atten = (Gain)hwMgr.GetHardware("MechAttenuator");
             HardwareStatistics stats = (HardwareStatistics)hwMgr.GetHardware("HardwareStatistics");
             Assert.Equal(63ul, hwMgr.GetLatch("MechAtten_0").Value);      // Init: 70 dB, every section in
@@ -33,7 +33,7 @@ namespace HADS.Tests
         [Fact]
         public void MmWaveAttenuatorCountsItsTwentyDBCardAndKeepsTheDetectorBitOutOfTheValue()
         {
-            HardwareManager hwMgr = Rig.Start("j08");
+            HardwareManager hwMgr = Rig.Start("atten");
             Gain atten = (Gain)hwMgr.GetHardware("mmWaveMechAttenuator");
             HardwareStatistics stats = (HardwareStatistics)hwMgr.GetHardware("HardwareStatistics");
             atten.SetCurrentValueInDB(0, false);
@@ -54,7 +54,7 @@ namespace HADS.Tests
         [Fact]
         public void EconomyElectronicAttenuatorSplitsItsCodeWritesTheCalPatternAndSettlesOnTheSlowestBit()
         {
-            HardwareManager hwMgr = Rig.Start("j08");
+            HardwareManager hwMgr = Rig.Start("atten");
             Gain atten = (Gain)hwMgr.GetHardware("EconElecAttenuator");
             HadsHardwareSettling.Instance.WaitForSettling(false, false);
             Assert.Equal(0.0, atten.CurrentValueInDB);                    // Init: 0 dB, both latches 0
@@ -93,7 +93,7 @@ namespace HADS.Tests
         [Fact]
         public void EconomyElectronicAttenuatorRev1ReadsZeroAfterInitAndRoundsOneDecibelDownToZero()
         {
-            HardwareManager hwMgr = Rig.Start("j08");
+            HardwareManager hwMgr = Rig.Start("atten");
             Gain atten = (Gain)hwMgr.GetHardware("EconElecAttenuatorRev1");
             Assert.Equal(0.0, atten.CurrentValueInDB);                    // Init: 0 dB, latch 0
 
@@ -107,7 +107,7 @@ namespace HADS.Tests
         [Fact]
         public void GainWithBypassClosesTheBypassAtItsMinimumAndALockedBypassLocksTheGain()
         {
-            HardwareManager hwMgr = Rig.Start("j08");
+            HardwareManager hwMgr = Rig.Start("atten");
             Gain gain = (Gain)hwMgr.GetHardware("BypassedGain");
 
             gain.SetCurrentValueInDB(10, false);
@@ -131,7 +131,7 @@ namespace HADS.Tests
         [Fact]
         public void LiteAttenuatorsSplitTheEvenTotalOverThePadsAndPickTheSixteenDBSettling()
         {
-            HardwareManager hwMgr = Rig.Start("j08lite");
+            HardwareManager hwMgr = Rig.Start("attenlite");
             Gain mech = (Gain)hwMgr.GetHardware("MechAttenuator");
             Gain elec = (Gain)hwMgr.GetHardware("ElecAttenuator");
             Gain pad16 = (Gain)hwMgr.GetHardware("MechAttenuator16");

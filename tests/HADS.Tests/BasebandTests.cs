@@ -27,7 +27,7 @@ namespace HADS.Tests
         [Fact]
         public void LeavingNoInputsPowersTheReceiverAndItsCaptureCompletes()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             try
             {
                 BBIQSignalRouteRev1 route = (BBIQSignalRouteRev1)hwMgr.GetHardware("BBIQSignalRoute");
@@ -81,7 +81,7 @@ namespace HADS.Tests
         [Fact]
         public void EachAlignedPathLoadsItsOwnCorrectionFilter()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             try
             {
                 ReceiverApiWrapper api = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper");
@@ -124,7 +124,7 @@ namespace HADS.Tests
         [Fact]
         public void ACalibratedProbeReplacesTheCablePathCorrection()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             ProbeCalFile probes = (ProbeCalFile)AlignDataFactory.Instance.GetCalFile("Probes");
             try
             {
@@ -174,7 +174,7 @@ namespace HADS.Tests
         [Fact]
         public void OnlyFastOrRequestedDeepCapturesPackTwoSamplesPerWord()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             try
             {
                 B2Receiver receiver = (B2Receiver)hwMgr.GetHardware("B2Receiver");
@@ -222,7 +222,7 @@ namespace HADS.Tests
         [Fact]
         public void BasebandGainsStartAtUnityAndStepInPowersOfTwo()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             try
             {
                 BBIQGain gainI = (BBIQGain)hwMgr.GetHardware("BBIQGainI");
@@ -255,7 +255,7 @@ namespace HADS.Tests
         [Fact]
         public void ReceiverOverloadIsReportedOnlyWhenItChanges()
         {
-            HardwareManager hwMgr = Rig.Start("j33");
+            HardwareManager hwMgr = Rig.Start("baseband");
             try
             {
                 B2OverloadDetector detector = (B2OverloadDetector)hwMgr.GetHardware("B2OverloadDetector");

@@ -50,7 +50,7 @@ namespace HADS.Tests
         [Fact]
         public void ShellCommandReturnsBoardTextAndStatusAndMemorySizeIsParsedFromIt()
         {
-            HardwareManager hwMgr = StartWithShell("j05");
+            HardwareManager hwMgr = StartWithShell("bus");
             try
             {
                 FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
@@ -84,7 +84,7 @@ namespace HADS.Tests
         [Fact]
         public void BoardTypeIsKeptAsPOrSInIdEepromByteZero()
         {
-            HardwareManager hwMgr = StartWithShell("j05");
+            HardwareManager hwMgr = StartWithShell("bus");
             try
             {
                 FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
@@ -108,7 +108,7 @@ namespace HADS.Tests
         [Fact]
         public void BoardThatAnswersPrimaryOnItsShellSortsFirst()
         {
-            HardwareManager hwMgr = Rig.Start("j05");
+            HardwareManager hwMgr = Rig.Start("bus");
             try
             {
                 // Board 1's shell names a reply channel, and that channel prints "1" (primary).
@@ -135,7 +135,7 @@ namespace HADS.Tests
         [Fact]
         public void PrimaryIdEepromGetsSuffixZeroAndASingleBoardIsNeverRead()
         {
-            HardwareManager hwMgr = Rig.Start("j05");
+            HardwareManager hwMgr = Rig.Start("bus");
             try
             {
                 ManagedEepromLatch id1 = new ManagedEepromLatch("IdEeprom_1");
@@ -170,7 +170,7 @@ namespace HADS.Tests
         [Fact]
         public void ServiceRequestReachesSubscribersOnlyWhileEnabledAndFlushSyncsQueuedIo()
         {
-            HardwareManager hwMgr = Rig.Start("j05");
+            HardwareManager hwMgr = Rig.Start("bus");
             try
             {
                 ILBControl ilb = (ILBControl)hwMgr.GetHardware("ILBControl", "0");
@@ -202,7 +202,7 @@ namespace HADS.Tests
         [Fact]
         public void FastIoSendsOneStartAndOneStopCommandOverTheBridge()
         {
-            HardwareManager hwMgr = Rig.Start("j05");
+            HardwareManager hwMgr = Rig.Start("bus");
             try
             {
                 FastIoControl fastIo = (FastIoControl)hwMgr.GetHardware("FastIoControl", "0");

@@ -41,7 +41,7 @@ namespace HADS.Tests
         [Fact]
         public void CalFileRowsAreStoredInTheBoardEepromWithChecksumAndReadBack()
         {
-            HardwareManager hwMgr = Rig.Start("j07");
+            HardwareManager hwMgr = Rig.Start("caleeprom");
             LogicalMeasHW frontEnd = hwMgr.GetHardware("FrontEnd", "0");
             BasicCalFile file = MixerBiasFile();
             HadsErrorBuilder.Instance.Clear();
@@ -62,7 +62,7 @@ namespace HADS.Tests
         [Fact]
         public void EepromFaultsAreReportedNotThrownAndLeaveTheFileAsItWas()
         {
-            HardwareManager hwMgr = Rig.Start("j07");
+            HardwareManager hwMgr = Rig.Start("caleeprom");
             LogicalMeasHW frontEnd = hwMgr.GetHardware("FrontEnd", "0");
             BasicCalFile file = MixerBiasFile();
             EEPROMCalFileReaderWriter.Instance.WriteFileForAssy(frontEnd, MixerBiasFileNum, file);
@@ -84,7 +84,7 @@ namespace HADS.Tests
         [Fact]
         public void CalFileCountsAsPresentOnlyWithEveryRequestedIndex()
         {
-            Rig.Start("j07");
+            Rig.Start("caleeprom");
             Dictionary<int, double> values;
 
             Assert.True(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 0, 7 }, out values));
@@ -121,7 +121,7 @@ namespace HADS.Tests
         [Fact]
         public void FlatnessIsPackedIntoTheFrontEndFlashAndRestoredOnlyForANewSerialAndChecksum()
         {
-            HardwareManager hwMgr = Rig.Start("j07flash");
+            HardwareManager hwMgr = Rig.Start("flatnessflash");
             LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
             FlatnessCalFile file = (FlatnessCalFile)AlignDataFactory.Instance.GetCalFile("P02FEFlatness");
             StringCalFile serials = (StringCalFile)AlignDataFactory.Instance.GetCalFile("FE_SerialNumber");
@@ -164,7 +164,7 @@ namespace HADS.Tests
         [Fact]
         public void TemperatureTableAndAcCornerComeBackFromTheFlashUnlessASlotIsErased()
         {
-            HardwareManager hwMgr = Rig.Start("j07flash");
+            HardwareManager hwMgr = Rig.Start("flatnessflash");
             LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
             BasicCalFile temps = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P02TempAtFlatness");
             BasicCalFile corner = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ACCouplingCorner");

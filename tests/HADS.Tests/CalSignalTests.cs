@@ -14,7 +14,7 @@ namespace HADS.Tests
         [Fact]
         public void CalSignalsSwitchesTheSelectedCalibratorAndAppliesItsCalLevel()
         {
-            HardwareManager hwMgr = Rig.Start("j20");
+            HardwareManager hwMgr = Rig.Start("calsignals");
             BasicCalFile level50 = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("CalibratorLevel50MHz");
             double oldLevel = level50[1];
             try
@@ -61,7 +61,7 @@ namespace HADS.Tests
         [Fact]
         public void AifCalGeneratorsLoadTheirWaveforms()
         {
-            HardwareManager hwMgr = Rig.Start("j20");
+            HardwareManager hwMgr = Rig.Start("calsignals");
             try
             {
                 CalSignalGenerator step = (CalSignalGenerator)hwMgr.GetHardware("Aif140CalSignalGenerator");
@@ -143,7 +143,7 @@ namespace HADS.Tests
         [Fact]
         public void EconomyCalibratorRoutesTheCombThroughTheFrontEndAndKeepsThe50MHzRecordInEeprom()
         {
-            HardwareManager hwMgr = Rig.Start("j20econ");
+            HardwareManager hwMgr = Rig.Start("econcal");
             BasicCalFile record = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P08Ref50MHzFreqDacAdjust");
             try
             {

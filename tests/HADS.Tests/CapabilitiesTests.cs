@@ -13,7 +13,7 @@ namespace HADS.Tests
         [Fact]
         public void CapabilityRowAndOptionsReachTheContainer()
         {
-            HardwareManager hwMgr = Rig.Start("j03cap", "526", "540", "FP1");
+            HardwareManager hwMgr = Rig.Start("capabilities", "526", "540", "FP1");
             HWCapabilitiesContainer caps = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
 
             // The row published after bind carries the 526 limit set by PathModelOptions.Init.
@@ -26,7 +26,7 @@ namespace HADS.Tests
         [Fact]
         public void DigitalIFPathIsFoundByTypeAndFlatnessAndMustBeUnique()
         {
-            HardwareManager hwMgr = Rig.Start("j03cap");
+            HardwareManager hwMgr = Rig.Start("capabilities");
             HWCapabilitiesContainer caps = (HWCapabilitiesContainer)hwMgr.GetHardware("HWCapabilitiesContainer");
             DifCapabilitiesContainer plain = caps.GetNewDifCapabilityContainer();
             plain.Name = "DIF";

@@ -14,7 +14,7 @@ namespace HADS.Tests
         [Fact]
         public void MemoryControllerSetsUpFromSpd()
         {
-            HardwareManager hwMgr = Rig.Start("j43");
+            HardwareManager hwMgr = Rig.Start("capturememory");
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
             memory.mel_SpdTable.Set(64, new byte[64]);          // a blank SPD table is taken as 256 MB
             memory.SetupMemoryController();
@@ -96,7 +96,7 @@ namespace HADS.Tests
         [Fact]
         public void CaptureIsTrimmedToTheSdramAndTheDmaModeFollowsTheTriggerSetup()
         {
-            HardwareManager hwMgr = Rig.Start("j43");
+            HardwareManager hwMgr = Rig.Start("capturememory");
             ToronadoMemoryController memory = (ToronadoMemoryController)hwMgr.GetHardware("ToronadoMemoryController");
             memory.mel_SpdTable.Set(64, Spd(0, 0x20));
             memory.SetupMemoryController();

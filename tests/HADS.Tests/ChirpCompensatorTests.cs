@@ -19,7 +19,7 @@ namespace HADS.Tests
         [Fact]
         public void EachAttenuatorStepInstallsItsOwnInverseFilterOnceEveryStepHasOne()
         {
-            HardwareManager hwMgr = Rig.Start("j26chirp");
+            HardwareManager hwMgr = Rig.Start("chirpcal");
             try
             {
                 FeldsparWBDIFChirpIfFreqRespCompensator comp =

@@ -39,7 +39,7 @@ namespace HADS.Tests
         [Fact]
         public void T2ClockDistributionLocksTheReferenceAndRoutesTenMHz()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             try
             {
                 T2ClockDistribution clocks = (T2ClockDistribution)hwMgr.GetHardware("T2ClockDistribution");
@@ -66,7 +66,7 @@ namespace HADS.Tests
         [Fact]
         public void T2ClockDistributionWithoutReferenceLockStaysUninitializedAndLeavesTheShapeOff()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             try
             {
                 T2ClockDistribution clocks = (T2ClockDistribution)hwMgr.GetHardware("T2ClockDistribution");
@@ -97,7 +97,7 @@ namespace HADS.Tests
         public void FrequencyReferenceLocksToTheInternalTimebaseWithTheCalibratedDacCode()
         {
             ForgetReferenceStatus();
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             BasicCalFile timebase = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ReferencePlusMainTimebase10MHz");
             double oldDac = timebase[1];
             try
@@ -133,7 +133,7 @@ namespace HADS.Tests
         [Fact]
         public void ReferenceInterruptsReportOneLoopPerRequestAndArmTheOppositeEdge()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             try
             {
                 GenovaFrequencyReferencePlusP2 reference = (GenovaFrequencyReferencePlusP2)hwMgr.GetHardware("FrequencyReference");
@@ -182,7 +182,7 @@ namespace HADS.Tests
         [Fact]
         public void ExternalTenMHzReferenceIsLeveledByItsMeasuredInputPower()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             try
             {
                 GenovaFrequencyReferencePlusP2 reference = (GenovaFrequencyReferencePlusP2)hwMgr.GetHardware("FrequencyReference");
@@ -222,7 +222,7 @@ namespace HADS.Tests
         [Fact]
         public void TuningCurveEepromKeepsTheCoefficientsUnderItsChecksum()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             BasicCalFile curve = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RefPlusTuningCurveCoefficients");
             try
             {
@@ -254,7 +254,7 @@ namespace HADS.Tests
         [Fact]
         public void Aif255ClockLocksToTheFrequencyReferenceAndReportsItsStatus()
         {
-            HardwareManager hwMgr = Rig.Start("j19");
+            HardwareManager hwMgr = Rig.Start("clocks");
             try
             {
                 Aif255ClockDistribution clocks = (Aif255ClockDistribution)hwMgr.GetHardware("Aif255ClockDistribution");
@@ -295,7 +295,7 @@ namespace HADS.Tests
         public void LiteReferenceTakesItsDacFromTimebase10MHzAndKeepsOnlyFile600()
         {
             ForgetReferenceStatus();
-            HardwareManager hwMgr = Rig.Start("j19lite");
+            HardwareManager hwMgr = Rig.Start("freqreflite");
             BasicCalFile timebase = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Timebase10MHz");
             try
             {

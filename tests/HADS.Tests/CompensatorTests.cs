@@ -55,7 +55,7 @@ namespace HADS.Tests
         [Fact]
         public void SystemGainSetsTheAifAttenuatorPerBandAndGivesTheTotalPathGain()
         {
-            HardwareManager hwMgr = Rig.Start("j24gain");
+            HardwareManager hwMgr = Rig.Start("systemgain");
             try
             {
                 GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
@@ -92,7 +92,7 @@ namespace HADS.Tests
         [Fact]
         public void AifAttenuationTakesTheMeasuredElectronicAttenuatorStepIsClampedAndFallsBackToTheReference()
         {
-            HardwareManager hwMgr = Rig.Start("j24gain");
+            HardwareManager hwMgr = Rig.Start("systemgain");
             try
             {
                 GainCompensator gain = (GainCompensator)hwMgr.GetHardware("GainCompensator");
@@ -128,7 +128,7 @@ namespace HADS.Tests
         [Fact]
         public void CompensatorListSwitchesItsCompensatorsAndRecallsTheSavedState()
         {
-            HardwareManager hwMgr = Rig.Start("j24");
+            HardwareManager hwMgr = Rig.Start("compensators");
             try
             {
                 CompensatorList list = (CompensatorList)hwMgr.GetHardware("CompensatorList");
@@ -174,7 +174,7 @@ namespace HADS.Tests
         [Fact]
         public void TemperatureCompensationFollowsTheBandAlignmentAndThePaaOption()
         {
-            HardwareManager hwMgr = Rig.Start("j24");
+            HardwareManager hwMgr = Rig.Start("compensators");
             try
             {
                 TemperatureCompensation tc = new TemperatureCompensation(0.01, 25, 0.02, 30, 0.015, 28, 24,
@@ -205,7 +205,7 @@ namespace HADS.Tests
                 hwMgr.ShutdownHardware();
             }
 
-            hwMgr = Rig.Start("j24", "PAA");
+            hwMgr = Rig.Start("compensators", "PAA");
             try
             {
                 TemperatureCompensation tc = new TemperatureCompensation(0.01, 25, 0.02, 30, 0.015, 28, 24,

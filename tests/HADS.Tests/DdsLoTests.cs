@@ -11,7 +11,7 @@ namespace HADS.Tests
     /// <summary>
     /// The DDS first LO plans its sweep from the X-band tables of Config/AlignData (band 0 is
     /// the LO-nulling row, merged away), and its main-coil ADC reads the loop integrator; the Rev2
-    /// board (Config/hardware.j17dds.xml) programs the DDS sweep state machine.
+    /// board (Config/hardware.ddsrev2.xml) programs the DDS sweep state machine.
     /// </summary>
     public class DdsLoTests
     {
@@ -47,7 +47,7 @@ namespace HADS.Tests
         [Fact]
         public void SweepIsPlannedOnTheBandBreaksWithTheDdsDividerInsideThePllWindow()
         {
-            HardwareManager hwMgr = Rig.Start("j17");
+            HardwareManager hwMgr = Rig.Start("dds");
             try
             {
                 DDSSynthesizer synth = (DDSSynthesizer)hwMgr.GetHardware("DDSSynthesizer");
@@ -87,7 +87,7 @@ namespace HADS.Tests
         [Fact]
         public void XOnlyTuneOnAClockHarmonicOrAListedSpurFallsBackToTheLowNoisePll()
         {
-            HardwareManager hwMgr = Rig.Start("j17");
+            HardwareManager hwMgr = Rig.Start("dds");
             try
             {
                 DDSSynthesizer synth = (DDSSynthesizer)hwMgr.GetHardware("DDSSynthesizer");
@@ -122,7 +122,7 @@ namespace HADS.Tests
         [Fact]
         public void PreSweepCrossingTheLowestLoIsSlowedUntilItFitsAndAnUnknownBandThrows()
         {
-            HardwareManager hwMgr = Rig.Start("j17");
+            HardwareManager hwMgr = Rig.Start("dds");
             try
             {
                 DDSSynthesizer synth = (DDSSynthesizer)hwMgr.GetHardware("DDSSynthesizer");
@@ -155,7 +155,7 @@ namespace HADS.Tests
         [Fact]
         public void ListedSpursAreAvoidedAndCustomerSpursOnlyWhenSelected()
         {
-            HardwareManager hwMgr = Rig.Start("j17");
+            HardwareManager hwMgr = Rig.Start("dds");
             try
             {
                 // Standard rows: 1.35 GHz is marked for the X-only path, 1.2 GHz is not.
@@ -190,7 +190,7 @@ namespace HADS.Tests
         [Fact]
         public void SweepWritesTheDdsSegmentRegistersAndAutoLocks()
         {
-            HardwareManager hwMgr = Rig.Start("j17dds");
+            HardwareManager hwMgr = Rig.Start("ddsrev2");
             try
             {
                 DDSSynthesizerRev2 synth = (DDSSynthesizerRev2)hwMgr.GetHardware("DDSSynthesizer");
@@ -230,7 +230,7 @@ namespace HADS.Tests
         [Fact]
         public void MainAdcReadsTheLoopIntegratorWithTheMeasuredOffset()
         {
-            HardwareManager hwMgr = Rig.Start("j17");
+            HardwareManager hwMgr = Rig.Start("dds");
             try
             {
                 DDSSynthMainADC adc = (DDSSynthMainADC)hwMgr.GetHardware("DDSSynthMainADC");

@@ -11,7 +11,7 @@ namespace HADS.Tests
         [Fact]
         public void DiagnosticsReturnVoltagesTemperaturesAndStatistics()
         {
-            HardwareManager hwMgr = Rig.Start("j44");
+            HardwareManager hwMgr = Rig.Start("diagnostics");
             SAAifDiagnostics aif = (SAAifDiagnostics)hwMgr.GetHardware("AifDiagnostics");
             hwMgr.GetLatch("AifDiagAdcTemp_0").Set((ushort)410);
             hwMgr.GetLatch("AifDiagAdcVminus_0").Set((ushort)1000);
@@ -82,7 +82,7 @@ namespace HADS.Tests
         [Fact]
         public void DigitalThermometerDecodesItsRegisterAndChecksInclusiveLimits()
         {
-            HardwareManager hwMgr = Rig.Start("j44");
+            HardwareManager hwMgr = Rig.Start("diagnostics");
             DigitalThermometer therm = (DigitalThermometer)hwMgr.GetHardware("DigitalThermometer");
             ManagedLatch data = hwMgr.GetLatch("DigitalThermData_0");
             ManagedLatch config = hwMgr.GetLatch("DigitalThermConfig_0");
@@ -119,7 +119,7 @@ namespace HADS.Tests
         [Fact]
         public void BctGainCurveComesBackFromEepromAndABadRecordIsRefused()
         {
-            HardwareManager hwMgr = Rig.Start("j44");
+            HardwareManager hwMgr = Rig.Start("diagnostics");
             SAAifDiagnostics aif = (SAAifDiagnostics)hwMgr.GetHardware("AifDiagnostics");
 
             aif.WriteCalFile(407, Table(45000.25, 1.23, -1.2346, 0.2222, -100.7));
@@ -147,7 +147,7 @@ namespace HADS.Tests
         [Fact]
         public void RelayCyclesAreAddedToTheEepromCountsWhenBoardStatsAreWritten()
         {
-            HardwareManager hwMgr = Rig.Start("j44");
+            HardwareManager hwMgr = Rig.Start("diagnostics");
             SAFecDiagnosticsRev4 fec = (SAFecDiagnosticsRev4)hwMgr.GetHardware("SAFecDiagnostics");
             BasicCalFile stats = Table(0, 0, 0);
             fec.ReadCalFile(283, stats);                         // blank record: checksum 0 is valid
@@ -176,9 +176,9 @@ namespace HADS.Tests
         [Fact]
         public void StatisticsListFollowsTheProductFamilyAndOptionNF2()
         {
-            HardwareManager hwMgr = Rig.Start("j44");
+            HardwareManager hwMgr = Rig.Start("diagnostics");
             HardwareStatistics stats = (HardwareStatistics)hwMgr.GetHardware("HardwareStatistics");
-            PathModelOptions.Instance.Build(Rig.ConfigPath, "MXE-1", "j44", new[] { "NF2" }, "");
+            PathModelOptions.Instance.Build(Rig.ConfigPath, "MXE-1", "diagnostics", new[] { "NF2" }, "");
 
             string[] list = (string[])stats.GetStatsList().ToArray(typeof(string));
             Assert.Contains("RFPresel Bypass Switch Cycles,0", list);
@@ -192,7 +192,7 @@ namespace HADS.Tests
             Assert.Equal("Time Of Last System Noise Model Alignment,20240101", list[list.Length - 2]);
             Assert.Equal("Temperature Of Last System Noise Model Alignment,20", list[list.Length - 1]);
 
-            PathModelOptions.Instance.Build(Rig.ConfigPath, "CXA-1", "j44", new string[0], "");
+            PathModelOptions.Instance.Build(Rig.ConfigPath, "CXA-1", "diagnostics", new string[0], "");
             list = (string[])stats.GetStatsList().ToArray(typeof(string));
             Assert.Equal("Fixed Atten Cycles,0", list[1]);
             Assert.Contains("Time Of Last Reference Clock Output Alignment,0", list);

@@ -7,7 +7,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// The double-VCO lite first LO (Config/hardware.j17dvco.xml): its bands mix up through
+    /// The double-VCO lite first LO (Config/hardware.doublevco.xml): its bands mix up through
     /// the 3.625 GHz second LO, it picks the VCO and loop gain of each segment, moves the second LO
     /// off the LO spurs, and programs the LO controller and the FracN.
     /// </summary>
@@ -19,7 +19,7 @@ namespace HADS.Tests
         [Fact]
         public void SweepRunsOnTheLowEndVcoWithItsLoopGainAndARetraceInItsLoopMode()
         {
-            HardwareManager hwMgr = Rig.Start("j17dvco");
+            HardwareManager hwMgr = Rig.Start("doublevco");
             try
             {
                 DoubleVCOLiteSynthesizerRev2 synth = (DoubleVCOLiteSynthesizerRev2)hwMgr.GetHardware("Synthesizer");
@@ -87,7 +87,7 @@ namespace HADS.Tests
         [Fact]
         public void ATunedSpurMovesTheSecondLOAndEachVcoBandLocksWithItsOwnModeAndGain()
         {
-            HardwareManager hwMgr = Rig.Start("j17dvco");
+            HardwareManager hwMgr = Rig.Start("doublevco");
             try
             {
                 DoubleVCOLiteSynthesizerRev2 synth = (DoubleVCOLiteSynthesizerRev2)hwMgr.GetHardware("Synthesizer");

@@ -43,7 +43,7 @@ namespace HADS.Tests
         [Fact]
         public void TimeDomainScanGivesDetectorTracesInDbOnTheNoiseFloorWithRfCompensationAndPeakInterpolation()
         {
-            HardwareManager hwMgr = Rig.Start("j41");
+            HardwareManager hwMgr = Rig.Start("emc");
             try
             {
                 Receiver api = ReceiverApi(hwMgr);
@@ -121,7 +121,7 @@ namespace HADS.Tests
         [Fact]
         public void MonitorSpectrumReadsTheDetectorsAveragesTheVoltAverageOverLoopsAndBlanksUnusedSlots()
         {
-            HardwareManager hwMgr = Rig.Start("j41");
+            HardwareManager hwMgr = Rig.Start("emc");
             try
             {
                 Receiver api = ReceiverApi(hwMgr);
@@ -176,7 +176,7 @@ namespace HADS.Tests
         [Fact]
         public void EmcGeneratorsTakeTheirOwnRequestsAndClampTheRateFromFftSizeAndRbw()
         {
-            HardwareManager hwMgr = Rig.Start("j41");
+            HardwareManager hwMgr = Rig.Start("emc");
             try
             {
                 ReceiverApi(hwMgr);

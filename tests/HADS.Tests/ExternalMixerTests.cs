@@ -53,7 +53,7 @@ namespace HADS.Tests
         [Fact]
         public void SweptX2SegmentLoadsTemperatureScaledRamAndProgramsTheDoubledLo()
         {
-            HardwareManager hwMgr = Rig.Start("j29");
+            HardwareManager hwMgr = Rig.Start("extmixer");
             try
             {
                 ExternalMixLo lo = (ExternalMixLo)hwMgr.GetHardware("ExternalMixLo");
@@ -94,7 +94,7 @@ namespace HADS.Tests
         [Fact]
         public void LevelSearchMovesTheDacTowardTheTargetDetectorVoltage()
         {
-            HardwareManager hwMgr = Rig.Start("j29");
+            HardwareManager hwMgr = Rig.Start("extmixer");
             ExternalMixerUSB mixer = ExternalMixerUSB.Instance;
             try
             {
@@ -126,7 +126,7 @@ namespace HADS.Tests
         [Fact]
         public void IfCorrectionInterpolatesFromTheCentreTowardTheSideOfTheIf()
         {
-            HardwareManager hwMgr = Rig.Start("j29");
+            HardwareManager hwMgr = Rig.Start("extmixer");
             try
             {
                 ExternalMixCompensator comp = (ExternalMixCompensator)hwMgr.GetHardware("ExternalMixCompensator");

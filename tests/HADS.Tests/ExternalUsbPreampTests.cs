@@ -22,7 +22,7 @@ namespace HADS.Tests
         [Fact]
         public void OverloadMonitorReportsPreampOverloadAndTemperatureCorrectionsFollowTheSensor()
         {
-            HardwareManager hwMgr = Rig.Start("j29");
+            HardwareManager hwMgr = Rig.Start("extmixer");
             try
             {
                 ExternalUsbPreamp preamp = (ExternalUsbPreamp)hwMgr.GetHardware("ExternalUsbPreamp");
@@ -49,7 +49,7 @@ namespace HADS.Tests
             [Fact]
         public void OverloadThresholdTakesTheLowestLimitOfTheBandsInUseAboveTheDetectorFloor()
         {
-            HardwareManager hwMgr = Rig.Start("j27");
+            HardwareManager hwMgr = Rig.Start("noisefloor");
             try
             {
                 ExternalUsbPreampCompensator comp = (ExternalUsbPreampCompensator)hwMgr.GetHardware("ExternalUsbPreampCompensator");

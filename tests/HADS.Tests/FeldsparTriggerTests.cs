@@ -22,7 +22,7 @@ namespace HADS.Tests
         [Fact]
         public void WBDIFTriggerFreeRunsTheReceiverChannelArmsItAndKeepsTheDelayRemainder()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             Receiver rx = Receiver(hwMgr);
             rx.Channels[0].SampleRate = Rate;
             FeldsparWBDIFTrigger trig = (FeldsparWBDIFTrigger)hwMgr.GetHardware("FeldsparWBDIFTrigger");
@@ -54,7 +54,7 @@ namespace HADS.Tests
         [Fact]
         public void InternalTriggerCompensatesAndClampsTheLevelAndFoldsTheGlitchMaskIntoTheDelay()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             Receiver rx = Receiver(hwMgr);
             rx.Channels[0].SampleRate = Rate;
             FeldsparReceiverTrigger trig = (FeldsparReceiverTrigger)hwMgr.GetHardware("FeldsparReceiverTrigger");
@@ -159,7 +159,7 @@ namespace HADS.Tests
         [Fact]
         public void MaskTriggerDrawsTheMaskOnTheDisplayBinsAndCountsTheFFTsItNeeds()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             Receiver rx = Receiver(hwMgr);
             ReceiverChannel chan = rx.Channels[0];
             chan.SampleRate = 102.4e6;
@@ -201,7 +201,7 @@ namespace HADS.Tests
         [Fact]
         public void T2TriggerPicksTheRoutePerSourceAndPredictsTheCalibratedDelay()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             Receiver rx = Receiver(hwMgr, "T2ReceiverApiWrapper");
             FeldsparT2Trigger trig = (FeldsparT2Trigger)hwMgr.GetHardware("FeldsparT2Trigger");
             AbortHandler abort = new AbortHandler();

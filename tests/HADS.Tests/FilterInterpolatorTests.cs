@@ -57,7 +57,7 @@ namespace HADS.Tests
         [Fact]
         public void ModelDerivesUnmeasuredStatesAndIsRefittedFromMeasuredOnes()
         {
-            HardwareManager hwMgr = Rig.Start("j26");
+            HardwareManager hwMgr = Rig.Start("filterinterp");
             FilterInterpolatorManager model = (FilterInterpolatorManager)hwMgr.GetHardware("IFFilterInterpolator");
             Assert.True(model.Valid);
             Assert.True(model.Healthy);
@@ -97,7 +97,7 @@ namespace HADS.Tests
         [Fact]
         public void HealthFollowsTheErrorBudgetAndTheAgeOfTheModel()
         {
-            HardwareManager hwMgr = Rig.Start("j26");
+            HardwareManager hwMgr = Rig.Start("filterinterp");
             FilterInterpolatorManager model = (FilterInterpolatorManager)hwMgr.GetHardware("IFFilterInterpolator");
             BasicCalFile file = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("IFFilterInterpolatorModel");
             double error = file[6], year = file[1], interval = file[4];

@@ -15,7 +15,7 @@ namespace HADS.Tests
         [Fact]
         public void JtagBoardIsProgrammedThroughItsBusAndReportsItsVersion()
         {
-            HardwareManager hwMgr = Rig.Start("j06");
+            HardwareManager hwMgr = Rig.Start("firmware");
             string image = Path.GetTempFileName();
             try
             {
@@ -144,7 +144,7 @@ namespace HADS.Tests
         [Fact]
         public void ImageCommandsGiveTheBoardStatusAndOnlyWellFormedImageLines()
         {
-            HardwareManager hwMgr = BusTests.StartWithShell("j06");
+            HardwareManager hwMgr = BusTests.StartWithShell("firmware");
             try
             {
                 FeldsparWBDIFUtil util = (FeldsparWBDIFUtil)hwMgr.GetHardware("FeldsparWBDIFUtil", "0");
@@ -191,7 +191,7 @@ namespace HADS.Tests
         [Fact]
         public void BoardOnABusWithoutJtagFallsBackToTheBaseUpdate()
         {
-            HardwareManager hwMgr = Rig.Start("j06");
+            HardwareManager hwMgr = Rig.Start("firmware");
             try
             {
                 FPGAUpdate board = (FPGAUpdate)hwMgr.GetHardware("FPGAUpdate", "1010");
@@ -212,7 +212,7 @@ namespace HADS.Tests
             string store = Path.Combine(Rig.ConfigPath, "FPGA");
             if (Directory.Exists(store))
                 Directory.Delete(store, true);
-            HardwareManager hwMgr = Rig.Start("j06");
+            HardwareManager hwMgr = Rig.Start("firmware");
             string image = Path.GetTempFileName();
             try
             {

@@ -15,13 +15,13 @@ namespace HADS.Tests
     public class FlatnessTests
     {
         /// <summary>
-        /// Starts the j25 model with an empty table of flatness pieces, as a new process has it: the
+        /// Starts the flatness model with an empty table of flatness pieces, as a new process has it: the
         /// table is static, and pieces another test loaded would otherwise stand in it twice.
         /// </summary>
         private static HardwareManager StartWithFreshPieces()
         {
             FlatnessPieces.getFlatnessPiecesHT().Clear();
-            return Rig.Start("j25");
+            return Rig.Start("flatness");
         }
 
         [Fact]
@@ -74,11 +74,11 @@ namespace HADS.Tests
             public override double[] CalculateCapability(LOMode mode, PreAmpMode preamp) { return new[] { -80e6, 3.6e9, 8.4e9 }; }
         }
 
-        /// <summary>Rig.Start of the j25paa model with the LO added before the binding.</summary>
+        /// <summary>Rig.Start of the paaflatness model with the LO added before the binding.</summary>
         private static HardwareManager StartPaa(params string[] options)
         {
             FlatnessPieces.getFlatnessPiecesHT().Clear();
-            HardwareManager hwMgr = Rig.Build("j25paa", options);
+            HardwareManager hwMgr = Rig.Build("paaflatness", options);
             StringBuilder errors = new StringBuilder();
             hwMgr.AddHardware(new LogicalMeasHW[] { new BandBreaksLO() }, errors);
             Assert.Equal("", errors.ToString());
@@ -146,7 +146,7 @@ namespace HADS.Tests
         [Fact]
         public void FlatnessDataIsTheDefaultPathCorrectionInDB()
         {
-            HardwareManager hwMgr = Rig.Start("j25");
+            HardwareManager hwMgr = Rig.Start("flatness");
             try
             {
                 CompensatorHw paa = (CompensatorHw)hwMgr.GetHardware("EconomyPAACompensator");
@@ -162,7 +162,7 @@ namespace HADS.Tests
         [Fact]
         public void GetFlatnessDataDropsTheFillAndRefusesAnUnpairedRow()
         {
-            HardwareManager hwMgr = Rig.Start("j25");
+            HardwareManager hwMgr = Rig.Start("flatness");
             try
             {
                 // The -9999 fill is cut off the end.
@@ -193,7 +193,7 @@ namespace HADS.Tests
         [Fact]
         public void GainSchedulerSetsTheFrontEndForEachSystemGain()
         {
-            HardwareManager hwMgr = Rig.Start("j25");
+            HardwareManager hwMgr = Rig.Start("flatness");
             try
             {
                 GainScheduler scheduler = (GainScheduler)hwMgr.GetHardware("GainScheduler");

@@ -14,7 +14,7 @@ namespace HADS.Tests
         [Fact]
         public void RoutesBand6AndReportsSystemDelayFromRFPathDelays()
         {
-            HardwareManager hwMgr = Rig.Start("j11");
+            HardwareManager hwMgr = Rig.Start("mmwavefe");
             mmWaveSAFrontEnd fe = (mmWaveSAFrontEnd)hwMgr.GetHardware("FrontEnd");
             BasicCalFile delays = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RFPathDelays");
             BasicCalFile bias = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("mmWaveMixerBias");
@@ -38,7 +38,7 @@ namespace HADS.Tests
         [Fact]
         public void InputSwitchAndMixerBiasFollowTheBand()
         {
-            HardwareManager hwMgr = Rig.Start("j11");
+            HardwareManager hwMgr = Rig.Start("mmwavefe");
             mmWaveSAFrontEnd fe = (mmWaveSAFrontEnd)hwMgr.GetHardware("FrontEnd");
             BasicCalFile bias = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("mmWaveMixerBias");
             ManagedLatch inputSwitch = hwMgr.GetLatch("mmWaveInputSwitch_0");
@@ -65,7 +65,7 @@ namespace HADS.Tests
         [Fact]
         public void MixerBiasFileGoesToEepromAndBackUnderItsMmWaveNumber()
         {
-            HardwareManager hwMgr = Rig.Start("j11");
+            HardwareManager hwMgr = Rig.Start("mmwavefe");
             mmWaveSAFrontEnd fe = (mmWaveSAFrontEnd)hwMgr.GetHardware("FrontEnd");
             BasicCalFile bias = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("mmWaveMixerBias");
             Dictionary<int, double> saved = bias.GetTable();
@@ -104,7 +104,7 @@ namespace HADS.Tests
         [Fact]
         public void SweepSegmentRoutesBandPreampHopRamAndLOFilterAndReportsItsDelay()
         {
-            HardwareManager hwMgr = Rig.Start("j11fec");
+            HardwareManager hwMgr = Rig.Start("fecroute");
             SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("FESignalRoute");
             BasicCalFile delays = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("RFPathDelays");
 
@@ -185,7 +185,7 @@ namespace HADS.Tests
         [Fact]
         public void FrontEndConfigSetsInputCouplingAndAttenuationAndLeavesWhatItsRulesKeep()
         {
-            HardwareManager hwMgr = Rig.Start("j11fec");
+            HardwareManager hwMgr = Rig.Start("fecroute");
             SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("FESignalRoute");
             ManagedLatch calSwitch = hwMgr.GetLatch("RFCalInputSwitch_0");
             ManagedLatch dcSwitch = hwMgr.GetLatch("DCSwitch_0");
@@ -222,7 +222,7 @@ namespace HADS.Tests
         [Fact]
         public void EconomyRouteTakesZeroDecibelsAsBypassAndKeepsTheRouteForANegativeSetting()
         {
-            HardwareManager hwMgr = Rig.Start("j11fec");
+            HardwareManager hwMgr = Rig.Start("fecroute");
             SAFecSignalRoute route = (SAFecSignalRoute)hwMgr.GetHardware("EconomyFESignalRoute");
 
             route.SetupFESignalRoute(new FESignalRouteConfig { SignalInput = SignalInput.Input, EAttenSetting = 12 });
@@ -239,7 +239,7 @@ namespace HADS.Tests
         [Fact]
         public void LowCostRouteWritesBandCalInputPreampAndInputAttenuation()
         {
-            HardwareManager hwMgr = Rig.Start("j11lc");
+            HardwareManager hwMgr = Rig.Start("lowcostfe");
             FESignalRoute route = (FESignalRoute)hwMgr.GetHardware("FESignalRoute");
             ManagedLatch band = hwMgr.GetLatch("LCFecRfBandControl_0");
 

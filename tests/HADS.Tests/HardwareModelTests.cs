@@ -15,7 +15,7 @@ namespace HADS.Tests
         public void BuildsModelAndGathersBindFailuresAfterTheRestBound()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Build("j01");
+            HardwareManager hwMgr = Rig.Build("modelbuild");
 
             Assert.Equal(6u, hwMgr.Latches.Count);
             Assert.IsType<BasicSwitch>(hwMgr.GetHardware("RFSwitch", "1010"));
@@ -33,7 +33,7 @@ namespace HADS.Tests
         public void ReportsUnknownTypeAndStopsAnObjectAtItsFirstUnknownMember()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Build("j01");
+            HardwareManager hwMgr = Rig.Build("modelbuild");
 
             List<string> reports = HadsErrorBuilder.Instance.ConstructionReports.Select(r => r.Value).ToList();
             Assert.Contains("Unable to create hardware object: NoSuchType - Can't find type", reports);
@@ -46,7 +46,7 @@ namespace HADS.Tests
         [Fact]
         public void FindsObjectsBySuffixAndSortsArraysByBusAddress()
         {
-            HardwareManager hwMgr = Rig.Build("j01");
+            HardwareManager hwMgr = Rig.Build("modelbuild");
 
             // A 4-digit suffix sorts by bus, slot and subchannel; a 1-digit suffix is a bus alone.
             Assert.Equal(new[] { "RFSwitch_1010", "RFSwitch_1021", "RFSwitch_2" },
@@ -64,7 +64,7 @@ namespace HADS.Tests
         [Fact]
         public void AddHardwareSkipsDuplicateNames()
         {
-            HardwareManager hwMgr = Rig.Build("j01");
+            HardwareManager hwMgr = Rig.Build("modelbuild");
             LogicalMeasHW first = hwMgr.GetHardware("RFSwitch", "2");
             BasicSwitch twin = new BasicSwitch();
             twin.Name = "RFSwitch_2";

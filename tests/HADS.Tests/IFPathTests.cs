@@ -11,7 +11,7 @@ namespace HADS.Tests
         [Fact]
         public void Dif40AttenuationIsSplitAcrossItsTwoStages()
         {
-            HardwareManager hwMgr = Rig.Start("j12");
+            HardwareManager hwMgr = Rig.Start("ifpath");
             Gain atten = (Gain)hwMgr.GetHardware("WideBandAifVarAttenuator");
             ManagedLatch a1 = hwMgr.GetLatch("Dif40StepAtten1_0");
             ManagedLatch a2 = hwMgr.GetLatch("Dif40StepAtten2_0");
@@ -37,7 +37,7 @@ namespace HADS.Tests
         [Fact]
         public void SoftwareLimitHoldsExceptWhenSetWithoutIt()
         {
-            HardwareManager hwMgr = Rig.Start("j12");
+            HardwareManager hwMgr = Rig.Start("ifpath");
             Dif40VarAttenuator atten = (Dif40VarAttenuator)hwMgr.GetHardware("WideBandAifVarAttenuator");
 
             atten.CurrentValueInDB = 50;
@@ -55,7 +55,7 @@ namespace HADS.Tests
         [Fact]
         public void Lite2CodesRunOppositeToTheAttenuation()
         {
-            HardwareManager hwMgr = Rig.Start("j12");
+            HardwareManager hwMgr = Rig.Start("ifpath");
             Gain atten = (Gain)hwMgr.GetHardware("AifVarAttenuator");
             ManagedLatch latch = hwMgr.GetLatch("AifVarAtten_0");
 
@@ -94,7 +94,7 @@ namespace HADS.Tests
         [Fact]
         public void IFMuxRouteSelectsPathsAndTheSweepSetsTheAuxAttenuatorWithItsError()
         {
-            HardwareManager hwMgr = Rig.Start("j12mux");
+            HardwareManager hwMgr = Rig.Start("ifmux");
             IFMuxSignalRoute mux = (IFMuxSignalRoute)hwMgr.GetHardware("IFMuxSignalRoute");
             ManagedLatch atten = hwMgr.GetLatch("IFMuxIFOutAtten_0");
 
@@ -123,7 +123,7 @@ namespace HADS.Tests
         [Fact]
         public void IFMuxReferenceFallsBackToRowOneAndClampsWhatTheHardwareCannotSet()
         {
-            HardwareManager hwMgr = Rig.Start("j12mux");
+            HardwareManager hwMgr = Rig.Start("ifmux");
             IFMuxSignalRoute mux = (IFMuxSignalRoute)hwMgr.GetHardware("IFMuxSignalRoute");
             FreqRespCompensator flatness = (FreqRespCompensator)hwMgr.GetHardware("FrequencyResponseCompensator");
             ManagedLatch atten = hwMgr.GetLatch("IFMuxIFOutAtten_0");
@@ -169,7 +169,7 @@ namespace HADS.Tests
         [Fact]
         public void LiteRouteSetsFilterSwitchGainAndDitherForANarrowBandwidth()
         {
-            HardwareManager hwMgr = Rig.Start("j12");
+            HardwareManager hwMgr = Rig.Start("ifpath");
             SAAifSignalRouteEconUW route = (SAAifSignalRouteEconUW)hwMgr.GetHardware("AifSignalRoute");
             // Init: IF filter bypassed (mux 2) behind the wide anti-alias filter (switch closed).
             Assert.Equal(2ul, hwMgr.GetLatch("IFFilterMux_0").Value);
@@ -190,7 +190,7 @@ namespace HADS.Tests
         [Fact]
         public void LiteRouteFilterRulesAndResidualGain()
         {
-            HardwareManager hwMgr = Rig.Start("j12");
+            HardwareManager hwMgr = Rig.Start("ifpath");
             SAAifSignalRouteEconUW route = (SAAifSignalRouteEconUW)hwMgr.GetHardware("AifSignalRoute");
             ManagedLatch mux = hwMgr.GetLatch("IFFilterMux_0");
             ManagedLatch aaSwitch = hwMgr.GetLatch("AntiAliasingFilterSwitch_0");

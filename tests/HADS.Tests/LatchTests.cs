@@ -12,7 +12,7 @@ namespace HADS.Tests
         [Fact]
         public void ValueSetThroughBoundLatchIsReadBackAndDumped()
         {
-            HardwareManager hwMgr = Rig.Start("j02");
+            HardwareManager hwMgr = Rig.Start("latches");
             Dac8Bit dac = (Dac8Bit)hwMgr.GetHardware("BiasDac");
 
             dac.CurrentDacValue = 300;                      // limited to the 8-bit maximum
@@ -24,7 +24,7 @@ namespace HADS.Tests
             Assert.True(hwMgr.GetLatch("Words_0").Get(2, words, 2));
             Assert.Equal(new UInt32[] { 3, 4 }, words);
 
-            string file = Path.Combine(Path.GetTempPath(), "hads-j02-latches.csv");
+            string file = Path.Combine(Path.GetTempPath(), "hads-latches.csv");
             hwMgr.PrintLatches(file);
             string[] lines = File.ReadAllLines(file);
             Assert.Contains("BiasDac_0,255", lines);
@@ -35,7 +35,7 @@ namespace HADS.Tests
         [Fact]
         public void BindOfUnknownLatchThrowsAndKeepsTheLatchUnbound()
         {
-            HardwareManager hwMgr = Rig.Start("j02");
+            HardwareManager hwMgr = Rig.Start("latches");
             ManagedLatch latch = new ManagedLatch("Missing_0");
 
             Exception e = Assert.Throws<Exception>(() => latch.Bind(hwMgr));
@@ -49,7 +49,7 @@ namespace HADS.Tests
         [Fact]
         public void SclLatchSkipsUnchangedWritesAndRejectsNegatives()
         {
-            HardwareManager hwMgr = Rig.Start("j02");
+            HardwareManager hwMgr = Rig.Start("latches");
             ManagedSclLatch scl = new ManagedSclLatch();
             scl.Bind("BiasDac_0", hwMgr);
             ManagedLatch plain = hwMgr.GetLatch("BiasDac_0");
@@ -67,7 +67,7 @@ namespace HADS.Tests
         [Fact]
         public void StreamableLatchGoesOntoTheControlStreamOnlyInStreamMode()
         {
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 SourceApiWrapper source = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");

@@ -162,7 +162,7 @@ namespace HADS.Tests
         [Fact]
         public void ListRunsOnTheReceiverAndGivesThePowerOfEachStepResumingAfterTheStepsAlreadyRead()
         {
-            HardwareManager hwMgr = Rig.Start("j40");
+            HardwareManager hwMgr = Rig.Start("listseq");
             try
             {
                 SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
@@ -224,7 +224,7 @@ namespace HADS.Tests
         [Fact]
         public void ListCountingMoreStepsThanItGivesRetrievesTheStepsGiven()
         {
-            HardwareManager hwMgr = Rig.Start("j40");
+            HardwareManager hwMgr = Rig.Start("listseq");
             try
             {
                 SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
@@ -252,7 +252,7 @@ namespace HADS.Tests
         [Fact]
         public void RequestRulesPickTheIfPathAndTheBandwidths()
         {
-            HardwareManager hwMgr = Rig.Start("j40", "B25");
+            HardwareManager hwMgr = Rig.Start("listseq", "B25");
             try
             {
                 SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 0);
@@ -291,7 +291,7 @@ namespace HADS.Tests
         [Fact]
         public void VerifyTriggerFailsOnAStepCountPastTheListAndStopsOnAbort()
         {
-            HardwareManager hwMgr = Rig.Start("j40");
+            HardwareManager hwMgr = Rig.Start("listseq");
             try
             {
                 SacqT2ExtListSeqGenerator gen = Generator(hwMgr, 2);
@@ -322,7 +322,7 @@ namespace HADS.Tests
         [Fact]
         public void ListTriggerMapsUpToThreeExternalSourcesOntoTheReceiverTriggerInputs()
         {
-            HardwareManager hwMgr = Rig.Start("j40");
+            HardwareManager hwMgr = Rig.Start("listseq");
             try
             {
                 Generator(hwMgr, 0);

@@ -23,7 +23,7 @@ namespace HADS.Tests
         public void ImageLoadsAndRegisterFieldsReachTheLatchOnSynchronize()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22");
+            HardwareManager hwMgr = Rig.Start("manzanita");
             ManzanitaImageApi image = (ManzanitaImageApi)hwMgr.GetHardware("ManzanitaImageApi");
             DisturbanceGenerationRegister distGen = (DisturbanceGenerationRegister)hwMgr.GetHardware("ManzanitaDisturbanceGenerationRegister");
 
@@ -51,7 +51,7 @@ namespace HADS.Tests
         [Fact]
         public void FieldsReadBackHardwareSignedValuesAndSplitLatches()
         {
-            HardwareManager hwMgr = Rig.Start("j22");
+            HardwareManager hwMgr = Rig.Start("manzanita");
             DisturbanceGenerationRegister distGen = (DisturbanceGenerationRegister)hwMgr.GetHardware("ManzanitaDisturbanceGenerationRegister");
             CmosPipelineCoefficientsArr pipeline = (CmosPipelineCoefficientsArr)hwMgr.GetHardware("ManzanitaCmosPipelineCoefficientsArr");
             FrontEndRegister frontEnd = (FrontEndRegister)hwMgr.GetHardware("ManzanitaFrontEndRegister");
@@ -90,7 +90,7 @@ namespace HADS.Tests
         public void FloatFieldTakesTheSmallestExponentThatFitsAndClampsBeyondRange()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22");
+            HardwareManager hwMgr = Rig.Start("manzanita");
             RadixConverterControlRegister radix = ((RadixConverterControlRegisterArr)hwMgr.GetHardware("ManzanitaRadixConverterControlRegisterArr")).Items[0];
             FloatLatchHelper ditherMult = radix.DitherMultCoeffFloat;
 
@@ -117,7 +117,7 @@ namespace HADS.Tests
         public void ImageLoadFailsOnABoardErrorAndWhenTheStateMachineStaysBusy()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22");
+            HardwareManager hwMgr = Rig.Start("manzanita");
             ManzanitaImageApi image = (ManzanitaImageApi)hwMgr.GetHardware("ManzanitaImageApi");
 
             hwMgr.GetLatch("ManzImageError_0").Set((byte)PSoCStandardErrorCodes.SPC_Command_Failed);
@@ -136,7 +136,7 @@ namespace HADS.Tests
         [Fact]
         public void TestPointSelectsBusSliceAndMuxAndReadsTheVoltmeterLessItsZero()
         {
-            HardwareManager hwMgr = Rig.Start("j22");
+            HardwareManager hwMgr = Rig.Start("manzanita");
             ManzanitaTestPoint testPoint = (ManzanitaTestPoint)hwMgr.GetHardware("ManzanitaTestPoint");
             hwMgr.GetLatch("Aif255VmPositive_0").Set((UInt16)1200);
             hwMgr.GetLatch("Aif255VmNegative_0").Set((UInt16)0xFE0C);          // -500 counts
@@ -173,7 +173,7 @@ namespace HADS.Tests
         public void CoefficientsCompensatorWritesTheCalibratedOrTheDefaultSlotOfEachGroup()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22c");
+            HardwareManager hwMgr = Rig.Start("manzanitacoef");
             try
             {
                 ManzanitaCoefficientsCompensator compensator = (ManzanitaCoefficientsCompensator)hwMgr.GetHardware("ManzanitaCoefficientsCompensator");
@@ -226,7 +226,7 @@ namespace HADS.Tests
         public void AdcInitializesAndThePowerupCalibrationReachesItsRegisters()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             try
             {
                 ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");
@@ -270,7 +270,7 @@ namespace HADS.Tests
         public void BackgroundCalibrationTakesTheApparentGearsSlotAndDefaultsShareSlotThree()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             BasicCalFile table = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcBackgroundCalibration");
             try
             {
@@ -322,7 +322,7 @@ namespace HADS.Tests
         public void PowerupDefaultsAndTheCoefficientGroupsSwitchWithTheirCompensators()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             BasicCalFile powerupTable = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcPowerup");
             BasicCalFile coefficients = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255AdcCoefficients");
             try
@@ -368,7 +368,7 @@ namespace HADS.Tests
         public void InitializeChecksTheChipRevisionAndTheRevBBypassFollowsItsCalFile()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             BasicCalFile bypass = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Aif255ADCBypassAlignments");
             try
             {
@@ -408,7 +408,7 @@ namespace HADS.Tests
         [Fact]
         public void CorrelatorModeAndTheBypassesSaveAndRestoreTheirBits()
         {
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             try
             {
                 ManzanitaAdcRevB adc = (ManzanitaAdcRevB)hwMgr.GetHardware("ManzanitaAdc");
@@ -454,7 +454,7 @@ namespace HADS.Tests
         [Fact]
         public void DitherAndChopComeFromTheSlicesTapsWithoutSteppingTheLfsr()
         {
-            HardwareManager hwMgr = Rig.Start("j22adc");
+            HardwareManager hwMgr = Rig.Start("manzanitaadc");
             try
             {
                 ManzanitaAdc adc = (ManzanitaAdc)hwMgr.GetHardware("ManzanitaAdc");

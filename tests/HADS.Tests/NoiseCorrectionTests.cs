@@ -50,7 +50,7 @@ namespace HADS.Tests
 
         private static HardwareManager Start(params string[] options)
         {
-            return Rig.Start("j27", options);
+            return Rig.Start("noisefloor", options);
         }
 
         // Noise bandwidth term of a Gaussian RBW: 10 log10(1.0559 RBW).
@@ -227,7 +227,7 @@ namespace HADS.Tests
         }
             private static HardwareManager StartRfp()
         {
-            return Rig.Start("j27rfp");
+            return Rig.Start("preselnoisefloor");
         }
 
         private static double Lin(double db)

@@ -18,7 +18,7 @@ namespace HADS.Tests
         [Fact]
         public void OptionNamedAtStartRaisesTheCapabilityRow()
         {
-            HardwareManager hwMgr = Rig.Start("j03", "513", "526");
+            HardwareManager hwMgr = Rig.Start("licenses", "513", "526");
 
             Assert.Equal(26.5e9, Capabilities().MaxFreq);
             Assert.True(PathModelOptions.Instance.IsOption("526"));
@@ -43,7 +43,7 @@ namespace HADS.Tests
         [Fact]
         public void BasebandOptionAlsoLiftsTheIFBandwidthToTheB25Limit()
         {
-            HardwareManager hwMgr = Rig.Start("j03", "S40");
+            HardwareManager hwMgr = Rig.Start("licenses", "S40");
 
             Assert.Equal(40e6, Capabilities().MaxBBIQ1ChBW);
             Assert.Equal(25e6, Capabilities().MaxIFBW);
@@ -53,7 +53,7 @@ namespace HADS.Tests
         public void MissingLicenceDependentObjectIsReportedAtEveryInit()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j03");
+            HardwareManager hwMgr = Rig.Start("licenses");
             KeyValuePair<ReportEnumType, string> report = new KeyValuePair<ReportEnumType, string>(ReportEnumType.HADS_10043, "Source board");
             Assert.Equal(new[] { report }, HadsErrorBuilder.Instance.ConstructionReports);
 

@@ -11,7 +11,7 @@ namespace HADS.Tests
         [Fact]
         public void RFPreampSwitchesOnAndOffAndThePreampsPublishTheirLimits()
         {
-            HardwareManager hwMgr = Rig.Start("j09");
+            HardwareManager hwMgr = Rig.Start("preamps");
             Gain rf = (Gain)hwMgr.GetHardware("RFPreampGain");
             FECapabilitiesContainer caps = (FECapabilitiesContainer)hwMgr.GetHardware("FECapabilitiesContainer");
 
@@ -30,7 +30,7 @@ namespace HADS.Tests
         [Fact]
         public void EconomyMicrowavePreampDrivesBothSwitchesAndTheP2BoardInverts()
         {
-            HardwareManager hwMgr = Rig.Start("j09");
+            HardwareManager hwMgr = Rig.Start("preamps");
             DoubleSwitchPreampGain econ = (DoubleSwitchPreampGain)hwMgr.GetHardware("EconUWPreamp");
             DoubleSwitchPreampGain p2 = (DoubleSwitchPreampGain)hwMgr.GetHardware("EconUWPreampP2");
             Assert.Equal(3, p2.GetLatchValue());                          // Init: off, which is 0x3 on P2
@@ -52,7 +52,7 @@ namespace HADS.Tests
         [Fact]
         public void MicrowaveInputSwitchRecordsComeBackFromEepromAndABadChecksumIsRefused()
         {
-            HardwareManager hwMgr = Rig.Start("j09");
+            HardwareManager hwMgr = Rig.Start("preamps");
             UWPreampGain uw = (UWPreampGain)hwMgr.GetHardware("UWPreampGain");
 
             uw.WriteCalFile(206, Table(0.0, 1.234));

@@ -13,13 +13,13 @@ namespace HADS.Tests
     public class RFPreselFlatnessTests
     {
         /// <summary>
-        /// Starts the j25rfp model with an empty table of flatness pieces, as a new process has it
+        /// Starts the preselflatness model with an empty table of flatness pieces, as a new process has it
         /// (the table is static; pieces another test loaded would otherwise stand in it twice).
         /// </summary>
         private static HardwareManager Start()
         {
             FlatnessPieces.getFlatnessPiecesHT().Clear();
-            return Rig.Start("j25rfp");
+            return Rig.Start("preselflatness");
         }
 
         /// <summary>One zero-span point, mechanical attenuator and the electronic setting at 10 dB, RF1, preselected.</summary>

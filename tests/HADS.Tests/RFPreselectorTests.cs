@@ -12,7 +12,7 @@ namespace HADS.Tests
         [Fact]
         public void OverloadThresholdIsWrittenAndOverloadIsReportedThenCleared()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             RFPreselInputControl input = (RFPreselInputControl)hwMgr.GetHardware("InputControl");
             ManagedLatch status = hwMgr.GetLatch("RFPreselInterruptsStatus_0");
             ManagedLatch clear = hwMgr.GetLatch("RFPreselInterruptsClear_0");
@@ -47,7 +47,7 @@ namespace HADS.Tests
         [Fact]
         public void SwitchErrorsAreReportedOnceAndClearedWhenGone()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             RFPreselInputControl input = (RFPreselInputControl)hwMgr.GetHardware("InputControl");
             ManagedLatch status = hwMgr.GetLatch("RFPreselInterruptsStatus_0");
             try
@@ -76,7 +76,7 @@ namespace HADS.Tests
         [Fact]
         public void LisnOutputFollowsLineEarthAndCustomSettings()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             RFPreselLISNControl lisn = (RFPreselLISNControl)hwMgr.GetHardware("RFPreselLISNControl");
             ManagedLatch output = hwMgr.GetLatch("IOBUserPortWrite_0");
             Assert.Equal(0x1Ful, output.Value);
@@ -146,7 +146,7 @@ namespace HADS.Tests
         [Fact]
         public void LockedConductedSweepPreselectsWritesTheInterpolatedOverloadDacAndReportsOverload()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
             RFPreselInputControl input = (RFPreselInputControl)hwMgr.GetHardware("InputControl");
             try
@@ -233,7 +233,7 @@ namespace HADS.Tests
         [Fact]
         public void OverloadDacTakesTheEndPointsOutsideTheTableAndTheMaximumWithoutRows()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             RFPreselector presel = (RFPreselector)hwMgr.GetHardware("RFPreselector");
             ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDac_0");
             presel.PreviewFullSweep(new SweepSegmentInfo[0]);
@@ -258,7 +258,7 @@ namespace HADS.Tests
         [Fact]
         public void Rev1SweepWritesTwelveBitThresholdsAndDisablesTheUnusedPathAt1023()
         {
-            HardwareManager hwMgr = Rig.Start("j13rev1");
+            HardwareManager hwMgr = Rig.Start("rfpreselrev1");
             RFPreselectorRev1 presel = (RFPreselectorRev1)hwMgr.GetHardware("RFPreselector");
             ManagedLatch conducted = hwMgr.GetLatch("ConductedOverloadDacLatch12_0");
             ManagedLatch radiated = hwMgr.GetLatch("RadiatedOverloadDacLatch12_0");
@@ -296,7 +296,7 @@ namespace HADS.Tests
         [Fact]
         public void ConductedFilterFollowsTheActiveConductedSegmentAndAttenuatesInHalfDecibels()
         {
-            HardwareManager hwMgr = Rig.Start("j13");
+            HardwareManager hwMgr = Rig.Start("rfpresel");
             ConductedFilterControlRev1 conducted = (ConductedFilterControlRev1)hwMgr.GetHardware("ConductedControl");
             ManagedLatch path = hwMgr.GetLatch("CondPathSelect_0");
             SweepSegmentInfo segment = new SweepSegmentInfo();

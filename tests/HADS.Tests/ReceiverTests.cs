@@ -19,7 +19,7 @@ namespace HADS.Tests
         [Fact]
         public void ReceiverTakesLimitedRateChannelFilterAndFlatnessFilter()
         {
-            HardwareManager hwMgr = Rig.Start("j36");
+            HardwareManager hwMgr = Rig.Start("receiverapi");
             try
             {
                 ReceiverApiWrapper wrapper = Wrapper(hwMgr);
@@ -68,7 +68,7 @@ namespace HADS.Tests
         [Fact]
         public void ChannelFilterNeedsResetIsLimitedTo256TapsAndFallsBackWhenOwnedElsewhere()
         {
-            HardwareManager hwMgr = Rig.Start("j36");
+            HardwareManager hwMgr = Rig.Start("receiverapi");
             try
             {
                 ReceiverApiWrapper wrapper = Wrapper(hwMgr);
@@ -105,7 +105,7 @@ namespace HADS.Tests
         [Fact]
         public void OneInputFilterPerChannelIsWrittenOnlyWhenStaleAndNoneBypasses()
         {
-            HardwareManager hwMgr = Rig.Start("j36");
+            HardwareManager hwMgr = Rig.Start("receiverapi");
             try
             {
                 ReceiverApiWrapper wrapper = Wrapper(hwMgr);
@@ -140,7 +140,7 @@ namespace HADS.Tests
         [Fact]
         public void DriverPortReachesTheRegisterLatchThatHoldsTheAddress()
         {
-            HardwareManager hwMgr = Rig.Start("j36");
+            HardwareManager hwMgr = Rig.Start("receiverapi");
             try
             {
                 ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");
@@ -179,7 +179,7 @@ namespace HADS.Tests
         [Fact]
         public void EarlyQuasarRunsTwoSamplesPerClockAndEventsOfAnyBitSubscribe()
         {
-            HardwareManager hwMgr = Rig.Start("j36");
+            HardwareManager hwMgr = Rig.Start("receiverapi");
             try
             {
                 ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("FeldsparWBDIFReceiverApiWrapper");

@@ -55,7 +55,7 @@ namespace HADS.Tests
         [Fact]
         public void RoutesTransmitAndReceivePortsAndGivesTheirLoss()
         {
-            HardwareManager hwMgr = Rig.Start("j31");
+            HardwareManager hwMgr = Rig.Start("rfio8");
             try
             {
                 RFIO8Control control = (RFIO8Control)hwMgr.GetHardware("RFIO8Control");
@@ -97,7 +97,7 @@ namespace HADS.Tests
         [Fact]
         public void ReadsDetectorTicksAndRestoresThePortSwitches()
         {
-            HardwareManager hwMgr = Rig.Start("j31");
+            HardwareManager hwMgr = Rig.Start("rfio8");
             try
             {
                 RFIO8AnalogIOControl analog = (RFIO8AnalogIOControl)hwMgr.GetHardware("RFIO8AnalogIOControl");
@@ -124,7 +124,7 @@ namespace HADS.Tests
         public void UnloadedFpgaStopsInitBeforeTheChildControls()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j31");
+            HardwareManager hwMgr = Rig.Start("rfio8");
             try
             {
                 hwMgr.GetLatch("Rfio8FpgaVersion_0").Set(0u);      // revision 0: not loaded after any reset
@@ -145,7 +145,7 @@ namespace HADS.Tests
         [Fact]
         public void PacksTransmitSequenceStepsFromTheSecondStepOn()
         {
-            HardwareManager hwMgr = Rig.Start("j31");
+            HardwareManager hwMgr = Rig.Start("rfio8");
             try
             {
                 RFIO8Control control = (RFIO8Control)hwMgr.GetHardware("RFIO8Control");
@@ -209,7 +209,7 @@ namespace HADS.Tests
         public void TooOldFpgaIsReportedAndHotPlugStopsBeforeTheHeader()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j31");
+            HardwareManager hwMgr = Rig.Start("rfio8");
             try
             {
                 RFIO8EepromAccess eeprom = (RFIO8EepromAccess)hwMgr.GetHardware("RFIO8EepromAccess");
@@ -242,7 +242,7 @@ namespace HADS.Tests
             };
             for (int i = 0; i < options.Length; i++)
             {
-                HardwareManager hwMgr = Rig.Build("j31pb", options[i]);
+                HardwareManager hwMgr = Rig.Build("rfio8comp", options[i]);
                 try
                 {
                     hwMgr.BindHardware();

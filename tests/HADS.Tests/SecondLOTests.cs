@@ -40,7 +40,7 @@ namespace HADS.Tests
         [Fact]
         public void SecondLOLoadsItsPotsFromEepromAtInitAndSetsThePllGainFromTheTuningCurve()
         {
-            HardwareManager hwMgr = StartWith("j18", m =>
+            HardwareManager hwMgr = StartWith("secondlo", m =>
                 ((SecondLOPlus)m.GetHardware("SecondLO")).WriteCalFile(PotsAdjustFile, Pots(11, 22, 33, 44, 55, 66)));
             try
             {
@@ -78,7 +78,7 @@ namespace HADS.Tests
         [Fact]
         public void PotsEepromRecordRoundTripsAndAChecksumFailureLeavesTheFileAlone()
         {
-            HardwareManager hwMgr = Rig.Start("j18");
+            HardwareManager hwMgr = Rig.Start("secondlo");
             try
             {
                 SecondLOPlus secondLO = (SecondLOPlus)hwMgr.GetHardware("SecondLO");
@@ -112,7 +112,7 @@ namespace HADS.Tests
         [Fact]
         public void PllControllerProgramsFourGigahertzAndReportsTheLock()
         {
-            HardwareManager hwMgr = Rig.Start("j18");
+            HardwareManager hwMgr = Rig.Start("secondlo");
             try
             {
                 SecondLOPLLControllerP3 pll = (SecondLOPLLControllerP3)hwMgr.GetHardware("SecondLOPLLController");
@@ -152,7 +152,7 @@ namespace HADS.Tests
         [Fact]
         public void PllControllerReportsAnUnlockAndTheRelockInterruptClearsIt()
         {
-            HardwareManager hwMgr = Rig.Start("j18");
+            HardwareManager hwMgr = Rig.Start("secondlo");
             try
             {
                 SecondLOPLLControllerP3 pll = (SecondLOPLLControllerP3)hwMgr.GetHardware("SecondLOPLLController");

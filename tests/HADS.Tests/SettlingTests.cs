@@ -11,7 +11,7 @@ namespace HADS.Tests
         [Fact]
         public void SwitchSettlingIsQueuedAndTakenByWaitForSettling()
         {
-            HardwareManager hwMgr = Rig.Start("j04");
+            HardwareManager hwMgr = Rig.Start("settling");
             BasicSwitch inputSwitch = (BasicSwitch)hwMgr.GetHardware("InputSwitch");
             HadsHardwareSettling.Instance.WaitForSettling(false, false);
 

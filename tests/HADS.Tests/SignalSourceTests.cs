@@ -67,7 +67,7 @@ namespace HADS.Tests
         public void ComputesDacCodesAndAttenuatorsForACwState()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 CWSourceSegmentInfo state = Request(-3, 10);
@@ -102,7 +102,7 @@ namespace HADS.Tests
         [Fact]
         public void CachesResultsUntilATableRowChanges()
         {
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             IntegerCalFile biasTable = (IntegerCalFile)AlignDataFactory.Instance.GetCalFile("Src_Mod_Bias_Dac");
             try
             {
@@ -126,7 +126,7 @@ namespace HADS.Tests
         public void ChoosesTheAttenuationFromTheLatchTableOrBacksOffAndRefusesWhatNoTableHolds()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 CRFSCalibrator calibrator = LoadedCalibrator(hwMgr);
@@ -162,7 +162,7 @@ namespace HADS.Tests
         public void SourceFlashKeepsTheTablesAndACorruptCopyIsRefused()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             IntegerCalFile biasTable = (IntegerCalFile)AlignDataFactory.Instance.GetCalFile("Src_Mod_Bias_Dac");
             try
             {
@@ -194,7 +194,7 @@ namespace HADS.Tests
         [Fact]
         public void ReservesTriggerLinesForTheSourceAndReleasesThem()
         {
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 SigGenTrigger trigger = (SigGenTrigger)hwMgr.GetHardware("SigGenTrigger");
@@ -239,7 +239,7 @@ namespace HADS.Tests
         [Fact]
         public void RoutesAUserDataMarkWithItsPolarityAndSendsASoftwareTriggerOnlyInKeyMode()
         {
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 SigGenTrigger trigger = (SigGenTrigger)hwMgr.GetHardware("SigGenTrigger");
@@ -279,7 +279,7 @@ namespace HADS.Tests
         [Fact]
         public void ReadsSourceStatusOnlyWhileTheControlStreamIsOff()
         {
-            HardwareManager hwMgr = Rig.Start("j32");
+            HardwareManager hwMgr = Rig.Start("source");
             try
             {
                 SourceApiWrapper source = (SourceApiWrapper)hwMgr.GetHardware("SourceApiWrapper");

@@ -38,7 +38,7 @@ namespace HADS.Tests
         [Fact]
         public void StepCalMeasuresEachAttenuatorStateAndInstallsItsFilterOnTheReceiver()
         {
-            HardwareManager hwMgr = Rig.Start("j26step");
+            HardwareManager hwMgr = Rig.Start("stepcal");
             try
             {
                 WbdifCalibration cal = Receiver(hwMgr);
@@ -84,7 +84,7 @@ namespace HADS.Tests
             [Fact]
         public void LoadedAdjustmentShapesTheFiltersAndOnlyChangedFiltersAreRewritten()
         {
-            HardwareManager hwMgr = Rig.Start("j26step");
+            HardwareManager hwMgr = Rig.Start("stepcal");
             string dir = Path.Combine(Path.GetTempPath(), "StepCal" + Guid.NewGuid().ToString("N"));
             string cwd = Environment.CurrentDirectory;
             try
@@ -159,7 +159,7 @@ namespace HADS.Tests
         [Fact]
         public void InterpolatedStepCalMeasuresOnlyTheRequiredStatesAndTheExtendedBandRecomputesThem()
         {
-            HardwareManager hwMgr = Rig.Start("j26step");
+            HardwareManager hwMgr = Rig.Start("stepcal");
             try
             {
                 WbdifCalibration cal = Receiver(hwMgr);

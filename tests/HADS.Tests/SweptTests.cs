@@ -15,7 +15,7 @@ namespace HADS.Tests
     {
         private static HardwareManager Start()
         {
-            return Rig.Start("j34");
+            return Rig.Start("swept");
         }
 
         private static ulong Latch(HardwareManager hwMgr, string name)

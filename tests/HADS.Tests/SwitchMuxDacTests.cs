@@ -10,7 +10,7 @@ namespace HADS.Tests
         [Fact]
         public void SignalRoutingSetsItsSwitchesAndCallsItsNamedMethods()
         {
-            HardwareManager hwMgr = Rig.Start("j10");
+            HardwareManager hwMgr = Rig.Start("routing");
             SignalRouting routing = (SignalRouting)hwMgr.GetHardware("SignalRouting");
             // Init opens the switches: the given open code, and for negative logic the swapped default.
             Assert.Equal(2ul, hwMgr.GetLatch("RouteSwitchA_0").Value);
@@ -26,7 +26,7 @@ namespace HADS.Tests
         [Fact]
         public void InputSwitchBypassReadsTheSwitchPositionFromItsStatusBits()
         {
-            HardwareManager hwMgr = Rig.Start("j10");
+            HardwareManager hwMgr = Rig.Start("routing");
             InputSwitchBypass bypass = (InputSwitchBypass)hwMgr.GetHardware("InputSwitchBypass");
             FECapabilitiesContainer caps = (FECapabilitiesContainer)hwMgr.GetHardware("FECapabilitiesContainer");
             ManagedLatch status = hwMgr.GetLatch("InputSwitchBypassStatus_0");
@@ -54,7 +54,7 @@ namespace HADS.Tests
         [Fact]
         public void RoutingHandlerRefusesWhatItCannotFindAndMuxAndDacClampTheirCodes()
         {
-            HardwareManager hwMgr = Rig.Start("j10");
+            HardwareManager hwMgr = Rig.Start("routing");
             BasicMux mux = (BasicMux)hwMgr.GetHardware("RouteMux");
             Dac16Bit dac = (Dac16Bit)hwMgr.GetHardware("RouteLevelDac");
 

@@ -13,7 +13,7 @@ namespace HADS.Tests
 {
     /// <summary>
     /// The RBW and IF-BW switching-gain alignments. The start's model measures through its
-    /// own T2 bucket and I/Q generators; the rule tests on model j28 add stand-ins: a generator
+    /// own T2 bucket and I/Q generators; the rule tests on model switchinggain add stand-ins: a generator
     /// whose calibrator level depends on the bandwidth it is configured for, and a gain compensator
     /// with a fixed reference-path delta.
     /// </summary>
@@ -149,7 +149,7 @@ namespace HADS.Tests
         /// <summary>Rig.Start with the stand-ins added before the binding.</summary>
         private static HardwareManager Start(params LogicalMeasHW[] standIns)
         {
-            HardwareManager hwMgr = Rig.Build("j28");
+            HardwareManager hwMgr = Rig.Build("switchinggain");
             StringBuilder errors = new StringBuilder();
             hwMgr.AddHardware(standIns, errors);
             Assert.Equal("", errors.ToString());

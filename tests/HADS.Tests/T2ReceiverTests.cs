@@ -78,7 +78,7 @@ namespace HADS.Tests
         [Fact]
         public void T2ReceiverSetsUpTheIqChannelAndReadsItsCaptureIntoTheResult()
         {
-            HardwareManager hwMgr = Rig.Start("j36t2");
+            HardwareManager hwMgr = Rig.Start("t2receiver");
             try
             {
                 T2Receiver rx = Receiver(hwMgr);
@@ -114,7 +114,7 @@ namespace HADS.Tests
         [Fact]
         public void DeepCaptureIsReadOnlyOnceTheChannelHasTriggered()
         {
-            HardwareManager hwMgr = Rig.Start("j36t2");
+            HardwareManager hwMgr = Rig.Start("t2receiver");
             try
             {
                 T2Receiver rx = Receiver(hwMgr);
@@ -155,7 +155,7 @@ namespace HADS.Tests
         [Fact]
         public void PackingAndRateFollowThePathTheRequestAndAdcDirect()
         {
-            HardwareManager hwMgr = Rig.Start("j36t2");
+            HardwareManager hwMgr = Rig.Start("t2receiver");
             try
             {
                 T2Receiver rx = Receiver(hwMgr);
@@ -198,7 +198,7 @@ namespace HADS.Tests
         [Fact]
         public void ApdMeasurementSplitsItsTimeIntoBlocksAndReadsTheMagnitudeHistogram()
         {
-            HardwareManager hwMgr = Rig.Start("j36t2");
+            HardwareManager hwMgr = Rig.Start("t2receiver");
             try
             {
                 T2Receiver rx = Receiver(hwMgr);
@@ -278,7 +278,7 @@ namespace HADS.Tests
         [Fact]
         public void ListSequenceCombinesPowerAccumulationsAndRetriesShortRecoveryWithTheShortFilter()
         {
-            HardwareManager hwMgr = Rig.Start("j36t2");
+            HardwareManager hwMgr = Rig.Start("t2receiver");
             try
             {
                 T2Receiver rx = Receiver(hwMgr);

@@ -28,7 +28,7 @@ namespace HADS.Tests
         [Fact]
         public void RealTimeGeneratorGathersHistogramsOfTheFftsOfEachSwap()
         {
-            HardwareManager hwMgr = Rig.Start("j37t2");
+            HardwareManager hwMgr = Rig.Start("t2rtsa");
             try
             {
                 T2Receiver rx = T2ReceiverTests.Receiver(hwMgr);
@@ -83,7 +83,7 @@ namespace HADS.Tests
         [Fact]
         public void RealTimeGeneratorTakesOnlyRealTimeRequestsOnTheW1AndW2Paths()
         {
-            HardwareManager hwMgr = Rig.Start("j37t2");
+            HardwareManager hwMgr = Rig.Start("t2rtsa");
             try
             {
                 SacqT2RealTimeSAGenerator gen = (SacqT2RealTimeSAGenerator)hwMgr.GetHardware("SacqT2RealTimeSAGenerator");

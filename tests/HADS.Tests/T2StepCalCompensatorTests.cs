@@ -36,7 +36,7 @@ namespace HADS.Tests
         [Fact]
         public void T2StepCalMeasuresEveryPathAndStepGainStateAndInstallsTheFilterOfTheRouteInUse()
         {
-            HardwareManager hwMgr = Rig.Start("j26t2");
+            HardwareManager hwMgr = Rig.Start("t2stepcal");
             try
             {
                 Dif40Calibration cal = Receiver(hwMgr);
@@ -109,7 +109,7 @@ namespace HADS.Tests
         [Fact]
         public void T2StatesDecodeToPathStepGainAndAttenuationAndReadBackFromTheDemodRoute()
         {
-            HardwareManager hwMgr = Rig.Build("j26t2");
+            HardwareManager hwMgr = Rig.Build("t2stepcal");
             StringBuilder errors = new StringBuilder();
             hwMgr.RemoveHardware(new[] { "AifSignalRoute_0" }, errors);
             DemodRoute route = new DemodRoute();
@@ -155,7 +155,7 @@ namespace HADS.Tests
         [Fact]
         public void AnotherT2CompensatorOnTheReceiverMakesTheFirstWriteItsFilterAgain()
         {
-            HardwareManager hwMgr = Rig.Start("j26t2");
+            HardwareManager hwMgr = Rig.Start("t2stepcal");
             try
             {
                 Dif40Calibration cal = Receiver(hwMgr);

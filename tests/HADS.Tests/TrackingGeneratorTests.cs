@@ -55,7 +55,7 @@ namespace HADS.Tests
         }
 
         /// <summary>
-        /// Starts model j30. The tracking generator takes its cal tables' notices once per
+        /// Starts model trackinggen. The tracking generator takes its cal tables' notices once per
         /// process, on the first instance bound, into tables it keeps statically; a start of
         /// another model (the start's own) in this process may have bound it and filled them
         /// first, so the link is cleared and the tables emptied before this start binds.
@@ -70,7 +70,7 @@ namespace HADS.Tests
                 if (table != null)
                     field.SetValue(null, new CalibrationDataInfo(table.NodeID, table.IsUpperLimit));
             }
-            return Rig.Start("j30");
+            return Rig.Start("trackinggen");
         }
 
         private static ulong[] Elements(HardwareManager hwMgr, string latch, int count)

@@ -12,7 +12,7 @@ namespace HADS.Tests
         [Fact]
         public void TriggerOutManagerDrivesTheToronadoConnectorAndLinesGoToTheirOwner()
         {
-            HardwareManager hwMgr = Rig.Start("j39");
+            HardwareManager hwMgr = Rig.Start("triggerout");
             TriggerOutManager mgr = (TriggerOutManager)hwMgr.GetHardware("TriggerOutManager");
             TriggerOutConfig video = new TriggerOutConfig();
             video.TriggerOutDataSetting = TriggerOutConfig.TriggerOutDataType.SweptBuckets;
@@ -46,7 +46,7 @@ namespace HADS.Tests
         [Fact]
         public void TriggerOutRoutingFallsBackSwitchesOffAndRecordsWhatNoRouterTook()
         {
-            HardwareManager hwMgr = Rig.Start("j39");
+            HardwareManager hwMgr = Rig.Start("triggerout");
             TriggerOutManager mgr = (TriggerOutManager)hwMgr.GetHardware("TriggerOutManager");
 
             // IQ pairs without a T2 router go to the Toronado router.
@@ -113,7 +113,7 @@ namespace HADS.Tests
         [Fact]
         public void T2RouterDrivesMeasurementEventsThroughTheReceiverTriggerOutputs()
         {
-            HardwareManager hwMgr = Rig.Start("j39rx");
+            HardwareManager hwMgr = Rig.Start("rxtriggerout");
             try
             {
                 TriggerOutManager mgr = (TriggerOutManager)hwMgr.GetHardware("TriggerOutManager");

@@ -11,7 +11,7 @@ namespace HADS.Tests
         [Fact]
         public void T2DifTriggerRoutesExternalAndRFBurstTriggersToTheSweepTrigger()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             T2DifTrigger dif = (T2DifTrigger)hwMgr.GetHardware("DifTrigger");
             SacqTriggerConfig ext = new SacqTriggerConfig();
             ext.TriggerType = TriggerSource.EXTERNAL;
@@ -43,7 +43,7 @@ namespace HADS.Tests
         [Fact]
         public void T2DifTriggerRouteSettlingCardCageLinesAndGateModesFollowTheirRules()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             T2DifTrigger dif = (T2DifTrigger)hwMgr.GetHardware("DifTrigger");
 
             // On a Tx route settling switches the trigger mode and the arm stays off.
@@ -96,7 +96,7 @@ namespace HADS.Tests
         [Fact]
         public void DifTriggerLiteTakesBurstAndCardCageTriggersAndLeavesTheRestToTheBase()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             DifTriggerLite lite = (DifTriggerLite)hwMgr.GetHardware("DifTriggerLite");
 
             SacqTriggerConfig burst = new SacqTriggerConfig();
@@ -126,7 +126,7 @@ namespace HADS.Tests
         [Fact]
         public void ToronadoTriggerSetsUpArmsVerifiesAndShutsDownASweepTrigger()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             ToronadoTrigger trig = (ToronadoTrigger)hwMgr.GetHardware("ToronadoTrigger");
             SacqTriggerConfig burst = new SacqTriggerConfig();
             burst.TriggerType = TriggerSource.RF_BURST_TRIGGER;
@@ -174,7 +174,7 @@ namespace HADS.Tests
         [Fact]
         public void ToronadoTriggerTvLineFollowsTheStandardAndFieldAndIsWrittenOnlyOnChange()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             ToronadoTrigger trig = (ToronadoTrigger)hwMgr.GetHardware("ToronadoTrigger");
             SacqTriggerConfig tv = new SacqTriggerConfig();
             tv.TriggerType = TriggerSource.LineTriggerPhase;
@@ -238,7 +238,7 @@ namespace HADS.Tests
         [Fact]
         public void SystemDelayCompensatorSumsTheTriggerAndPathDelaysOfEachIFType()
         {
-            HardwareManager hwMgr = Rig.Start("j38");
+            HardwareManager hwMgr = Rig.Start("triggers");
             SystemDelayCompensator comp = (SystemDelayCompensator)hwMgr.GetHardware("SystemDelayCompensator");
 
             // System delay slot 0, the trigger's own RF burst delay and the analog IF path.

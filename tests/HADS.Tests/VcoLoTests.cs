@@ -7,7 +7,7 @@ using Xunit;
 namespace HADS.Tests
 {
     /// <summary>
-    /// The Crusher VCO first LO (Config/hardware.j17vco.xml) plans a sweep on its band
+    /// The Crusher VCO first LO (Config/hardware.crushervco.xml) plans a sweep on its band
     /// breaks, puts its transitions in front, and programs the LO controller and the Presto FracN.
     /// </summary>
     public class VcoLoTests
@@ -63,7 +63,7 @@ namespace HADS.Tests
         [Fact]
         public void SweptSegmentIsProgrammedIntoTheControllerAndTheFracNHopRam()
         {
-            HardwareManager hwMgr = Rig.Start("j17vco", "526");
+            HardwareManager hwMgr = Rig.Start("crushervco", "526");
             try
             {
                 CrusherVCOSynthesizer synth = (CrusherVCOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -121,7 +121,7 @@ namespace HADS.Tests
         [Fact]
         public void AChangeOfVcoBandDwellsAtTheBandChangePointWithCycleSlipsIgnored()
         {
-            HardwareManager hwMgr = Rig.Start("j17vco", "526");
+            HardwareManager hwMgr = Rig.Start("crushervco", "526");
             try
             {
                 CrusherVCOSynthesizer synth = (CrusherVCOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -166,7 +166,7 @@ namespace HADS.Tests
         [Fact]
         public void AnOldLoFpgaOrAPretuneCoefficientOutOfRangeIsRefused()
         {
-            HardwareManager hwMgr = Rig.Start("j17vco", "526");
+            HardwareManager hwMgr = Rig.Start("crushervco", "526");
             Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile coefficients = (Agilent.SAPhysics.AlignData.CalFiles.BasicCalFile)
                 Agilent.SAPhysics.AlignData.AlignDataFactory.Instance.GetCalFile("VCOPretuneCalCrusher3Point");
             double slope = coefficients.GetValue(5);

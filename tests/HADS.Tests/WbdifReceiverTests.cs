@@ -79,7 +79,7 @@ namespace HADS.Tests
         [Fact]
         public void IqCaptureIsSetUpFromTheIfBandwidthAndReadOut()
         {
-            HardwareManager hwMgr = Rig.Start("j36wb");
+            HardwareManager hwMgr = Rig.Start("wbdif");
             try
             {
                 FeldsparWBDIFReceiver rx = Receiver(hwMgr);
@@ -120,7 +120,7 @@ namespace HADS.Tests
         [Fact]
         public void RtsaPvTSlicesAreReadConvertedToDbAndMarked()
         {
-            HardwareManager hwMgr = Rig.Start("j37wb");
+            HardwareManager hwMgr = Rig.Start("rtsareceiver");
             try
             {
                 FeldsparWBDIFReceiver rx = Receiver(hwMgr);
@@ -192,7 +192,7 @@ namespace HADS.Tests
         [Fact]
         public void StaleSpectrogramSliceIsFetchedAgainBeforeTheSlicesAreMarked()
         {
-            HardwareManager hwMgr = Rig.Start("j37wb");
+            HardwareManager hwMgr = Rig.Start("rtsareceiver");
             try
             {
                 FeldsparWBDIFReceiver rx = Receiver(hwMgr);
@@ -230,7 +230,7 @@ namespace HADS.Tests
         [Fact]
         public void RtsaTriggerKeepsPostTriggerSlicesOnlyWhenSwappingAndFiresImmediateTriggers()
         {
-            HardwareManager hwMgr = Rig.Start("j37wb");
+            HardwareManager hwMgr = Rig.Start("rtsareceiver");
             try
             {
                 FeldsparWBDIFReceiver rx = Receiver(hwMgr);
@@ -284,7 +284,7 @@ namespace HADS.Tests
         [Fact]
         public void CapabilitiesOfThe255RouteAreDoubledOnceAndLaterPathsComeOutDoubled()
         {
-            HardwareManager hwMgr = Rig.Start("j03wb");
+            HardwareManager hwMgr = Rig.Start("wbdifcaps");
             try
             {
                 DifCapabilitiesManagerFeldsparWBDIF manager = (DifCapabilitiesManagerFeldsparWBDIF)hwMgr.GetHardware("DifCapabilitiesManagerFeldsparWBDIF");
@@ -317,7 +317,7 @@ namespace HADS.Tests
         [Fact]
         public void PackingDisplayBinsAndGainOverflowFollowTheRateWindowAndChannelRules()
         {
-            HardwareManager hwMgr = Rig.Start("j36wb");
+            HardwareManager hwMgr = Rig.Start("wbdif");
             try
             {
                 FeldsparWBDIFReceiver rx = Receiver(hwMgr);

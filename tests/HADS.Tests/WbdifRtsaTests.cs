@@ -62,7 +62,7 @@ namespace HADS.Tests
         [Fact]
         public void PvTSlicesOfEachTriggerAreCountedOnRetrievedAndPlayedBack()
         {
-            HardwareManager hwMgr = Rig.Start("j37wbgen");
+            HardwareManager hwMgr = Rig.Start("rtsagen");
             try
             {
                 FeldsparWBDIFRealTimeSAGenerator gen = (FeldsparWBDIFRealTimeSAGenerator)hwMgr.GetHardware("FeldsparWBDIFRealTimeSAGenerator");
@@ -128,7 +128,7 @@ namespace HADS.Tests
         public void DualGeneratorRetrievesPvTSlicesOfBothReceivers()
         {
             HadsErrorBuilder.Instance.Clear();
-            HardwareManager hwMgr = Rig.Start("j37dual");
+            HardwareManager hwMgr = Rig.Start("dualrtsa");
             try
             {
                 Assert.Empty(HadsErrorBuilder.Instance.ConstructionReports);

@@ -19,7 +19,7 @@ namespace HADS.Tests
         [Fact]
         public void PreselectorSweepsEachPlannedSegmentThroughItsRegisters()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             try
             {
                 Synthesizer synth = (Synthesizer)hwMgr.GetHardware("Synthesizer");
@@ -96,7 +96,7 @@ namespace HADS.Tests
         [Fact]
         public void CalibrationRowsLoadTheTuningRegistersAndRamsWithinTheirRanges()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             try
             {
                 Ytf ytf = (Ytf)hwMgr.GetHardware("Preselector");
@@ -130,7 +130,7 @@ namespace HADS.Tests
         [Fact]
         public void NarrowDualLoopSpansParkTheFilterAtEachSegmentCenterAndTheLowBandParksItOff()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             try
             {
                 Synthesizer synth = (Synthesizer)hwMgr.GetHardware("Synthesizer");
@@ -177,7 +177,7 @@ namespace HADS.Tests
         [Fact]
         public void DoublyRowsCoverTheSpanWithTheSearchRangeAndAreNullWhenCorrectionIsOff()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             try
             {
                 DoublyCompensator doubly = (DoublyCompensator)hwMgr.GetHardware("DoublyCompensator");
@@ -202,7 +202,7 @@ namespace HADS.Tests
         [Fact]
         public void PeakedCorrectionIsReusedUntilItExpiresAndWideSpansAreCentered()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             try
             {
                 DoublyCompensator doubly = (DoublyCompensator)hwMgr.GetHardware("DoublyCompensator");
@@ -234,7 +234,7 @@ namespace HADS.Tests
         [Fact]
         public void BiasBoardConfigRowsProgramTheHeaterRegisters()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             BasicCalFile config = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("CobaltBiasBoardConfig");
 
             // The alignment library hands every row of the file on, as it does when it loads one.
@@ -257,7 +257,7 @@ namespace HADS.Tests
         [Fact]
         public void DriftAndSettlingRamsAreLoadedWordByWord()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             BasicYigFilterAssy yig = (BasicYigFilterAssy)hwMgr.GetHardware("BasicYigFilter");
             ManagedLatch driftAddress = hwMgr.GetLatch("ByfaDriftRamAddress_0");
             ManagedLatch driftData = hwMgr.GetLatch("ByfaDriftRamWriteData_0");
@@ -293,7 +293,7 @@ namespace HADS.Tests
         [Fact]
         public void TuningCoefficientsRoundTripThroughTheEepromAndAFailedChecksumThrows()
         {
-            HardwareManager hwMgr = Rig.Start("j14");
+            HardwareManager hwMgr = Rig.Start("yigfilter");
             CobaltYigFilterAssyRev1 yig = (CobaltYigFilterAssyRev1)hwMgr.GetHardware("CobaltYigFilter");
             BasicCalFile written = new BasicCalFile();
             BasicCalFile read = new BasicCalFile();

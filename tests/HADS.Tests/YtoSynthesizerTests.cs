@@ -107,7 +107,7 @@ namespace HADS.Tests
         [Fact]
         public void YtoSynthesizerReturnsItsBandBreaksAndPlansASweptSegment()
         {
-            HardwareManager hwMgr = Rig.Start("j16");
+            HardwareManager hwMgr = Rig.Start("yto");
             try
             {
                 YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -143,7 +143,7 @@ namespace HADS.Tests
         [Fact]
         public void SegmentSlowsItsSweepUntilThePreSweepNoLongerCrossesTheLowestLOFrequency()
         {
-            HardwareManager hwMgr = Rig.Start("j16");
+            HardwareManager hwMgr = Rig.Start("yto");
             try
             {
                 YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -168,7 +168,7 @@ namespace HADS.Tests
         [Fact]
         public void DualLoopSegmentLocksTheOffsetLoopOnTheCombWithTheMainLoopIFInsideItsLimits()
         {
-            HardwareManager hwMgr = Rig.Start("j16");
+            HardwareManager hwMgr = Rig.Start("yto");
             try
             {
                 YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -199,7 +199,7 @@ namespace HADS.Tests
         [Fact]
         public void LOSpurNarrowsTheMainLoopIFWindowSoTheOffsetMovesToTheSecondaryDivider()
         {
-            HardwareManager hwMgr = Rig.Start("j16");
+            HardwareManager hwMgr = Rig.Start("yto");
             try
             {
                 YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer");
@@ -227,7 +227,7 @@ namespace HADS.Tests
         [Fact]
         public void DualLoopCapabilitySplitsASpanIntoSegmentsAndMapsTheirBreaksBackToTheBand()
         {
-            HardwareManager hwMgr = Rig.Start("j16");
+            HardwareManager hwMgr = Rig.Start("yto");
             try
             {
                 YTOSynthesizer synth = (YTOSynthesizer)hwMgr.GetHardware("Synthesizer");
