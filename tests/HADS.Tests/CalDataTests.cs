@@ -32,7 +32,7 @@ namespace HADS.Tests
 
         private static BasicCalFile MixerBiasFile()
         {
-            BasicCalFile file = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P02MixerBias");
+            BasicCalFile file = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("EepromMixerBias");
             for (int i = 1; i <= 7; i++)
                 file.SetValue(i, 11 * i, false);
             return file;
@@ -87,10 +87,10 @@ namespace HADS.Tests
             Rig.Start("caleeprom");
             Dictionary<int, double> values;
 
-            Assert.True(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 0, 7 }, out values));
+            Assert.True(AlignDataUtility.CheckCalFilePresentAndHasData("EepromMixerBias", new[] { 0, 7 }, out values));
             Assert.Equal(8, values.Count);
-            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 1, 8 }, out values));
-            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("P02MixerBias", new[] { 0, 1, 2, 3, 4, 5, 6, 7, 7 }, out values));
+            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("EepromMixerBias", new[] { 1, 8 }, out values));
+            Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("EepromMixerBias", new[] { 0, 1, 2, 3, 4, 5, 6, 7, 7 }, out values));
             Assert.NotNull(values);
             Assert.False(AlignDataUtility.CheckCalFilePresentAndHasData("NoSuchTable", new[] { 0 }, out values));
             Assert.Null(values);
@@ -99,7 +99,7 @@ namespace HADS.Tests
         private const int FlashFileNum = 0;
         private const int FlashFlagAdr = 180;
         private const int FlashChecksumAdr = 164;
-        /// <summary>Reference piece, band 0, mechanical attenuator at 6 dB: the entity of P02FEFlatness.xml.</summary>
+        /// <summary>Reference piece, band 0, mechanical attenuator at 6 dB: the entity of FrontEndFlashFlatness.xml.</summary>
         private const int SmallEntity = 140006;
         /// <summary>Relative piece, band 2, preselector on, mechanical attenuator at 10 dB.</summary>
         private const int BigEntity = 147510;
@@ -123,7 +123,7 @@ namespace HADS.Tests
         {
             HardwareManager hwMgr = Rig.Start("flatnessflash");
             LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
-            FlatnessCalFile file = (FlatnessCalFile)AlignDataFactory.Instance.GetCalFile("P02FEFlatness");
+            FlatnessCalFile file = (FlatnessCalFile)AlignDataFactory.Instance.GetCalFile("FrontEndFlashFlatness");
             StringCalFile serials = (StringCalFile)AlignDataFactory.Instance.GetCalFile("FE_SerialNumber");
             double[] small = { 10e6, 0.12, 3.6e9 };
             double[] big = new double[200];
@@ -166,7 +166,7 @@ namespace HADS.Tests
         {
             HardwareManager hwMgr = Rig.Start("flatnessflash");
             LogicalMeasHW flash = hwMgr.GetHardware("RFFlatnessFlashAccess", "0");
-            BasicCalFile temps = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P02TempAtFlatness");
+            BasicCalFile temps = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("FrontEndFlashTempAtFlatness");
             BasicCalFile corner = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("ACCouplingCorner");
             for (int i = 1; i <= 44; i++)
                 temps.SetValue(i, 20 + 0.25 * i, false);

@@ -144,7 +144,7 @@ namespace HADS.Tests
         public void EconomyCalibratorRoutesTheCombThroughTheFrontEndAndKeepsThe50MHzRecordInEeprom()
         {
             HardwareManager hwMgr = Rig.Start("econcal");
-            BasicCalFile record = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("P08Ref50MHzFreqDacAdjust");
+            BasicCalFile record = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("Cal50MHzRecord");
             try
             {
                 CalSignalsLiteP2 cal = (CalSignalsLiteP2)hwMgr.GetHardware("CalSignals");

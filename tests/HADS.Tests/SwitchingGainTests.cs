@@ -176,7 +176,7 @@ namespace HADS.Tests
                 // reference-path delta.
                 Assert.Equal(-0.5, alignment.getGainError(null), 9);
                 Assert.Equal(2, generator.Acquisitions);
-                Assert.Equal(-0.75, ((BasicCalFile)AlignDataFactory.Instance.GetCalFile("P11ResBwSwitchingGain")).GetValue(1), 9);
+                Assert.Equal(-0.75, ((BasicCalFile)AlignDataFactory.Instance.GetCalFile("RbwSwitchingGain")).GetValue(1), 9);
 
                 // The calibrator routing is undone, the sweep runs again and the user's
                 // acquisition is configured back.
