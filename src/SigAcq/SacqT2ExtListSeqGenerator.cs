@@ -59,9 +59,10 @@ namespace HADS.SigAcq
         {
             // Preset all acquisition results
             m_Result.ActualIFType = ComputeIFType(m_Config);
+            int numAcquisitions = Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length);
             // Starts at m_nextResultAcqIndex so acquisitions already filled incrementally by
             // FillAcqResult are not overwritten.
-            for (int iAcq = m_nextResultAcqIndex; iAcq < Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length); ++iAcq)
+            for (int iAcq = m_nextResultAcqIndex; iAcq < numAcquisitions; ++iAcq)
             {
                 m_Result.Acquisitions[iAcq].PreviewOnly = false;
                 m_Result.Acquisitions[iAcq].AcquiredPoints = m_Config.Acquisitions[iAcq].AcquisitionPoints;
@@ -79,7 +80,7 @@ namespace HADS.SigAcq
             }
 
             // get power accumulation part first
-            if (!GetPowerAccResult(m_nextResultAcqIndex, Math.Min(m_Config.NumAcquisitions, m_Config.Acquisitions.Length) - 1, abortHandler))
+            if (!GetPowerAccResult(m_nextResultAcqIndex, numAcquisitions - 1, abortHandler))
             {
                 return false;
             }
