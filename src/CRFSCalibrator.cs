@@ -573,8 +573,8 @@ namespace HADS
 
             // Row index into Src_Atten_Latch, counted from m_Atten_Base and capped at 169. The
             // lower end is not clamped, so an amplitude below m_Atten_Base gives a negative index.
-            int targetAttenPower = (int)Math.Min(Math.Round(compensatedAmplitude + systemFlatnessCorrmdB / 1000
-                                                            - lowNoiseOffset,
+            int targetAttenPower = (int)Math.Min(Math.Round(compensatedAmplitude + systemFlatnessCorrmdB / 1000.0
+                                                            - lowNoiseOffset / 1000.0,
                     MidpointRounding.AwayFromZero) - m_Atten_Base, 169);
 
             PhysicsTrace.Trace(TraceEventType.Information,

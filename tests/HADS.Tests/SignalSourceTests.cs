@@ -137,6 +137,12 @@ namespace HADS.Tests
                 Assert.True(latched.IsValid);
                 Assert.Equal(0x7F3, latched.OutputAttenuator);
                 Assert.Equal(12, fromLatch.ActualOpStageAttenuation);
+                // so do -3.6 dBm with its 300 mdB of system flatness, and -2 dBm less the 1000 mdB low-noise delta
+                Assert.Equal(0x7F3, calibrator.GetCalibrationResult(Request(-3.6, -2)).OutputAttenuator);
+                CWSourceSegmentInfo lowNoise = Request(-2, -2);
+                lowNoise.LowNoiseMode = true;
+                Assert.Equal(0x7F3, calibrator.GetCalibrationResult(lowNoise).OutputAttenuator);
+                Assert.Equal(12, lowNoise.ActualOpStageAttenuation);
 
                 // 8 dBm through 30 dB asks for more than the 30 dBm lookup range: backed off to 14 dB
                 CWSourceSegmentInfo tooHigh = Request(8, 30);
