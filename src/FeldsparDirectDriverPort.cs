@@ -311,9 +311,9 @@ namespace HADS
                     return;
                 }
 
-                // The buffer is pinned from index 0 whatever offset says, and only after the
-                // channel is set, so an early return before this point leaves nothing pinned.
-                m_WriteFifoContext.SetupBuffer(data, 0);
+                // The buffer is pinned from offset on, and only after the channel is set, so an
+                // early return before this point leaves nothing pinned.
+                m_WriteFifoContext.SetupBuffer(data, offset);
                 m_WriteFifoContext.ClearOverlap();
                 IOResult iores = m_Session.BeginWrite(m_WriteFifoContext.PinnedDataBuffer, (uint)(length * 4), m_WriteFifoContext);
 

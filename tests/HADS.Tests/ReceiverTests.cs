@@ -177,6 +177,27 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void DirectDriverPortWritesFromTheOffsetAndHandsBackAnEventThatIsWaiting()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                ReceiverApiWrapper wrapper = (ReceiverApiWrapper)hwMgr.GetHardware("BBIQReceiverApiWrapper_0");
+                DriverPort port = wrapper.DevicePort;
+
+                // Device 2 of the target writes through DMA channel 2, which a read of channel A reads.
+                port.WriteFifo(Port.BuildTarget(2, 0, 0), 2, new[] { 1, 2, 3, 4 }, 2, 0, null);
+                int[] back = new int[2];
+                port.ReadFifo(Port.BuildTarget(1, 2, 0), 2, back, 0);
+                Assert.Equal(new[] { 3, 4 }, back);
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void EarlyQuasarRunsTwoSamplesPerClockAndEventsOfAnyBitSubscribe()
         {
             HardwareManager hwMgr = Rig.Start("receiverapi");
