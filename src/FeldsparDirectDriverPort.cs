@@ -521,10 +521,12 @@ namespace HADS
                         String.Format(
                         "INTERRUPT_SIGNAL error: {0}",
                         iores.ErrorCode));
-                    // A synchronous completion falls through to return eventData, which is still 0
-                    // here.
+                    // Only an immediate failure returns 0 here; a synchronous completion reads
+                    // word 0 as a normal completion does.
                     return 0;
                 }
+                else
+                    eventData = destOverlap.Data[0];
             }
 
             return eventData;

@@ -190,6 +190,11 @@ namespace HADS.Tests
                 int[] back = new int[2];
                 port.ReadFifo(Port.BuildTarget(1, 2, 0), 2, back, 0);
                 Assert.Equal(new[] { 3, 4 }, back);
+
+                // An event word already waiting completes the interrupt wait at once.
+                ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo(wrapper.DeviceName, wrapper.HardwareSuffix);
+                info.WriteToDevice(info.OpenNewChannel("interrupt"), new sbyte[] { 5, 0, 0, 0 }, 4, 0, IntPtr.Zero);
+                Assert.Equal(5, port.WaitForEvent(0xFF, 100, null));
             }
             finally
             {
