@@ -32,8 +32,8 @@ namespace HADS {
         {
             set
             {
-                // Both outputs test the trigger 1 source for the IF path 2 case, but the Arm check
-                // uses each output's own source.
+                // Each output tests its own trigger source, for the IF path 2 case as for the Arm
+                // check.
                 if (m_Trigger1Source == TriggerSource.IFPath_2_IQ_From_DIF_A_DDC ||
                     m_Trigger1Source == TriggerSource.IFPath_2_IQ_From_DIF_B_DDC)
                 {
@@ -144,8 +144,8 @@ namespace HADS {
         {
             set
             {
-                if (m_Trigger1Source == TriggerSource.IFPath_2_IQ_From_DIF_A_DDC ||
-                    m_Trigger1Source == TriggerSource.IFPath_2_IQ_From_DIF_B_DDC)
+                if (m_Trigger2Source == TriggerSource.IFPath_2_IQ_From_DIF_A_DDC ||
+                    m_Trigger2Source == TriggerSource.IFPath_2_IQ_From_DIF_B_DDC)
                 {
                     /* 
                      * Since the trigger source is IF Path 2, we don't need to do any of
