@@ -606,8 +606,9 @@ namespace HADS
             m_SweepRateLatch.Set(sweepRate);
             m_SweepEnableLatch.Set((byte)m_SweepEnableEnum.USERAM);       // Sweep
             m_IMLOSelectLatch.Set((byte)(m_IMLOModeEnum.LONULLMODE)); // LONulling
-            // The LO alignment pattern overwrote the sweep RAM, so the next IM-nulling setup must
-            // reload its table.
+            // The LO alignment pattern overwrote the sweep RAM, so the next IM-nulling or IM-align
+            // setup must reload its table or pattern.
+            whatsLoaded = SwitchedIFFilter.m_WhatsInRamEnum.LOALIGN;
             imNeedsUpdate = true;   // After align need to reload IM Nulling filter in Ram
             m_DoLONullingAlign = false;
         }
