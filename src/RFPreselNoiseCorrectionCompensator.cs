@@ -589,8 +589,8 @@ namespace HADS
             }
 
             // Buckets from the first nonzero mix band onward get the base DANL. This call is
-            // skipped when the stop falls on the last bucket or the loop ran to the end.
-            if (i < bucketList.Count - 1)
+            // skipped only when the loop ran to the end.
+            if (i < bucketList.Count)
             {
                 // basic DANL for the non-zero span buckets
                 base.CalculateDANL(parms, bucketList, i);
