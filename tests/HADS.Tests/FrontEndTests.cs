@@ -156,6 +156,40 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void StartModelSwitchedIFFilterReloadsTheRamForThePreampStateAndAfterAnLOAlignment()
+        {
+            HardwareManager hwMgr = Rig.StartModel();
+            try
+            {
+                SwitchedIFFilter filter = (SwitchedIFFilter)hwMgr.GetHardware("SwitchedIFFilter_0");
+                BasicCalFile tdacOn = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("IMNullingTDacPreAmpOn");
+                BasicCalFile window = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("IMNullingCalWindow");
+                filter.IMNullingMode = true;
+                SweepSegmentInfo segment = new SweepSegmentInfo { BandBreakIndex = 1, StartFreq = 1e9, StopFreq = 2e9, SweepTime = 0.01 };
+                filter.SetupSweep(segment);
+                // A changed pre-amp-on row, then a pre-amp-on segment: the pre-amp-on table's row 1.
+                tdacOn[1] = 9;
+                segment.PreAmpModeSetting = PreAmpMode.PreAmpLow;
+                filter.SetupSweep(segment);
+                Assert.Equal(9u, filter.CompADac);
+
+                // IM alignment, an LO alignment, IM alignment again: the IM pattern (last address
+                // 4088) is written again over the LO pattern (its fast DAC minimum 100).
+                window[6] = 1;
+                filter.SetupSweep(segment);
+                filter.set_LONullingAlign(100, 200, 300, 400, true, 0.01);
+                filter.SetupSweep(new SweepSegmentInfo());
+                Assert.Equal(100ul, Latch(hwMgr, "SwIFFilterRamIDacWrite_0"));
+                filter.SetupSweep(segment);
+                Assert.Equal(4088ul, Latch(hwMgr, "SwIFFilterRamIDacWrite_0"));
+            }
+            finally
+            {
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void StartModelFrontEndBypassesThePreampOnTheAttenuatorRoute()
         {
             HardwareManager hwMgr = Rig.StartModel();

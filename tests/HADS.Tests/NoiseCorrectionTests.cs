@@ -339,6 +339,10 @@ namespace HADS.Tests
                 standard.CalculateDANL(parms, same, 0);
                 Assert.Equal(same[0].NoiseCorrectionForDetector1 - 10.3 - 0.5, buckets[2].NoiseCorrectionForDetector1, 9);
                 Assert.Equal(same[1].NoiseCorrectionForDetector1 - 10.3 - 0.5, buckets[3].NoiseCorrectionForDetector1, 9);
+                // A mixing-band bucket that is the last of the list gets the standard model too.
+                List<DataBucket> last = new List<DataBucket> { RfpBucket(1e9, RFPresel_BandLockEnum.A_TO_BBand2), Bucket(6e9, MixFreqBandRouteSelectEnum.UWBand1, 0) };
+                rfp.CalculateDANL(parms, last, 0);
+                Assert.Equal(buckets[2].NoiseCorrectionForDetector1, last[1].NoiseCorrectionForDetector1, 9);
 
                 // An edited offset row reaches its filter band (row n+1 for band value n).
                 qpd1[(int)RFPresel_BandLockEnum.A_TO_BBand2 + 1] = 1.75;
