@@ -67,16 +67,12 @@ namespace HADS
             {
                 // get elec+mech.
                 int lastValue = GetLatchValue();
-                // Unlike Rev1 and Rev2, the value is stored before clamping. The getter therefore
-                // returns the raw request, for example 45 rather than 40.
-                m_CurrentValueInDB = value;
                 // set base setting = value.
                 if (value > 40)
                 {
                     value = 40;
                 }
-                // The clamped value is used here, so the hardware total never exceeds 50 dB,
-                // whatever is stored.
+                // The clamped value is used here, so the hardware total never exceeds 50 dB.
                 double totAtt = value + this.m_MechAttenLite.CurrentValueInDB;
 
                 // limit total atten to 50 db
@@ -97,6 +93,8 @@ namespace HADS
                 {
                     m_MechAttenLite.ElecValueInDB = totAtt;
                 }
+                // As in Rev1 and Rev2, the stored value is the electrical share actually applied.
+                m_CurrentValueInDB = value;
             } 
         } // CurrentValueInDB
 

@@ -157,6 +157,10 @@ namespace HADS.Tests
             Assert.Equal(500.0, pad16.SettlingInMilliSecs);
             Assert.Equal(0ul, hwMgr.GetLatch("MechAtten16_0").Value);
             Assert.Equal(1ul, hwMgr.GetLatch("MechAtten8_0").Value);
+
+            mech.CurrentValueInDB = 20;
+            elec.CurrentValueInDB = 45;                                    // 40 dB at most, and 50 dB in all
+            Assert.Equal(30.0, elec.CurrentValueInDB);
             HadsHardwareSettling.Instance.WaitForSettling(false, false);
         }
     }
