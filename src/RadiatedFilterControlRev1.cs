@@ -232,10 +232,13 @@ namespace HADS
 
                 // The attenuation lookup runs on every set, even when the band is unchanged and
                 // nothing was latched. The key is the band's integer value as a string, matching
-                // the keys stored by RFPreselVarStepAttChanged. A band with no stored entry yields
-                // null, and unboxing null to double throws.
+                // the keys stored by RFPreselVarStepAttChanged. A band with no stored entry keeps
+                // the attenuation already set.
                 String filter = ((int)value).ToString();
-                RadVarStepAtt = (double)m_RfPreselVarStepAtten[filter];
+                if (m_RfPreselVarStepAtten[filter] != null)
+                {
+                    RadVarStepAtt = (double)m_RfPreselVarStepAtten[filter];
+                }
             }
         }
 

@@ -291,6 +291,10 @@ namespace HADS.Tests
             presel.SetupSweep(sweep[0]);
             Assert.Equal(4ul, hwMgr.GetLatch("CondPathSelect_0").Value);
             Assert.Equal(1023ul, conducted.Value);
+
+            // A radiated band with no step attenuator entry (the model has no such cal file).
+            presel.RFPreselBandLock = RFPresel_BandLockEnum.Radiated30M;
+            Assert.Equal(RFPresel_BandLockEnum.Radiated30M, ((RadiatedFilterControlRev1)hwMgr.GetHardware("RadiatedControl")).BandSelect);
         }
 
         [Fact]
