@@ -260,9 +260,8 @@ namespace HADS
                 m_BBIQVoltageThresholdNegDac.CurrentDacValue = 21632;
             }
 
-            // Both 50 ohm path latches are set to 1 here. SetImpedanceLatches only updates the
-            // cached impedance and never drives these latches, so this is their only write in this
-            // class.
+            // Both 50 ohm path latches are set to 1 here; SetImpedanceLatches then sets them from
+            // the impedances below.
             if (IQPositive50PathControlLatch != null && IQPositive50PathControlLatch.Bound)
             {
                 IQPositive50PathControlLatch.Set(1);
@@ -531,8 +530,9 @@ namespace HADS
                 inputImpedance.Length >= m_NumberOfInputs
                 )
             {
-                // Only the cached impedance is updated here. No latch is written in this method,
-                // so a change in impedance never reaches hardware here.
+                // The two 50 ohm path latches serve both inputs, so the 50 ohm path (1) is kept
+                // only while every input asks for 50 ohm.
+                int path50 = 1;
                 for (int chan = 0; chan < m_NumberOfInputs; chan++)
                 {
                     // If the array is null or shorter than the number of inputs, the whole update
@@ -541,7 +541,13 @@ namespace HADS
                     {
                         m_InputImpedance[chan] = inputImpedance[chan];
                     }
+                    if (m_InputImpedance[chan] != InputImpedanceEnum.Z50)
+                    {
+                        path50 = 0;
+                    }
                 }
+                IQPositive50PathControlLatch.Set(path50);
+                IQNegative50PathControlLatch.Set(path50);
             }
         }
 
