@@ -26,9 +26,12 @@ namespace HADS
         public GainRatio()
         {
             m_ValueMap = new Dictionary<double, int>();
-            // Until MinValue and MaxValue are set, the clamps do not restrict anything.
+            // Until MinValue and MaxValue are set, the clamps do not restrict anything, on values
+            // or on latch codes.
             m_MinValue = double.MinValue;
             m_MaxValue = double.MaxValue;
+            m_MinLatchSetting = int.MinValue;
+            m_MaxLatchSetting = int.MaxValue;
             m_Multiplier = 1.0;
             m_SettlingPeriodDurationInSecs = 1.6e-6;
         }
