@@ -166,15 +166,13 @@ namespace HADS
         /// <summary>
         /// Generates zone based indices for the SetFilterCoeff() methods.
         /// </summary>
-        public static void SetZoneSize(int newZoneSize, int currentZoneSize, int[] inputZones, int[] inputOffsets, int[] inputIndices, int[] outputZones, int[] outputOffsets, int[] outputIndices)
+        public static void SetZoneSize(int newZoneSize, int currentZoneSize, int[] inputZones, int[] inputOffsets, ref int[] inputIndices, int[] outputZones, int[] outputOffsets, ref int[] outputIndices)
         {
 
             // Indices are rebuilt only when the zone size changes or either index array is
             // missing.
             if (newZoneSize != currentZoneSize || inputIndices == null || outputIndices == null)
             {
-                // These parameters are passed by value, so the arrays assigned inside never reach
-                // the caller.
                 outputIndices = null;
                 List<int> computedRowIndiceList = new List<int>();
                 int outLen = outputZones.Length;

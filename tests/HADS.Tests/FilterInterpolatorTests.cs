@@ -64,6 +64,10 @@ namespace HADS.Tests
             Assert.Equal(new[] { 0, 3 }, model.GetRequiredStates(4));
             Assert.Equal(new[] { 1, 2 }, model.GetOutputStates(4));
             Assert.Equal(3, model.GetHighestSNRState(4));
+            int[] inputs = null, outputs = null;                      // the helper hands the same indices back
+            FilterInterpolatorHelper.SetZoneSize(4, 0, new[] { 0, 0 }, new[] { 0, 3 }, ref inputs, new[] { 0, 0 }, new[] { 1, 2 }, ref outputs);
+            Assert.Equal(new[] { 0, 3 }, inputs);
+            Assert.Equal(new[] { 1, 2 }, outputs);
 
             StepCalComplexResult[] table = Table(null, null);
             model.Interpolate(table);
