@@ -404,6 +404,7 @@ namespace HADS
                     case (int)CalFileIndex.AddSubStg04Radix:
                     case (int)CalFileIndex.AddSubStg05Radix:
                     case (int)CalFileIndex.AddSubStg06Radix:
+                    case (int)CalFileIndex.AddSubStg07Radix:
                     case (int)CalFileIndex.AddSubStg08Radix:
                     case (int)CalFileIndex.AddSubStg09Radix:
                     case (int)CalFileIndex.AddSubStg10Radix: { stageIndex = index - (int)CalFileIndex.AddSubStg01Radix; for (int i = 0; i < m_manzanita.BackgroundCalibrationBRegisterArr.Items.Length; i++) m_manzanita.BackgroundCalibrationBRegisterArr.Items[i].AddSubStgRadix.Items[stageIndex].Value = value; } return;
@@ -491,7 +492,6 @@ namespace HADS
                     // Uses the raw double from the event rather than the rounded uint.
                     case (int)CalFileIndex.DitherMultCoef : { for (int i = 0; i < m_manzanita.RadixConverterControlRegisterArr.Items.Length; i++) m_manzanita.RadixConverterControlRegisterArr.Items[i].DitherMultCoeff.FloatValue = e.Value; } return;
                     case (int)CalFileIndex.RadixPRNGCtrl : { for (int i = 0; i < m_manzanita.RadixConverterControlRegisterArr.Items.Length; i++) m_manzanita.RadixConverterControlRegisterArr.Items[i].RadixPRNGCtrl.Value = value; } return;
-                    case (int)CalFileIndex.AddSubStg07Radix:
                     case (int)CalFileIndex.SeedLFSR:
                     default: return;
                 }

@@ -280,6 +280,7 @@ namespace HADS.Tests
                 background.Synchronize();                           // gear off: slot 3, the defaults
                 Assert.Equal(1ul, hwMgr.GetLatch("ManzBgA0IntMaxGain_0").Value);
                 Assert.Equal(3ul, hwMgr.GetLatch("ManzRadixGainScale0_0").Value);
+                Assert.Equal(33ul, hwMgr.GetLatch("ManzBgB0AddSubStgRadix6_0").Value);   // stage 7 (field 32)
                 Assert.Equal(4.5, adc.RadixConverterControlRegisterArr.Items[0].DitherMultCoeff.FloatValue);
                 Assert.False(adc.BackgroundCalibrationEnable);
 
