@@ -338,8 +338,7 @@ namespace HADS
             }
             CobaltYigFilterAssy.YtfCoefficientAlignData ytfCoefficientAligndata =
                 new CobaltYigFilterAssy.YtfCoefficientAlignData(YtfTuningCoefficientsLatch);
-            // A checksum mismatch throws here, before any value reaches the file. The delay-comp
-            // read instead returns without touching the file.
+            // A checksum mismatch throws here, before any value reaches the file.
             ytfCoefficientAligndata.Read();
             if (IPAddress.NetworkToHostOrder(ytfCoefficientAligndata.CheckSum) != ytfCoefficientAligndata.ComputeCheckSum())
             {
@@ -482,8 +481,8 @@ namespace HADS
             ytfDelayCompAligndata.Read();
             if (IPAddress.NetworkToHostOrder(ytfDelayCompAligndata.CheckSum) != ytfDelayCompAligndata.ComputeCheckSum())
             {
-                // On a checksum mismatch the method returns quietly and leaves the file unchanged.
-                return;
+                errorString = string.Format("CobaltYigFilterAssy::ReadYtfDelayCompAlignData: {0} Checksum failure", YtfDelayCompCoefficientsLatch.Name);
+                throw new Exception(errorString);
             }
             foreach (int index in file.Indices)
             {

@@ -317,6 +317,14 @@ namespace HADS.Tests
             yig.YtfTuningCoefficientsLatch.Set(274, image);
             Exception e = Assert.Throws<Exception>(() => yig.ReadCalFile(254, read));
             Assert.Contains("Checksum failure", e.Message);
+            BasicCalFile delay = new BasicCalFile();                // the delay-compensation block alike
+            for (int i = 0; i <= 49; i++)
+                delay.SetValue(i, 0, false);
+            yig.YtfDelayCompCoefficientsLatch.Get(78, image);
+            image[20] ^= 0xFF;
+            yig.YtfDelayCompCoefficientsLatch.Set(78, image);
+            e = Assert.Throws<Exception>(() => yig.ReadCalFile(194, delay));
+            Assert.Contains("Checksum failure", e.Message);
 
             read.SetValue(132, 0, false);
             e = Assert.Throws<Exception>(() => yig.WriteCalFile(254, read));
