@@ -10,8 +10,8 @@ namespace HADS
         /// <summary>
         /// Builds the tracking generator sweep from the sweep segments in three passes: apply the
         /// LO segments, split each generator segment into calibrated pieces, then merge pieces that
-        /// are too short and program the controller. Any exception from these passes is caught
-        /// below, so ProgramTGController is not reached and the caller gets no error.
+        /// are too short and program the controller. Any exception from these passes reaches the
+        /// caller, and ProgramTGController is not reached.
         /// </summary>
         public virtual void InitializeFullSweep(SweepSegmentInfo[] segments)
         {
@@ -861,6 +861,7 @@ namespace HADS
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 

@@ -165,10 +165,11 @@ namespace HADS.Tests
                 Sweep(tg, 1e9, 1e9, -30, -30, Segment(0.01, new TrackedLOSegment(1001, 1e9, 1e9, 0.01)));
                 Assert.Equal(23317ul, Elements(hwMgr, "TgAlcStart_0", 1)[0]);
 
-                // Attenuator band 2's limits differ in length: the sweep is dropped and the
-                // controller keeps its disabled, earlier table.
+                // Attenuator band 2's limits differ in length: the sweep fails and the controller
+                // keeps its disabled, earlier table.
                 hwMgr.GetLatch("TgSweepEnable_0").Set((byte)0);
-                Sweep(tg, 1e9, 2e9, -60, -60, Segment(0.01, new TrackedLOSegment(1001, 1e9, 2e9, 0.01)));
+                Exception e = Assert.Throws<Exception>(() => Sweep(tg, 1e9, 2e9, -60, -60, Segment(0.01, new TrackedLOSegment(1001, 1e9, 2e9, 0.01))));
+                Assert.Contains("different length", e.Message);
                 Assert.Equal(0ul, hwMgr.GetLatch("TgSweepEnable_0").Value);
                 Assert.Equal(new ulong[] { 23317, 0 }, Elements(hwMgr, "TgAlcStart_0", 2));
             }
