@@ -1678,12 +1678,12 @@ namespace HADS.SigAcq
 
 				if (success && !isAborting)
 				{
-					// A BlocksPerCapture of 0 is treated as 1 so the division below cannot fail.
+					// A BlocksPerCapture of 0 is treated as 1, a capture of one block.
 					int blocksPerCapture = m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture == 0
 						? 1 : m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture;
 
 					output.AcquiredPoints = m_ReceiverApi.ReceiverApi.Channels[channel].BlockSize
-						/ blocksPerCapture;
+						* blocksPerCapture;
 
 					output.SampleRate = m_ReceiverApi.GetSampleRate(channel);
 					output.ReceiverSignal.SamplePeriod = 1.0 / output.SampleRate;

@@ -104,6 +104,16 @@ namespace HADS.Tests
                 Assert.Equal(5e-8, result.ReceiverSignal.SamplePeriod);
                 Assert.False(result.OverLoadDetected);
                 Assert.Equal(0.0, result.ReceiverSignal.DefaultData[1001]);
+
+                // A capture of two blocks reads both.
+                SacqReceiverConfig twoBlocks = IqConfig(IFTypes.Narrowband, 2e7, 500, CaptureBitPackingEnum.FillWithHighQualityData);
+                twoBlocks.ReceiverChannelConfigArray[0].BlocksPerCapture = 2;
+                rx.Stop();
+                rx.PreSetupReceiver();
+                Assert.True(rx.SetupReceiver(twoBlocks));
+                rx.Start(true);
+                Assert.True(rx.GetData(0, result, new AbortHandler()));
+                Assert.Equal(1000, result.AcquiredPoints);
             }
             finally
             {
