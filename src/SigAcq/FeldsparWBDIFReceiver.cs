@@ -380,10 +380,9 @@ namespace HADS.SigAcq
 						{
 							m_ADCOverRange = output.ADCOverRange = CheckADCOverloadBits();
 						}
-						// BlocksPerCapture of zero is treated as one, which avoids a divide by
-						// zero when points per capture are derived.
+						// BlocksPerCapture of zero is treated as one, a capture of one block.
 						int captureCount = m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture == 0 ? 1 : m_ReceiverApi.ReceiverApi.Channels[channel].BlocksPerCapture;
-						output.AcquiredPoints = m_ReceiverApi.ReceiverApi.Channels[channel].BlockSize / captureCount;
+						output.AcquiredPoints = m_ReceiverApi.ReceiverApi.Channels[channel].BlockSize * captureCount;
 						output.ActualSamplePeriod = 1.0 / m_ReceiverApi.GetSampleRate(channel);
 						output.Signal.SamplePeriod = output.ActualSamplePeriod;
 						// This function returns the 5 values used in this section.

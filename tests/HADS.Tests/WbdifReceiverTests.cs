@@ -110,6 +110,15 @@ namespace HADS.Tests
                 Assert.True(result.BitPacking32Bits);
                 Assert.False(result.ADCOverRange);
                 rx.Stop();
+
+                config.AccumulationMode = AccumulationModes.RAM;              // two blocks per capture, both read
+                config.AccumulationCount = 2;
+                Assert.True(rx.SetupReceiver(config));
+                rx.Start(true);
+                result.Signal = new IQSignal(2004);
+                Assert.True(rx.GetData(Channels.BroadBand, result, 2.0, new AbortHandler()));
+                Assert.Equal(2004, result.AcquiredPoints);
+                rx.Stop();
             }
             finally
             {
