@@ -235,9 +235,10 @@ namespace HADS
                 // the keys stored by RFPreselVarStepAttChanged. A band with no stored entry keeps
                 // the attenuation already set.
                 String filter = ((int)value).ToString();
-                if (m_RfPreselVarStepAtten[filter] != null)
+                object stepAtten = m_RfPreselVarStepAtten[filter];
+                if (stepAtten != null)
                 {
-                    RadVarStepAtt = (double)m_RfPreselVarStepAtten[filter];
+                    RadVarStepAtt = (double)stepAtten;
                 }
             }
         }

@@ -397,9 +397,8 @@ namespace HADS
         {
             // If neither ON nor OFF are in ram, ie m_WhatsInRam == NONE, or new values
             // are read at switch points load values from preset.
-            if ((segmentInfo.PreAmpModeSetting == PreAmpMode.Off && whatsLoaded != 
-                SwitchedIFFilter.m_WhatsInRamEnum.PAOFF) || (segmentInfo.PreAmpModeSetting == PreAmpMode.Off 
-                && imNeedsUpdate && whatsLoaded == SwitchedIFFilter.m_WhatsInRamEnum.PAOFF))
+            if (segmentInfo.PreAmpModeSetting == PreAmpMode.Off && (whatsLoaded != 
+                SwitchedIFFilter.m_WhatsInRamEnum.PAOFF || imNeedsUpdate))
             {
                 loadIDacRam(m_IDacPreAmpOffValues);
                 loadQDacRam(m_QDacPreAmpOffValues);
