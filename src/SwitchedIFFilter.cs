@@ -74,7 +74,7 @@ namespace HADS
         private bool imAlignNeedsUpdate = false;// IMNulling Align only
         private bool m_SweepQDac = true;        // Flag set by set_LONullingAlign.
         private bool m_EAtten = false;
-        private bool m_PreAmp = false;
+        protected bool m_PreAmp = false;
         private int m_IDacStartPoint;   // For Align calibration
         private int m_QDacStartPoint;   // For Align calibration
         private int m_IDacStopPoint;    // For Align calibration
@@ -289,6 +289,7 @@ namespace HADS
             // Band break 0 takes the LO-nulling path, and every other band takes the IM-nulling
             // path. On each path, a pending alignment comes before normal nulling, and nulling
             // comes before off.
+            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             if (segmentInfo.BandBreakIndex == 0)
             {
                 // This flag is set by set_LONullingAlign and cleared at the end of
@@ -890,6 +891,7 @@ namespace HADS
         {
             // Band break indices up to 9 take the LO-nulling path, with the same alignment and
             // on/off priority as SetupSweep. Higher bands always have nulling off.
+            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             if (segmentInfo.BandBreakIndex <= 9)
             {
                 if (m_DoLONullingAlign)

@@ -156,9 +156,10 @@ namespace HADS.Tests
         }
 
         [Fact]
-        public void StartModelSwitchedIFFilterReloadsTheRamForThePreampStateAndAfterAnLOAlignment()
+        public void StartModelSwitchedIFFilterFollowsThePreampStateAndReloadsTheRamAfterAnLOAlignment()
         {
             HardwareManager hwMgr = Rig.StartModel();
+            BasicCalFile lo = (BasicCalFile)AlignDataFactory.Instance.GetCalFile("LONulling");
             try
             {
                 SwitchedIFFilter filter = (SwitchedIFFilter)hwMgr.GetHardware("SwitchedIFFilter_0");
@@ -182,9 +183,16 @@ namespace HADS.Tests
                 Assert.Equal(100ul, Latch(hwMgr, "SwIFFilterRamIDacWrite_0"));
                 filter.SetupSweep(segment);
                 Assert.Equal(4088ul, Latch(hwMgr, "SwIFFilterRamIDacWrite_0"));
+
+                // LO nulling on the 70 MHz IF with the pre-amp on takes the pre-amp row 15.
+                lo[15] = 1500;
+                filter.Config = new FESignalRouteConfig { IFType = IFTypes.IF70 };
+                filter.SetupSweep(new SweepSegmentInfo { PreAmpModeSetting = PreAmpMode.PreAmpLow });
+                Assert.Equal(1500u, filter.IDac);
             }
             finally
             {
+                lo[15] = 2048;
                 hwMgr.ShutdownHardware();
             }
         }
