@@ -339,7 +339,8 @@ namespace HADS
 
                 shellCommandChannel = devInfo.OpenNewChannel(buffer);
 
-                readReply(shellCommandChannel, reply, timeout, ref status);
+                if (!readReply(shellCommandChannel, reply, timeout, ref status))
+                    return -1;
             }
             catch
             {
