@@ -358,7 +358,7 @@ namespace HADS
         /// <summary>
         /// Copies a local file to RemoteFileName on the board by running "dd of=&lt;name&gt;" over
         /// a per-command channel and streaming the file in 512-byte blocks. Returns false on any
-        /// failure. The board's exit status is read but not used in the result.
+        /// failure, a reply that does not complete, or a non-zero exit status of the board's dd.
         /// </summary>
         public bool SendFile(string LocalFileName, string RemoteFileName)
         {
@@ -429,7 +429,8 @@ namespace HADS
 
                     // A long timeout, since the board may take time to finish writing after the
                     // last block.
-                    readReply(shellCommandChannel, reply, 100000, ref status);
+                    if (!readReply(shellCommandChannel, reply, 100000, ref status) || status != 0)
+                        return false;
                 }
                 catch
                 {

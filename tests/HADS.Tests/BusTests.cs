@@ -66,6 +66,15 @@ namespace HADS.Tests
                 Assert.Equal(-1, util.SendCommand(new string('x', 122), reply, 1000));
                 Assert.Equal("", Queued("WBDIF", "0", "hostShell-control"));
 
+                // A copy that the board's dd ends with a non-zero status has failed.
+                string file = System.IO.Path.GetTempFileName();
+                System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+                SendToChannel("WBDIF", "0", "hostShell-control", "dd-1\n");
+                SetExitStatus("WBDIF", "0", 1);
+                Assert.False(util.SendFile(file, "/tmp/fpga.bit"));
+                Assert.Equal("open dd of=/tmp/fpga.bit\n", Queued("WBDIF", "0", "hostShell-control"));
+                System.IO.File.Delete(file);
+
                 // "MB" replies are scaled to bytes; a bare number is bytes; no reply gives 2048 MB.
                 SetExitStatus("WBDIF", "0", 0);
                 SendToChannel("WBDIF", "0", "hostShell-control", "dimm-1\ndimm-2\ndimm-3\n");
