@@ -679,24 +679,24 @@ namespace HADS
                                 break;
                         }
 
-                        int size = CletterCount;
+                        int size = Math.Min(CletterCount, message.Length);
 
                         msg.Remove(0, msg.Length);
 
                         // Get the message
                         while (size > 0)
                         {
-                            // A record longer than the 512-byte message buffer would overflow it.
-                            // Results of the reads are not checked, so a short read still appends
-                            // size characters.
+                            // A record longer than the 512-byte message buffer is read in pieces
+                            // of at most 512 bytes. Results of the reads are not checked, so a
+                            // short read still appends size characters.
                             devInfo.ReadFromDevice(logChannel, message, size, -1, IntPtr.Zero, true);
 
                             for (uint i = 0; i < (uint)size; i++)
                             {
-                                msg.Append(Convert.ToChar(message[i]));
+                                msg.Append(Convert.ToChar((byte)message[i]));
                             }
                             CletterCount -= size;
-                            size = CletterCount;
+                            size = Math.Min(CletterCount, message.Length);
                         }
 
                         try

@@ -91,6 +91,39 @@ namespace HADS.Tests
         }
 
         [Fact]
+        public void SyslogRelayWritesLongRecordsAndHighBytesToTheEventLog()
+        {
+            // The first utility bound starts the relay on its board's syslog channel.
+            FeldsparWBDIFUtil.instanceCount = 0;
+            HardwareManager hwMgr = Rig.Start("bus");
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Diagnostics.TextWriterTraceListener listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                // Severity 4 (warning), 600 bytes: 599 'a' and 0xE9.
+                byte[] record = new byte[605];
+                record[0] = 4;
+                BitConverter.GetBytes(600).CopyTo(record, 1);
+                for (int i = 5; i < 604; i++)
+                    record[i] = (byte)'a';
+                record[604] = 0xE9;
+                ManagedNonTransparentBridgeDeviceInfo info = new ManagedNonTransparentBridgeDeviceInfo("WBDIF", "0");
+                Assert.True(info.WriteToDevice(info.OpenNewChannel("syslog-relay"), (sbyte[])(Array)record, record.Length, 0, IntPtr.Zero));
+
+                string expected = "SA/Physics Warning: " + new string('a', 599) + "\u00E9";
+                for (int i = 0; i < 100 && !log.ToString().Contains(expected); i++)
+                    Thread.Sleep(50);
+                Assert.Contains(expected, log.ToString());
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+                hwMgr.ShutdownHardware();
+            }
+        }
+
+        [Fact]
         public void BoardTypeIsKeptAsPOrSInIdEepromByteZero()
         {
             HardwareManager hwMgr = StartWithShell("bus");
