@@ -396,9 +396,9 @@ namespace HADS
                     }
                     else
                     {
-                        // With no ":" present, the text after "~" goes into the step slot and the
-                        // stop stays 0.
-                        iPaths[2] = System.Convert.ToInt32(arg.Substring(start_index + 1));
+                        // With no ":" present, the text after "~" is the stop and the step
+                        // stays 0.
+                        iPaths[1] = System.Convert.ToInt32(arg.Substring(start_index + 1));
                     }
                 }
                 else

@@ -258,6 +258,12 @@ namespace HADS.Tests
                         Assert.True(pieces.ContainsKey(key) || pieces.ContainsKey(Cached(key)));
                     }
                 }
+                // A range without a step ("5~5") gives its start alone.
+                FlatnessParameters stepless = new FlatnessParameters(key);
+                new FlatnessPieces { Relatives = "5~5" }.BuildFlatnessPieces(stepless);
+                stepless.FlatnessType = 1;
+                stepless.MAttenValue = 5;
+                Assert.True(pieces.ContainsKey(stepless));
                 FlatnessParameters coupling = new FlatnessParameters(key);
                 coupling.Band = 0;
                 coupling.FlatnessType = 3;
