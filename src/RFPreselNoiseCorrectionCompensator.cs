@@ -45,6 +45,7 @@ namespace HADS
         /// </summary>
         private double[] m_RFPreselRMSOffsetValuesRF1;
         private double[] m_RFPreselRMSOffsetValuesRF2;
+        private bool m_NegativePolarityOffsetsLoaded;
 
         private RFPreselFreqRespCompensator m_RFPreselFreqRespComp ;
         private double m_rfpRf2GainOffset ;        // gain offset when 2nd rf input is selected
@@ -67,9 +68,9 @@ namespace HADS
         /// </summary>
         public void LoadOffsetValuesforNegativePolarity()
         {
-            // The values are read only once. A second call keeps the arrays already filled,
-            // whether they came from this method or from Init.
-            if (this.m_RFPreselQPDOffsetValuesRF1 == null)
+            // The values are read only once, in place of those Init read. A second call keeps
+            // the arrays already filled.
+            if (!this.m_NegativePolarityOffsetsLoaded)
             {
                 BasicCalFile qpdRow1 = AlignDataFactory.Instance.GetCalFile("RFPreselNFEOffsetQPDDetector1stRFInput") as BasicCalFile;
                 BasicCalFile qpdRow2 = AlignDataFactory.Instance.GetCalFile("RFPreselNFEOffsetQPDDetector2ndRFInput") as BasicCalFile;
@@ -92,6 +93,7 @@ namespace HADS
                     this.m_RFPreselRMSOffsetValuesRF1[index] = rmsRow1.GetValue(index + 1);
                     this.m_RFPreselRMSOffsetValuesRF2[index] = rmsRow2.GetValue(index + 1);
                 }
+                this.m_NegativePolarityOffsetsLoaded = true;
             }
         }
 

@@ -362,6 +362,13 @@ namespace HADS.Tests
                 double high = 2.0 * Lin(mixer) - 0.5 * Lin(mixer + aifHigh) + 0.2 + 0.6 * (6e9 / 8.4e9);
                 Assert.Equal(Db(high + 0.5 * Lin(mixer + aifHigh + 3)) + 0.1 + Nbw(1e5) - 0.5, buckets[2].NoiseCorrectionForDetector1, 9);
                 Assert.Equal(Db(high + 0.5 * Lin(mixer + aifHigh)) + 0.1 + 10.3 + Nbw(1e5), same[0].NoiseCorrectionForDetector1, 9);
+
+                // Negative polarity: its own offset files replace those Init read (row 1: 0.75).
+                RFPreselNoiseCorrectionCompensator offsets = (RFPreselNoiseCorrectionCompensator)rfp;
+                offsets.LoadOffsetValuesforNegativePolarity();
+                double[] marker = new double[1];
+                offsets.CalculateMarkerNoiseCorrectionFromCalFle(parms, 0, marker, true);
+                Assert.Equal(0.75, marker[0]);
             }
             finally
             {
