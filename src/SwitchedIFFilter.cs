@@ -286,10 +286,10 @@ namespace HADS
 
         public virtual void SetupSweep(SweepSegmentInfo segmentInfo)
         {
+            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             // Band break 0 takes the LO-nulling path, and every other band takes the IM-nulling
             // path. On each path, a pending alignment comes before normal nulling, and nulling
             // comes before off.
-            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             if (segmentInfo.BandBreakIndex == 0)
             {
                 // This flag is set by set_LONullingAlign and cleared at the end of
@@ -889,9 +889,9 @@ namespace HADS
 
         public void SetupSweepRFPreselected(SweepSegmentInfo segmentInfo)
         {
+            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             // Band break indices up to 9 take the LO-nulling path, with the same alignment and
             // on/off priority as SetupSweep. Higher bands always have nulling off.
-            m_PreAmp = segmentInfo.PreAmpModeSetting != PreAmpMode.Off;
             if (segmentInfo.BandBreakIndex <= 9)
             {
                 if (m_DoLONullingAlign)
